@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.OData;
+using System.Web.Http.OData.Query;
+using DORDANOR.Selridex.API.Common;
+using DORDANOR.Selridex.Model.Entities;
+using DORDANOR.Selridex.Model.StoredProcedures.Model;
+using DORDANOR.Selridex.Repository.Utilities;
+using DORDANOR.Selridex.Service;
+using Repository.Pattern.UnitOfWork;
+using DORDANOR.Selridex.API.ViewModels;
+using DORDANOR.Selridex.API.Service.Core;
+
+namespace DORDANOR.Selridex.API.Controllers.API
+{
+    [RoutePrefix("api/SelridexRepositroy")]
+    public class CustomSelridexRepositroyController : SelridexApiController
+    {
+        private readonly ISelridexRepositoryService _service;
+        private readonly ITransactionLogRepositoryService _serviceTransactionLog;
+        private readonly IUnitOfWorkAsync _unitOfWorkAsync;
+
+        public CustomSelridexRepositroyController(
+            IUnitOfWorkAsync unitOfWorkAsync,
+            ISelridexRepositoryService service,
+            ITransactionLogRepositoryService serviceTransactionLog)
+        {
+            _unitOfWorkAsync = unitOfWorkAsync;
+            _service = service;
+            _serviceTransactionLog = serviceTransactionLog;
+        }
+
+        [HttpPost]
+        [Route("SearchData")]
+        [LoggerAttribute("Search Data Selridex Repository")]
+        public IHttpActionResult SearchData(SelridexRepository entity)
+        {          
+            var data = _service.SearchData(entity);
+            return Ok(data);
+        }
+
+        [HttpPost]
+        [Route("GetListDataRepository")]
+        [LoggerAttribute("Get List Data Selridex Repository")]
+        public Data<DynamicDto> GetListDataRepository(SelridexRepositoryParamModel param)
+        {
+            var data = _service.GetListDataRepository(param.SegmenId, param.ParameterSearch, param.PageNumber.Value, param.PageSize.Value);
+            return data;
+        }
+
+        [HttpPost]
+        [Route("GetDataRepositorItem")]
+        [LoggerAttribute("Get Data Selridex Repositor Item")]
+        public DynamicDto GetDataRepositorItem(SelridexRepositoryParamModel param)
+        {
+            var data = _service.GetDataRepositorItem(param.SegmenId, param.DataId.Value);
+            return data;
+        }
+
+        [HttpPost]
+        [Route("SubmitRepositroy")]
+        [LoggerAttribute("Submit Repositroy")]
+        [SelridexWebApiAuthorize("7048", "Add,Edit")]
+        public IHttpActionResult SubmitRepositroy(SelridexRepositoryCorrection entity)
+        {
+            _service.SubmitRepository(entity, UserId);
+
+            return Ok();
+        }
+
+        [HttpGet]
+        [Route("AddNewRepository")]
+        [LoggerAttribute("Add New Selridex Repository")]
+        [SelridexWebApiAuthorize("7048", "Add")]
+        public Data<DynamicDto> AddNewRepository(int segmenId)
+        {
+            var data = _service.AddNewRepository(segmenId);
+            return data;
+        }
+        
+        [HttpPost]
+        [Route("DeleteRepository")]
+        [LoggerAttribute("Delete Repository")]
+        [SelridexWebApiAuthorize("7048", "Delete")]
+        public IHttpActionResult DeleteRepository(SelridexRepositoryCorrection entity)
+        {
+            _service.DeleteRepository(entity, UserId);
+
+            return Ok();
+        }
+
+        [HttpGet]
+        [Route("GetTransactionLogRepository")]
+        [LoggerAttribute("Get Transaction Log Repository")]
+        public PageResult<TransactionLogRepositoryCustom> GetTransactionLogRepository(ODataQueryOptions Options)
+        {
+            var item = _serviceTransactionLog.GetTransactionLogRepository().AsQueryable();
+            IQueryable results = Options.ApplyTo(item) as IQueryable<TransactionLogRepositoryCustom>;
+            var data = new PageResult<TransactionLogRepositoryCustom>(
+                     results as IEnumerable<TransactionLogRepositoryCustom>,
+                     null,
+                     Request.GetInlineCount());
+            return data;
+        }
+
+        [HttpPost]
+        [Route("RollBackRepositoryToPreviousPeriod")]
+        [LoggerAttribute("Roll Back Repository To Previous Period")]
+        public IHttpActionResult RollBackRepositoryToPreviousPeriod()
+        {
+            _service.NotifyBackupRollBackRepository();
+            _unitOfWorkAsync.SaveChanges();
+            _service.RollBackRepositoryToPreviousPeriod(0, UserId);
+
+            return Ok();
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.Web;
+using System.Web.Routing;
+using Autofac;
+using Autofac.Integration.WebApi;
+using DORDANOR.Selridex.API.App_Code;
+using DORDANOR.Selridex.API.Managers;
+using DORDANOR.Selridex.Model.Context;
+using DORDANOR.Selridex.Model.Entities;
+using DORDANOR.Selridex.Service.Authorization;
+using DORDANOR.Selridex.Service.Contracts;
+using Newtonsoft.Json;
+using System.Data.SqlClient;
+using System.Data.Entity;
+namespace DORDANOR.Selridex.API
+{
+    public class WebApiApplication : System.Web.HttpApplication
+    {
+        //QueueType
+        protected void Application_Start()
+        {
+            // SqlDependency query notifications need a listener started for this connection string
+            // before any dependency is registered.
+            SqlDependency.Start(new SelridexEntities().Database.Connection.ConnectionString);
+        }
+
+        protected void Application_End()
+        {
+            // Stops the listener with the same connection string it was started with.
+            SqlDependency.Stop(new SelridexEntities().Database.Connection.ConnectionString);
+        }
+
+    }
+}

@@ -1,0 +1,198 @@
+using System;
+using System.Diagnostics;
+using System.Web.Http;
+using System.Web.Http.Filters;
+using System.Web.Http.Routing;
+using System.Net.Http;
+using System.Web;
+using log4net;
+using log4net.Config;
+using DORDANOR.Selridex.API.Utils;
+
+namespace DORDANOR.Selridex.API
+{
+    /// <summary>
+    /// Static log helpers that set log4net GlobalContext properties (MethodName, Action, CompanyId)
+    /// and then write one entry at the matching level.
+    /// </summary>
+    public static class Logger
+    {
+        static ILog logger;
+
+        public static void Debug(LoggerModel loggerInfo)
+        {
+            // The static field is shared by all threads, so concurrent requests can overwrite it
+            // between this assignment and the write below.
+            logger = loggerInfo.LoggerController;
+
+            // GlobalContext properties are process-wide, not per request; layouts that print them
+            // read whatever values the last caller stored.
+            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
+            GlobalContext.Properties["Action"] = loggerInfo.Action;
+            // The company id is read from the current user on every call so each entry carries the
+            // company of the acting user.
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Debug(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName));
+        }
+
+        public static void Debug(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
+        }
+
+        public static void Debug(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action,
+             Exception _exception)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+        }
+
+        public static void Info(LoggerModel loggerInfo)
+        {
+            logger = loggerInfo.LoggerController;
+
+            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
+            GlobalContext.Properties["Action"] = loggerInfo.Action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            // Passes the exception from the model; log4net accepts a null exception and then
+            // writes only the message.
+            logger.Info(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
+        }
+
+        public static void Info(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
+        }
+
+        public static void Info(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action,
+            Exception _exception)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+        }
+
+        public static void Warning(LoggerModel loggerInfo)
+        {
+            logger = loggerInfo.LoggerController;
+
+            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
+            GlobalContext.Properties["Action"] = loggerInfo.Action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Warn(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName));
+        }
+
+
+        public static void Warning(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
+        }
+
+        public static void Warning(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action,
+            Exception _exception)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+        }
+
+        public static void Error(LoggerModel loggerInfo)
+        {
+            logger = loggerInfo.LoggerController;
+
+            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
+            GlobalContext.Properties["Action"] = loggerInfo.Action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Error(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
+        }
+
+
+        public static void Error(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Error(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
+        }
+
+
+        public static void Error(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action,
+            Exception _exception)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Error(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+        }
+
+        public static void Fatal(LoggerModel loggerInfo)
+        {
+            logger = loggerInfo.LoggerController;
+
+            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
+            GlobalContext.Properties["Action"] = loggerInfo.Action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Fatal(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
+        }
+
+        public static void Fatal(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
+        }
+
+        public static void Fatal(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+            string message, string controllerName, string methodType, string action,
+            Exception _exception)
+        {
+            logger = logManager;
+
+            GlobalContext.Properties["MethodName"] = methodType;
+            GlobalContext.Properties["Action"] = action;
+            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using DORDANOR.Selridex.API.Controllers;
+using DORDANOR.Selridex.API.Utils;
+using DORDANOR.Selridex.Model.Context;
+using DORDANOR.Selridex.Model.StoredProcedures.Context;
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Claims;
+using System.Web.Http.Controllers;
+using System.Web.Http.Filters;
+
+namespace DORDANOR.Selridex.API
+{
+    public class SelridexWebApiAuthorizeAttribute : ActionFilterAttribute
+    {
+        private readonly ICustomStoredProcedure service;
+        private readonly string moduleId;
+        private readonly string moduleName;
+        public SelridexWebApiAuthorizeAttribute(params string[] _modules)
+        {
+            service = new SelridexEntities();
+            moduleId = _modules[0];
+            moduleName = _modules[1];
+        }
+        public override void OnActionExecuting(HttpActionContext filterContext)
+        {
+            var claimsPrincipal = filterContext.Request.GetRequestContext().Principal as ClaimsPrincipal;
+            if (claimsPrincipal == null)
+            {
+                throw new Exception();
+            }
+
+            var userId = int.Parse(claimsPrincipal.Claims
+               .Single(c => c.Type == "UserId").Value);
+            var isPermitted = service.IsPermitted(userId, moduleId, moduleName);
+            if (!isPermitted)
+            {
+                filterContext.Response = SelridexResponse.Forbidden("You don't have permission for the access");
+            }
+        }
+    }
+    public static class SelridexWebApiCorrection
+    {
+        public static bool OnAction(int period)
+        {
+            var context = new DORDANOR.Selridex.Model.Context.SelridexEntities();
+            var lastPeriod = context.SegmenFeedingHistory.Any() ? context.SegmenFeedingHistory.Max(x => x.Period).Value
+                 : int.Parse(context.EndDayOfPeriodReporting());
+            if (period < lastPeriod)
+                return false;
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DORDANOR.Selridex.Model.StoredProcedures.Model
+{
+    public class Notification
+    {
+    }
+}
