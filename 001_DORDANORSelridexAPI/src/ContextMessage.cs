@@ -1,5 +1,4 @@
 using DORDANOR.Selridex.API.Controllers;
-using DORDANOR.Selridex.Helper;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,12 +34,12 @@ namespace DORDANOR.Selridex.API
 
             return new LoggerModel
             {
-                LoggerController = Logger.LoggerController.ControllerName(controllerName),
+                LoggerController = LoggerController.ControllerName(controllerName),
                 ControllerName = controllerName,
-                MessageType = Logger.LoggerMessage.TypeMessage.Request,
+                MessageType = LoggerMessage.TypeMessage.Request,
                 Message = actionMessage,
                 Exception = filterContext.Exception,
-                MethodType = Logger.LoggerMethodType.SetMethodType(methodType.ToUpper()),
+                MethodType = methodType.ToUpper(),
                 Action = action
             };
         }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Web;
 using System;
 using System.Data;
-using DORDANOR.Selridex.Service.Core;
 using Repository.Pattern.UnitOfWork;
 
 namespace DORDANOR.Selridex.API {

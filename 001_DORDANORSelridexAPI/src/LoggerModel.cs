@@ -7,7 +7,7 @@ namespace DORDANOR.Selridex.API
     {
         public ILog LoggerController { get; set; }
         public string ControllerName { get; set; }
-        public Helper.Logger.LoggerMessage.TypeMessage MessageType { get; set; }
+        public LoggerMessage.TypeMessage MessageType { get; set; }
         public string Message { get; set; }
         public Exception Exception { get; set; }
         public string MethodType { get; set; }

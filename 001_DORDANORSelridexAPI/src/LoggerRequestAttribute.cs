@@ -1,4 +1,3 @@
-using DORDANOR.Selridex.Helper;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

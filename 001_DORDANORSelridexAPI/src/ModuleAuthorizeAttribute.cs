@@ -14,13 +14,20 @@ namespace DORDANOR.Selridex.API
     public class SelridexWebApiAuthorizeAttribute : ActionFilterAttribute
     {
         private readonly ICustomStoredProcedure service;
-        private readonly string moduleId;
-        private readonly string moduleName;
+        /// <summary>
+        /// Module (navigation) ids and access names, each a comma list; given by name, or as the
+        /// first two constructor arguments.
+        /// </summary>
+        public string Menu { get; set; }
+        public string Action { get; set; }
         public SelridexWebApiAuthorizeAttribute(params string[] _modules)
         {
             service = new SelridexEntities();
-            moduleId = _modules[0];
-            moduleName = _modules[1];
+            if (_modules.Length > 1)
+            {
+                Menu = _modules[0];
+                Action = _modules[1];
+            }
         }
         public override void OnActionExecuting(HttpActionContext filterContext)
         {
@@ -32,7 +39,7 @@ namespace DORDANOR.Selridex.API
 
             var userId = int.Parse(claimsPrincipal.Claims
                .Single(c => c.Type == "UserId").Value);
-            var isPermitted = service.IsPermitted(userId, moduleId, moduleName);
+            var isPermitted = service.IsPermitted(userId, Menu, Action);
             if (!isPermitted)
             {
                 filterContext.Response = SelridexResponse.Forbidden("You don't have permission for the access");

@@ -5,9 +5,9 @@ using System.Reflection;
 using System.Web.Http;
 using System.Web.Http.Cors;
 using System.Web.Http.Dependencies;
-using System.Web.Http.OData.Batch;
-using System.Web.Http.OData.Builder;
-using System.Web.Http.OData.Extensions;
+using Microsoft.AspNet.OData.Batch;
+using Microsoft.AspNet.OData.Builder;
+using Microsoft.AspNet.OData.Extensions;
 using Autofac;
 using Autofac.Integration.WebApi;
 using DORDANOR.Selridex.API;
@@ -15,10 +15,8 @@ using DORDANOR.Selridex.API.Identity;
 using DORDANOR.Selridex.Model.Context;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
-using DORDANOR.Selridex.Service.Authorization;
 using Microsoft.AspNet.SignalR;
 using Microsoft.Owin;
-using Microsoft.Owin.Security.DataHandler.Encoder;
 using Microsoft.Owin.Security.OAuth;
 using Newtonsoft.Json;
 using Owin;
@@ -204,8 +202,10 @@ namespace DORDANOR.Selridex.API
 
             var model = builder.GetEdmModel();
 
-            // OData endpoints live under the "odata" prefix, next to the "api" routes.
-            config.Routes.MapODataServiceRoute("odata", "odata", model);
+            // OData endpoints live under the "odata" prefix, next to the "api" routes; the query
+            // options are switched on for them first.
+            config.Select().Expand().Filter().OrderBy().MaxTop(null).Count();
+            config.MapODataServiceRoute("odata", "odata", model);
             // Enables $filter, $orderby, $top and similar query options on actions returning
             // IQueryable.
             config.AddODataQueryFilter();

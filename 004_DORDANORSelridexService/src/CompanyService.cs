@@ -4,7 +4,6 @@ using Service.Pattern;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
-using DORDANOR.Selridex.Repository.Helpers;
 using DORDANOR.Selridex.Repository.Repositories;
 using DORDANOR.Selridex.Service.Utilities;
 using System;

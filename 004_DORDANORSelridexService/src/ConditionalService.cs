@@ -71,6 +71,16 @@ namespace DORDANOR.Selridex.Service
                 _repository.Update(entity);
             }
         }
+        /// <summary>
+        /// The company's segments that have at least one rule on a column of their current
+        /// version.
+        /// </summary>
+        public IEnumerable<Segmen> GetListSegmenConditional(int companyId)
+        {
+            var conditionals = _repository.Queryable();
+            return _repository.GetRepository<Segmen>().Queryable().Where(s => s.CompanyId == companyId &&
+                conditionals.Any(c => c.SegmenDetail.SegmenId == s.SegmenId && c.SegmenDetail.Version == s.Version)).ToList();
+        }
         public Data<Conditional> GetListRoleValidationConditional(int segmenId, string columnName, string type, bool? isActive, int pageIndex, int pageSize)
         {
             var data = new Data<Conditional>();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORDANOR.Selridex.Model.Entities;
-using DORDANOR.Selridex.Model.Source.Context;
 using System.Linq.Expressions;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Service.Abstracts;
@@ -100,6 +99,23 @@ namespace DORDANOR.Selridex.Service
             dynamic output = manager;
             #endregion
             return output;
+        }
+        /// <summary>
+        /// Counts of the company's reporting types, segments, columns of the segments' current
+        /// versions, users, groups and validation rules.
+        /// </summary>
+        public object GetCountDashboard(int? companyId)
+        {
+            var segmens = _segmenService.Queryable().Where(o => o.CompanyId == companyId);
+            return new
+            {
+                ReportingType = _companyReportingTypeService.Queryable().Count(o => o.CompanyId == companyId),
+                Segmen = segmens.Count(),
+                SegmenDetail = _segmenDetailService.Queryable().Count(o => segmens.Any(s => s.SegmenId == o.SegmenId && s.Version == o.Version)),
+                User = _userService.Queryable().Count(o => o.CompanyId == companyId),
+                Group = _groupService.Queryable().Count(o => o.CompanyId == companyId),
+                Conditional = _conditionalService.Queryable().Count(o => o.SegmenDetail.Segmen.CompanyId == companyId)
+            };
         }
         #region DASHBOARD PRIVATE METHOD
         /// <summary>

@@ -1,5 +1,4 @@
 using DORDANOR.Selridex.Model.Entities;
-using DORDANOR.Selridex.Model.Source.Context;
 using Repository.Pattern.Repositories;
 using Service.Pattern;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using DORDANOR.Selridex.Model.Entities;
-using DORDANOR.Selridex.Model.Source.Context;
 using Repository.Pattern.Repositories;
 using Service.Pattern;
-using DORDANOR.Selridex.Service.Helpers;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Service.Abstracts;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using DORDANOR.Selridex.Model.Entities;
-using Repository.Pattern.Utilities;
 
 namespace DORDANOR.Selridex.Service
 {

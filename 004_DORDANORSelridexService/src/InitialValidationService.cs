@@ -1,7 +1,6 @@
 using Repository.Pattern.Repositories;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
-using DORDANOR.Selridex.Model.ViewModels;
 using DORDANOR.Selridex.Repository.Repositories;
 using Repository.Pattern.Ef6;
 using Service.Pattern;

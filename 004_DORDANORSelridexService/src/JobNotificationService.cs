@@ -1,6 +1,5 @@
 using Repository.Pattern.Repositories;
 using DORDANOR.Selridex.Model.Entities;
-using DORDANOR.Selridex.Model.ViewModels;
 using DORDANOR.Selridex.Repository.Repositories;
 using Repository.Pattern.Ef6;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;

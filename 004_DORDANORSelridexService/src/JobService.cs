@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
-using DORDANOR.Selridex.Model.ViewModels;
 using DORDANOR.Selridex.Repository.Repositories;
 using Repository.Pattern.Ef6;
 using DORDANOR.Selridex.Service.Abstracts;

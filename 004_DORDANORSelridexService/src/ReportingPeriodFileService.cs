@@ -7,7 +7,6 @@ using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Repository;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 
-using Repository.Pattern;
 using Repository.Pattern.Repositories;
 using Service.Pattern;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DORDANOR.Selridex.Model.Entities;
-using DORDANOR.Selridex.Model.Source.Context;
 using Repository.Pattern.Repositories;
 using Service.Pattern;
 using System.Linq.Expressions;
-using DORDANOR.Selridex.Model.Repositories;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 
 namespace DORDANOR.Selridex.Service

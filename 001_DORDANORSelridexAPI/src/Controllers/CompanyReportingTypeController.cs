@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Service;
 using Repository.Pattern.Infrastructure;
@@ -119,7 +119,7 @@ namespace DORDANOR.Selridex.API.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<CompanyReportingType> patch)
         {
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

@@ -7,7 +7,7 @@ using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Net;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 using DORDANOR.Selridex.Model;
 using DORDANOR.Selridex.Model.Entities;
 
@@ -127,7 +127,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Delta validation runs against the entity built from the patch alone, not the stored
             // row merged with the patch.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

@@ -9,7 +9,7 @@ using System.Data.Entity.Spatial;
 using System.Linq;
 using System.Net;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 
 namespace DORDANOR.Selridex.API.Controllers
 {
@@ -124,7 +124,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Validation covers only the values built from the patch, before they are merged into
             // the stored entity.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

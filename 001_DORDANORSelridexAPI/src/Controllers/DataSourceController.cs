@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 using DORDANOR.Selridex.Model;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Service;
@@ -113,7 +113,7 @@ namespace DORDANOR.Selridex.API.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<DataSource> patch)
         {
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

@@ -6,8 +6,8 @@ using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 using DORDANOR.Selridex.Service;
 using System.Linq.Expressions;
 
@@ -63,7 +63,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // PUT replaces the whole row, so properties omitted from the body are saved with their
             // default values.
-            initialSegmen.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            initialSegmen.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             _service.Update(initialSegmen);
 
             try
@@ -95,7 +95,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            initialSegmen.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            initialSegmen.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(initialSegmen);
 
             await _unitOfWorkAsync.SaveChangesAsync();
@@ -109,7 +109,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Validate runs on the Delta's underlying entity, so only properties the model can
             // check are covered before anything is loaded.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -125,7 +125,7 @@ namespace DORDANOR.Selridex.API.Controllers
             // Only properties present in the request are copied onto the tracked entity; the rest
             // keep their stored values.
             patch.Patch(initialSegmen);
-            initialSegmen.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            initialSegmen.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
@@ -156,7 +156,7 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             // The state is set before Delete so that the unit of work removes the row on save.
-            initialSegmen.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            initialSegmen.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(initialSegmen);
 
             await _unitOfWorkAsync.SaveChangesAsync();

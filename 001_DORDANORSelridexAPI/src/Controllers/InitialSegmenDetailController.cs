@@ -6,8 +6,8 @@ using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 using DORDANOR.Selridex.Service;
 using System.Linq.Expressions;
 
@@ -65,7 +65,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // Marking the entity Modified writes every column, so a PUT with missing fields resets
             // them.
-            initialSegmenDetail.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            initialSegmenDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             _service.Update(initialSegmenDetail);
 
             try
@@ -97,7 +97,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            initialSegmenDetail.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            initialSegmenDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(initialSegmenDetail);
 
             await _unitOfWorkAsync.SaveChangesAsync();
@@ -111,7 +111,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Validation runs before the lookup, so an invalid patch returns 400 even for a key
             // that does not exist.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -127,7 +127,7 @@ namespace DORDANOR.Selridex.API.Controllers
             // Patch copies only the properties sent, which leaves unspecified columns as they are
             // in the database.
             patch.Patch(initialSegmenDetail);
-            initialSegmenDetail.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            initialSegmenDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
@@ -159,7 +159,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // The row is found first, so deleting a missing key gives 404 rather than an error on
             // save.
-            initialSegmenDetail.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            initialSegmenDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(initialSegmenDetail);
 
             await _unitOfWorkAsync.SaveChangesAsync();

@@ -6,8 +6,8 @@ using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 using DORDANOR.Selridex.Service;
 using System.Linq.Expressions;
 
@@ -61,7 +61,7 @@ namespace DORDANOR.Selridex.API.Controllers
             // DateTime.Now is local server time.
             job.ModifiedBy = UserId;
             job.ModifiedDate = DateTime.Now;
-            job.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            job.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             _service.Update(job);
 
             try
@@ -97,7 +97,7 @@ namespace DORDANOR.Selridex.API.Controllers
             job.CreatedBy = UserId;
             // The creation stamp is set server-side before insert.
             job.CreatedDate = DateTime.Now;
-            job.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            job.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(job);
 
             await _unitOfWorkAsync.SaveChangesAsync();
@@ -112,7 +112,7 @@ namespace DORDANOR.Selridex.API.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<Job> patch)
         {
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -128,7 +128,7 @@ namespace DORDANOR.Selridex.API.Controllers
             // PATCH does not set ModifiedBy or ModifiedDate and does not call CreateJob, unlike
             // PUT.
             patch.Patch(job);
-            job.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            job.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
@@ -158,7 +158,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound(); 
             }
 
-            job.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            job.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
 
             // The database-side job is removed before the row is deleted and saved, while JobId
             // still refers to an existing row.

@@ -6,7 +6,7 @@ using Repository.Pattern.UnitOfWork;
 using System;
 using System.Linq;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 
 namespace DORDANOR.Selridex.API.Controllers
 {
@@ -104,7 +104,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Delta holds only the sent properties, so validating its entity checks those values
             // before any database read.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

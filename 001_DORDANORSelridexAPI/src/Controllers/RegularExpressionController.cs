@@ -6,7 +6,7 @@ using Repository.Pattern.UnitOfWork;
 using System;
 using System.Linq;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 
 namespace DORDANOR.Selridex.API.Controllers
 {
@@ -104,7 +104,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Validation runs on the partial entity built from the sent fields, before the stored
             // row is fetched.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

@@ -6,7 +6,7 @@ using Repository.Pattern.UnitOfWork;
 using System;
 using System.Linq;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 
 namespace DORDANOR.Selridex.API.Controllers
 {
@@ -102,7 +102,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // The partial entity from the sent fields is validated before the stored regulator is
             // read.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {

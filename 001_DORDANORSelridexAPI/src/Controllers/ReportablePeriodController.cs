@@ -6,8 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 using Repository.Pattern.UnitOfWork;
 
 namespace DORDANOR.Selridex.API.Controllers
@@ -61,7 +61,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // Full replacement: all scalar properties from the body are saved, including ones the
             // client left at default.
-            reportablePeriod.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            reportablePeriod.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             _service.Update(reportablePeriod);
 
             try
@@ -96,7 +96,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // Inserted as Added and saved at once. A failing save throws rather than returning a
             // BadRequest.
-            reportablePeriod.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            reportablePeriod.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(reportablePeriod);
             await _unitOfWorkAsync.SaveChangesAsync();
 
@@ -110,7 +110,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Validation runs on the delta's full entity, where unsent properties hold defaults,
             // before the stored row is loaded.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -127,7 +127,7 @@ namespace DORDANOR.Selridex.API.Controllers
             // stored.
             patch.Patch(reportablePeriod);
 
-            reportablePeriod.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            reportablePeriod.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             try
             {
                 await _unitOfWorkAsync.SaveChangesAsync();
@@ -159,7 +159,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // Deleted state drives the repository. Linked segments may stop the save, depending on
             // database constraints.
-            reportablePeriod.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            reportablePeriod.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(reportablePeriod);
             await _unitOfWorkAsync.SaveChangesAsync();
 

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Routing;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Routing;
 using Repository.Pattern.UnitOfWork;
 
 namespace DORDANOR.Selridex.API.Controllers
@@ -60,7 +60,7 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             // Marks every column as changed. Omitted properties are overwritten, unlike PATCH.
-            reportingType.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            reportingType.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             _service.Update(reportingType);
 
             try
@@ -93,7 +93,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            reportingType.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            reportingType.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(reportingType);
             await _unitOfWorkAsync.SaveChangesAsync();
 
@@ -107,7 +107,7 @@ namespace DORDANOR.Selridex.API.Controllers
         {
             // Validates the patched default entity first. A required property not sent in the
             // delta can therefore reject a partial update.
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -123,7 +123,7 @@ namespace DORDANOR.Selridex.API.Controllers
             // Only the properties present in the delta are written onto the stored reporting type.
             patch.Patch(reportingType);
 
-            reportingType.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            reportingType.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             try
             {
                 await _unitOfWorkAsync.SaveChangesAsync();
@@ -155,7 +155,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             // Removal goes through the repository's ObjectState. Regulator reporting types that
             // reference this row may cause the save to fail.
-            reportingType.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            reportingType.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(reportingType);
             await _unitOfWorkAsync.SaveChangesAsync();
 

@@ -4,7 +4,7 @@ using DORDANOR.Selridex.Service;
 using Repository.Pattern.UnitOfWork;
 using System.Net;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 using System.Threading.Tasks;
 using System.Data.Entity.Infrastructure;
 
@@ -74,7 +74,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            theme.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            theme.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(theme);
             await _unitOfWorkAsync.SaveChangesAsync();
 
@@ -85,7 +85,7 @@ namespace DORDANOR.Selridex.API.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<Theme> patch)
         {
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -99,7 +99,7 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             patch.Patch(theme);
-            theme.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            theme.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
@@ -126,7 +126,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound();
             }
 
-            theme.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            theme.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(theme);
 
             await _unitOfWorkAsync.SaveChangesAsync();

@@ -3,7 +3,7 @@ using DORDANOR.Selridex.Model.Entities;
 using Repository.Pattern.UnitOfWork;
 using System.Net;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 using DORDANOR.Selridex.Service.Abstracts;
 using System;
 
@@ -54,7 +54,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest();
             }
 
-            title.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            title.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             title.CompanyId = CompanyId;
             title.CreatedBy = UserId;
             title.ModifiedBy = UserId;
@@ -90,7 +90,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            title.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            title.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             title.CompanyId = CompanyId;
             title.CreatedBy = UserId;
             title.ModifiedBy = UserId;
@@ -122,7 +122,7 @@ namespace DORDANOR.Selridex.API.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public IHttpActionResult Patch([FromODataUri] int key, Delta<Title> patch)
         {
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -140,7 +140,7 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             patch.Patch(title);
-            title.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            title.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
@@ -170,7 +170,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound();
             }
 
-            title.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            title.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(title);
 
             try

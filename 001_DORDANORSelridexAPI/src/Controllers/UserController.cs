@@ -4,7 +4,7 @@ using DORDANOR.Selridex.Service;
 using Repository.Pattern.UnitOfWork;
 using System.Net;
 using System.Web.Http;
-using System.Web.Http.OData;
+using Microsoft.AspNet.OData;
 using System.Threading.Tasks;
 using System.Data.Entity.Infrastructure;
 
@@ -57,7 +57,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             user.LastModifiedBy = Name;
             user.LastModifiedDate = System.DateTime.Now;
-            user.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            user.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             _service.Update(user);
 
             try
@@ -92,7 +92,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
             user.LastModifiedBy = Name;
             user.LastModifiedDate = System.DateTime.Now;
-            user.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+            user.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
             _service.Insert(user);
 
             try
@@ -115,7 +115,7 @@ namespace DORDANOR.Selridex.API.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<User> patch)
         {
-            Validate(patch.GetEntity());
+            Validate(patch.GetInstance());
 
             if (!ModelState.IsValid)
             {
@@ -129,7 +129,7 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             patch.Patch(user);
-            user.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+            user.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
@@ -157,7 +157,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound();
             }
 
-            user.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+            user.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
             _service.Delete(user);
 
             await _unitOfWorkAsync.SaveChangesAsync();

@@ -1,6 +1,5 @@
 using DORDANOR.Selridex.API.Controllers;
 using DORDANOR.Selridex.Model.Context;
-using DORDANOR.Selridex.Repository.Core;
 using DORDANOR.Selridex.Repository.Enum;
 using DORDANOR.Selridex.Service;
 using System;
@@ -33,8 +32,8 @@ namespace DORDANOR.Selridex.API.Utils
                 {
                     var httpPostedFile = httpRequest.Files["file"];
 
-                    Helper.Logger.Info(LoggerController.Controller(typeof(UploadFileController))
-                            , DORDANOR.Selridex.Helper.Logger.LoggerMessage.TypeMessage.Insert
+                    Logger.Info(LoggerController.Controller(typeof(UploadFileController))
+                            , LoggerMessage.TypeMessage.Insert
                                   , "Process Upload File" + httpPostedFile.FileName, "UploadFile", "POST", "UploadFile");
 
                     string pathString = _service.GetConfig(AppConfigs.UploadPath);
@@ -46,8 +45,8 @@ namespace DORDANOR.Selridex.API.Utils
 
                     httpPostedFile.SaveAs(strFilePhysicalPath);
 
-                    Helper.Logger.Info(LoggerController.Controller(typeof(UploadFileController))
-                        , DORDANOR.Selridex.Helper.Logger.LoggerMessage.TypeMessage.Insert
+                    Logger.Info(LoggerController.Controller(typeof(UploadFileController))
+                        , LoggerMessage.TypeMessage.Insert
                               , "Finish Upload File " + strFilePhysicalPath, "UploadFile", "POST", "UploadFile");
                     result.StatusCode = HttpStatusCode.OK;
                 }
@@ -60,8 +59,8 @@ namespace DORDANOR.Selridex.API.Utils
             catch (Exception ex)
             {
                 string message = ex.Message == null ? ex.InnerException.Message : ex.Message;
-                Helper.Logger.Error(LoggerController.Controller(typeof(UploadFileController))
-                       , DORDANOR.Selridex.Helper.Logger.LoggerMessage.TypeMessage.Insert
+                Logger.Error(LoggerController.Controller(typeof(UploadFileController))
+                       , LoggerMessage.TypeMessage.Insert
                              , message, "UploadFile", "POST", "UploadFile");
                  
                 throw new HttpResponseException(HttpStatusCode.InternalServerError);

@@ -10,6 +10,10 @@ namespace DORDANOR.Selridex.Repository.Enum
         PathFile,
         UserPermission,
         DownloadPath,
-        MaxDataPerFile
+        MaxDataPerFile,
+        VersionPath,
+        APP_ECSREPORT,
+        APP_ECSREPORT_ROWPERPAGE,
+        PATHFOLDER_FILE_EXPORT
     }
 }

@@ -1,5 +1,4 @@
 using DORDANOR.Selridex.Model.Entities;
-using DORDANOR.Selridex.Model.Params.Query;
 using Repository.Pattern.DataContext;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -34,7 +34,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 if (jobExist == null)
                 {
                     var set = ((DbContext)context).Set<Job>();
-                    entity.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+                    entity.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                     set.Attach(entity);
                     context.SyncObjectState(entity);
 
@@ -49,7 +49,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                         // save.
                         item.JobId = entity.JobId;
                         item.Seq = seq;
-                        item.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+                        item.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                         setDetail.Attach(item);
                         context.SyncObjectState(item);
                         seq++;
@@ -90,7 +90,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     {
                         var detail = item;
                         dbContext.Entry(detail).State = System.Data.Entity.EntityState.Deleted;
-                        detail.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Deleted;
+                        detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
                         setDetail.Attach(detail);
                         context.SyncObjectState(detail);
                     }
@@ -102,7 +102,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                         detail.Seq = seq;
                         detail.JobId = entity.JobId;
                         dbContext.Entry(detail).State = System.Data.Entity.EntityState.Added;
-                        detail.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Added;
+                        detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                         // Setting the entry state above attaches the step already, so Attach runs
                         // only if it is still detached.
                         if (dbContext.Entry((object)detail).State == System.Data.Entity.EntityState.Detached)
@@ -112,7 +112,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     }
 
                     dbContext.Entry(jobDetailExist).State = System.Data.Entity.EntityState.Modified;
-                    jobDetailExist.ObjectState = Repository.Pattern.Infrastructure.ObjectState.Modified;
+                    jobDetailExist.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
                     var user = dbContext.Entry(jobDetailExist);
                     user.CurrentValues.SetValues(entity);
                 }

@@ -20,7 +20,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
                 return defaultValue;
             }
             T result;
-            return Enum.TryParse(value, true, out result) ? result : defaultValue;
+            return System.Enum.TryParse(value, true, out result) ? result : defaultValue;
         }
     }
 }

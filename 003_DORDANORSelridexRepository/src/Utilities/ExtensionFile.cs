@@ -8,11 +8,10 @@ using OfficeOpenXml.DataValidation;
 using OfficeOpenXml;
 using Repository.Pattern.Repositories;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
-using DORDANOR.Selridex.Model.Entities.ValidationResult.Lite;
-using DORDANOR.Selridex.Model.Entities.ValidationResult;
 using System.Data;
 using Ionic.Zip;
 using DORDANOR.Selridex.Repository.Enum;
+using Navigation = DORDANOR.Selridex.Model.Entities.Navigation;
 
 namespace DORDANOR.Selridex.Repository.Utilities
 {

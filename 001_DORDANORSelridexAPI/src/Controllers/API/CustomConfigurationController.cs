@@ -40,7 +40,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Get Status Windows Service")]
         public IHttpActionResult StatusWindowsService()
         {
-            var serviceName = Configuration.AppSettings["WindowsServiceName"];
+            var serviceName = System.Configuration.ConfigurationManager.AppSettings["WindowsServiceName"];
             var service = _service.GetWindowsService(serviceName);
 
             return Ok(service);
@@ -51,7 +51,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Start Windows Service")]
         public IHttpActionResult StartWindowsService()
         {
-            var serviceName = Configuration.AppSettings["WindowsServiceName"];
+            var serviceName = System.Configuration.ConfigurationManager.AppSettings["WindowsServiceName"];
             var service = _service.Start(serviceName);
 
             return Ok(service);
@@ -62,7 +62,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Stop Windows Service")]
         public IHttpActionResult StopWindowsService()
         {
-            var serviceName = Configuration.AppSettings["WindowsServiceName"];
+            var serviceName = System.Configuration.ConfigurationManager.AppSettings["WindowsServiceName"];
             var service = _service.Stop(serviceName);
 
             return Ok(service);
@@ -73,7 +73,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Restart Windows Service")]
         public IHttpActionResult RestartWindowsService()
         {
-            var serviceName = Configuration.AppSettings["WindowsServiceName"];
+            var serviceName = System.Configuration.ConfigurationManager.AppSettings["WindowsServiceName"];
             var service = _service.Restart(serviceName);
 
             return Ok(service);
@@ -119,7 +119,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         {
             var productKey = "";
             SignatureKey.Initial();
-            var success = _serviceAppConfig.PopulateLicenseFile(CompanyId, fileName, SignatureParam.LicenseKey, ref productKey);
+            var success = _serviceAppConfig.PopulateLicenseFile(CompanyId, fileName, SignatureParam.LicenseKey, out productKey);
             if(success)
                 return Ok(productKey);
             return BadRequest();

@@ -2,7 +2,6 @@ using System.Web.Http;
 using DORDANOR.Selridex.Service.Abstracts;
 using Repository.Pattern.UnitOfWork;
 using System.Configuration;
-using DORDANOR.Selridex.API.Service.Core;
 
 namespace DORDANOR.Selridex.API.Controllers.API
 {

@@ -5,8 +5,6 @@ using System.Net.Http;
 using System.Web.Http;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
-using DORDANOR.Selridex.API.Common;
-using DORDANOR.Selridex.API.Service.Core;
 using DORDANOR.Selridex.API.ViewModels;
 using DORDANOR.Selridex.Service;
 using Repository.Pattern.UnitOfWork;

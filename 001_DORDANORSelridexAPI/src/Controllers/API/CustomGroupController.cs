@@ -1,13 +1,13 @@
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using DORDANOR.Selridex.Service;
 using DORDANOR.Selridex.Model.Entities;
 using Repository.Pattern.UnitOfWork;
-using DORDANOR.Selridex.Model.Entities.Aggregates;
 using System;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 
@@ -44,7 +44,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             return new PageResult<CustomGroup>(
                     result,
                     null,
-                    Request.GetInlineCount()   
+                    Request.ODataProperties().TotalCount   
                 );
         }
 

@@ -3,7 +3,6 @@ using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using DORDANOR.Selridex.Service;
 using DORDANOR.Selridex.Service.Abstracts;
-using DORDANOR.Selridex.Service.Model;
 using Repository.Pattern.UnitOfWork;
 using System;
 using System.Collections.Generic;

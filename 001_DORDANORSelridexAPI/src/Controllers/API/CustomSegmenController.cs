@@ -7,9 +7,9 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Query;
-using DORDANOR.Selridex.API.Selridex;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
@@ -630,13 +630,13 @@ namespace DORDANOR.Selridex.API.Controllers.API
             if (countData == 0)
             {
                 Logger.Warning(LoggerController.Controller(typeof(MasterSegmen)), LoggerMessage.TypeMessage.Request, "Data not found", "Segmen", "GET", "GetListMasterSegmen");
-                return new PageResult<MasterSegmen>(null, null, this.Request.GetInlineCount());
+                return new PageResult<MasterSegmen>(null, null, this.Request.ODataProperties().TotalCount);
             }
 
             var resultQueryable = result.AsQueryable();
             var query = Options.ApplyTo(resultQueryable) as IQueryable<MasterSegmen>;
 
-            return new PageResult<MasterSegmen>(query, null, this.Request.GetInlineCount());
+            return new PageResult<MasterSegmen>(query, null, this.Request.ODataProperties().TotalCount);
         }
 
         /// <summary>

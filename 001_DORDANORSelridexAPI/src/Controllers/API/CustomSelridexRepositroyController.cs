@@ -2,16 +2,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Query;
-using DORDANOR.Selridex.API.Common;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
 using DORDANOR.Selridex.Model.Entities;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using DORDANOR.Selridex.Repository.Utilities;
 using DORDANOR.Selridex.Service;
 using Repository.Pattern.UnitOfWork;
 using DORDANOR.Selridex.API.ViewModels;
-using DORDANOR.Selridex.API.Service.Core;
 
 namespace DORDANOR.Selridex.API.Controllers.API
 {
@@ -101,7 +100,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             var data = new PageResult<TransactionLogRepositoryCustom>(
                      results as IEnumerable<TransactionLogRepositoryCustom>,
                      null,
-                     Request.GetInlineCount());
+                     Request.ODataProperties().TotalCount);
             return data;
         }
 

@@ -8,8 +8,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using System.Web.Http.OData;
-using System.Web.Http.OData.Query;
+using Microsoft.AspNet.OData;
+using Microsoft.AspNet.OData.Extensions;
+using Microsoft.AspNet.OData.Query;
 
 namespace DORDANOR.Selridex.API.Controllers.API
 {
@@ -50,7 +51,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             return new PageResult<UserActivityLog>(
                 results,
                 null,
-                Request.GetInlineCount());
+                Request.ODataProperties().TotalCount);
         }
 
         /// <summary>Get Validation Activity Log.</summary>
@@ -68,7 +69,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             return new PageResult<ValidationLog>(
                 results,
                 null,
-                Request.GetInlineCount());
+                Request.ODataProperties().TotalCount);
         }
 
         /// <summary>Get Transaction Activity Log.</summary>
@@ -86,7 +87,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             return new PageResult<TransactionLog>(
                 results,
                 null,
-                Request.GetInlineCount());
+                Request.ODataProperties().TotalCount);
         }
 
         /// <summary>Get Inbound,Outbound,Rekon View Transaction Log.</summary>
@@ -104,7 +105,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             return new PageResult<ViewTransactionLog>(
                 results,
                 null,
-                Request.GetInlineCount());
+                Request.ODataProperties().TotalCount);
         }
 
         /// <summary>Get List Process Time.</summary>

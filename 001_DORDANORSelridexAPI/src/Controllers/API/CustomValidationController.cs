@@ -304,7 +304,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
                 return SelridexResponse.BadRequest(LoggerMessage.VersionStatus);
             }
 
-            var serviceName = Configuration.AppSettings["WindowsServiceName"];
+            var serviceName = System.Configuration.ConfigurationManager.AppSettings["WindowsServiceName"];
             _serviceWINService.ValidateWindowsService(serviceName);
 
             _serviceSegmen.ImportExcel(parameters);

@@ -8,7 +8,7 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Model
     /// </summary>
     public class DynamicDto
     {
-        public IEnumerable<object> Column { get; set; }
-        public IEnumerable<object> Data { get; set; }
+        public IEnumerable<dynamic> Column { get; set; }
+        public IEnumerable<dynamic> Data { get; set; }
     }
 }

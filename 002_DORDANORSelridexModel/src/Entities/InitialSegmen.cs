@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Repository.Pattern.Ef6;
+
+namespace DORDANOR.Selridex.Model.Entities
+{
+    public class InitialSegmen : Entity
+    {
+        public InitialSegmen()
+        {
+            this.InitialSegmenDetail = new HashSet<InitialSegmenDetail>();
+        }
+
+        public int InitialSegmenId { get; set; }
+
+        public virtual ICollection<InitialSegmenDetail> InitialSegmenDetail { get; set; }
+    }
+}

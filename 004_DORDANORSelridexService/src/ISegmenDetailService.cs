@@ -1,0 +1,9 @@
+using DORDANOR.Selridex.Model.Entities;
+using Service.Pattern;
+
+namespace DORDANOR.Selridex.Service
+{
+    public interface ISegmenDetailService : IService<SegmenDetail>
+    {
+    }
+}

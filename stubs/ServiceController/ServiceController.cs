@@ -1,0 +1,89 @@
+// Stand-in for Windows service control (System.ServiceProcess.ServiceController), which Mono does
+// not implement. Each installed "service" is a file named after the service in the folder given
+// by the ServiceControlStatePath setting (appSettings); the file holds the service's state
+// (Running or Stopped), which Start and Stop rewrite. A name with no file is not installed.
+using System;
+using System.Configuration;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace System.ServiceProcess
+{
+    public enum ServiceControllerStatus
+    {
+        Stopped = 1,
+        StartPending = 2,
+        StopPending = 3,
+        Running = 4,
+        ContinuePending = 5,
+        PausePending = 6,
+        Paused = 7
+    }
+
+    public class ServiceController
+    {
+        private ServiceControllerStatus _status;
+
+        public ServiceController(string name)
+        {
+            ServiceName = name;
+            Refresh();
+        }
+
+        public string ServiceName { get; private set; }
+
+        public ServiceControllerStatus Status { get { return _status; } }
+
+        /// <summary>Windows services have a handle; here there is none to give.</summary>
+        public SafeHandle ServiceHandle
+        {
+            get { throw new PlatformNotSupportedException("Service handles exist only on Windows."); }
+        }
+
+        private string StateFile
+        {
+            get { return Path.Combine(ConfigurationManager.AppSettings["ServiceControlStatePath"] ?? ".", ServiceName); }
+        }
+
+        public void Refresh()
+        {
+            if (!File.Exists(StateFile))
+                throw new InvalidOperationException("Service " + ServiceName + " was not found on computer '.'.");
+            _status = (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), File.ReadAllText(StateFile).Trim());
+        }
+
+        public void Start()
+        {
+            Refresh();
+            if (_status == ServiceControllerStatus.Running)
+                throw new InvalidOperationException("An instance of the service is already running.");
+            Write(ServiceControllerStatus.Running);
+        }
+
+        public void Stop()
+        {
+            Refresh();
+            if (_status == ServiceControllerStatus.Stopped)
+                throw new InvalidOperationException("Cannot stop " + ServiceName + " service on computer '.'.");
+            Write(ServiceControllerStatus.Stopped);
+        }
+
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            var until = DateTime.UtcNow + timeout;
+            for (Refresh(); _status != desiredStatus; Refresh())
+            {
+                if (DateTime.UtcNow > until)
+                    throw new System.TimeoutException("Time out has expired and the operation has not been completed.");
+                Thread.Sleep(100);
+            }
+        }
+
+        private void Write(ServiceControllerStatus status)
+        {
+            File.WriteAllText(StateFile, status.ToString());
+            _status = status;
+        }
+    }
+}
