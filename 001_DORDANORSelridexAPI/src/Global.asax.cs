@@ -5,7 +5,7 @@ using Autofac.Integration.WebApi;
 using DORDANOR.Selridex.Model.Context;
 using DORDANOR.Selridex.Model.Entities;
 using Newtonsoft.Json;
-using System.Data.SqlClient;
+using SqlDependency = QueryNotifications.SqlDependency;
 using System.Data.Entity;
 namespace DORDANOR.Selridex.API
 {

@@ -1,7 +1,13 @@
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using System.Configuration;
-using System.Data.SqlClient;
+using SqlConnection = MySqlConnector.MySqlConnection;
+using SqlCommand = MySqlConnector.MySqlCommand;
+using SqlDataReader = MySqlConnector.MySqlDataReader;
+using SqlDependency = QueryNotifications.SqlDependency;
+using OnChangeEventHandler = QueryNotifications.OnChangeEventHandler;
+using SqlNotificationEventArgs = QueryNotifications.SqlNotificationEventArgs;
+using SqlNotificationType = QueryNotifications.SqlNotificationType;
 using System.Linq;
 using System.Web;
 using System;

@@ -188,16 +188,16 @@ namespace DORDANOR.Selridex.API
             builder.EntitySet<ConditionalDetail>(typeof(ConditionalDetail).Name);
             builder.EntitySet<SegmenValidationResult>(typeof(SegmenValidationResult).Name);
             builder.EntitySet<SegmenValidationResultDetail>(typeof(SegmenValidationResultDetail).Name);
-            builder.EntitySet<RegularExpression>(typeof(RegularExpression).Name);
+            builder.EntitySet<RegularExpression>(typeof(RegularExpression).Name).EntityType.HasKey(o => o.RegexId);
             builder.EntitySet<Conditional>(typeof(Conditional).Name);
             builder.EntitySet<ConditionalDetail>(typeof(ConditionalDetail).Name);
-            builder.EntitySet<Operation1>(typeof(Operation1).Name);
+            builder.EntitySet<Operation1>(typeof(Operation1).Name).EntityType.HasKey(o => o.OperationId);
             builder.EntitySet<SegmentRelation>(typeof(SegmentRelation).Name);
             builder.EntitySet<ValidationLog>(typeof(ValidationLog).Name);
             builder.EntitySet<DataPartial>(typeof(DataPartial).Name);
             builder.EntitySet<Title>(typeof(Title).Name);
             builder.EntitySet<DataPartialDetail>(typeof(DataPartialDetail).Name); builder.EntitySet<NavigationDetail>(typeof(NavigationDetail).Name);
-            builder.EntitySet<ReportingPeriodFile>(typeof(ReportingPeriodFile).Name);
+            builder.EntitySet<ReportingPeriodFile>(typeof(ReportingPeriodFile).Name).EntityType.HasKey(o => o.ReportingFileId);
             builder.EntitySet<TransactionLogRepository>(typeof(TransactionLogRepository).Name);
 
             var model = builder.GetEdmModel();

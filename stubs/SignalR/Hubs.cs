@@ -142,6 +142,7 @@ namespace Owin
         public static IAppBuilder MapSignalR(this IAppBuilder app, Microsoft.AspNet.SignalR.HubConfiguration configuration)
         {
             Microsoft.AspNet.SignalR.HubTransport.Configuration = configuration;
+            Microsoft.Owin.Host.SystemWeb.OwinHttpModule.SignalRHandler = () => new Microsoft.AspNet.SignalR.HubTransport();
             app.Properties[typeof(Microsoft.AspNet.SignalR.HubConfiguration).FullName] = configuration;
             return app;
         }

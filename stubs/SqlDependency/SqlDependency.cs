@@ -37,7 +37,7 @@ namespace QueryNotifications
         private static readonly List<SqlDependency> Pending = new List<SqlDependency>();
         private static Timer _timer;
 
-        private readonly string _connectionString;
+        private readonly MySqlConnection _connection;
         private readonly string _query;
         private readonly List<KeyValuePair<string, object>> _parameters = new List<KeyValuePair<string, object>>();
         private readonly string _snapshot;
@@ -46,7 +46,7 @@ namespace QueryNotifications
 
         public SqlDependency(MySqlCommand command)
         {
-            _connectionString = command.Connection.ConnectionString;
+            _connection = command.Connection.Clone();
             _query = command.CommandText;
             foreach (MySqlParameter parameter in command.Parameters)
                 _parameters.Add(new KeyValuePair<string, object>(parameter.ParameterName, parameter.Value));
@@ -110,7 +110,7 @@ namespace QueryNotifications
         private string ReadResult()
         {
             var text = new StringBuilder();
-            using (var connection = new MySqlConnection(_connectionString))
+            using (var connection = _connection.Clone())
             using (var command = new MySqlCommand(_query, connection))
             {
                 foreach (var parameter in _parameters)

@@ -32,8 +32,14 @@ namespace Repository.Pattern.Ef6
 
     public class DataContext : DbContext, IDataContextAsync
     {
+        /// <summary>
+        /// Related entities are loaded only where a query asks for them (Include); there are no
+        /// lazy-loading proxies, so an entity that is serialised carries only what was loaded.
+        /// </summary>
         public DataContext(string nameOrConnectionString) : base(nameOrConnectionString)
         {
+            Configuration.LazyLoadingEnabled = false;
+            Configuration.ProxyCreationEnabled = false;
         }
 
         public static EntityState ToEntityState(ObjectState state)

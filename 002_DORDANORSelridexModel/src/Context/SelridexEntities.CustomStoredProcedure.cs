@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using System;
+using System.Linq;
 
 namespace DORDANOR.Selridex.Model.Context
 {
@@ -94,9 +95,12 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("DeleteGroup");
         }
 
+        /// <summary>
+        /// The database server's date as yyyyMMdd.
+        /// </summary>
         public string GetDateDBServer()
         {
-            throw new NotImplementedException("GetDateDBServer");
+            return Database.SqlQuery<string>("SELECT DATE_FORMAT(NOW(), '%Y%m%d')").Single();
         }
 
         public Data<PartialDataSegmen> GetListDataPartialSegmen(int companyId, int year, int month, int pageNumber, int pageSize)

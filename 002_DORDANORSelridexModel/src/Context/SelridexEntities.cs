@@ -1,6 +1,8 @@
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using DORDANOR.Selridex.Model.Entities;
+using DORDANOR.Selridex.Model.StoredProcedures.Model;
+using Navigation = DORDANOR.Selridex.Model.Entities.Navigation;
 using Repository.Pattern.Ef6;
 
 namespace DORDANOR.Selridex.Model.Context
@@ -83,6 +85,11 @@ namespace DORDANOR.Selridex.Model.Context
             modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
             modelBuilder.Conventions.Remove<OneToManyCascadeDeleteConvention>();
             modelBuilder.Conventions.Remove<ManyToManyCascadeDeleteConvention>();
+            // Result and view models that extend entities are not tables of their own.
+            modelBuilder.Ignore<ValidationConditional>();
+            modelBuilder.Ignore<DataSourceCustomModel>();
+            modelBuilder.Ignore<MasterSegmen>();
+            modelBuilder.Ignore<TransactionLogRepositoryCustom>();
 
             modelBuilder.Entity<JobNotification>().ToTable("JobNotification", "APP").HasKey(o => o.JobId);
             modelBuilder.Entity<Operation1>().HasKey(o => o.OperationId);

@@ -2,7 +2,7 @@ using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
+using SqlCommand = MySqlConnector.MySqlCommand;
 using System.Linq;
 
 namespace DORDANOR.Selridex.Model.StoredProcedures.Util

@@ -1,0 +1,1 @@
+<%@ Application Inherits="DORDANOR.Selridex.API.WebApiApplication" Language="C#" %>

@@ -1,0 +1,89 @@
+using System;
+using System.Configuration;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using DORDANOR.Selridex.Model.Context;
+using DORDANOR.Selridex.Model.Entities;
+using DORDANOR.Selridex.Service;
+using MySqlConnector;
+using Newtonsoft.Json.Linq;
+using Repository.Pattern.Ef6;
+
+namespace Selridex.Tests
+{
+    /// <summary>
+    /// The test back end that scripts/test.sh starts (nginx + fastcgi-mono-server4 + MariaDB),
+    /// and the test's own data in its database.
+    /// </summary>
+    public static class BackEnd
+    {
+        public const string Password = "Test#Pass1";
+        public static readonly HttpClient Client = new HttpClient
+        {
+            BaseAddress = new Uri(Environment.GetEnvironmentVariable("SELRIDEX_URL") ?? "http://127.0.0.1:8081/"),
+            Timeout = TimeSpan.FromSeconds(60)
+        };
+
+        public static HttpResponseMessage Send(HttpMethod method, string url, string token = null, string json = null)
+        {
+            var request = new HttpRequestMessage(method, url);
+            if (token != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            if (json != null)
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            return Client.SendAsync(request).Result;
+        }
+
+        public static JToken Json(HttpResponseMessage response)
+        {
+            return JToken.Parse(response.Content.ReadAsStringAsync().Result);
+        }
+
+        public static string Token(string userName, string password, string providerKey)
+        {
+            var response = Send(HttpMethod.Post, "api/Account/Token", json:
+                new JObject { ["UserName"] = userName, ["Password"] = password, ["ProviderKey"] = providerKey }.ToString());
+            return response.StatusCode == HttpStatusCode.OK ? (string)Json(response)["AccessToken"] : null;
+        }
+
+        /// <summary>
+        /// A company of the test's own, with the given licence text in Company.Version (null: no
+        /// licence), and a LOCAL "Sys Admin" user of it, added through UserService as the
+        /// program adds users. Returns the user name; the password is Password.
+        /// </summary>
+        public static string NewCompanyUser(string licence)
+        {
+            var name = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            using (var context = new SelridexEntities())
+            {
+                var unitOfWork = new UnitOfWork(context);
+                var company = new Company { AppTitle = name, Version = licence == null ? null : Encoding.UTF8.GetBytes(licence) };
+                new Repository<Company>(context, unitOfWork).Insert(company);
+                unitOfWork.SaveChanges();
+                var user = new User
+                {
+                    UserName = name, PasswordHash = Password, ProviderKey = "LOCAL", Email = name + "@test.local",
+                    IsActive = true, IsDeleted = false, CompanyId = company.CompanyId
+                };
+                user.Role.Add(context.Role.Find(1));
+                new UserService(new Repository<User>(context, unitOfWork)).Insert(user);
+                unitOfWork.SaveChanges();
+            }
+            return name;
+        }
+
+        public static int Execute(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
+            using (var command = new MySqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                return command.ExecuteNonQuery();
+            }
+        }
+    }
+}
