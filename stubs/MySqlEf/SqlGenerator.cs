@@ -37,6 +37,7 @@ namespace MySqlEf
             public readonly List<string> Where = new List<string>();
             public List<string> GroupBy;
             public string OrderBy, Skip, Take;
+            public string Key;                   // the key columns of the table scanned, while From is that one table
             public bool Projected, Grouped, Distinct, IsJoin;
 
             public bool IsPlainFrom => Where.Count == 0 && !Projected && !Grouped && !Distinct
@@ -98,7 +99,8 @@ namespace MySqlEf
                     return new Sel
                     {
                         From = Table(scan.Target) + " AS " + alias, Type = ElementType(e),
-                        Shape = props.ToDictionary(p => p.Name, p => (object)(alias + "." + Q(p.Name)))
+                        Shape = props.ToDictionary(p => p.Name, p => (object)(alias + "." + Q(p.Name))),
+                        Key = string.Join(", ", scan.Target.ElementType.KeyMembers.Select(k => alias + "." + Q(k.Name)))
                     };
                 }
                 case DbFilterExpression f:
@@ -166,9 +168,8 @@ namespace MySqlEf
                     var alias = NewAlias();
                     return new Sel { From = "(" + string.Join(" UNION ALL ", rows) + ") AS " + alias, Type = type, Shape = ShapeOf(type, alias) };
                 }
-                case DbApplyExpression _:
-                    throw new NotSupportedException("MySqlEf: this query needs CROSS/OUTER APPLY, which MariaDB does not have "
-                        + "(typically FirstOrDefault/Take inside a projection). Rewrite the query, e.g. as a join or two queries.");
+                case DbApplyExpression a:
+                    return Apply(a);
                 default:
                     throw new NotSupportedException("MySqlEf: relational expression " + e.ExpressionKind + " is not supported.");
             }
@@ -249,6 +250,30 @@ namespace MySqlEf
                 foreach (var kv in saved) _vars[kv.Key] = kv.Value;
             }
             return new Sel { From = from.ToString(), Shape = shape, Type = ElementType(e), IsJoin = true };
+        }
+
+        /// <summary>
+        /// MariaDB has no APPLY or LATERAL, and its derived tables cannot see outer columns. Only an apply of at most one
+        /// row of one table (FirstOrDefault per row, e.g. GroupBy(k).Select(g => g.FirstOrDefault())) is rewritten: that
+        /// table is joined on the key picked by a correlated LIMIT 1 subquery, which reuses (and so shadows) its alias.
+        /// </summary>
+        Sel Apply(DbApplyExpression a)
+        {
+            var left = Rel(a.Input.Expression);
+            if (!left.IsPlainFrom) left = Wrap(left);
+            var right = Bind(a.Input.VariableName, left.Shape, () => Rel(a.Apply.Expression));
+            if (right.Key == null || right.Take != "1" || right.Grouped || right.Distinct)
+                throw new NotSupportedException("MySqlEf: this query needs CROSS/OUTER APPLY, which MariaDB does not have "
+                    + "(typically Take or a join inside a projection; only FirstOrDefault over one table is rewritten). "
+                    + "Rewrite the query, e.g. as a join or two queries.");
+            var op = a.ExpressionKind == DbExpressionKind.OuterApply ? " LEFT OUTER JOIN " : " INNER JOIN ";
+            return new Sel
+            {
+                From = (left.IsJoin ? "(" + left.From + ")" : left.From) + op + right.From
+                       + " ON (" + right.Key + ") = (" + Render(right, right.Key) + ")",
+                Shape = new Dictionary<string, object> { [a.Input.VariableName] = left.Shape, [a.Apply.VariableName] = right.Shape },
+                Type = ElementType(a), IsJoin = true
+            };
         }
 
         Sel SetOperation(string op, DbExpression left, DbExpression right, DbExpression e)
