@@ -14,9 +14,7 @@ namespace QueryNotifications
 {
     public enum SqlNotificationType
     {
-        Change,
-        Subscribe,
-        Unknown
+        Change
     }
 
     public class SqlNotificationEventArgs : EventArgs

@@ -20,7 +20,6 @@ namespace Repository.Pattern.DataContext
     public interface IDataContextAsync : IDataContext
     {
         Task<int> SaveChangesAsync();
-        Task<int> SaveChangesAsync(CancellationToken cancellationToken);
         DbSet<TEntity> Set<TEntity>() where TEntity : class;
         DbEntityEntry<TEntity> Entry<TEntity>(TEntity entity) where TEntity : class;
     }
@@ -72,11 +71,6 @@ namespace Repository.Pattern.Ef6
             var changes = await base.SaveChangesAsync(cancellationToken);
             MarkSaved();
             return changes;
-        }
-
-        public override Task<int> SaveChangesAsync()
-        {
-            return SaveChangesAsync(CancellationToken.None);
         }
 
         private void SyncStatesBeforeSave()

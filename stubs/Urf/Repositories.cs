@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Threading;
 using System.Threading.Tasks;
 using Repository.Pattern.DataContext;
 using Repository.Pattern.Infrastructure;
@@ -38,7 +37,6 @@ namespace Repository.Pattern.Repositories
     public interface IRepositoryAsync<TEntity> : IRepository<TEntity> where TEntity : class, IObjectState
     {
         Task<TEntity> FindAsync(params object[] keyValues);
-        Task<TEntity> FindAsync(CancellationToken cancellationToken, params object[] keyValues);
     }
 }
 
@@ -52,7 +50,6 @@ namespace Repository.Pattern.UnitOfWork
     public interface IUnitOfWorkAsync : IUnitOfWork
     {
         Task<int> SaveChangesAsync();
-        Task<int> SaveChangesAsync(CancellationToken cancellationToken);
     }
 }
 
@@ -67,8 +64,6 @@ namespace Repository.Pattern.Ef6
             _dataContext = dataContext;
         }
 
-        public IDataContextAsync DataContext { get { return _dataContext; } }
-
         public int SaveChanges()
         {
             return _dataContext.SaveChanges();
@@ -77,11 +72,6 @@ namespace Repository.Pattern.Ef6
         public Task<int> SaveChangesAsync()
         {
             return _dataContext.SaveChangesAsync();
-        }
-
-        public Task<int> SaveChangesAsync(CancellationToken cancellationToken)
-        {
-            return _dataContext.SaveChangesAsync(cancellationToken);
         }
 
         public void Dispose()
@@ -111,11 +101,6 @@ namespace Repository.Pattern.Ef6
         public Task<TEntity> FindAsync(params object[] keyValues)
         {
             return _dbSet.FindAsync(keyValues);
-        }
-
-        public Task<TEntity> FindAsync(CancellationToken cancellationToken, params object[] keyValues)
-        {
-            return _dbSet.FindAsync(cancellationToken, keyValues);
         }
 
         public void Insert(TEntity entity)
