@@ -51,9 +51,10 @@ namespace Selridex.Tests
         /// <summary>
         /// A company of the test's own, with the given licence text in Company.Version (null: no
         /// licence), and a LOCAL "Sys Admin" user of it, added through UserService as the
-        /// program adds users. Returns the user name; the password is Password.
+        /// program adds users, in an active group of its company holding every access name unless
+        /// privileges is false. Returns the user name; the password is Password.
         /// </summary>
-        public static string NewCompanyUser(string licence)
+        public static string NewCompanyUser(string licence, bool privileges = true)
         {
             var name = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
             using (var context = new SelridexEntities())
@@ -70,6 +71,12 @@ namespace Selridex.Tests
                 user.Role.Add(context.Role.Find(1));
                 new UserService(new Repository<User>(context, unitOfWork)).Insert(user);
                 unitOfWork.SaveChanges();
+                if (privileges)
+                {
+                    Execute("INSERT INTO `Group` (Name, IsActive, CompanyId) VALUES (@p0, 1, @p1)", name, company.CompanyId);
+                    Execute("INSERT INTO UserGroup (UserId, GroupId) SELECT @p0, GroupId FROM `Group` WHERE Name = @p1", user.UserId, name);
+                    Execute("INSERT INTO GroupNavigationDetail (GroupId, NavigationDetailId) SELECT g.GroupId, d.NavigationDetailId FROM `Group` g, NavigationDetail d WHERE g.Name = @p0", name);
+                }
             }
             return name;
         }

@@ -32,7 +32,7 @@ namespace Selridex.Tests
         [Fact]
         public void GroupIsInsertedGivenMembersRenamedAndDeleted()
         {
-            var userName = BackEnd.NewCompanyUser(null);
+            var userName = BackEnd.NewCompanyUser(null, false);
             using (var context = new SelridexEntities())
             {
                 var unitOfWork = new UnitOfWork(context);

@@ -206,6 +206,8 @@ namespace DORDANOR.Selridex.API
             // options are switched on for them first.
             config.Select().Expand().Filter().OrderBy().MaxTop(null).Count();
             config.MapODataServiceRoute("odata", "odata", model);
+            // ODataQueryOptions parameters of the api/... actions need the OData services there too.
+            config.EnableDependencyInjection();
             // Enables $filter, $orderby, $top and similar query options on actions returning
             // IQueryable.
             config.AddODataQueryFilter();

@@ -25,9 +25,16 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("DeleteCompany");
         }
 
+        /// <summary>
+        /// True when an active group of the user holds a navigation detail of one of the
+        /// navigation ids with one of the access names (both comma lists).
+        /// </summary>
         public bool IsPermitted(int userId, string navigationId, string accessName)
         {
-            throw new NotImplementedException("IsPermitted");
+            var navigationIds = (navigationId ?? string.Empty).Split(',').Select(o => int.Parse(o.Trim())).ToList();
+            var accessNames = (accessName ?? string.Empty).Split(',').Select(o => o.Trim()).ToList();
+            return Group.Any(g => g.IsActive && g.User2.Any(u => u.UserId == userId)
+                && g.NavigationDetail.Any(d => navigationIds.Contains(d.NavigationId) && accessNames.Contains(d.Name)));
         }
 
         public void ClearUserActivityLog(int companyId)
