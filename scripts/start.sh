@@ -7,16 +7,20 @@ source "$(dirname "$0")/settings.sh"
 app="$ROOT/001_DORDANORSelridexAPI"
 mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload,export,download,version,ecsreport}
 [ -d "$RUN_DIR/services" ] || cp -r "$ROOT/stubs/ServiceController/sample-services" "$RUN_DIR/services"
+[ -d "$RUN_DIR/files/source" ] || cp -r "$ROOT/002_DORDANORSelridexModel/Database/sample-source" "$RUN_DIR/files/source"
 
 dotnet build "$app/DORDANOR.Selridex.API.csproj" -v quiet -nologo
 
-# Settings that are not shipped: a random key for bearer tokens (kept across starts), the
-# folders of the stand-ins, and the connection strings of this MariaDB.
+# Settings that are not shipped: random keys for bearer tokens and stored data-source passwords
+# (kept across starts), the folders of the stand-ins, and the connection strings of this MariaDB.
 key_file="$CONFIG_DIR/access-token.key"
 [ -f "$key_file" ] || head -c 32 /dev/urandom | base64 > "$key_file"
+password_key_file="$CONFIG_DIR/data-source-password.key"
+[ -f "$password_key_file" ] || head -c 32 /dev/urandom | base64 > "$password_key_file"
 cat > "$CONFIG_DIR/appSettings.config" <<XML
 <appSettings>
   <add key="AccessTokenKey" value="$(cat "$key_file")" />
+  <add key="DataSourcePasswordKey" value="$(cat "$password_key_file")" />
   <add key="DirectoryFile" value="$ROOT/stubs/AccountManagement/sample-directory.txt" />
   <add key="ServiceControlStatePath" value="$RUN_DIR/services" />
 </appSettings>

@@ -716,3 +716,5 @@ ALTER TABLE `dbo`.`UserGroup` ADD CONSTRAINT `User_Group2_Target` FOREIGN KEY (`
 ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Source` FOREIGN KEY (`UserId`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Target` FOREIGN KEY (`RoleId`) REFERENCES `dbo`.`Role`(`RoleId`);
 
+-- Data sources: the text that a delimiter separates fields with.
+ALTER TABLE `dbo`.`Delimiter` ADD `Code` LONGTEXT NULL;

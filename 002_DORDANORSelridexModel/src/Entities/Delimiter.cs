@@ -13,6 +13,10 @@ namespace DORDANOR.Selridex.Model.Entities
         }
 
         public int DelimiterId { get; set; }
+        /// <summary>
+        /// The text that separates the fields (MasterSegmen.DelimiterCode).
+        /// </summary>
+        public string Code { get; set; }
         public int? CompanyId { get; set; }
         public int? CreatedBy { get; set; }
         public DateTime? CreatedDate { get; set; }

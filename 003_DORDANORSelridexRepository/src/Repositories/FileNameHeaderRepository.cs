@@ -32,9 +32,9 @@ namespace DORDANOR.Selridex.Repository.Repositories {
 
             var dbContext = (DbContext)dataContext;
 
-            // The loaded header is detached first, then re-read through Entry so the values copied
-            // from the incoming entity land on a freshly tracked entry marked as modified.
-            dbContext.Entry(existing).State = System.Data.Entity.EntityState.Detached;
+            // The loaded header is marked as modified, so the values copied from the incoming
+            // entity through its entry are saved.
+            dbContext.Entry(existing).State = System.Data.Entity.EntityState.Modified;
             existing.ObjectState = ObjectState.Modified;
             var dbEntityEntry = dbContext.Entry(existing);
             dbEntityEntry.CurrentValues.SetValues(entity);
@@ -84,7 +84,7 @@ namespace DORDANOR.Selridex.Repository.Repositories {
 
             var dbContext = (DbContext)dataContext;
 
-            dbContext.Entry(existing).State = System.Data.Entity.EntityState.Detached;
+            dbContext.Entry(existing).State = System.Data.Entity.EntityState.Modified;
             existing.ObjectState = ObjectState.Modified;
             var dbEntityEntry = dbContext.Entry(existing);
             dbEntityEntry.CurrentValues.SetValues(entity);

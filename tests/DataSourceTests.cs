@@ -1,0 +1,155 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using MySqlConnector;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Selridex.Tests.BackEnd;
+
+namespace Selridex.Tests
+{
+    /// <summary>
+    /// Data sources (api/DataSource, odata/DataSource) on the sample source database that the
+    /// start makes and on CSV files of the test's own; delimiters, file-name headers and the
+    /// initial templates.
+    /// </summary>
+    public class DataSourceTests
+    {
+        private static readonly MySqlConnectionStringBuilder Db =
+            new MySqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString);
+        private static readonly string Server = $"serverName={Db.Server}&port={Db.Port}&userName={Db.UserID}";
+
+        private static JToken Get(string url, string token) => Json(Send(HttpMethod.Get, url, token));
+
+        private static int InsertSource(string token, JObject source)
+        {
+            source["Name"] = "s" + Guid.NewGuid().ToString("N");
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/DataSource/InsertDataSource", token, source.ToString()).StatusCode);
+            return (int)Get($"odata/DataSource?$filter=Name eq '{source["Name"]}'", token)["value"][0]["DataSourceId"];
+        }
+
+        private static JObject SampleSource(string type) => new JObject
+        {
+            ["Type"] = type, ["ServerName"] = Db.Server, ["Port"] = Db.Port, ["UserName"] = Db.UserID,
+            [type == "ORACLE" ? "ServiceName_SID" : "DatabaseName"] = "sample", ["PasswordText"] = Db.Password
+        };
+
+        [Fact]
+        public void StoredPasswordsAreEncryptedAndGivenBack()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var id = InsertSource(token, SampleSource("SQLSERVER"));
+
+            Assert.NotEqual(Db.Password, (string)Get($"odata/DataSource({id})", token)["Password"]);
+            Assert.Equal(Db.Password, (string)Get($"api/DataSource/GetDecryptDataSource?dataSourceId={id}", token));
+
+            var update = SampleSource("ORACLE");
+            update["DataSourceId"] = id;
+            update["PasswordText"] = "Changed#1";
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/DataSource/UpdateDataSource", token, update.ToString()).StatusCode);
+            Assert.Equal("Changed#1", (string)Get($"api/DataSource/GetDecryptDataSource?dataSourceId={id}", token));
+            Assert.Equal("ORACLE_" + id, (string)Get($"odata/DataSource({id})", token)["LinkServer"]);
+        }
+
+        [Fact]
+        public void DeletingASourceUnmapsItsColumnsAndUnpublishesTheirSegments()
+        {
+            var user = NewCompanyUser("0|Simple|20991231");
+            var token = Token(user, Password, "LOCAL");
+            var created = Json(Send(HttpMethod.Post, "odata/DataSource", token,
+                "{\"Type\":\"ORACLE\",\"Name\":\"ora\",\"ServiceName_SID\":\"sample\",\"IsDeleted\":false}"));
+            var id = (int)created["DataSourceId"];
+            Assert.Equal("ORACLE_" + id, (string)Get($"odata/DataSource({id})", token)["LinkServer"]);
+            Execute("INSERT INTO ReportablePeriod (Name, IsDeleted, CreatedDate, CreatedBy) SELECT @p0, 0, NOW(), UserId FROM User WHERE UserName = @p0", user);
+            Execute("INSERT INTO Segmen (Name, Code, ReportablePeriodId, IsPublished, Version, CompanyId, CreatedBy) SELECT @p0, 'S1', p.ReportablePeriodId, 1, 1, u.CompanyId, u.UserId"
+                + " FROM User u JOIN ReportablePeriod p ON p.Name = u.UserName WHERE u.UserName = @p0", user);
+            Execute("INSERT INTO SegmenDetail (SegmenId, ColumnName, Version, DataSourceId, SourceTableName, SourceColumnName, IsReplaceActive, CreatedBy)"
+                + " SELECT SegmenId, 'CIF', 1, @p1, 'Customer', 'CIF', 1, CreatedBy FROM Segmen WHERE Name = @p0", user, id);
+            var segmenId = (int)Get($"odata/Segmen?$filter=Name eq '{user}'", token)["value"][0]["SegmenId"];
+
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Delete, $"odata/DataSource({id})", token).StatusCode);
+
+            Assert.True((bool)Get($"odata/DataSource({id})", token)["IsDeleted"]);
+            Assert.False((bool)Get($"odata/Segmen({segmenId})", token)["IsPublished"]);
+            var detail = Get($"odata/Segmen({segmenId})/SegmenDetail", token)["value"][0];
+            Assert.Equal(JTokenType.Null, detail["DataSourceId"].Type);
+            Assert.Equal(JTokenType.Null, detail["SourceColumnName"].Type);
+            Assert.Equal(0, (int)detail["Version"]);
+        }
+
+        [Fact]
+        public void SourceDatabasesAreExplored()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+
+            Assert.Contains("sample", Get($"api/DataSource/ListDatabase?{Server}&password={Db.Password}", token).Values<string>());
+            Assert.Empty(Get($"api/DataSource/ListDatabase?{Server}&password=wrong", token));
+            Assert.Equal(new[] { "sample" }, Get($"api/DataSource/ListSchema?{Server}&password={Db.Password}&databaseName=sample", token).Values<string>());
+
+            var id = InsertSource(token, SampleSource("SQLSERVER"));
+            Assert.Equal(new[] { "Account", "Customer" }, Get($"api/DataSource/ListTable?dataSourceId={id}", token).Values<string>());
+            Assert.Equal(new[] { "CIF", "Name", "BirthDate", "City" }, Get($"api/DataSource/ListColumn?dataSourceId={id}&tableName=Customer", token).Values<string>());
+        }
+
+        [Fact]
+        public void ConnectionTestsAnswerOneOrZero()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            Func<string, string, string, int> test = (type, password, database) => (int)Json(Send(HttpMethod.Post, "api/DataSource/TestConnection" + type, token,
+                new JObject { ["ServerName"] = Db.Server, ["HostName"] = Db.Server, ["Port"] = Db.Port, ["UserName"] = Db.UserID, ["Password"] = password, ["ServiceName"] = database }.ToString()));
+
+            Assert.Equal(1, test("SqlServer", Db.Password, null));
+            Assert.Equal(0, test("SqlServer", "wrong", null));
+            Assert.Equal(1, test("Oracle", Db.Password, "sample"));
+            Assert.Equal(0, test("Oracle", Db.Password, "missing"));
+        }
+
+        [Fact]
+        public void CsvFilesAreReadWithTheirDelimiterAndFirstRow()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(folder, "debtor.txt"), "Debtors of 202401\nCIF|Name\nC1|Ana\nC2|Budi\n");
+            File.WriteAllText(Path.Combine(folder, "facility.txt"), "Facilities\nNo|CIF\n");
+            var delimiterId = (int)Json(Send(HttpMethod.Post, "odata/Delimiter", token, "{\"Code\":\"|\"}"))["DelimiterId"];
+
+            Assert.Equal(new[] { "debtor.txt", "facility.txt" }, Json(Send(HttpMethod.Post, "api/DataSource/TestConnectionCsv", token,
+                new JObject { ["FilePath"] = folder }.ToString())).Values<string>());
+            Assert.Equal(JTokenType.Null, Json(Send(HttpMethod.Post, "api/DataSource/TestConnectionCsv", token,
+                new JObject { ["FilePath"] = folder + "/missing" }.ToString())).Type);
+            var sample = Get($"api/DataSource/ViewDataCsv?filePath={folder}/debtor.txt&delimiterId={delimiterId}&firstRow=2", token);
+            Assert.Equal(new[] { "CIF", "Name" }, sample["Column"].Values<string>());
+            Assert.Equal(new[] { "C2", "Budi" }, sample["Data"][1].Values<string>());
+            Assert.Single(Get($"api/DataSource/ViewDataCsv?filePath={folder}/debtor.txt&delimiterId=&firstRow=2", token)["Column"]);
+
+            var id = InsertSource(token, new JObject { ["Type"] = "CSV", ["Path"] = folder, ["DelimiterId"] = delimiterId, ["FirstRow"] = 2 });
+            Assert.Equal(2, Get($"api/DataSource/ListTable?dataSourceId={id}", token).Count());
+            Assert.Equal(new[] { "No", "CIF" }, Get($"api/DataSource/ListColumn?dataSourceId={id}&tableName=facility.txt", token).Values<string>());
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void HeadersAndTemplatesKeepTheirDetailsInOrder()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var header = (int)Json(Send(HttpMethod.Post, "odata/FileNameHeader", token, "{}"))["FileNameHeaderId"];
+            var initialHeader = (int)Json(Send(HttpMethod.Post, "odata/InitialFileNameHeader", token, "{}"))["InitialFileNameHeaderId"];
+            var initialSegmen = (int)Json(Send(HttpMethod.Post, "odata/InitialSegmen", token, "{}"))["InitialSegmenId"];
+
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/SaveHeader?id=0", token,
+                $"{{\"FileNameHeaderId\":{header},\"FileNameHeaderDetail\":[{{\"FileNameHeaderId\":{header},\"Order\":7}},{{\"FileNameHeaderId\":{header}}}]}}").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/InitialSaveHeader?id=0", token,
+                $"{{\"InitialFileNameHeaderId\":{initialHeader},\"InitialFileNameHeaderDetail\":[{{\"InitialFileNameHeaderId\":{initialHeader}}},{{\"InitialFileNameHeaderId\":{initialHeader}}}]}}").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/InitialSaveColumns?id=0", token,
+                $"{{\"InitialSegmenId\":{initialSegmen},\"InitialSegmenDetail\":[{{}},{{}},{{}}]}}").StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Post, "api/Segmen/InitialSaveHeader?id=0", token, "null").StatusCode);
+
+            Assert.Equal(new[] { 1, 2 }, Get($"odata/FileNameHeader({header})/FileNameHeaderDetail?$orderby=Order", token)["value"].Select(o => (int)o["Order"]));
+            Assert.Equal(new[] { 1, 2 }, Get($"odata/InitialFileNameHeader({initialHeader})/InitialFileNameHeaderDetail?$orderby=Order", token)["value"].Select(o => (int)o["Order"]));
+            Assert.Equal(new[] { 1, 2, 3 }, Get($"odata/InitialSegmenDetail?$filter=InitialSegmenId eq {initialSegmen}&$orderby=Sequence", token)["value"].Select(o => (int)o["Sequence"]));
+        }
+    }
+}
