@@ -716,3 +716,36 @@ ALTER TABLE `dbo`.`UserGroup` ADD CONSTRAINT `User_Group2_Target` FOREIGN KEY (`
 ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Source` FOREIGN KEY (`UserId`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Target` FOREIGN KEY (`RoleId`) REFERENCES `dbo`.`Role`(`RoleId`);
 
+
+-- Segment design: the tables of the report storage that are not per segment (the whole layout is
+-- at the top of src/Context/SelridexEntities.Segmen.cs; GenerateTable makes the per-segment ones).
+CREATE TABLE `dbo`.`SegmenDataVersion` (
+    `SegmenDataVersionId` INT NOT NULL AUTO_INCREMENT,
+    `SegmenId` INT NOT NULL,
+    `Period` INT NOT NULL,
+    `Version` INT NOT NULL,
+    `ModifiedDate` DATETIME(3) NULL,
+    `ModifiedBy` INT NULL,
+    PRIMARY KEY (`SegmenDataVersionId`)
+);
+CREATE TABLE `dbo`.`ValidationCorrectionLog` (
+    `CorrectionGuid` CHAR(36) NOT NULL,
+    `SegmenId` INT NOT NULL,
+    `Period` INT NULL,
+    `Action` LONGTEXT NULL,
+    `Start` DATETIME(3) NULL,
+    `End` DATETIME(3) NULL,
+    `TotalFailed` INT NULL,
+    `TotalWarning` INT NULL,
+    `ProcessBy` INT NULL,
+    PRIMARY KEY (`CorrectionGuid`)
+);
+CREATE TABLE `dbo`.`ValidationCorrectionLogDetail` (
+    `ValidationCorrectionLogDetailId` BIGINT NOT NULL AUTO_INCREMENT,
+    `CorrectionGuid` CHAR(36) NOT NULL,
+    `DataId` INT NULL,
+    `Type` LONGTEXT NULL,
+    `Result` LONGTEXT NULL,
+    `Message` LONGTEXT NULL,
+    PRIMARY KEY (`ValidationCorrectionLogDetailId`)
+);

@@ -149,3 +149,7 @@ SELECT 1, `NavigationDetailId` FROM `dbo`.`NavigationDetail`;
 INSERT INTO `APP`.`JobNotification` (`JobId`, `JobFeedingCount`, `JobFileExcelCount`, `JobFileTextCount`, `JobFileExcelErrorCount`,
     `JobValidationCount`, `JobGenerateCount`, `JobUploadExcelCount`, `JobArchiveCount`, `CompanyId`)
 VALUES (1, 0, 0, 0, 0, 0, 0, 0, 0, 1);
+
+-- The month of the reporting period relative to the database server's (EndDayOfPeriodReporting):
+-- -1 last, 0 current, 1 next, the choices of GET api/Segmen/GetListSystemDate.
+INSERT INTO `dbo`.`AppConfig` (`Name`, `Value`, `Category`) VALUES ('SystemDate', '-1', 'System');

@@ -5,14 +5,65 @@ using System.Data;
 using System.Threading.Tasks;
 using System;
 using System.Linq;
+using DORDANOR.Selridex.Model.StoredProcedures.Util;
+using Repository.Pattern.Infrastructure;
 
 namespace DORDANOR.Selridex.Model.Context
 {
     public partial class SelridexEntities : ICustomStoredProcedure
     {
+        /// <summary>
+        /// Makes the report table of the segment's published version and its companions (layout at
+        /// the top of SelridexEntities.Segmen.cs), or adds to the existing ones the data columns they
+        /// lack, each after its predecessor by Sequence; rows stay. An empty TableName is set first,
+        /// from the company id and the code. Returns the number of columns added.
+        /// </summary>
         public Task<int> GenerateTable(int? segmenId)
         {
-            throw new NotImplementedException("GenerateTable");
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            if (string.IsNullOrEmpty(segmen.TableName))
+            {
+                segmen.TableName = "Report_" + segmen.CompanyId + "_" + segmen.Code;
+                segmen.ObjectState = ObjectState.Modified;
+                SaveChanges();
+            }
+            var columns = this.PeriodColumns(segmen.SegmenId, 0).Select(o => o.ColumnName).ToList();
+            var tables = new[]
+            {
+                // suffix, own columns and keys, the column the data columns follow (null: none)
+                new[] { "", "`Id` BIGINT NOT NULL AUTO_INCREMENT, `Period` INT NOT NULL, PRIMARY KEY (`Id`), KEY (`Period`)", "Period" },
+                new[] { ReportTable.Version, "`Id` BIGINT NOT NULL, `Period` INT NOT NULL, `Version` INT NOT NULL, PRIMARY KEY (`Id`, `Version`), KEY (`Period`, `Version`)", "Version" },
+                new[] { ReportTable.Archive, "`Id` BIGINT NOT NULL, `Period` INT NOT NULL, PRIMARY KEY (`Id`), KEY (`Period`)", "Period" },
+                new[] { ReportTable.Repository, "`Id` BIGINT NOT NULL AUTO_INCREMENT, PRIMARY KEY (`Id`)", "Id" },
+                new[] { ReportTable.RepositoryPrevious, "`Id` BIGINT NOT NULL, `Period` INT NOT NULL, PRIMARY KEY (`Id`)", "Period" },
+                new[] { ReportTable.Validation, "`Id` BIGINT NOT NULL, `Period` INT NOT NULL, `CIF` TEXT NULL, `FailedTechnical` INT NOT NULL DEFAULT 0, "
+                    + "`FailedConditional` INT NOT NULL DEFAULT 0, `Warning` INT NOT NULL DEFAULT 0, `Type` CHAR(1) NOT NULL DEFAULT 'N', PRIMARY KEY (`Id`), KEY (`Period`)", null },
+            };
+            var added = 0;
+            foreach (var table in tables)
+            {
+                var name = ReportTable.Name(segmen, table[0]);
+                this.Execute("CREATE TABLE IF NOT EXISTS " + name + " (" + table[1] + ")");
+                if (table[2] == null)
+                    continue;
+                var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                using (var command = this.Command("SELECT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0", segmen.TableName + table[0]))
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        existing.Add(reader.GetString(0));
+                var after = table[2];
+                var adds = new List<string>();
+                foreach (var column in columns)
+                {
+                    if (existing.Add(column))
+                        adds.Add("ADD COLUMN " + ReportTable.Quote(column) + " TEXT NULL AFTER " + ReportTable.Quote(after));
+                    after = column;
+                }
+                if (adds.Any())
+                    this.Execute("ALTER TABLE " + name + " " + string.Join(", ", adds));
+                added += adds.Count;
+            }
+            return Task.FromResult(added);
         }
 
         public Task<int> GenerateInitialData(int? companyId)
