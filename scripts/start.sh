@@ -8,6 +8,8 @@ app="$ROOT/001_DORDANORSelridexAPI"
 mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload,export,download,version,ecsreport}
 [ -d "$RUN_DIR/services" ] || cp -r "$ROOT/stubs/ServiceController/sample-services" "$RUN_DIR/services"
 [ -d "$RUN_DIR/files/source" ] || cp -r "$ROOT/002_DORDANORSelridexModel/Database/sample-source" "$RUN_DIR/files/source"
+# The mapping template that GET api/Segmen/DownloadTemplateMappingTable serves (PATHFOLDER_FILE_EXPORT).
+cp -r "$ROOT/002_DORDANORSelridexModel/Database/Template" "$RUN_DIR/files/export/"
 
 dotnet build "$app/DORDANOR.Selridex.API.csproj" -v quiet -nologo
 

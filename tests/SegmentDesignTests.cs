@@ -1,15 +1,21 @@
+using System;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using MySqlConnector;
 using Newtonsoft.Json.Linq;
+using OfficeOpenXml;
 using Xunit;
 using static Selridex.Tests.BackEnd;
 
 namespace Selridex.Tests
 {
-    /// <summary>Segment design: publishing a segment's report table (api/Segmen/Publish) and the period pickers.</summary>
+    /// <summary>
+    /// Segment design: segments and their columns, mapping, publishing a segment's report table
+    /// (api/Segmen/Publish), restoring a version, data replacement, validation rules and the period pickers.
+    /// </summary>
     public class SegmentDesignTests
     {
         [Fact]
@@ -55,19 +61,206 @@ namespace Selridex.Tests
             Assert.Equal(new[] { "0", "1" }, Json(Send(HttpMethod.Get, "api/Segmen/GetListSystemDate", token)).Select(o => (string)o["Id"]).Where(o => o != "-1"));
         }
 
+        [Fact]
+        public void SegmentsAndTheirColumnsAreKeptThroughOData()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            var id = (int)segmen["SegmenId"];
+            var duplicate = Send(HttpMethod.Post, "odata/Segmen", token, new JObject { ["Code"] = "D01", ["Name"] = "D01", ["ReportablePeriodId"] = segmen["ReportablePeriodId"] }.ToString());
+            Assert.Equal("Segmen Name must be unique !!", (string)Json(duplicate)["error"]["innererror"]["message"]);
+            SaveColumns(token, segmen, user, "CIF", "Name");
+
+            Assert.Equal((int)user["CompanyId"], (int)Get(token, $"odata/Segmen({id})/Company")["CompanyId"]);
+            var detail = Get(token, $"odata/Segmen({id})/SegmenDetail?$orderby=Sequence")["value"][1]["SegmenDetailId"];
+            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/SegmenDetail({detail})", token, "{\"Description\":\"Debtor name\"}").StatusCode);
+            Assert.Equal("Debtor name", (string)Get(token, $"odata/SegmenDetail({detail})")["Description"]);
+            Assert.Equal(id, (int)Get(token, $"odata/SegmenDetail({detail})/Segmen")["SegmenId"]);
+            Assert.Equal("Doesn't allowed to access !!", (string)Json(Send(HttpMethod.Delete, $"odata/SegmenDetail({detail})", token))["error"]["innererror"]["message"]);
+        }
+
+        [Fact]
+        public void MasterSegmentsSayWhetherTheyCanBePublished()
+        {
+            var (token, user) = LicensedUser();
+            var draft = NewSegmen(token, user, "A01");
+            SaveColumns(token, draft, user, "CIF", "Name", "City");
+            var published = NewSegmen(token, user, "B01");
+            SaveColumns(token, published, user, "CIF");
+            Send(HttpMethod.Post, $"api/Segmen/Publish?id={published["SegmenId"]}", token);
+            NewSegmen(token, user, "C01");
+
+            var items = Get(token, "api/Segmen/ListMasterSegmen?$top=2&$orderby=Code desc")["Items"];
+            Assert.Equal(new[] { "C01 False Segmen belum termapping !!", "B01 False Segmen already publish" },
+                items.Select(o => $"{o["Code"]} {o["EnabledPublish"]} {o["PublishMessage"]}"));
+            Assert.Equal("Monthly", (string)items[0]["PeriodName"]);
+            Assert.True((bool)Get(token, "api/Segmen/ListMasterSegmen?$filter=Code eq 'A01'")["Items"][0]["EnabledPublish"]);
+            Assert.Equal(new[] { "CIF", "Name" }, Get(token, $"api/Segmen/GetColumnSegmenDetail?segmenId={draft["SegmenId"]}").Select(o => (string)o["Name"]));
+        }
+
+        [Fact]
+        public void SavedColumnsGetTheirRulesAndMappingAndHeadersAreSaved()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            var id = (int)segmen["SegmenId"];
+            SaveColumns(token, segmen, user, "CIF", "Name", "City");
+            Assert.Equal("CIF Length 20,CIF Mandatory M,Name Length 20,City Length 20", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', d.ColumnName, r.Rule, r.Value) ORDER BY d.Sequence, r.SegmenRuleValidationId)"
+                + " FROM SegmenRuleValidation r JOIN SegmenDetail d ON d.SegmenDetailId = r.SegmenDetailId WHERE r.SegmenId = @p0", id));
+
+            var mapping = (JObject)Get(token, $"odata/Segmen({id})");
+            mapping.Remove("@odata.context");
+            var city = Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'City'")["value"][0]["SegmenDetailId"];
+            mapping["SegmenDetail"] = new JArray(new JObject { ["SegmenDetailId"] = city, ["ColumnName"] = "City", ["SourceTableName"] = "Customer", ["SourceColumnName"] = "City" });
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveMapping?id={id}", token, mapping.ToString()).StatusCode);
+            Assert.Equal(new[] { "City" }, Get(token, $"api/Segmen/GetColumnSegmenDetail?segmenId={id}").Select(o => (string)o["Name"]));
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "api/Segmen/DeleteColumns", token, mapping.ToString()).StatusCode);
+
+            var header = (int)Json(Send(HttpMethod.Post, "odata/FileNameHeader", token, "{}"))["FileNameHeaderId"];
+            var references = new[] { "Period", "LJKCode" }.Select(o => (int)Json(Send(HttpMethod.Post, "odata/OtherReference", token, $"{{\"Code\":\"{o}\",\"IsActive\":true}}"))["OtherReferenceId"]).ToList();
+            var saved = Send(HttpMethod.Post, $"api/Segmen/SaveHeader?id={id}", token, new JObject { ["FileNameHeaderId"] = header,
+                ["FileNameHeaderDetail"] = new JArray(references.Select(o => new JObject { ["FileNameHeaderId"] = header, ["OtherReferenceId"] = o })) }.ToString());
+            Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+            Assert.Equal(string.Join(",", references), Scalar("SELECT GROUP_CONCAT(OtherReferenceId ORDER BY `Order`) FROM FileNameHeaderDetail WHERE FileNameHeaderId = @p0", header));
+        }
+
+        [Fact]
+        public void FilledMappingTemplateMapsTheColumnsItNames()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            SaveColumns(token, segmen, user, "CIF", "Name", "City");
+            var db = new MySqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString);
+            var source = new JObject { ["Name"] = "s" + Guid.NewGuid().ToString("N"), ["Type"] = "SQLSERVER", ["ServerName"] = db.Server, ["Port"] = db.Port,
+                ["UserName"] = db.UserID, ["DatabaseName"] = "sample", ["PasswordText"] = db.Password };
+            Send(HttpMethod.Post, "api/DataSource/InsertDataSource", token, source.ToString());
+            var sourceId = (int)Get(token, $"odata/DataSource?$filter=Name eq '{source["Name"]}'")["value"][0]["DataSourceId"];
+
+            var name = Guid.NewGuid().ToString("N") + ".xls";
+            using (var package = new ExcelPackage(new MemoryStream(Send(HttpMethod.Get, "api/Segmen/DownloadTemplateMappingTable", token).Content.ReadAsByteArrayAsync().Result)))
+            {
+                var sheet = package.Workbook.Worksheets.First();
+                Assert.Equal("Segmen Code", sheet.Cells[1, 1].Text);
+                sheet.Cells[2, 1].LoadFromText("D01|name|customer|name\nD01|City|Customer|Town\nX01|CIF|Customer|CIF", new ExcelTextFormat { Delimiter = '|', EOL = "\n" });
+                var form = new MultipartFormDataContent { { new ByteArrayContent(package.GetAsByteArray()), "file", name } };
+                Assert.Equal(HttpStatusCode.OK, Client.PostAsync("api/UploadFile/FileUpload?filepath=" + name, form).Result.StatusCode);
+            }
+
+            var results = Json(Send(HttpMethod.Post, $"api/Segmen/ImportTemplateMappingTable?fileName={name}&dataSourceId={sourceId}", token));
+            Assert.Equal(new[] { "D01 Success ", "D01 Failed Source column not found", "X01 Failed Segmen not found" }, results.Select(o => $"{o["Code"]} {o["Status"]} {o["ErrorMessage"]}"));
+            var mapped = Get(token, $"odata/Segmen({segmen["SegmenId"]})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0];
+            Assert.Equal($"{sourceId} Customer Name", $"{mapped["DataSourceId"]} {mapped["SourceTableName"]} {mapped["SourceColumnName"]}");
+        }
+
+        [Fact]
+        public void RestoredVersionBecomesTheDraftToPublish()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            var id = (int)segmen["SegmenId"];
+            SaveColumns(token, segmen, user, "CIF", "Name");
+            Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token);
+            var detail = Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0]["SegmenDetailId"];
+            Send(HttpMethod.Post, "odata/Conditional", token, new JObject { ["SegmenDetailId"] = detail, ["OperationId"] = 5, ["Type"] = "Conditional", ["IsActive"] = true }.ToString());
+            SaveColumns(token, Get(token, $"odata/Segmen({id})"), user, "CIF", "Name", "City");
+            Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token);
+
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Restore?segmenId={id}&version=1", token).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Post, "api/Segmen/Restore?segmenId=0&version=1", token).StatusCode);
+            Assert.False((bool)Get(token, $"odata/Segmen({id})")["IsPublished"]);
+            Assert.Equal("CIF,Name:5", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(':', d.ColumnName, c.OperationId) ORDER BY d.Sequence) FROM SegmenDetail d"
+                + " LEFT JOIN Conditional c ON c.SegmenDetailId = d.SegmenDetailId WHERE d.SegmenId = @p0 AND d.Version = 0", id));
+            Assert.Equal(3, (int)Json(Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token))["Version"]);
+        }
+
+        [Fact]
+        public void ReplacementsAreBuiltTriedAndSwitched()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            SaveColumns(token, segmen, user, "CIF", "Name");
+            Send(HttpMethod.Post, $"api/Segmen/Publish?id={segmen["SegmenId"]}", token);
+            Execute($"INSERT INTO `Report_{user["CompanyId"]}_D01` (Period, CIF, Name) VALUES (202401, 'C1', 'Ana-Putri'), (202401, 'C2', 'Budi')");
+            var detail = (JObject)Get(token, $"odata/Segmen({segmen["SegmenId"]})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0];
+            detail["FindChar"] = "-";
+            detail["ReplaceTo"] = "'";
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/SaveDataMapper", token, detail.ToString()).StatusCode);
+            Func<string, string, string> post = (url, query) => (string)Json(Send(HttpMethod.Post, "api/Segmen/" + url, token,
+                new JObject { ["SegmenDetailId"] = detail["SegmenDetailId"], ["ReplaceQuery"] = query }.ToString()))["Result"];
+
+            var template = (string)Get(token, "api/Segmen/GetReplaceQueryTemplates").First(o => (string)o["Name"] == "Replace")["Value"];
+            var query = post("BuildDataReplacementQuery", template);
+            Assert.Equal("REPLACE(`Name`, '-', '''')", query);
+            Assert.Equal("Ana-Putri => Ana'Putri\nBudi => Budi", post("TestDataReplacementQuery", query));
+            Assert.StartsWith("Unknown column 'Town'", post("TestDataReplacementQuery", "TRIM(Town)"));
+
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/SetNoActiveReplacement", token, new JArray(detail).ToString()).StatusCode);
+            Assert.Equal("False", Scalar("SELECT IsReplaceActive FROM SegmenDetail WHERE SegmenDetailId = @p0", (int)detail["SegmenDetailId"]));
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/DeleteDataMapper?segmenDetailId={detail["SegmenDetailId"]}", token).StatusCode);
+        }
+
+        [Fact]
+        public void ConditionalRulesAreSavedSwitchedAndTried()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            var id = (int)segmen["SegmenId"];
+            SaveColumns(token, segmen, user, "CIF", "Name");
+            Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token);
+            var table = $"Report_{user["CompanyId"]}_D01";
+            Execute($"INSERT INTO `{table}` (Period, CIF, Name) VALUES (202401, 'C1', NULL), (202401, 'C2', 'Budi')");
+            Execute($"INSERT INTO `{table}_Validation` (Id, Period) VALUES (1, 202401)");
+            var detail = (int)Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0]["SegmenDetailId"];
+            Assert.True(Get(token, "api/Validation/GetOperationValidation").Count() > 1);
+
+            var rule = new JObject { ["SegmenDetailId"] = detail, ["OperationId"] = 6, ["Type"] = "Conditional", ["IsDefault"] = false, ["ConditionalDetail"] = new JArray(new JObject { ["OperationId"] = 1 }) };
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Validation/SaveConditional", token, rule.ToString()).StatusCode);
+            Assert.Equal("0", Scalar($"SELECT COUNT(*) FROM `{table}_Validation`"));
+            Send(HttpMethod.Post, "odata/Conditional", token, new JObject { ["SegmenDetailId"] = detail, ["Type"] = "Mandatory", ["IsActive"] = true, ["IsDefault"] = true }.ToString());
+            var rules = Get(token, $"api/Validation/GetRoleValidationConditional?segmenId={id}&columnName=name&type=&isActive=&pageIndex=1&pageSize=5")["Content"];
+            Assert.Equal(new[] { "Conditional", "Mandatory" }, rules.Select(o => (string)o["Type"]));
+            var ids = string.Join(",", rules.Select(o => o["ConditionalId"]));
+            Send(HttpMethod.Post, "api/Validation/SetActiveOrNoActiveConditional?conditionalIds=" + ids, token);
+            Send(HttpMethod.Post, "api/Validation/SetWarningConditional?conditionalIds=" + ids, token);
+            Assert.Equal("0 1,0 1", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', IsActive, IsWarning)) FROM Conditional WHERE SegmenDetailId = @p0", detail));
+            Assert.Equal(new[] { id }, Get(token, "api/Validation/GetListSegmenConditional").Select(o => (int)o["SegmenId"]));
+            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Get, $"api/Validation/DeleteConditional?Id={rules[1]["ConditionalId"]}", token).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Validation/DeleteConditional?Id={rules[0]["ConditionalId"]}", token).StatusCode);
+
+            Func<string, string> test = query => (string)Json(Send(HttpMethod.Post, "api/Validation/TestConditionalQuery", token,
+                new JObject { ["SegmenDetailId"] = detail, ["ReplaceQuery"] = query }.ToString()))["Result"];
+            Assert.Equal("1", test("`Name` IS NULL"));
+            Assert.StartsWith("Unknown column 'Town'", test("Town = 'x'"));
+        }
+
+        static (string, JToken) LicensedUser()
+        {
+            var token = Token(NewCompanyUser("50|Simple|20991231"), Password, "LOCAL");
+            return (token, Json(Send(HttpMethod.Get, "api/Account/Profile", token))["User"]);
+        }
+
+        static JToken NewSegmen(string token, JToken user, string code)
+        {
+            var period = Json(Send(HttpMethod.Post, "odata/ReportablePeriod", token, new JObject { ["Name"] = "Monthly", ["CreatedBy"] = user["UserId"] }.ToString()));
+            return Json(Send(HttpMethod.Post, "odata/Segmen", token, new JObject
+                { ["Code"] = code, ["Name"] = code, ["ReportablePeriodId"] = period["ReportablePeriodId"], ["IsActive"] = true }.ToString()));
+        }
+
+        static JToken Get(string token, string url) => Json(Send(HttpMethod.Get, url, token));
+
         /// <summary>
-        /// Saves the columns of the segment, the first two mapped to a source column. SaveColumns
-        /// also runs PublishSegmenRuleValidation after saving, so its answer is not checked here.
+        /// Saves the columns of the segment, the first two mapped to a source column, the first
+        /// mandatory.
         /// </summary>
         static void SaveColumns(string token, JToken segmen, JToken user, params string[] columns)
         {
             var body = (JObject)segmen.DeepClone();
             body["SegmenDetail"] = new JArray(columns.Select((c, i) => new JObject
             {
-                ["ColumnName"] = c, ["Length"] = 20, ["Sequence"] = i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"],
+                ["ColumnName"] = c, ["Length"] = 20, ["MCO"] = i == 0 ? "M" : "O", ["Sequence"] = i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"],
                 ["SourceTableName"] = i < 2 ? "debtor" : null, ["SourceColumnName"] = i < 2 ? c.ToLower() : null
             }));
-            Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={segmen["SegmenId"]}", token, body.ToString());
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={segmen["SegmenId"]}", token, body.ToString()).StatusCode);
         }
 
         static string Columns(string table)

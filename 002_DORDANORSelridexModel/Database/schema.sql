@@ -751,3 +751,15 @@ CREATE TABLE `dbo`.`ValidationCorrectionLogDetail` (
     `Message` LONGTEXT NULL,
     PRIMARY KEY (`ValidationCorrectionLogDetailId`)
 );
+
+-- Segment design: the technical validation rules of the segments' columns (PublishSegmenRuleValidation).
+CREATE TABLE `dbo`.`SegmenRuleValidation` (
+    `SegmenRuleValidationId` INT NOT NULL AUTO_INCREMENT,
+    `SegmenId` INT NOT NULL,
+    `SegmenDetailId` INT NOT NULL,
+    `Rule` VARCHAR(20) NOT NULL,
+    `Value` LONGTEXT NULL,
+    PRIMARY KEY (`SegmenRuleValidationId`),
+    KEY (`SegmenId`),
+    KEY (`SegmenDetailId`)
+);

@@ -153,3 +153,16 @@ VALUES (1, 0, 0, 0, 0, 0, 0, 0, 0, 1);
 -- The month of the reporting period relative to the database server's (EndDayOfPeriodReporting):
 -- -1 last, 0 current, 1 next, the choices of GET api/Segmen/GetListSystemDate.
 INSERT INTO `dbo`.`AppConfig` (`Name`, `Value`, `Category`) VALUES ('SystemDate', '-1', 'System');
+
+-- Segment design: the templates of GET api/Segmen/GetReplaceQueryTemplates (BuildDataReplacementQuery
+-- fills in {column}, {find} and {replace}) and the operations that conditional rules choose from.
+INSERT INTO `dbo`.`AppConfig` (`Name`, `Value`, `Category`) VALUES
+    ('Replace', 'REPLACE({column}, {find}, {replace})', 'ReplaceQueryTemplate'),
+    ('Trim', 'TRIM({column})', 'ReplaceQueryTemplate');
+INSERT INTO `dbo`.`Operation1` (`OperationId`, `Code`, `Name`, `Label`) VALUES
+    (1, '=', 'Equal', 'is equal to'),
+    (2, '<>', 'Not Equal', 'is not equal to'),
+    (3, '>', 'Greater Than', 'is greater than'),
+    (4, '<', 'Less Than', 'is less than'),
+    (5, 'IS NULL', 'Empty', 'is empty'),
+    (6, 'IS NOT NULL', 'Not Empty', 'is filled');

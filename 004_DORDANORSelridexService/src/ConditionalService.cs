@@ -54,6 +54,7 @@ namespace DORDANOR.Selridex.Service
         }
         public void DeleteConditional(int conditionalId)
         {
+            _repository.GetRepository<ConditionalDetail>().DeleteConditionalDetail(conditionalId);
             _repository.DeleteConditional(conditionalId);
         }
         public void SetActiveOrNoActiveConditional(string conditionalIds)

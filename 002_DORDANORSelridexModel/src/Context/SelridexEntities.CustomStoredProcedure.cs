@@ -138,14 +138,38 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("GetListProcessTime");
         }
 
+        /// <summary>
+        /// Empties the validation working rows (T_Validation) of the segment whose report table is
+        /// tableName; nothing for another name or before the segment's tables are made.
+        /// </summary>
         public void DeleteTempValidationLog(string tableName)
         {
-            throw new NotImplementedException("DeleteTempValidationLog");
+            var segmen = string.IsNullOrEmpty(tableName) ? null : Segmen.FirstOrDefault(o => o.TableName == tableName);
+            if (segmen == null)
+                return;
+            using (var command = this.Command("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0", segmen.TableName + ReportTable.Validation))
+                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
+                    return;
+            this.Execute("DELETE FROM " + ReportTable.Name(segmen, ReportTable.Validation));
         }
 
+        /// <summary>
+        /// Tries a rule's query, a condition on the columns of the report table of the segment of
+        /// the rule's column: Result = how many of its rows meet it, or the error of the query.
+        /// </summary>
         public ConditionalQuery TestConditionalQuery(ConditionalQuery entity)
         {
-            throw new NotImplementedException("TestConditionalQuery");
+            try
+            {
+                var segmen = SegmenDetail.Where(o => o.SegmenDetailId == entity.SegmenDetailId).Select(o => o.Segmen).Single();
+                using (var command = this.Command("SELECT COUNT(*) FROM " + ReportTable.Name(segmen) + " WHERE (" + entity.ReplaceQuery + ")"))
+                    entity.Result = command.ExecuteScalar().ToString();
+            }
+            catch (Exception e)
+            {
+                entity.Result = e.Message;
+            }
+            return entity;
         }
 
         public void DeleteGroup(int groupId)

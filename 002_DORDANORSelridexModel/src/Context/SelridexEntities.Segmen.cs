@@ -87,6 +87,23 @@
 // saying what was done or checked ("Insert", "Update", "Delete", "Technical", "Conditional"),
 // Result "Success", "Failed" or "Warning", Message the text shown. GetListValidationCorrectionLog
 // shows ProcessBy as the user's DisplayName.
+//
+// Validation rules. The technical rules are dbo.SegmenRuleValidation (schema.sql):
+// SegmenRuleValidationId, SegmenId, SegmenDetailId, Rule, Value; one row a check that a column asks
+// for: 'Type' (Value = ColumnType), 'Format' (ColumnFormat), 'Length' (Length, when > 0),
+// 'Mandatory' (MCO 'M'), 'Reference' (ReferenceCategory: the value must be a Code of the
+// company's Reference rows of that Category), 'Regex' (Regex). PublishSegmenRuleValidation rebuilds
+// a segment's rows from all its SegmenDetail rows, after SaveColumns and RestoreSegmen, so the rules
+// of a period's columns are the rows of their SegmenDetailIds. Validation applies them to each value
+// of the period's columns (FailedTechnical), then the active Conditional rules of the columns
+// (FailedConditional; IsWarning ones give warnings). A rule's query, as TestConditionalQuery tries it,
+// is a condition on the columns of T: SELECT COUNT(*) FROM T WHERE (query).
+//
+// Replacement (module 6033). A column's ReplaceQuery is an SQL expression on its column of T, made
+// by BuildDataReplacementQuery from a template of GetReplaceQueryTemplates ({column}, {find},
+// {replace}: the quoted ColumnName, FindChar and ReplaceTo as text) and tried by
+// TestDataReplacementQuery on the first rows of T. Feeding applies the active ones (IsReplaceActive
+// and a ReplaceQuery) to the rows it loads: UPDATE T SET `column` = (ReplaceQuery) WHERE Period = @p.
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using DORDANOR.Selridex.Model.StoredProcedures.Util;
@@ -95,14 +112,66 @@ using System.Data;
 using System.Threading.Tasks;
 using System;
 using System.Linq;
+using System.Data.Entity;
+using System.IO;
+using System.Text.RegularExpressions;
+using OfficeOpenXml;
+using Repository.Pattern.Infrastructure;
 
 namespace DORDANOR.Selridex.Model.Context
 {
     public partial class SelridexEntities : ISegmen
     {
+        /// <summary>
+        /// Makes the columns of a stored version, with their conditional rules, the draft again:
+        /// copies of them replace the draft's rows (Version 0), the segment takes back the period,
+        /// delimiter and data operation that SegmenVersionHistory kept of that version and is no
+        /// longer published, so that Publish makes the draft the next version. Returns the number of
+        /// columns restored; a version without columns changes nothing.
+        /// </summary>
         public Task<int> RestoreSegmen(int? segmenId, int? version, int? userId)
         {
-            throw new NotImplementedException("RestoreSegmen");
+            var copies = SegmenDetail.AsNoTracking().Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == segmenId && o.Version == version).ToList();
+            if (!copies.Any())
+                return Task.FromResult(0);
+            foreach (var draft in SegmenDetail.Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == segmenId && o.Version == 0).ToList())
+            {
+                draft.ObjectState = ObjectState.Deleted;
+                foreach (var conditional in draft.Conditional)
+                {
+                    conditional.ObjectState = ObjectState.Deleted;
+                    conditional.ConditionalDetail.ToList().ForEach(o => o.ObjectState = ObjectState.Deleted);
+                }
+            }
+            foreach (var copy in copies)
+            {
+                copy.SegmenDetailId = 0;
+                copy.Version = 0;
+                copy.ModifiedBy = userId;
+                copy.ModifiedDate = DateTime.Now;
+                copy.ObjectState = ObjectState.Added;
+                foreach (var conditional in copy.Conditional)
+                {
+                    conditional.ObjectState = ObjectState.Added;
+                    conditional.ConditionalDetail.ToList().ForEach(o => o.ObjectState = ObjectState.Added);
+                }
+                SegmenDetail.Add(copy);
+            }
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var history = SegmenVersionHistory.FirstOrDefault(o => o.SegmenId == segmenId && o.Version == version);
+            if (history != null)
+            {
+                segmen.ReportablePeriodId = history.ReportablePeriodId ?? segmen.ReportablePeriodId;
+                segmen.DelimiterId = history.DelimiterId;
+                segmen.DataOperation = history.DataOperation;
+            }
+            segmen.IsPublished = false;
+            segmen.ModifiedBy = userId;
+            segmen.ModifiedDate = DateTime.Now;
+            segmen.ObjectState = ObjectState.Modified;
+            SaveChanges();
+            PublishSegmenRuleValidation(segmen.SegmenId);
+            return Task.FromResult(copies.Count);
         }
 
         public Data<DynamicDto> GetDataReport(int segmenId, int year, int month, bool isPartial, int pageNumber, int pageSize, int version, int searchSegmenDetailId = 0, string searchContain = null)
@@ -173,9 +242,29 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("GetListDataSegmenSummary");
         }
 
+        /// <summary>
+        /// Every segment of the company, with the names of its period, delimiter and last editor, and
+        /// whether Publish would take it: not while it is published (409), nor while no column of
+        /// its draft is mapped ("Segmen belum termapping !!").
+        /// </summary>
         public IEnumerable<MasterSegmen> GetListMasterSegmen(int companyId)
         {
-            throw new NotImplementedException("GetListMasterSegmen");
+            var mapped = SegmenDetail.Where(o => o.Segmen.CompanyId == companyId && o.Version == 0 && o.SourceColumnName != null).Select(o => o.SegmenId).Distinct().ToList();
+            return Segmen.Include(o => o.ReportablePeriod).Include(o => o.Delimiter).Include(o => o.User1).Where(o => o.CompanyId == companyId)
+                .OrderBy(o => o.SegmenId).ToList().Select(o => new MasterSegmen
+                {
+                    SegmenId = o.SegmenId, Code = o.Code, Name = o.Name, ReportablePeriodId = o.ReportablePeriodId, TableName = o.TableName,
+                    JobId = o.JobId, IsPublished = o.IsPublished, IsActive = o.IsActive, DelimiterId = o.DelimiterId, Version = o.Version,
+                    DataOperation = o.DataOperation, IsSummary = o.IsSummary, IsDebitur = o.IsDebitur, CompanyId = o.CompanyId,
+                    CreatedDate = o.CreatedDate, CreatedBy = o.CreatedBy, ModifiedDate = o.ModifiedDate, ModifiedBy = o.ModifiedBy,
+                    PeriodName = o.ReportablePeriod?.Name,
+                    Publish = o.IsPublished ? "Published" : "Draft",
+                    Status = o.IsActive == true ? "Active" : "Inactive",
+                    DelimiterCode = o.Delimiter?.Code,
+                    EnabledPublish = !o.IsPublished && mapped.Contains(o.SegmenId),
+                    PublishMessage = o.IsPublished ? "Segmen already publish" : mapped.Contains(o.SegmenId) ? null : "Segmen belum termapping !!",
+                    ModifiedName = o.User1?.DisplayName,
+                }).ToList();
         }
 
         public void JobExportToTxt(int segmenId, int period, bool isPartial)
@@ -223,19 +312,94 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("ClearDataPartial");
         }
 
+        /// <summary>
+        /// Result = the replacement of the column: the template in ReplaceQuery (a value of
+        /// GetReplaceQueryTemplates; none: REPLACE) with {column} its quoted ColumnName, {find} and
+        /// {replace} its FindChar and ReplaceTo as text.
+        /// </summary>
         public ReplacementQuery BuildDataReplacementQuery(ReplacementQuery entity)
         {
-            throw new NotImplementedException("BuildDataReplacementQuery");
+            var detail = SegmenDetail.Single(o => o.SegmenDetailId == entity.SegmenDetailId);
+            var values = new Dictionary<string, string>
+            {
+                ["column"] = ReportTable.Quote(detail.ColumnName), ["find"] = ReportTable.Text(detail.FindChar), ["replace"] = ReportTable.Text(detail.ReplaceTo)
+            };
+            entity.Result = Regex.Replace(string.IsNullOrEmpty(entity.ReplaceQuery) ? "REPLACE({column}, {find}, {replace})" : entity.ReplaceQuery,
+                @"\{(column|find|replace)\}", o => values[o.Groups[1].Value]);
+            return entity;
         }
 
+        /// <summary>
+        /// Tries the replacement in ReplaceQuery on the first rows of the segment's report table:
+        /// Result = a line "value => replaced" a row, or the error of the query.
+        /// </summary>
         public ReplacementQuery TestDataReplacementQuery(ReplacementQuery entity)
         {
-            throw new NotImplementedException("TestDataReplacementQuery");
+            try
+            {
+                var detail = SegmenDetail.Include(o => o.Segmen).Single(o => o.SegmenDetailId == entity.SegmenDetailId);
+                var lines = new List<string>();
+                using (var command = this.Command("SELECT " + ReportTable.Quote(detail.ColumnName) + ", " + entity.ReplaceQuery
+                    + " FROM " + ReportTable.Name(detail.Segmen) + " ORDER BY `Id` LIMIT " + SampleRows))
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        lines.Add(reader[0] + " => " + reader[1]);
+                entity.Result = string.Join("\n", lines);
+            }
+            catch (Exception e)
+            {
+                entity.Result = e.Message;
+            }
+            return entity;
         }
 
+        /// <summary>
+        /// Applies the filled-in mapping template, the workbook fileName in the UploadPath folder:
+        /// below the header row of its first sheet, a segment code, a column name, a source table
+        /// and a source column a row. A row maps the column as SaveMapping does (the published
+        /// version's of a published segment, else the draft's) when the segment is one of the
+        /// user's company, the column one of its, and the table and column are in the data source.
+        /// Returns a result a row, Code being its segment code.
+        /// </summary>
         public IEnumerable<ImportMappingExcelResultModel> ImportTemplateMappingTable(string fileName, int dataSourceId, int processBy)
         {
-            throw new NotImplementedException("ImportTemplateMappingTable");
+            var companyId = User.Where(o => o.UserId == processBy).Select(o => o.CompanyId).Single();
+            var tables = GetListTable(dataSourceId) ?? new string[0];
+            var results = new List<ImportMappingExcelResultModel>();
+            using (var package = new ExcelPackage(new FileInfo(Path.Combine(AppConfig.Single(o => o.Name == "UploadPath").Value, fileName))))
+            {
+                var sheet = package.Workbook.Worksheets.First();
+                for (var row = 2; row <= (sheet.Dimension?.End.Row ?? 0); row++)
+                {
+                    var cells = Enumerable.Range(1, 4).Select(i => sheet.Cells[row, i].Text.Trim()).ToArray();
+                    string code = cells[0], name = cells[1];
+                    if (cells.All(string.IsNullOrEmpty))
+                        continue;
+                    var segmen = Segmen.FirstOrDefault(o => o.CompanyId == companyId && o.Code == code);
+                    var version = segmen != null && segmen.IsPublished ? segmen.Version : 0;
+                    var detail = segmen == null ? null : SegmenDetail.FirstOrDefault(o => o.SegmenId == segmen.SegmenId && o.Version == version && o.ColumnName == name);
+                    var table = tables.FirstOrDefault(o => string.Equals(o, cells[2], StringComparison.OrdinalIgnoreCase));
+                    var column = table == null ? null : (GetListColumn(dataSourceId, table) ?? new string[0]).FirstOrDefault(o => string.Equals(o, cells[3], StringComparison.OrdinalIgnoreCase));
+                    var error = segmen == null ? "Segmen not found" : detail == null ? "Column not found"
+                        : table == null ? "Source table not found" : column == null ? "Source column not found" : null;
+                    if (error == null)
+                    {
+                        detail.DataSourceId = dataSourceId;
+                        detail.SourceTableName = table;
+                        detail.SourceColumnName = column;
+                        detail.IsReplaceActive = false;
+                        detail.ModifiedBy = processBy;
+                        detail.ModifiedDate = DateTime.Now;
+                        detail.ObjectState = ObjectState.Modified;
+                    }
+                    results.Add(new ImportMappingExcelResultModel
+                    {
+                        Code = code, Status = error == null ? "Success" : "Failed", ErrorMessage = error, ProcessBy = processBy, ProcessDate = DateTime.Now
+                    });
+                }
+            }
+            SaveChanges();
+            return results;
         }
 
         public bool IsExistArchive(int companyId, int period, int segmenId)
@@ -265,9 +429,19 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("GetListMessageDataPartialFeedback");
         }
 
+        /// <summary>
+        /// Rebuilds the segment's rule set in SegmenRuleValidation from its columns (the layout above).
+        /// </summary>
         public void PublishSegmenRuleValidation(int segmenId)
         {
-            throw new NotImplementedException("PublishSegmenRuleValidation");
+            this.Execute("DELETE FROM `dbo`.`SegmenRuleValidation` WHERE `SegmenId` = @p0;"
+                + " INSERT INTO `dbo`.`SegmenRuleValidation` (`SegmenId`, `SegmenDetailId`, `Rule`, `Value`)"
+                + " SELECT `SegmenId`, `SegmenDetailId`, 'Type', `ColumnType` FROM `dbo`.`SegmenDetail` WHERE `SegmenId` = @p0 AND `ColumnType` <> ''"
+                + " UNION ALL SELECT `SegmenId`, `SegmenDetailId`, 'Format', `ColumnFormat` FROM `dbo`.`SegmenDetail` WHERE `SegmenId` = @p0 AND `ColumnFormat` <> ''"
+                + " UNION ALL SELECT `SegmenId`, `SegmenDetailId`, 'Length', `Length` FROM `dbo`.`SegmenDetail` WHERE `SegmenId` = @p0 AND `Length` > 0"
+                + " UNION ALL SELECT `SegmenId`, `SegmenDetailId`, 'Mandatory', `MCO` FROM `dbo`.`SegmenDetail` WHERE `SegmenId` = @p0 AND `MCO` = 'M'"
+                + " UNION ALL SELECT `SegmenId`, `SegmenDetailId`, 'Reference', `ReferenceCategory` FROM `dbo`.`SegmenDetail` WHERE `SegmenId` = @p0 AND `ReferenceCategory` <> ''"
+                + " UNION ALL SELECT `SegmenId`, `SegmenDetailId`, 'Regex', `Regex` FROM `dbo`.`SegmenDetail` WHERE `SegmenId` = @p0 AND `Regex` <> ''", segmenId);
         }
     }
 }

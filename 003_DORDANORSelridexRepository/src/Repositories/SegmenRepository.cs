@@ -18,9 +18,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 {
     /// <summary>
     /// Extension methods for segment repositories. Every method stores its context in a shared
-    /// static field, and later methods read that field. DeleteColumns and
-    /// InsertConditionalValidation use _context without setting it, so they depend on an earlier
-    /// call on the same thread having set it.
+    /// static field, and later methods read that field. InsertConditionalValidation uses _context
+    /// without setting it, so it depends on an earlier call on the same thread having set it.
     /// </summary>
     public static class SegmenRepository
     {
@@ -551,6 +550,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             // SegmenDetail is set to null first so that SetValues on the segment does not touch
             // the collection.
             entity.IsPublished = false;
+            _context = repository.GetContext();
 
             var tempDetails = entity.SegmenDetail.ToList();
             entity.SegmenDetail = null;

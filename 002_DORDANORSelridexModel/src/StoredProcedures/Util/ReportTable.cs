@@ -27,6 +27,15 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
         }
 
         /// <summary>
+        /// A text written into SQL that is kept and run later (a replacement): in single quotes, a
+        /// quote and a backslash inside it doubled; null as the empty text.
+        /// </summary>
+        internal static string Text(string value)
+        {
+            return "'" + (value ?? "").Replace("\\", "\\\\").Replace("'", "''") + "'";
+        }
+
+        /// <summary>
         /// The segment's report table (no suffix) or one of its companions, as `dbo`.`name`.
         /// </summary>
         internal static string Name(Segmen segmen, string suffix = "")
