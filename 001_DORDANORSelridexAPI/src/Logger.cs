@@ -9,6 +9,10 @@ using log4net;
 using log4net.Config;
 using DORDANOR.Selridex.API.Utils;
 
+// log4net reads its configuration (the log4net section of Web.config) when this assembly first
+// asks for a logger.
+[assembly: XmlConfigurator]
+
 namespace DORDANOR.Selridex.API
 {
     /// <summary>

@@ -655,10 +655,10 @@ ALTER TABLE `dbo`.`FileNameHeader` ADD CONSTRAINT `FileNameHeader_User` FOREIGN 
 ALTER TABLE `dbo`.`FileNameHeader` ADD CONSTRAINT `FileNameHeader_User1` FOREIGN KEY (`ModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`FileNameHeaderDetail` ADD CONSTRAINT `FileNameHeaderDetail_FileNameHeader` FOREIGN KEY (`FileNameHeaderId`) REFERENCES `dbo`.`FileNameHeader`(`FileNameHeaderId`);
 ALTER TABLE `dbo`.`Group` ADD CONSTRAINT `Group_Company` FOREIGN KEY (`CompanyId`) REFERENCES `dbo`.`Company`(`CompanyId`);
-ALTER TABLE `dbo`.`GroupNavigationDetail` ADD CONSTRAINT `Group_NavigationDetail_Source` FOREIGN KEY (`GroupId`) REFERENCES `dbo`.`Group`(`GroupId`);
-ALTER TABLE `dbo`.`GroupNavigationDetail` ADD CONSTRAINT `Group_NavigationDetail_Target` FOREIGN KEY (`NavigationDetailId`) REFERENCES `dbo`.`NavigationDetail`(`NavigationDetailId`);
-ALTER TABLE `dbo`.`GroupPermission` ADD CONSTRAINT `Group_Permission_Source` FOREIGN KEY (`GroupId`) REFERENCES `dbo`.`Group`(`GroupId`);
-ALTER TABLE `dbo`.`GroupPermission` ADD CONSTRAINT `Group_Permission_Target` FOREIGN KEY (`PermissionId`) REFERENCES `dbo`.`Permission`(`PermissionId`);
+ALTER TABLE `dbo`.`GroupNavigationDetail` ADD CONSTRAINT `Group_NavigationDetail_Source` FOREIGN KEY (`GroupId`) REFERENCES `dbo`.`Group`(`GroupId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`GroupNavigationDetail` ADD CONSTRAINT `Group_NavigationDetail_Target` FOREIGN KEY (`NavigationDetailId`) REFERENCES `dbo`.`NavigationDetail`(`NavigationDetailId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`GroupPermission` ADD CONSTRAINT `Group_Permission_Source` FOREIGN KEY (`GroupId`) REFERENCES `dbo`.`Group`(`GroupId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`GroupPermission` ADD CONSTRAINT `Group_Permission_Target` FOREIGN KEY (`PermissionId`) REFERENCES `dbo`.`Permission`(`PermissionId`) ON DELETE CASCADE;
 ALTER TABLE `dbo`.`Group` ADD CONSTRAINT `Group_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`Group` ADD CONSTRAINT `Group_User1` FOREIGN KEY (`LastModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`InitialConditional` ADD CONSTRAINT `InitialConditional_Operation1` FOREIGN KEY (`OperationId`) REFERENCES `dbo`.`Operation1`(`OperationId`);
@@ -711,8 +711,18 @@ ALTER TABLE `dbo`.`Title` ADD CONSTRAINT `Title_Company` FOREIGN KEY (`CompanyId
 ALTER TABLE `dbo`.`Title` ADD CONSTRAINT `Title_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`Title` ADD CONSTRAINT `Title_User1` FOREIGN KEY (`ModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`User` ADD CONSTRAINT `User_Company` FOREIGN KEY (`CompanyId`) REFERENCES `dbo`.`Company`(`CompanyId`);
-ALTER TABLE `dbo`.`UserGroup` ADD CONSTRAINT `User_Group2_Source` FOREIGN KEY (`UserId`) REFERENCES `dbo`.`User`(`UserId`);
-ALTER TABLE `dbo`.`UserGroup` ADD CONSTRAINT `User_Group2_Target` FOREIGN KEY (`GroupId`) REFERENCES `dbo`.`Group`(`GroupId`);
-ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Source` FOREIGN KEY (`UserId`) REFERENCES `dbo`.`User`(`UserId`);
-ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Target` FOREIGN KEY (`RoleId`) REFERENCES `dbo`.`Role`(`RoleId`);
+ALTER TABLE `dbo`.`UserGroup` ADD CONSTRAINT `User_Group2_Source` FOREIGN KEY (`UserId`) REFERENCES `dbo`.`User`(`UserId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`UserGroup` ADD CONSTRAINT `User_Group2_Target` FOREIGN KEY (`GroupId`) REFERENCES `dbo`.`Group`(`GroupId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Source` FOREIGN KEY (`UserId`) REFERENCES `dbo`.`User`(`UserId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Target` FOREIGN KEY (`RoleId`) REFERENCES `dbo`.`Role`(`RoleId`) ON DELETE CASCADE;
 
+-- Administration (issue 7): the link tables of users, groups, roles, permissions and navigation
+-- details (above) cascade on delete, so that deleting either end takes its links; and the
+-- template fields of the Initial* rows that GenerateInitialData copies to each new company.
+ALTER TABLE `dbo`.`InitialSegmen` ADD COLUMN IF NOT EXISTS `Code` LONGTEXT NULL,
+    ADD COLUMN IF NOT EXISTS `Name` LONGTEXT NULL, ADD COLUMN IF NOT EXISTS `ReportablePeriodId` INT NULL;
+ALTER TABLE `dbo`.`InitialSegmenDetail` ADD COLUMN IF NOT EXISTS `ColumnName` LONGTEXT NULL,
+    ADD COLUMN IF NOT EXISTS `ColumnType` LONGTEXT NULL, ADD COLUMN IF NOT EXISTS `Length` INT NULL,
+    ADD COLUMN IF NOT EXISTS `MCO` LONGTEXT NULL;
+ALTER TABLE `dbo`.`InitialReference` ADD COLUMN IF NOT EXISTS `Category` LONGTEXT NULL,
+    ADD COLUMN IF NOT EXISTS `Code` LONGTEXT NULL, ADD COLUMN IF NOT EXISTS `Description` LONGTEXT NULL;

@@ -149,3 +149,22 @@ SELECT 1, `NavigationDetailId` FROM `dbo`.`NavigationDetail`;
 INSERT INTO `APP`.`JobNotification` (`JobId`, `JobFeedingCount`, `JobFileExcelCount`, `JobFileTextCount`, `JobFileExcelErrorCount`,
     `JobValidationCount`, `JobGenerateCount`, `JobUploadExcelCount`, `JobArchiveCount`, `CompanyId`)
 VALUES (1, 0, 0, 0, 0, 0, 0, 0, 0, 1);
+
+-- Administration (issue 7): the Sys Admin pages of the menus (api/Navigation/SysAdmin), and a
+-- small template that GenerateInitialData copies to each new company: a delimiter, a file-name
+-- header with two details, two references, and a segment with three columns, a conditional on
+-- the last one and its detail (on a "Monthly" reportable period when there is none yet).
+UPDATE `dbo`.`Navigation` SET `RoleId` = 1 WHERE `NavigationId` IN (4, 5, 6032);
+INSERT INTO `dbo`.`ReportablePeriod` (`Name`, `IsDeleted`, `CreatedDate`, `CreatedBy`)
+SELECT 'Monthly', 0, NOW(), 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `dbo`.`ReportablePeriod`);
+INSERT INTO `dbo`.`InitialDelimiter` (`InitialDelimiterId`) VALUES (1);
+INSERT INTO `dbo`.`InitialFileNameHeader` (`InitialFileNameHeaderId`) VALUES (1);
+INSERT INTO `dbo`.`InitialFileNameHeaderDetail` (`InitialFileNameHeaderId`, `Order`) VALUES (1, 1), (1, 2);
+INSERT INTO `dbo`.`InitialReference` (`Category`, `Code`, `Description`) VALUES
+    ('Currency', 'IDR', 'Rupiah'), ('Currency', 'USD', 'US Dollar');
+INSERT INTO `dbo`.`InitialSegmen` (`InitialSegmenId`, `Code`, `Name`, `ReportablePeriodId`)
+SELECT 1, 'D01', 'Debtor', MIN(`ReportablePeriodId`) FROM `dbo`.`ReportablePeriod`;
+INSERT INTO `dbo`.`InitialSegmenDetail` (`InitialSegmenDetailId`, `InitialSegmenId`, `ColumnName`, `ColumnType`, `Length`, `MCO`, `Sequence`)
+VALUES (1, 1, 'CIF', 'Character', 20, 'M', 1), (2, 1, 'Name', 'Character', 100, 'M', 2), (3, 1, 'Currency', 'Character', 3, 'O', 3);
+INSERT INTO `dbo`.`InitialConditional` (`InitialConditionalId`, `InitialSegmenDetailId`) VALUES (1, 3);
+INSERT INTO `dbo`.`InitialConditionalDetail` (`InitialConditionalId`) VALUES (1);

@@ -15,14 +15,104 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("GenerateTable");
         }
 
+        /// <summary>
+        /// Copies the Initial* template rows to the company with their keys remapped: delimiters,
+        /// file-name headers with details, references, segments (a draft, version 0, made by the
+        /// first Sys Admin user) with details, their conditionals with details; then adds the
+        /// company's JobNotification row.
+        /// </summary>
         public Task<int> GenerateInitialData(int? companyId)
         {
-            throw new NotImplementedException("GenerateInitialData");
+            using (var transaction = Database.BeginTransaction())
+            {
+                var userId = Database.SqlQuery<int?>("SELECT MIN(UserId) FROM UserRole WHERE RoleId = 1").Single();
+                foreach (var row in TemplateRows("SELECT InitialDelimiterId FROM InitialDelimiter"))
+                    CopyRow("INSERT INTO Delimiter (CompanyId, CreatedDate) VALUES (@p0, NOW())", companyId);
+                var headers = new Dictionary<object, long>();
+                foreach (var row in TemplateRows("SELECT InitialFileNameHeaderId FROM InitialFileNameHeader"))
+                    headers[row[0]] = CopyRow("INSERT INTO FileNameHeader (CompanyId, CreatedDate) VALUES (@p0, NOW())", companyId);
+                foreach (var row in TemplateRows("SELECT InitialFileNameHeaderId, OtherReferenceId, [Order] FROM InitialFileNameHeaderDetail"))
+                    CopyRow("INSERT INTO FileNameHeaderDetail (FileNameHeaderId, OtherReferenceId, [Order]) VALUES (@p0, @p1, @p2)", headers[row[0]], row[1], row[2]);
+                foreach (var row in TemplateRows("SELECT Category, Code, Description FROM InitialReference"))
+                    CopyRow("INSERT INTO Reference (Category, Code, Description, CompanyId, CreatedDate) VALUES (@p0, @p1, @p2, @p3, NOW())", row[0], row[1], row[2], companyId);
+                var segmens = new Dictionary<object, long>();
+                foreach (var row in TemplateRows("SELECT InitialSegmenId, Code, Name, ReportablePeriodId FROM InitialSegmen"))
+                    segmens[row[0]] = CopyRow("INSERT INTO Segmen (Code, Name, ReportablePeriodId, IsPublished, IsActive, Version, CompanyId, CreatedDate, CreatedBy) VALUES (@p0, @p1, @p2, 0, 1, 0, @p3, NOW(), @p4)",
+                        row[1], row[2], row[3], companyId, userId);
+                var details = new Dictionary<object, long>();
+                foreach (var row in TemplateRows("SELECT InitialSegmenDetailId, InitialSegmenId, ColumnName, ColumnType, Length, MCO, Sequence FROM InitialSegmenDetail"))
+                    details[row[0]] = CopyRow("INSERT INTO SegmenDetail (SegmenId, ColumnName, ColumnType, Length, MCO, Sequence, Version, CreatedDate, CreatedBy) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, 0, NOW(), @p6)",
+                        segmens[row[1]], row[2], row[3], row[4], row[5], row[6], userId);
+                var conditionals = new Dictionary<object, long>();
+                foreach (var row in TemplateRows("SELECT InitialConditionalId, InitialSegmenDetailId, OperationId FROM InitialConditional"))
+                    conditionals[row[0]] = CopyRow("INSERT INTO Conditional (SegmenDetailId, OperationId, IsActive) VALUES (@p0, @p1, 1)", details[row[1]], row[2]);
+                foreach (var row in TemplateRows("SELECT InitialConditionalId, OperationId FROM InitialConditionalDetail"))
+                    CopyRow("INSERT INTO ConditionalDetail (ConditionalId, OperationId) VALUES (@p0, @p1)", conditionals[row[0]], row[1]);
+                CopyRow("INSERT INTO APP.JobNotification (JobFeedingCount, JobFileExcelCount, JobFileTextCount, JobFileExcelErrorCount, JobValidationCount, JobGenerateCount, JobUploadExcelCount, JobArchiveCount, CompanyId) VALUES (0, 0, 0, 0, 0, 0, 0, 0, @p0)", companyId);
+                transaction.Commit();
+            }
+            return Task.FromResult(1);
         }
 
+        /// <summary>
+        /// Deletes the company and every row scoped to it (its segments with what hangs on them,
+        /// jobs, sources, delimiters, headers, groups, references, logs, users; link rows cascade)
+        /// in one transaction, then drops its segments' report tables (Segmen.TableName and its
+        /// companions TableName_*).
+        /// </summary>
         public Task<int> DeleteCompany(int? companyId)
         {
-            throw new NotImplementedException("DeleteCompany");
+            const string segmens = "SELECT SegmenId FROM Segmen WHERE CompanyId = @p0";
+            const string users = "SELECT UserId FROM [User] WHERE CompanyId = @p0";
+            var statements = new[]
+            {
+                "DELETE FROM ConditionalDetail WHERE ConditionalId IN (SELECT ConditionalId FROM Conditional WHERE SegmenDetailId IN (SELECT SegmenDetailId FROM SegmenDetail WHERE SegmenId IN (" + segmens + ")))",
+                "DELETE FROM Conditional WHERE SegmenDetailId IN (SELECT SegmenDetailId FROM SegmenDetail WHERE SegmenId IN (" + segmens + "))",
+                "DELETE FROM SegmenValidationResultDetail WHERE SegmenValidationResultId IN (SELECT SegmenValidationResultId FROM SegmenValidationResult WHERE SegmenId IN (" + segmens + "))",
+                "DELETE FROM SegmenValidationResult WHERE SegmenId IN (" + segmens + ")",
+                "DELETE FROM SegmenFeedingHistory WHERE SegmenId IN (" + segmens + ")",
+                "DELETE FROM SegmenFileHistory WHERE SegmenId IN (" + segmens + ")",
+                "DELETE FROM SegmenVersionHistory WHERE SegmenId IN (" + segmens + ")",
+                "DELETE FROM TransactionLogRepository WHERE SegmenId IN (" + segmens + ")",
+                "DELETE FROM DataPartialDetail WHERE SegmenId IN (" + segmens + ") OR DataPartialId IN (SELECT DataPartialId FROM DataPartial WHERE CreatedBy IN (" + users + "))",
+                "DELETE FROM DataPartial WHERE CreatedBy IN (" + users + ")",
+                "DELETE FROM JobStep WHERE SegmenId IN (" + segmens + ") OR JobId IN (SELECT JobId FROM Job WHERE CompanyId = @p0)",
+                "DELETE FROM SegmenDetail WHERE SegmenId IN (" + segmens + ")",
+                "DELETE FROM Segmen WHERE CompanyId = @p0",
+                "DELETE FROM Job WHERE CompanyId = @p0",
+                "DELETE FROM DataSource WHERE CompanyId = @p0",
+                "DELETE FROM Delimiter WHERE CompanyId = @p0",
+                "DELETE FROM FileNameHeaderDetail WHERE FileNameHeaderId IN (SELECT FileNameHeaderId FROM FileNameHeader WHERE CompanyId = @p0)",
+                "DELETE FROM FileNameHeader WHERE CompanyId = @p0",
+                "DELETE FROM [Group] WHERE CompanyId = @p0",
+                "DELETE FROM Reference WHERE CompanyId = @p0",
+                "DELETE FROM ReferenceHistory WHERE CompanyId = @p0",
+                "DELETE FROM CompanyReportingType WHERE CompanyId = @p0",
+                "DELETE FROM CompanyRegulator WHERE CompanyId = @p0",
+                "DELETE FROM Theme WHERE CompanyId = @p0",
+                "DELETE FROM Title WHERE CompanyId = @p0",
+                "DELETE FROM APP.JobNotification WHERE CompanyId = @p0",
+                "DELETE FROM UserActivityLog WHERE CompanyId = @p0",
+                "DELETE FROM ValidationLog WHERE CompanyId = @p0",
+                "DELETE FROM [User] WHERE CompanyId = @p0",
+                "DELETE FROM Company WHERE CompanyId = @p0"
+            };
+            var tableNames = Segmen.Where(o => o.CompanyId == companyId && o.TableName != null && o.TableName != "").Select(o => o.TableName).ToList();
+            var deleted = 0;
+            using (var transaction = Database.BeginTransaction())
+            {
+                foreach (var statement in statements)
+                    deleted = Database.ExecuteSqlCommand(statement, companyId);
+                transaction.Commit();
+            }
+            foreach (var tableName in tableNames)
+            {
+                var like = tableName.Replace("\\", "\\\\").Replace("_", "\\_").Replace("%", "\\%") + "\\_%";
+                var tables = Database.SqlQuery<string>("SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND (TABLE_NAME = @p0 OR TABLE_NAME LIKE @p1)", tableName, like).ToList();
+                foreach (var table in tables)
+                    Database.ExecuteSqlCommand("DROP TABLE IF EXISTS `" + table.Replace("`", "``") + "`");
+            }
+            return Task.FromResult(deleted);
         }
 
         /// <summary>
@@ -39,17 +129,20 @@ namespace DORDANOR.Selridex.Model.Context
 
         public void ClearUserActivityLog(int companyId)
         {
-            throw new NotImplementedException("ClearUserActivityLog");
+            Database.ExecuteSqlCommand("DELETE FROM UserActivityLog WHERE CompanyId = @p0", companyId);
         }
 
         public void ClearValidationActivityLog(int companyId)
         {
-            throw new NotImplementedException("ClearValidationActivityLog");
+            Database.ExecuteSqlCommand("DELETE FROM ValidationLog WHERE CompanyId = @p0", companyId);
         }
 
+        /// <summary>
+        /// TransactionLog has no company: the company's rows are those processed by its users.
+        /// </summary>
         public void ClearTransactionActivityLog(int companyId)
         {
-            throw new NotImplementedException("ClearTransactionActivityLog");
+            Database.ExecuteSqlCommand("DELETE FROM TransactionLog WHERE ProcessBy IN (SELECT UserId FROM [User] WHERE CompanyId = @p0)", companyId);
         }
 
         public void BackupDataReport(int segmenId, int year, int month, int userId, bool isPartial = false)
@@ -72,19 +165,64 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("CorrectionDataByExcel");
         }
 
+        /// <summary>
+        /// For each segment's last fed period (its latest SegmenFeedingHistory row): Inbound (the
+        /// feeding status), Outbound (the text export status, at its last file) and Rekon (the
+        /// import status of the regulator's period file of the segment code, when there is one).
+        /// </summary>
         public IEnumerable<ViewTransactionLog> GetViewTransactionLog()
         {
-            throw new NotImplementedException("GetViewTransactionLog");
+            var segmens = Segmen.ToDictionary(o => o.SegmenId);
+            var files = SegmenFileHistory.ToList();
+            var periodFiles = ReportingPeriodFile.ToList();
+            var result = new List<ViewTransactionLog>();
+            foreach (var history in SegmenFeedingHistory.Where(o => o.SegmenId != null).ToList().GroupBy(o => o.SegmenId.Value)
+                .Select(o => o.OrderByDescending(h => h.Period).ThenByDescending(h => h.ModifiedDate).First()))
+            {
+                var segmen = segmens[history.SegmenId.Value];
+                Func<string, DateTime?, string, ViewTransactionLog> row = (process, time, status) => new ViewTransactionLog
+                {
+                    SegmenId = segmen.SegmenId, Code = segmen.Code, Name = segmen.Name, Process = process, LastTimeProcess = time, Status = status
+                };
+                result.Add(row("Inbound", history.ModifiedDate, history.FeedingStatus));
+                result.Add(row("Outbound", files.Where(o => o.SegmenId == segmen.SegmenId && o.Period == history.Period).Max(o => o.ModifiedDate), history.FileTextStatus));
+                var periodFile = periodFiles.Where(o => o.Period == history.Period && o.SegmenCode == segmen.Code).OrderByDescending(o => o.ModifiedDate ?? o.CreatedDate).FirstOrDefault();
+                if (periodFile != null)
+                    result.Add(row("Rekon", periodFile.ModifiedDate ?? periodFile.CreatedDate, periodFile.ImportStatus));
+            }
+            return result;
         }
 
+        /// <summary>
+        /// A new company starts without a licence: no version text (no product key, no end day),
+        /// as RemoveProductKey leaves it, until BuildLicenseCompany builds one from a licence file.
+        /// </summary>
         public byte[] BuildCompanyVersion(int companyId)
         {
-            throw new NotImplementedException("BuildCompanyVersion");
+            return null;
         }
 
+        /// <summary>
+        /// The timing of the validation runs (SegmenValidationResult) of the segment (0: every
+        /// segment) in the period, of the given type (empty: every type), with the period's fed
+        /// rows and the columns of the segment's current version.
+        /// </summary>
         public IEnumerable<ProcessTime> GetListProcessTime(int segmenId, int period, string type)
         {
-            throw new NotImplementedException("GetListProcessTime");
+            var runs = SegmenValidationResult.Where(o => (segmenId == 0 || o.SegmenId == segmenId) && o.Period == period && (string.IsNullOrEmpty(type) || o.Type == type))
+                .Join(Segmen, o => o.SegmenId, s => s.SegmenId, (o, s) => new { Run = o, Segmen = s }).ToList();
+            return runs.Select(o => new ProcessTime
+            {
+                SegmenId = o.Segmen.SegmenId,
+                Code = o.Segmen.Code,
+                Name = o.Segmen.Name,
+                TotalRows = SegmenFeedingHistory.Where(h => h.SegmenId == o.Segmen.SegmenId && h.Period == period).Select(h => h.TotalRowDestination).FirstOrDefault(),
+                TotalColums = SegmenDetail.Count(d => d.SegmenId == o.Segmen.SegmenId && d.Version == o.Segmen.Version),
+                StartDateTime = o.Run.Start,
+                EndDateTime = o.Run.End,
+                Duration = (o.Run.End - o.Run.Start)?.ToString(@"hh\:mm\:ss"),
+                Status = o.Run.Result
+            }).ToList();
         }
 
         public void DeleteTempValidationLog(string tableName)
@@ -97,9 +235,13 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("TestConditionalQuery");
         }
 
+        /// <summary>
+        /// The group's member, permission and navigation-detail links go with it (the link tables
+        /// cascade).
+        /// </summary>
         public void DeleteGroup(int groupId)
         {
-            throw new NotImplementedException("DeleteGroup");
+            Database.ExecuteSqlCommand("DELETE FROM [Group] WHERE GroupId = @p0", groupId);
         }
 
         /// <summary>
@@ -128,6 +270,36 @@ namespace DORDANOR.Selridex.Model.Context
         public DataTable GetListExcelDataInformation(int segmenId, int period, string type, int pageNumber, int pageSize)
         {
             throw new NotImplementedException("GetListExcelDataInformation");
+        }
+
+        /// <summary>
+        /// The rows of a template query, read in the current transaction.
+        /// </summary>
+        private List<object[]> TemplateRows(string sql)
+        {
+            var rows = new List<object[]>();
+            using (var command = Database.Connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.Transaction = Database.CurrentTransaction.UnderlyingTransaction;
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// Runs an INSERT with the values as @p0.. and returns the new row's key.
+        /// </summary>
+        private long CopyRow(string sql, params object[] values)
+        {
+            Database.ExecuteSqlCommand(sql, values);
+            return Database.SqlQuery<long>("SELECT CAST(LAST_INSERT_ID() AS SIGNED)").Single();
         }
     }
 }
