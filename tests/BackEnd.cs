@@ -10,6 +10,10 @@ using DORDANOR.Selridex.Service;
 using MySqlConnector;
 using Newtonsoft.Json.Linq;
 using Repository.Pattern.Ef6;
+using Xunit;
+
+// The tests share one back end and its every-company rows (templates, job counters): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Selridex.Tests
 {

@@ -150,6 +150,9 @@ namespace Selridex.Tests
             Assert.Equal(new[] { 1, 2 }, Get($"odata/FileNameHeader({header})/FileNameHeaderDetail?$orderby=Order", token)["value"].Select(o => (int)o["Order"]));
             Assert.Equal(new[] { 1, 2 }, Get($"odata/InitialFileNameHeader({initialHeader})/InitialFileNameHeaderDetail?$orderby=Order", token)["value"].Select(o => (int)o["Order"]));
             Assert.Equal(new[] { 1, 2, 3 }, Get($"odata/InitialSegmenDetail?$filter=InitialSegmenId eq {initialSegmen}&$orderby=Sequence", token)["value"].Select(o => (int)o["Sequence"]));
+            // The templates are every company's: the next new company must not copy these.
+            Execute("DELETE FROM InitialSegmenDetail WHERE InitialSegmenId = @p0; DELETE FROM InitialSegmen WHERE InitialSegmenId = @p0;"
+                + " DELETE FROM InitialFileNameHeaderDetail WHERE InitialFileNameHeaderId = @p1; DELETE FROM InitialFileNameHeader WHERE InitialFileNameHeaderId = @p1", initialSegmen, initialHeader);
         }
     }
 }
