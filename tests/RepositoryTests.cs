@@ -133,14 +133,10 @@ namespace Selridex.Tests
         }
     }
 
-    [CollectionDefinition("Rollback", DisableParallelization = true)]
-    public class RollbackCollection { }
-
     /// <summary>
     /// The roll-back touches every active published segment (and needs each to have a feeding
-    /// history row of the latest period), so it runs alone.
+    /// history row of the latest period).
     /// </summary>
-    [Collection("Rollback")]
     public class RepositoryRollbackTests
     {
         [Fact]

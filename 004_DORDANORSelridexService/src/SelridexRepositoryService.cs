@@ -198,7 +198,7 @@ namespace DORDANOR.Selridex.Service
             // Only the latest feeding period across all segments is marked, so every segment is
             // looked up against that single period.
             var period = _repository.GetRepository<SegmenFeedingHistory>().Queryable().Max(o => o.Period).Value;
-            var segmens = _repository.GetRepository<Segmen>().Queryable().Where(o => o.IsActive.Value && o.IsPublished).ToList();
+            var segmens = _repository.GetRepository<Segmen>().Queryable().Where(o => o.IsActive.Value && o.IsPublished);
             var notification = _repositoryJobNotification.Queryable().FirstOrDefault();
             foreach (var segmen in segmens)
             {

@@ -38,11 +38,38 @@ namespace MySqlEf
         public override object ExecuteScalar() => TypedReader.Convert(_inner.ExecuteScalar(), _types[0]);
         public override Task<int> ExecuteNonQueryAsync(CancellationToken token) => _inner.ExecuteNonQueryAsync(token);
 
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) =>
-            new TypedReader(_inner.ExecuteReader(behavior), _types);
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
+        {
+            using (var reader = _inner.ExecuteReader(behavior))
+                return new TypedReader(Buffer(reader), _types);
+        }
 
-        protected override async Task<DbDataReader> ExecuteDbDataReaderAsync(CommandBehavior behavior, CancellationToken token) =>
-            new TypedReader(await _inner.ExecuteReaderAsync(behavior, token).ConfigureAwait(false), _types);
+        protected override async Task<DbDataReader> ExecuteDbDataReaderAsync(CommandBehavior behavior, CancellationToken token)
+        {
+            using (var reader = await _inner.ExecuteReaderAsync(behavior, token).ConfigureAwait(false))
+                return new TypedReader(Buffer(reader), _types);
+        }
+
+        /// <summary>
+        /// The whole result read at once, so the connection is free for the next query while the
+        /// caller still reads this one (what SQL Server's multiple active result sets allowed).
+        /// </summary>
+        static DbDataReader Buffer(DbDataReader reader)
+        {
+            var table = new DataTable();
+            for (var i = 0; i < reader.FieldCount; i++)
+            {
+                var name = reader.GetName(i);
+                table.Columns.Add(table.Columns.Contains(name) ? name + "#" + i : name, reader.GetFieldType(i));
+            }
+            var values = new object[reader.FieldCount];
+            while (reader.Read())
+            {
+                reader.GetValues(values);
+                table.Rows.Add(values);
+            }
+            return table.CreateDataReader();
+        }
 
         protected override void Dispose(bool disposing)
         {
