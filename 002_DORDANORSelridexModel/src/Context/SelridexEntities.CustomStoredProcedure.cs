@@ -103,9 +103,52 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("ClearTransactionActivityLog");
         }
 
+        /// <summary>
+        /// Copies the period's rows of the segment's report table, all or the partial ones, to its
+        /// archive companion keeping Id (layout at the top of SelridexEntities.Segmen.cs), records it
+        /// on the period's SegmenFeedingHistory row with the final ArchiveStatus or
+        /// ArchivePartialStatus ("Archived", "Failed" with the error in TransactionLog), and lowers
+        /// the JobArchiveCount that NotifyBackupDataReport raised on the first JobNotification row.
+        /// </summary>
         public void BackupDataReport(int segmenId, int year, int month, int userId, bool isPartial = false)
         {
-            throw new NotImplementedException("BackupDataReport");
+            var period = year * 100 + month;
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var archive = ReportTable.Name(segmen, ReportTable.Archive);
+            var columns = this.PeriodColumns(segmenId, period).Select(o => ReportTable.Quote(o.ColumnName)).ToList();
+            var rows = " FROM " + ReportTable.Name(segmen) + " t WHERE t.`Period` = @p0" + (isPartial ? " AND " + PartialRows(segmen, period, 1) : "");
+            var sql = "DELETE FROM " + archive + (isPartial ? " WHERE `Id` IN (SELECT t.`Id`" + rows + ")" : " WHERE `Period` = @p0");
+            var status = "Archived";
+            try
+            {
+                using (var transaction = Database.BeginTransaction())
+                {
+                    this.Execute(sql, period, segmenId);
+                    sql = "INSERT INTO " + archive + " (`Id`, `Period`" + string.Concat(columns.Select(o => ", " + o)) + ") SELECT t.`Id`, t.`Period`" + string.Concat(columns.Select(o => ", t." + o)) + rows;
+                    this.Execute(sql, period, segmenId);
+                    transaction.Commit();
+                }
+            }
+            catch (Exception e)
+            {
+                status = "Failed";
+                TransactionLog.Add(new Entities.TransactionLog { Module = "Archive", Action = "BackupDataReport", ErrorMessage = e.Message, FailedQuery = sql, ProcessBy = userId, ProcessDate = DateTime.Now, ObjectState = ObjectState.Added });
+            }
+            var history = SegmenFeedingHistory.First(o => o.SegmenId == segmenId && o.Period == period);
+            if (isPartial)
+                history.ArchivePartialStatus = status;
+            else
+                history.ArchiveStatus = status;
+            history.ArchiveBy = userId;
+            history.ArchiveDate = DateTime.Now;
+            if (status == "Archived")
+            {
+                history.ArchiveDB = "dbo";
+                history.ArchiveTable = segmen.TableName + ReportTable.Archive;
+            }
+            history.ObjectState = ObjectState.Modified;
+            SaveChanges();
+            this.Execute("UPDATE `APP`.`JobNotification` SET `JobArchiveCount` = GREATEST(`JobArchiveCount` - 1, 0) ORDER BY `JobId` LIMIT 1");
         }
 
         public void GenerateFileInformation(int segmenId, int period, bool isPartial)

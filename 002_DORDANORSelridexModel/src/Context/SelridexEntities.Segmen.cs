@@ -95,6 +95,7 @@ using System.Data;
 using System.Threading.Tasks;
 using System;
 using System.Linq;
+using System.Text;
 
 namespace DORDANOR.Selridex.Model.Context
 {
@@ -105,24 +106,100 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("RestoreSegmen");
         }
 
+        /// <summary>
+        /// A page of the period's rows (all or the partial ones), in Id order: the current rows, or
+        /// those of an earlier data version; searchContain filters the column of the SegmenDetail
+        /// searchSegmenDetailId.
+        /// </summary>
         public Data<DynamicDto> GetDataReport(int segmenId, int year, int month, bool isPartial, int pageNumber, int pageSize, int version, int searchSegmenDetailId = 0, string searchContain = null)
         {
-            throw new NotImplementedException("GetDataReport");
+            var period = year * 100 + month;
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var versioned = version > 0 && version < this.DataVersion(segmenId, period);
+            var where = "t.`Period` = @p0" + (versioned ? " AND t.`Version` = @p1" : "");
+            var values = new List<object> { period, version, segmenId };
+            if (isPartial)
+                where += " AND " + this.PartialRows(segmen, period, 2);
+            var search = SegmenDetail.Where(o => o.SegmenDetailId == searchSegmenDetailId).Select(o => o.ColumnName).FirstOrDefault();
+            if (search != null && searchContain != null)
+            {
+                where += " AND t." + ReportTable.Quote(search) + " LIKE CONCAT('%', @p3, '%')";
+                values.Add(searchContain);
+            }
+            return this.ReadRows(segmen, period, ReportTable.Name(segmen, versioned ? ReportTable.Version : "") + " t", where, values, pageNumber, pageSize);
         }
 
+        /// <summary>
+        /// The row Id = dataId of the period; a negative dataId reads row -dataId of the archive
+        /// that the period's SegmenFeedingHistory row names (ArchiveDB.ArchiveTable).
+        /// </summary>
         public DynamicDto GetDataReportItem(int segmenId, int year, int month, int dataId)
         {
-            throw new NotImplementedException("GetDataReportItem");
+            var period = year * 100 + month;
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var from = ReportTable.Name(segmen) + " t";
+            if (dataId < 0)
+            {
+                var archive = SegmenFeedingHistory.FirstOrDefault(o => o.SegmenId == segmenId && o.Period == period);
+                if (archive?.ArchiveTable == null)
+                    return new DynamicDto { Column = new List<object>(), Data = new List<object>() };
+                from = ReportTable.Quote(archive.ArchiveDB) + "." + ReportTable.Quote(archive.ArchiveTable) + " t";
+            }
+            return this.ReadRows(segmen, period, from, "t.`Id` = @p0 AND t.`Period` = @p1", new List<object> { Math.Abs(dataId), period }, 1, 1).Content;
         }
 
+        /// <summary>
+        /// Applies the rows of data, each Id and then the values of the period's columns (rows split
+        /// by #, cells by |, in '...' literals where '' is a quote): an empty or 0 Id adds a row, an
+        /// Id whose data-operation column (DefaultSegmenDetail.IsDataOperation) holds X removes it,
+        /// another Id changes it. Logged as "Correction By Form"; the rows it replaces stay as the
+        /// version they were.
+        /// </summary>
         public Task<int> CorrectionDataReport(int segmenId, string data, int processBy, int period)
         {
-            throw new NotImplementedException("CorrectionDataReport");
+            var columns = this.PeriodColumns(segmenId, period).Select(o => o.ColumnName).ToList();
+            var operation = DefaultSegmenDetail.Where(o => o.IsDataOperation == true).Select(o => o.ColumnName).FirstOrDefault();
+            var operationIndex = columns.FindIndex(o => string.Equals(o, operation, StringComparison.OrdinalIgnoreCase)) + 1;
+            var rows = new List<Tuple<string, long, List<string>>>();
+            var row = new List<string>();
+            var cell = new StringBuilder();
+            var quoted = false;
+            for (var i = 0; i <= data.Length; i++)
+            {
+                var c = i < data.Length ? data[i] : '#';
+                if (c == '\'' && quoted && i + 1 < data.Length && data[i + 1] == '\'')
+                    cell.Append(data[i++]);
+                else if (c == '\'')
+                    quoted = !quoted;
+                else if (c == '|' || (c == '#' && (!quoted || i == data.Length)))
+                {
+                    row.Add(cell.ToString());
+                    cell.Clear();
+                    if (c != '#')
+                        continue;
+                    long.TryParse(row[0], out var id);
+                    rows.Add(Tuple.Create(id == 0 ? "Insert" : operationIndex > 0 && row.ElementAtOrDefault(operationIndex) == "X" ? "Delete" : "Update", id, row.Skip(1).ToList()));
+                    row = new List<string>();
+                }
+                else
+                    cell.Append(c);
+            }
+            return Task.FromResult(this.WriteRows(segmenId, period, processBy, "Correction By Form", columns, rows));
         }
 
+        /// <summary>
+        /// The period's data versions, newest first (SegmenDataVersion), ModifiedBy as the user's
+        /// DisplayName.
+        /// </summary>
         public Data<DataVersionReport> GetListDataVersionReport(int segmenId, int year, int month, int pageIndex, int pageSize)
         {
-            throw new NotImplementedException("GetListDataVersionReport");
+            var period = year * 100 + month;
+            var count = Convert.ToInt32(this.Scalar("SELECT COUNT(*) FROM `dbo`.`SegmenDataVersion` WHERE `SegmenId` = @p0 AND `Period` = @p1", segmenId, period));
+            using (var command = this.Command("SELECT v.`Version`, v.`ModifiedDate`, u.`DisplayName` AS `ModifiedBy` FROM `dbo`.`SegmenDataVersion` v "
+                + "LEFT JOIN `dbo`.`User` u ON u.`UserId` = v.`ModifiedBy` WHERE v.`SegmenId` = @p0 AND v.`Period` = @p1 ORDER BY v.`Version` DESC LIMIT @p2 OFFSET @p3",
+                segmenId, period, pageSize, pageSize * (pageIndex - 1)))
+            using (var reader = command.ExecuteReader())
+                return new Data<DataVersionReport> { Paging = Page(pageIndex, pageSize, count), Content = reader.MapToList<DataVersionReport>() ?? new List<DataVersionReport>() };
         }
 
         public Task<int> Validate(int segmenId)
@@ -163,14 +240,29 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("GetColumnTemplate");
         }
 
+        /// <summary>
+        /// A page of the company's active published segments, by Code, with the statuses of their
+        /// SegmenFeedingHistory row of the period (a summary segment: of its latest period).
+        /// </summary>
         public Data<DataSegmen> GetListDataSegmen(int companyId, int year, int month, int pageNumber, int pageSize)
         {
-            throw new NotImplementedException("GetListDataSegmen");
+            var segmens = Segmen.Where(o => o.CompanyId == companyId && o.IsActive == true && o.IsPublished).OrderBy(o => o.Code);
+            var count = segmens.Count();
+            var page = segmens.Skip(pageSize * (pageNumber - 1)).Take(pageSize).ToList();
+            return new Data<DataSegmen>
+            {
+                Paging = Page(pageNumber, pageSize, count),
+                Content = page.Select(o => this.SegmenStatus(o, o.IsSummary == true ? (int?)null : year * 100 + month)).ToList()
+            };
         }
 
+        /// <summary>
+        /// The company's active published summary segments with the statuses of their latest period.
+        /// </summary>
         public IEnumerable<DataSegmen> GetListDataSegmenSummary(int companyId)
         {
-            throw new NotImplementedException("GetListDataSegmenSummary");
+            return Segmen.Where(o => o.CompanyId == companyId && o.IsActive == true && o.IsPublished && o.IsSummary == true).OrderBy(o => o.Code).ToList()
+                .Select(o => this.SegmenStatus(o, null)).ToList();
         }
 
         public IEnumerable<MasterSegmen> GetListMasterSegmen(int companyId)
@@ -188,19 +280,39 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("JobExportToExcel");
         }
 
+        /// <summary>
+        /// The segment's correction and validation runs, newest first, ProcessBy as DisplayName.
+        /// </summary>
         public IEnumerable<ValidationCorrectionLog> GetListValidationCorrectionLog(int segmenId)
         {
-            throw new NotImplementedException("GetListValidationCorrectionLog");
+            using (var command = this.Command("SELECT l.`CorrectionGuid`, l.`Action`, l.`Start`, l.`End`, l.`TotalFailed`, l.`TotalWarning`, u.`DisplayName` AS `ProcessBy` "
+                + "FROM `dbo`.`ValidationCorrectionLog` l LEFT JOIN `dbo`.`User` u ON u.`UserId` = l.`ProcessBy` WHERE l.`SegmenId` = @p0 ORDER BY l.`Start` DESC", segmenId))
+            using (var reader = command.ExecuteReader())
+                return reader.MapToList<ValidationCorrectionLog>() ?? new List<ValidationCorrectionLog>();
         }
 
+        /// <summary>
+        /// A page of the rows of the segment's run correctionGuid, in the order written.
+        /// </summary>
         public Data<ValidationCorrectionLogDetail> GetListValidationCorrectionLogDetail(int segmenId, string correctionGuid, int pageNumber, int pageSize)
         {
-            throw new NotImplementedException("GetListValidationCorrectionLogDetail");
+            const string from = "FROM `dbo`.`ValidationCorrectionLogDetail` d JOIN `dbo`.`ValidationCorrectionLog` l ON l.`CorrectionGuid` = d.`CorrectionGuid` "
+                + "WHERE l.`SegmenId` = @p0 AND d.`CorrectionGuid` = @p1";
+            var count = Convert.ToInt32(this.Scalar("SELECT COUNT(*) " + from, segmenId, correctionGuid));
+            using (var command = this.Command("SELECT d.`DataId`, d.`Type`, d.`Result`, d.`Message` " + from + " ORDER BY d.`ValidationCorrectionLogDetailId` LIMIT @p2 OFFSET @p3",
+                segmenId, correctionGuid, pageSize, pageSize * (pageNumber - 1)))
+            using (var reader = command.ExecuteReader())
+                return new Data<ValidationCorrectionLogDetail> { Paging = Page(pageNumber, pageSize, count), Content = reader.MapToList<ValidationCorrectionLogDetail>() ?? new List<ValidationCorrectionLogDetail>() };
         }
 
+        /// <summary>
+        /// Removes row dataId of the period, logged as "Delete"; the rows stay as the version they
+        /// were.
+        /// </summary>
         public Task<int> DeleteDataReportItem(int segmenId, int dataId, int period, int processBy)
         {
-            throw new NotImplementedException("DeleteDataReportItem");
+            var columns = this.PeriodColumns(segmenId, period).Select(o => o.ColumnName).ToList();
+            return Task.FromResult(this.WriteRows(segmenId, period, processBy, "Delete", columns, new List<Tuple<string, long, List<string>>> { Tuple.Create("Delete", (long)dataId, new List<string>()) }));
         }
 
         public Data<Entities.DataPartial> GetDataPartial(int companyId, int pageNumber, int pageSize, int period)
@@ -255,9 +367,15 @@ namespace DORDANOR.Selridex.Model.Context
                 return (string)command.ExecuteScalar();
         }
 
+        /// <summary>
+        /// A page of the period's rows of the given type: 'P' (pending) or 'N' as T_Validation
+        /// records them; a row never validated is 'N'.
+        /// </summary>
         public Data<DynamicDto> GetListDataInformation(int segmenId, int period, string type, int pageNumber, int pageSize)
         {
-            throw new NotImplementedException("GetListDataInformation");
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            return this.ReadRows(segmen, period, ReportTable.Name(segmen) + " t LEFT JOIN " + ReportTable.Name(segmen, ReportTable.Validation) + " v ON v.`Id` = t.`Id`",
+                "t.`Period` = @p0 AND COALESCE(v.`Type`, 'N') = @p1", new List<object> { period, type }, pageNumber, pageSize);
         }
 
         public DataTable GetListMessageDataPartialFeedback(int segmenId)
@@ -268,6 +386,124 @@ namespace DORDANOR.Selridex.Model.Context
         public void PublishSegmenRuleValidation(int segmenId)
         {
             throw new NotImplementedException("PublishSegmenRuleValidation");
+        }
+        /// <summary>
+        /// A page of rows (Id, then the period's columns, in Id order) of from (aliased t) where the
+        /// condition holds (values @p0, @p1, ...; the page adds two more); empty when the segment has
+        /// no report table (never published).
+        /// </summary>
+        private Data<DynamicDto> ReadRows(Entities.Segmen segmen, int period, string from, string where, List<object> values, int pageNumber, int pageSize)
+        {
+            if (segmen.TableName == null || Convert.ToInt32(this.Scalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0", segmen.TableName)) == 0)
+                return new Data<DynamicDto> { Paging = Page(pageNumber, pageSize, 0), Content = new DynamicDto { Column = new List<object>(), Data = new List<object>() } };
+            var count = Convert.ToInt32(this.Scalar("SELECT COUNT(*) FROM " + from + " WHERE " + where, values.ToArray()));
+            var columns = "t.`Id`" + string.Concat(this.PeriodColumns(segmen.SegmenId, period).Select(o => ", t." + ReportTable.Quote(o.ColumnName)));
+            values.Add(pageSize);
+            values.Add(pageSize * (pageNumber - 1));
+            using (var command = this.Command("SELECT " + columns + " FROM " + from + " WHERE " + where + " ORDER BY t.`Id` LIMIT @p" + (values.Count - 2) + " OFFSET @p" + (values.Count - 1), values.ToArray()))
+                return new Data<DynamicDto> { Paging = Page(pageNumber, pageSize, count), Content = DynamicObject.Build(command) };
+        }
+
+        /// <summary>
+        /// The condition that a row (alias t) of the period is partial: its partial-key column holds
+        /// the CIF of a DataPartial linked to the segment (@p{parameter} = segmenId); never without
+        /// a partial-key column.
+        /// </summary>
+        private string PartialRows(Entities.Segmen segmen, int period, int parameter)
+        {
+            var key = this.PeriodColumns(segmen.SegmenId, period).FirstOrDefault(o => o.IsPartialKeyColumn == true);
+            return key == null ? "0 = 1" : "t." + ReportTable.Quote(key.ColumnName) + " IN (SELECT p.`CIF` FROM `dbo`.`DataPartial` p JOIN `dbo`.`DataPartialDetail` d "
+                + "ON d.`DataPartialId` = p.`DataPartialId` WHERE d.`SegmenId` = @p" + parameter + ")";
+        }
+
+        /// <summary>
+        /// The current data version of the segment's period (0: none).
+        /// </summary>
+        private int DataVersion(int segmenId, int period)
+        {
+            return Convert.ToInt32(this.Scalar("SELECT COALESCE(MAX(`Version`), 0) FROM `dbo`.`SegmenDataVersion` WHERE `SegmenId` = @p0 AND `Period` = @p1", segmenId, period));
+        }
+
+        private object Scalar(string sql, params object[] values)
+        {
+            using (var command = this.Command(sql, values))
+                return command.ExecuteScalar();
+        }
+
+        private static Paging Page(int pageNumber, int pageSize, int count)
+        {
+            return new Paging { CurrentPage = pageNumber, TotalCount = count, TotalPages = (int)Math.Ceiling((double)count / pageSize) };
+        }
+
+        /// <summary>
+        /// The segment with the statuses of its SegmenFeedingHistory row of the period (null: of its
+        /// latest period), ModifiedBy as the user's DisplayName.
+        /// </summary>
+        private DataSegmen SegmenStatus(Entities.Segmen segmen, int? period)
+        {
+            var history = SegmenFeedingHistory.Where(o => o.SegmenId == segmen.SegmenId && (period == null || o.Period == period))
+                .OrderByDescending(o => o.Period).FirstOrDefault() ?? new Entities.SegmenFeedingHistory();
+            return new DataSegmen
+            {
+                SegmenId = segmen.SegmenId, Code = segmen.Code, Name = segmen.Name, VersionUsed = history.VersionUsed ?? 0,
+                FileExcelStatus = history.FileExcelStatus, FileExcelPartialStatus = history.FileExcelPartialStatus, FileTextStatus = history.FileTextStatus,
+                FileTextPartialStatus = history.FileTextPartialStatus, GenerateStatus = history.GenerateStatus, ValidationStatus = history.ValidationStatus,
+                ArchiveStatus = history.ArchiveStatus, ArchiveDate = history.ArchiveDate, FileExcelErrorStatus = history.FileExcelErrorStatus,
+                ModifiedDate = history.ModifiedDate, ModifiedBy = User.Where(u => u.UserId == history.ModifiedBy).Select(u => u.DisplayName).FirstOrDefault()
+            };
+        }
+
+        /// <summary>
+        /// A write of the period's rows by a correction run (layout: data versions): the current rows
+        /// are kept as version v, each row is applied ("Insert" with the values of columns, "Update"
+        /// of Id, "Delete" of Id) and logged with its result, the run is logged under action, and
+        /// version v + 1 is recorded. Returns the number of rows written.
+        /// </summary>
+        private int WriteRows(int segmenId, int period, int processBy, string action, List<string> columns, List<Tuple<string, long, List<string>>> rows)
+        {
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var table = ReportTable.Name(segmen);
+            var names = string.Concat(columns.Select(o => ", " + ReportTable.Quote(o)));
+            var start = DateTime.Now;
+            var guid = Guid.NewGuid().ToString();
+            int written = 0, failed = 0;
+            using (var transaction = Database.BeginTransaction())
+            {
+                var version = this.DataVersion(segmenId, period);
+                if (version > 0)
+                    this.Execute("INSERT INTO " + ReportTable.Name(segmen, ReportTable.Version) + " (`Id`, `Period`, `Version`" + names + ") SELECT `Id`, `Period`, @p1" + names
+                        + " FROM " + table + " WHERE `Period` = @p0", period, version);
+                foreach (var row in rows)
+                {
+                    var id = row.Item2;
+                    var values = new List<object> { id, period };
+                    values.AddRange(row.Item3.Select(o => o == string.Empty ? null : o));
+                    var count = 0;
+                    var message = row.Item3.Count + " values for " + columns.Count + " columns";
+                    if (row.Item1 == "Delete")
+                        count = this.Execute("DELETE FROM " + table + " WHERE `Id` = @p0 AND `Period` = @p1", id, period);
+                    else if (row.Item3.Count == columns.Count && row.Item1 == "Insert")
+                    {
+                        count = this.Execute("INSERT INTO " + table + " (`Period`" + names + ") VALUES (@p1" + string.Concat(columns.Select((o, i) => ", @p" + (i + 2))) + ")", values.ToArray());
+                        id = Convert.ToInt64(this.Scalar("SELECT LAST_INSERT_ID()"));
+                    }
+                    else if (row.Item3.Count == columns.Count)
+                        count = this.Execute("UPDATE " + table + " SET " + string.Join(", ", columns.Select((o, i) => ReportTable.Quote(o) + " = @p" + (i + 2)))
+                            + " WHERE `Id` = @p0 AND `Period` = @p1", values.ToArray());
+                    if (row.Item1 == "Delete" || row.Item3.Count == columns.Count)
+                        message = count > 0 ? row.Item1 + " of row " + id : "Row " + id + " is not in period " + period;
+                    written += count;
+                    failed += count > 0 ? 0 : 1;
+                    this.Execute("INSERT INTO `dbo`.`ValidationCorrectionLogDetail` (`CorrectionGuid`, `DataId`, `Type`, `Result`, `Message`) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                        guid, id, row.Item1, count > 0 ? "Success" : "Failed", message);
+                }
+                this.Execute("INSERT INTO `dbo`.`ValidationCorrectionLog` (`CorrectionGuid`, `SegmenId`, `Period`, `Action`, `Start`, `End`, `TotalFailed`, `TotalWarning`, `ProcessBy`) "
+                    + "VALUES (@p0, @p1, @p2, @p3, @p4, NOW(3), @p5, 0, @p6)", guid, segmenId, period, action, start, failed, processBy);
+                this.Execute("INSERT INTO `dbo`.`SegmenDataVersion` (`SegmenId`, `Period`, `Version`, `ModifiedDate`, `ModifiedBy`) VALUES (@p0, @p1, @p2, NOW(3), @p3)",
+                    segmenId, period, version + 1, processBy);
+                transaction.Commit();
+            }
+            return written;
         }
     }
 }
