@@ -9,17 +9,7 @@ using static Selridex.Tests.BackEnd;
 
 namespace Selridex.Tests
 {
-    /// <summary>
-    /// Runs after the parallel tests, alone: the period lock reads the latest fed period of every
-    /// company, and Archive works on every active published segment.
-    /// </summary>
-    [CollectionDefinition("ReportData", DisableParallelization = true)]
-    public class ReportDataCollection
-    {
-    }
-
     /// <summary>Report data of a fed period: summaries, rows, versions, corrections, deletes, logs, archive.</summary>
-    [Collection("ReportData")]
     public class ReportDataTests
     {
         /// <summary>The period fed here: the latest fed one, at least the reporting period.</summary>
