@@ -391,7 +391,7 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         public void NotifyBackupDataReport(string[] parameters, int userId, int companyId)
         {
-            var segmens = _repository.Queryable().Where(o => o.IsActive.Value && o.IsPublished).ToList();
+            var segmens = _repository.Queryable().Where(o => o.IsActive.Value && o.IsPublished);
             var yearStr = parameters.FirstOrDefault().Split('|')[1];
             var monthStr = parameters.FirstOrDefault().Split('|')[2];
             var year = int.Parse(yearStr);
