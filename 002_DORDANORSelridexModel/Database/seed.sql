@@ -153,6 +153,24 @@ VALUES (1, 0, 0, 0, 0, 0, 0, 0, 0, 1);
 -- The month of the reporting period relative to the database server's (EndDayOfPeriodReporting):
 -- -1 last, 0 current, 1 next, the choices of GET api/Segmen/GetListSystemDate.
 INSERT INTO `dbo`.`AppConfig` (`Name`, `Value`, `Category`) VALUES ('SystemDate', '-1', 'System');
+-- Administration (issue 7): the Sys Admin pages of the menus (api/Navigation/SysAdmin), and a
+-- small template that GenerateInitialData copies to each new company: a delimiter, a file-name
+-- header with two details, two references, and a segment with three columns, a conditional on
+-- the last one and its detail (on a "Monthly" reportable period when there is none yet).
+UPDATE `dbo`.`Navigation` SET `RoleId` = 1 WHERE `NavigationId` IN (4, 5, 6032);
+INSERT INTO `dbo`.`ReportablePeriod` (`Name`, `IsDeleted`, `CreatedDate`, `CreatedBy`)
+SELECT 'Monthly', 0, NOW(), 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `dbo`.`ReportablePeriod`);
+INSERT INTO `dbo`.`InitialDelimiter` (`InitialDelimiterId`) VALUES (1);
+INSERT INTO `dbo`.`InitialFileNameHeader` (`InitialFileNameHeaderId`) VALUES (1);
+INSERT INTO `dbo`.`InitialFileNameHeaderDetail` (`InitialFileNameHeaderId`, `Order`) VALUES (1, 1), (1, 2);
+INSERT INTO `dbo`.`InitialReference` (`Category`, `Code`, `Description`) VALUES
+    ('Currency', 'IDR', 'Rupiah'), ('Currency', 'USD', 'US Dollar');
+INSERT INTO `dbo`.`InitialSegmen` (`InitialSegmenId`, `Code`, `Name`, `ReportablePeriodId`)
+SELECT 1, 'D01', 'Debtor', MIN(`ReportablePeriodId`) FROM `dbo`.`ReportablePeriod`;
+INSERT INTO `dbo`.`InitialSegmenDetail` (`InitialSegmenDetailId`, `InitialSegmenId`, `ColumnName`, `ColumnType`, `Length`, `MCO`, `Sequence`)
+VALUES (1, 1, 'CIF', 'Character', 20, 'M', 1), (2, 1, 'Name', 'Character', 100, 'M', 2), (3, 1, 'Currency', 'Character', 3, 'O', 3);
+INSERT INTO `dbo`.`InitialConditional` (`InitialConditionalId`, `InitialSegmenDetailId`) VALUES (1, 3);
+INSERT INTO `dbo`.`InitialConditionalDetail` (`InitialConditionalId`) VALUES (1);
 
 -- Segment design: the templates of GET api/Segmen/GetReplaceQueryTemplates (BuildDataReplacementQuery
 -- fills in {column}, {find} and {replace}) and the operations that conditional rules choose from.
