@@ -1,11 +1,12 @@
 #!/usr/bin/env bash
 # Starts the back end the way IIS served it, with nginx + fastcgi-mono-server4 in its place:
 # MariaDB (scripts/db.sh), fastcgi-mono-server4 serving 001_DORDANORSelridexAPI on a loopback
-# port, and nginx on 127.0.0.1:$HTTP_PORT. Ports and folders are in scripts/settings.sh.
+# port, the Windows-service stand-in (stubs/WindowsService) and nginx on 127.0.0.1:$HTTP_PORT.
+# Ports and folders are in scripts/settings.sh.
 set -euo pipefail
 source "$(dirname "$0")/settings.sh"
 app="$ROOT/001_DORDANORSelridexAPI"
-mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload,export,download,version,ecsreport}
+mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload,export,download,version,ecsreport/Watcher}
 [ -d "$RUN_DIR/services" ] || cp -r "$ROOT/stubs/ServiceController/sample-services" "$RUN_DIR/services"
 [ -d "$RUN_DIR/files/source" ] || cp -r "$ROOT/002_DORDANORSelridexModel/Database/sample-source" "$RUN_DIR/files/source"
 # The mapping template that GET api/Segmen/DownloadTemplateMappingTable serves (PATHFOLDER_FILE_EXPORT).
@@ -42,6 +43,12 @@ if ! { [ -f "$RUN_DIR/fastcgi.pid" ] && kill -0 "$(cat "$RUN_DIR/fastcgi.pid")" 
     nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \
         /logfile="$RUN_DIR/logs/fastcgi.log" >"$RUN_DIR/logs/fastcgi.out" 2>&1 &
     echo $! > "$RUN_DIR/fastcgi.pid"
+fi
+# The Windows-service stand-in (stubs/WindowsService): works while stubs/ServiceController says that
+# the WindowsServiceName service is Running.
+if ! { [ -f "$RUN_DIR/windows-service.pid" ] && kill -0 "$(cat "$RUN_DIR/windows-service.pid")" 2>/dev/null; }; then
+    nohup mono "$ROOT/stubs/WindowsService/bin/WindowsService.exe" >"$RUN_DIR/logs/windows-service.log" 2>&1 &
+    echo $! > "$RUN_DIR/windows-service.pid"
 fi
 sed -e "s|@RUN_DIR@|$RUN_DIR|g" -e "s|@APP_DIR@|$app|g" -e "s|@HTTP_PORT@|$HTTP_PORT|g" \
     -e "s|@FASTCGI_PORT@|$FASTCGI_PORT|g" "$ROOT/scripts/nginx.conf" > "$RUN_DIR/nginx.conf"

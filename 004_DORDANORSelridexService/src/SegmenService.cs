@@ -674,6 +674,7 @@ namespace DORDANOR.Selridex.Service
                     var month = int.Parse($"{arrDate[4]}{arrDate[5]}");
 
                     var parameter = $"{segmenId}|{year}|{month}|{fileDownload.UserId}||{fileDownload.CompanyId}";
+                    lstParams.Add(parameter);
                 }
             }
 

@@ -7,6 +7,8 @@ using System;
 using System.Linq;
 using DORDANOR.Selridex.Model.StoredProcedures.Util;
 using Repository.Pattern.Infrastructure;
+using System.IO;
+using OfficeOpenXml;
 
 namespace DORDANOR.Selridex.Model.Context
 {
@@ -254,9 +256,66 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("GetCountDataTable");
         }
 
+        /// <summary>
+        /// Applies the uploaded workbook fileName (in the UploadPath folder), laid out as the Excel
+        /// input template of DownloadExcelTemplate: a header row of column names, then rows whose
+        /// last column Create\Delete holds C or D (other rows are left). A row is matched to the
+        /// period's row that holds its values in the primary-key columns (IsPrimaryKey; without any
+        /// in the workbook, in all its columns): C changes the columns that the workbook names of the
+        /// matched row, or adds a row whose other columns take their DefaultValue; D removes the
+        /// matched row. Written as the correction run "Correction By Excel" (a data version and the
+        /// correction log). No C# step raises its counter, so it raises and lowers the company's
+        /// JobUploadExcelCount itself and sets UploadExcelStatus ("Running", then "Success", or
+        /// "Failed" with the error in TransactionLog).
+        /// </summary>
         public void CorrectionDataByExcel(int segmenId, int period, int processBy, string fileName)
         {
-            throw new NotImplementedException("CorrectionDataByExcel");
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var history = SegmenFeedingHistory.Where(o => o.SegmenId == segmenId && o.Period == period).ToList();
+            Action<string> setStatus = status => history.ForEach(o => { o.UploadExcelStatus = status; o.ObjectState = ObjectState.Modified; });
+            setStatus("Running");
+            SaveChanges();
+            this.Execute("UPDATE `APP`.`JobNotification` SET `JobUploadExcelCount` = `JobUploadExcelCount` + 1 WHERE `CompanyId` = @p0", segmen.CompanyId);
+            try
+            {
+                var columns = this.PeriodColumns(segmenId, period);
+                var names = columns.Select(o => o.ColumnName).ToList();
+                var rows = new List<Tuple<string, long, List<string>>>();
+                using (var package = new ExcelPackage(new FileInfo(Path.Combine(AppConfig.Single(o => o.Name == "UploadPath").Value, fileName))))
+                {
+                    var sheet = package.Workbook.Worksheets.First();
+                    var width = sheet.Dimension?.End.Column ?? 0;
+                    var header = Enumerable.Range(1, width).Select(i => sheet.Cells[1, i].Text.Trim()).ToList();
+                    var index = header.Select(h => names.FindIndex(o => string.Equals(o, h, StringComparison.OrdinalIgnoreCase))).ToList();
+                    var cells = Enumerable.Range(0, width).Where(i => index[i] >= 0).ToList();
+                    var keys = cells.Where(i => columns[index[i]].IsPrimaryKey == true).ToList();
+                    keys = keys.Any() ? keys : cells;
+                    var flag = header.IndexOf("Create\\Delete") + 1;
+                    for (var row = 2; flag > 0 && row <= sheet.Dimension.End.Row; row++)
+                    {
+                        var action = sheet.Cells[row, flag].Text.Trim();
+                        if (action != "C" && action != "D")
+                            continue;
+                        var text = Enumerable.Range(1, width).Select(i => sheet.Cells[row, i].Text).ToList();
+                        var where = "t.`Period` = @p0" + string.Concat(keys.Select((k, i) => " AND t." + ReportTable.Quote(names[index[k]]) + " <=> @p" + (i + 1)));
+                        var values = new List<object> { period };
+                        values.AddRange(keys.Select(k => text[k] == string.Empty ? null : text[k]));
+                        var found = ((IEnumerable<object>)ReadRows(segmen, period, ReportTable.Name(segmen) + " t", where, values, 1, 1).Content.Data).Cast<List<object>>().FirstOrDefault();
+                        var data = found?.Skip(1).Select(o => o is DBNull ? "" : o.ToString()).ToList() ?? columns.Select(o => o.DefaultValue ?? "").ToList();
+                        cells.ForEach(i => data[index[i]] = text[i]);
+                        rows.Add(Tuple.Create(action == "D" ? "Delete" : found == null ? "Insert" : "Update", found == null ? 0 : Convert.ToInt64(found[0]), data));
+                    }
+                }
+                WriteRows(segmenId, period, processBy, "Correction By Excel", names, rows);
+                setStatus("Success");
+            }
+            catch (Exception e)
+            {
+                setStatus("Failed");
+                TransactionLog.Add(new Entities.TransactionLog { Module = "Report", Action = "CorrectionDataByExcel", ErrorMessage = e.Message, FailedQuery = fileName, ProcessBy = processBy, ProcessDate = DateTime.Now, ObjectState = ObjectState.Added });
+            }
+            SaveChanges();
+            this.Execute("UPDATE `APP`.`JobNotification` SET `JobUploadExcelCount` = GREATEST(`JobUploadExcelCount` - 1, 0) WHERE `CompanyId` = @p0", segmen.CompanyId);
         }
 
         /// <summary>
@@ -385,9 +444,19 @@ namespace DORDANOR.Selridex.Model.Context
             throw new NotImplementedException("DeleteDetailDataPartial");
         }
 
+        /// <summary>
+        /// The page of GetListDataInformation as a table: its column names (Id, then the period's
+        /// columns) and rows.
+        /// </summary>
         public DataTable GetListExcelDataInformation(int segmenId, int period, string type, int pageNumber, int pageSize)
         {
-            throw new NotImplementedException("GetListExcelDataInformation");
+            var content = GetListDataInformation(segmenId, period, type, pageNumber, pageSize).Content;
+            var table = new DataTable();
+            foreach (string name in content.Column)
+                table.Columns.Add(name);
+            foreach (IEnumerable<object> row in content.Data)
+                table.Rows.Add(row.Select(o => o is DBNull ? null : o).ToArray());
+            return table;
         }
 
         /// <summary>

@@ -104,6 +104,19 @@
 // {replace}: the quoted ColumnName, FindChar and ReplaceTo as text) and tried by
 // TestDataReplacementQuery on the first rows of T. Feeding applies the active ones (IsReplaceActive
 // and a ReplaceQuery) to the rows it loads: UPDATE T SET `column` = (ReplaceQuery) WHERE Period = @p.
+//
+// Text export (JobExportToTxt): the period's rows (all or the partial ones), in Id order, one a
+// line, their IsReported columns joined by the Code of Segmen.DelimiterId ("|" without one), NULL as
+// empty; MaxDataPerFile (AppConfig, when set) rows a file. The name parts are the details of the
+// company's first FileNameHeader, in Order: each OtherReference's Formula as written when
+// IsUserInput, else an SQL expression, SELECT (Formula), with @p0 = period, @p1 = Segmen.Code,
+// @p2 = the file's rows and @p3 = its number. A file is named by the parts joined by "." (without
+// parts: period.Code), ".number" when there are several, ".txt"; its header line is the parts
+// joined by the delimiter (none without parts). The files are zipped into
+// {PATHFOLDER_FILE_EXPORT}/{SegmenId}-{period}-{CompanyId}1.zip (partial: ...5-Partial.zip), the
+// names DownloadTxt and MultipleDownload read, and each gets a SegmenFileHistory row.
+// Excel exports are the Windows-service stand-in's (stubs/WindowsService): {...}2.zip (all rows),
+// {...}4-Partial.zip, and the validation workbooks named by FileWatcher.GetFileName.
 using DORDANOR.Selridex.Model.StoredProcedures.Context;
 using DORDANOR.Selridex.Model.StoredProcedures.Model;
 using DORDANOR.Selridex.Model.StoredProcedures.Util;
@@ -115,6 +128,7 @@ using System.Linq;
 using System.Text;
 using System.Data.Entity;
 using System.IO;
+using System.IO.Compression;
 using System.Text.RegularExpressions;
 using OfficeOpenXml;
 using Repository.Pattern.Infrastructure;
@@ -359,9 +373,69 @@ namespace DORDANOR.Selridex.Model.Context
                 }).ToList();
         }
 
+        /// <summary>
+        /// Writes the period's rows (all or the partial ones) as the regulator's text files, zipped
+        /// where DownloadTxt reads them, one SegmenFileHistory row a file (layout: text export); sets
+        /// FileTextStatus or FileTextPartialStatus ("Exported", "Failed" with the error in
+        /// TransactionLog) and lowers the JobFileTextCount of the company's row, not below 0.
+        /// </summary>
         public void JobExportToTxt(int segmenId, int period, bool isPartial)
         {
-            throw new NotImplementedException("JobExportToTxt");
+            var segmen = Segmen.Single(o => o.SegmenId == segmenId);
+            var status = "Exported";
+            var sql = "";
+            try
+            {
+                var delimiter = Delimiter.Where(o => o.DelimiterId == segmen.DelimiterId).Select(o => o.Code).FirstOrDefault() ?? "|";
+                var header = FileNameHeader.Where(o => o.CompanyId == segmen.CompanyId).OrderBy(o => o.FileNameHeaderId).Select(o => (int?)o.FileNameHeaderId).FirstOrDefault();
+                var parts = FileNameHeaderDetail.Where(o => o.FileNameHeaderId == header && o.OtherReference != null).OrderBy(o => o.Order).Select(o => o.OtherReference).ToList();
+                var columns = this.PeriodColumns(segmenId, period).Where(o => o.IsReported == true).Select(o => "t." + ReportTable.Quote(o.ColumnName)).ToList();
+                var lines = new List<string>();
+                sql = "SELECT " + (columns.Any() ? string.Join(", ", columns) : "''") + " FROM " + ReportTable.Name(segmen) + " t WHERE t.`Period` = @p0"
+                    + (isPartial ? " AND " + PartialRows(segmen, period, 1) : "") + " ORDER BY t.`Id`";
+                using (var command = this.Command(sql, period, segmenId))
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        lines.Add(string.Join(delimiter, Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? "" : reader.GetValue(i).ToString())));
+                var perFile = int.TryParse(AppConfig.Where(o => o.Name == "MaxDataPerFile").Select(o => o.Value).FirstOrDefault(), out var max) && max > 0 ? max : Math.Max(lines.Count, 1);
+                var count = Math.Max((lines.Count + perFile - 1) / perFile, 1);
+                var zip = Path.Combine(AppConfig.Single(o => o.Name == "PATHFOLDER_FILE_EXPORT").Value, segmenId + "-" + period + "-" + segmen.CompanyId + (isPartial ? "5-Partial" : "1") + ".zip");
+                var files = new List<Entities.SegmenFileHistory>();
+                File.Delete(zip);
+                using (var archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+                    for (var number = 1; number <= count; number++)
+                    {
+                        var rows = lines.Skip((number - 1) * perFile).Take(perFile).ToList();
+                        var values = parts.Select(o => o.IsUserInput == true ? o.Formula : Convert.ToString(this.Scalar(sql = "SELECT " + o.Formula, period, segmen.Code, rows.Count, number))).ToList();
+                        var name = (values.Any() ? string.Join(".", values) : period + "." + segmen.Code) + (count > 1 ? "." + number : "") + ".txt";
+                        var head = values.Any() ? string.Join(delimiter, values) : null;
+                        var bytes = new UTF8Encoding(false).GetBytes(string.Concat((head == null ? rows : new[] { head }.Concat(rows)).Select(o => o + "\r\n")));
+                        using (var stream = archive.CreateEntry(name).Open())
+                            stream.Write(bytes, 0, bytes.Length);
+                        files.Add(new Entities.SegmenFileHistory
+                        {
+                            SegmenId = segmenId, Period = period, FileName = name, Header = head, TotalRowSegmen = lines.Count, TotalRowFile = rows.Count,
+                            StartRow = (number - 1) * perFile + 1, EndRow = (number - 1) * perFile + rows.Count, FileSize = bytes.Length, ModifiedDate = DateTime.Now, ObjectState = ObjectState.Added
+                        });
+                    }
+                SegmenFileHistory.AddRange(files);
+            }
+            catch (Exception e)
+            {
+                status = "Failed";
+                TransactionLog.Add(new Entities.TransactionLog { Module = "Export", Action = "JobExportToTxt", ErrorMessage = e.Message, FailedQuery = sql, ProcessDate = DateTime.Now, ObjectState = ObjectState.Added });
+            }
+            var history = SegmenFeedingHistory.FirstOrDefault(o => o.SegmenId == segmenId && o.Period == period);
+            if (history != null)
+            {
+                if (isPartial)
+                    history.FileTextPartialStatus = status;
+                else
+                    history.FileTextStatus = status;
+                history.ObjectState = ObjectState.Modified;
+            }
+            SaveChanges();
+            this.Execute("UPDATE `APP`.`JobNotification` SET `JobFileTextCount` = GREATEST(`JobFileTextCount` - 1, 0) WHERE `CompanyId` = @p0", segmen.CompanyId);
         }
 
         public Task<int> JobExportToExcel(string segmenIds, int year, int month)

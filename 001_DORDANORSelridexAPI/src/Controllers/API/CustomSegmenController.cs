@@ -445,7 +445,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
                 {
-                    string value = string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}|{7}|true", segmenId, year, month, UserId, CompanyId, "", 2);
+                    string value = string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}|true", segmenId, year, month, UserId, CompanyId, "", 2);
                     var args = new string[] { value };
                     _service.ExportFile(args);
                 });
