@@ -79,15 +79,7 @@ namespace Selridex.Tests
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/DeleteDataReportItem?segmenId={id}&dataId={first}&period={Period}", token).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Validation/DeleteDataReportItem?segmenId={id}&dataId={first + 1}&period={Period}", token).StatusCode);
-            Execute("INSERT INTO DefaultSegmenDetail (ColumnName, IsDataOperation) VALUES ('OperasiData', 1)");
-            try
-            {
-                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SetOperationD?segmenId={id}&period={Period}&dataId={first + 2}", token).StatusCode);
-            }
-            finally
-            {
-                Execute("DELETE FROM DefaultSegmenDetail WHERE ColumnName = 'OperasiData'");
-            }
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SetOperationD?segmenId={id}&period={Period}&dataId={first + 2}", token).StatusCode);
 
             Assert.Equal("", Rows(Report(id) + "&version=0"));
             Assert.Equal("C1 Ann C,C2 Bob C,C3 Cid C", Rows(Report(id) + "&version=1"));

@@ -35,16 +35,16 @@ namespace Selridex.Tests
             SaveColumns(token, segmen, user, "CIF", "Name", "Birth Date");
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token).StatusCode);
             Assert.Equal(HttpStatusCode.Conflict, Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token).StatusCode);
-            Assert.Equal("Id,Period,CIF,Name,Birth Date", Columns(table));
-            Assert.Equal("Id,Period,Version,CIF,Name,Birth Date", Columns(table + "_Version"));
+            Assert.Equal("Id,Period,OperasiData,CIF,Name,Birth Date", Columns(table));
+            Assert.Equal("Id,Period,Version,OperasiData,CIF,Name,Birth Date", Columns(table + "_Version"));
             Execute($"INSERT INTO `{table}` (Period, CIF, Name) VALUES (202401, 'C1', 'Ann')");
 
             SaveColumns(token, Json(Send(HttpMethod.Get, $"odata/Segmen({id})", token)), user, "CIF", "Name", "Gender", "Birth Date");
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token).StatusCode);
-            Assert.Equal("Id,Period,CIF,Name,Gender,Birth Date", Columns(table));
-            Assert.Equal("Id,CIF,Name,Gender,Birth Date", Columns(table + "_Repository"));
+            Assert.Equal("Id,Period,OperasiData,CIF,Name,Gender,Birth Date", Columns(table));
+            Assert.Equal("Id,OperasiData,CIF,Name,Gender,Birth Date", Columns(table + "_Repository"));
             Assert.Equal("202401 C1 Ann", Scalar($"SELECT CONCAT_WS(' ', Period, CIF, Name, Gender) FROM `{table}`"));
-            Assert.Equal(new[] { "Id", "CIF", "Name", "Gender", "Birth Date" },
+            Assert.Equal(new[] { "Id", "OperasiData", "CIF", "Name", "Gender", "Birth Date" },
                 Json(Send(HttpMethod.Get, $"api/Segmen/GetColumnAddNewInlineReport?segmenId={id}&year=0&month=0", token))["Content"]["Column"].Select(c => (string)c["Name"]));
         }
 
@@ -106,7 +106,7 @@ namespace Selridex.Tests
             var id = (int)segmen["SegmenId"];
             SaveColumns(token, segmen, user, "CIF", "Name", "City");
             Assert.Equal("CIF Length 20,CIF Mandatory M,Name Length 20,City Length 20", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', d.ColumnName, r.Rule, r.Value) ORDER BY d.Sequence, r.SegmenRuleValidationId)"
-                + " FROM SegmenRuleValidation r JOIN SegmenDetail d ON d.SegmenDetailId = r.SegmenDetailId WHERE r.SegmenId = @p0", id));
+                + " FROM SegmenRuleValidation r JOIN SegmenDetail d ON d.SegmenDetailId = r.SegmenDetailId WHERE r.SegmenId = @p0 AND NOT COALESCE(d.IsDefault, 0)", id));
 
             var mapping = (JObject)Get(token, $"odata/Segmen({id})");
             mapping.Remove("@odata.context");
@@ -168,7 +168,7 @@ namespace Selridex.Tests
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Restore?segmenId={id}&version=1", token).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Post, "api/Segmen/Restore?segmenId=0&version=1", token).StatusCode);
             Assert.False((bool)Get(token, $"odata/Segmen({id})")["IsPublished"]);
-            Assert.Equal("CIF,Name:5", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(':', d.ColumnName, c.OperationId) ORDER BY d.Sequence) FROM SegmenDetail d"
+            Assert.Equal("OperasiData,CIF,Name:5", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(':', d.ColumnName, c.OperationId) ORDER BY d.Sequence) FROM SegmenDetail d"
                 + " LEFT JOIN Conditional c ON c.SegmenDetailId = d.SegmenDetailId WHERE d.SegmenId = @p0 AND d.Version = 0", id));
             Assert.Equal(3, (int)Json(Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token))["Version"]);
         }
@@ -250,16 +250,18 @@ namespace Selridex.Tests
 
         /// <summary>
         /// Saves the columns of the segment, the first two mapped to a source column, the first
-        /// mandatory.
+        /// mandatory, after the default columns that the segment got when it was made (sent back
+        /// as the columns screen shows them).
         /// </summary>
         static void SaveColumns(string token, JToken segmen, JToken user, params string[] columns)
         {
             var body = (JObject)segmen.DeepClone();
-            body["SegmenDetail"] = new JArray(columns.Select((c, i) => new JObject
+            var defaults = Get(token, $"odata/SegmenDetail?$filter=SegmenId eq {segmen["SegmenId"]} and IsDefault eq true and Version eq {segmen["Version"]}")["value"];
+            body["SegmenDetail"] = new JArray(defaults.Concat(columns.Select((c, i) => new JObject
             {
-                ["ColumnName"] = c, ["Length"] = 20, ["MCO"] = i == 0 ? "M" : "O", ["Sequence"] = i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"],
+                ["ColumnName"] = c, ["Length"] = 20, ["MCO"] = i == 0 ? "M" : "O", ["Sequence"] = defaults.Count() + i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"],
                 ["SourceTableName"] = i < 2 ? "debtor" : null, ["SourceColumnName"] = i < 2 ? c.ToLower() : null
-            }));
+            })));
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={segmen["SegmenId"]}", token, body.ToString()).StatusCode);
         }
 

@@ -184,3 +184,8 @@ INSERT INTO `dbo`.`Operation1` (`OperationId`, `Code`, `Name`, `Label`) VALUES
     (4, '<', 'Less Than', 'is less than'),
     (5, 'IS NULL', 'Empty', 'is empty'),
     (6, 'IS NOT NULL', 'Not Empty', 'is filled');
+
+-- The default column every new segment gets (SegmenRepository.Insert): the regulator's data
+-- operation, which SetOperationD sets to X to remove a row.
+INSERT INTO `dbo`.`DefaultSegmenDetail` (`ColumnName`, `ColumnType`, `Length`, `MCO`, `Description`, `IsDataOperation`)
+VALUES ('OperasiData', 'Character', 1, 'M', 'Data operation (C create, U update, X delete)', 1);

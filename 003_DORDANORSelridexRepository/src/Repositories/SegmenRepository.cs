@@ -77,6 +77,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     ,SourceColumnName = null
                     ,SourceTableName = null
                     ,Version = 0
+                    ,CreatedBy = entity.CreatedBy
                 };
 
                 _context.Entry(detail).State = EntityState.Added;
