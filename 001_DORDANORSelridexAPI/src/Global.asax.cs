@@ -17,6 +17,8 @@ namespace DORDANOR.Selridex.API
             // SqlDependency query notifications need a listener started for this connection string
             // before any dependency is registered.
             SqlDependency.Start(new SelridexEntities().Database.Connection.ConnectionString);
+            // The SQL Server Agent stand-in that runs the database jobs.
+            SelridexEntities.StartJobAgent();
         }
 
         protected void Application_End()

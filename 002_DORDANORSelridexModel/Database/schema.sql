@@ -751,3 +751,19 @@ CREATE TABLE `dbo`.`ValidationCorrectionLogDetail` (
     `Message` LONGTEXT NULL,
     PRIMARY KEY (`ValidationCorrectionLogDetailId`)
 );
+
+-- Jobs and feeding: the run history of the database jobs (one row per thing a step does).
+CREATE TABLE `dbo`.`JobMonitoring` (
+    `JobMonitoringId` INT NOT NULL AUTO_INCREMENT,
+    `JobGuid` CHAR(36) NOT NULL,
+    `StepGuid` CHAR(36) NULL,
+    `StepName` LONGTEXT NULL,
+    `JobStepSeq` INT NOT NULL,
+    `Start` DATETIME(3) NULL,
+    `Duration` LONGTEXT NULL,
+    `ResultStatus` LONGTEXT NULL,
+    `message` LONGTEXT NULL,
+    `LastRunDate` DATETIME(3) NULL,
+    `LastRunBy` LONGTEXT NULL,
+    PRIMARY KEY (`JobMonitoringId`)
+);
