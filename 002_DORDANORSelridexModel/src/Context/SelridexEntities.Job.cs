@@ -171,9 +171,9 @@ namespace DORDANOR.Selridex.Model.Context
         /// Replaces the period's rows of the segment's report table (none: the current reporting
         /// period) with the rows of the source table of its first mapped column (by Sequence): a
         /// table of a database source, or a file of a CSV source's folder. The columns of the
-        /// published version mapped to that table take the values of their SourceColumnName, with
-        /// FindChar replaced by ReplaceTo while IsReplaceActive; the others take their DefaultValue.
-        /// The rows replaced become the period's previous data version. Returns the error, if any.
+        /// published version mapped to that table take the values of their SourceColumnName, the
+        /// others their DefaultValue; then the active replacements (ReplaceQuery) are applied. The
+        /// rows replaced become the period's previous data version. Returns the error, if any.
         /// </summary>
         private string Feed(int? segmenId, int? processBy, int? period, string feedingType)
         {
@@ -183,31 +183,26 @@ namespace DORDANOR.Selridex.Model.Context
             try
             {
                 segmen = Segmen.AsNoTracking().Single(o => o.SegmenId == segmenId);
+                // The segment's period changes here when it has no SegmenFeedingHistory row of this
+                // period or a later one yet (SetStatus adds the period's row).
                 SetStatus(segmen, p, Stages["Feeding"], "Running", processBy);
                 var columns = this.PeriodColumns(segmen.SegmenId, 0);
                 var first = columns.First(o => o.DataSourceId != null && !string.IsNullOrEmpty(o.SourceTableName));
                 var mapped = columns.Where(o => o.DataSourceId == first.DataSourceId && o.SourceTableName == first.SourceTableName && !string.IsNullOrEmpty(o.SourceColumnName)).ToList();
                 var source = DataSource.AsNoTracking().Single(o => o.DataSourceId == first.DataSourceId);
-                var rows = ReadSource(source, first.SourceTableName, mapped, ref query).Select(row => columns.Select(c =>
-                {
-                    var i = mapped.IndexOf(c);
-                    var value = i < 0 ? c.DefaultValue : row[i];
-                    return i >= 0 && value != null && c.IsReplaceActive == true && !string.IsNullOrEmpty(c.FindChar) ? value.Replace(c.FindChar, c.ReplaceTo ?? "") : value;
-                }).ToArray()).ToList();
+                var rows = ReadSource(source, first.SourceTableName, mapped, ref query)
+                    .Select(row => columns.Select(c => mapped.Contains(c) ? row[mapped.IndexOf(c)] : c.DefaultValue).ToArray()).ToList();
 
                 var table = ReportTable.Name(segmen);
                 using (var transaction = Database.BeginTransaction())
                 {
-                    int version;
-                    using (var command = this.Command("SELECT COALESCE(MAX(`Version`), 0) FROM `dbo`.`SegmenDataVersion` WHERE `SegmenId` = @p0 AND `Period` = @p1", segmen.SegmenId, p))
-                        version = Convert.ToInt32(command.ExecuteScalar());
+                    var version = DataVersion(segmen.SegmenId, p);
                     if (version > 0)
                     {
                         var names = string.Concat(this.PeriodColumns(segmen.SegmenId, p).Select(c => ", " + ReportTable.Quote(c.ColumnName)));
                         this.Execute(query = "INSERT INTO " + ReportTable.Name(segmen, ReportTable.Version) + " (`Id`, `Period`, `Version`" + names + ")"
                             + " SELECT `Id`, `Period`, @p1" + names + " FROM " + table + " WHERE `Period` = @p0", p, version);
                     }
-                    // A period later than every period fed before is where the segment's period changes.
                     this.Execute(query = "DELETE FROM " + table + " WHERE `Period` = @p0", p);
                     var insert = "INSERT INTO " + table + " (`Period`" + string.Concat(columns.Select(c => ", " + ReportTable.Quote(c.ColumnName))) + ") VALUES ";
                     for (var i = 0; i < rows.Count; i += 500)
@@ -220,6 +215,8 @@ namespace DORDANOR.Selridex.Model.Context
                         })) + ")").ToList();
                         this.Execute(query = insert + string.Join(", ", tuples), values.ToArray());
                     }
+                    foreach (var c in columns.Where(o => o.IsReplaceActive == true && !string.IsNullOrEmpty(o.ReplaceQuery)))
+                        this.Execute(query = "UPDATE " + table + " SET " + ReportTable.Quote(c.ColumnName) + " = (" + c.ReplaceQuery + ") WHERE `Period` = @p0", p);
                     this.Execute("INSERT INTO `dbo`.`SegmenDataVersion` (`SegmenId`, `Period`, `Version`, `ModifiedDate`, `ModifiedBy`) VALUES (@p0, @p1, @p2, NOW(3), @p3);"
                         + " UPDATE `dbo`.`SegmenFeedingHistory` SET `FeedingType` = @p4, `TotalRowSource` = @p5, `TotalRowDestination` = @p5, `TableSource` = @p6,"
                         + " `TableUsed` = @p7, `VersionUsed` = @p8 WHERE `SegmenId` = @p0 AND `Period` = @p1",
@@ -378,10 +375,15 @@ namespace DORDANOR.Selridex.Model.Context
             return error;
         }
 
+        /// <summary>
+        /// Moves the counter of the segment's company; the archive counter is the first row's, where
+        /// NotifyBackupDataReport raises it and BackupDataReport lowers it.
+        /// </summary>
         private void Count(Segmen segmen, string[] stage, int count)
         {
             var counter = ReportTable.Quote(stage[1]);
-            this.Execute("UPDATE `APP`.`JobNotification` SET " + counter + " = GREATEST(" + counter + " + @p1, 0) WHERE `CompanyId` = @p0", segmen.CompanyId, count);
+            this.Execute("UPDATE `APP`.`JobNotification` SET " + counter + " = GREATEST(" + counter + " + @p1, 0)"
+                + (stage == Stages["Archive"] ? " ORDER BY `JobId` LIMIT 1" : " WHERE `CompanyId` = @p0"), segmen.CompanyId, count);
         }
 
         private static void RunJob(Guid jobGuid, int? startedBy)
