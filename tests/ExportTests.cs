@@ -39,8 +39,8 @@ namespace Selridex.Tests
                 Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Segmen/ExportFileByType?segmenIds={id}&{Date}&typeFile=1", token).StatusCode);
                 Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Segmen/ExportFileByType?segmenIds={id}&{Date}&typeFile=4", token).StatusCode);
 
-                Assert.Equal($"0101.{Period}.D01.txt:0101;{Period};D01\r\nC1;Ann;100\r\nC2;Bob;\r\n", Text(Download($"api/Segmen/DownloadTxt?segmenId={id}&{Date}&typeFile=1")));
-                Assert.Equal($"0101.{Period}.D01.txt:0101;{Period};D01\r\nC2;Bob;\r\n", Text(Download($"api/Segmen/DownloadTxt?segmenId={id}&{Date}&typeFile=4")));
+                Assert.Equal($"0101.{Period}.D01.txt:0101;{Period};D01\r\nC;C1;Ann;100\r\nC;C2;Bob;\r\n", Text(Download($"api/Segmen/DownloadTxt?segmenId={id}&{Date}&typeFile=1")));
+                Assert.Equal($"0101.{Period}.D01.txt:0101;{Period};D01\r\nC;C2;Bob;\r\n", Text(Download($"api/Segmen/DownloadTxt?segmenId={id}&{Date}&typeFile=4")));
                 Assert.Equal("Exported Exported 0 2", Scalar("SELECT CONCAT_WS(' ', FileTextStatus, FileTextPartialStatus, JobFileTextCount, (SELECT COUNT(*) FROM SegmenFileHistory WHERE SegmenId = @p0)) "
                     + "FROM SegmenFeedingHistory h JOIN APP.JobNotification j ON j.CompanyId = @p1 WHERE h.SegmenId = @p0", id, company));
             }
@@ -72,8 +72,8 @@ namespace Selridex.Tests
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/ExportFile", token, $"[\"{full}|{Period / 100}|{Period % 100}|0|0||2\",\"{partial}|{Period / 100}|{Period % 100}|0|0||4\"]").StatusCode);
             Until($"SELECT CONCAT(f.FileExcelStatus, p.FileExcelPartialStatus) FROM SegmenFeedingHistory f, SegmenFeedingHistory p WHERE f.SegmenId = {full} AND p.SegmenId = {partial}", "ExportedExported");
 
-            Assert.Equal("Id CIF Name Amount|1 C1 Ann 100|2 C2 Bob ", Cells(Download($"api/Segmen/DownloadExcel?segmenId={full}&{Date}"), true));
-            Assert.Equal("CIF Name Amount|C2 Bob ", Cells(Download($"api/Segmen/DownloadExcelPartial?segmenId={partial}&{Date}")));
+            Assert.Equal("Id OperasiData CIF Name Amount|1 C C1 Ann 100|2 C C2 Bob ", Cells(Download($"api/Segmen/DownloadExcel?segmenId={full}&{Date}"), true));
+            Assert.Equal("OperasiData CIF Name Amount|C C2 Bob ", Cells(Download($"api/Segmen/DownloadExcelPartial?segmenId={partial}&{Date}")));
             Assert.Equal("0", Scalar("SELECT JobFileExcelCount FROM APP.JobNotification ORDER BY JobId LIMIT 1"));
         }
 
@@ -106,7 +106,7 @@ namespace Selridex.Tests
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/ExportFile", token, $"[\"{id}|{Period / 100}|{Period % 100}|0|0||3\"]").StatusCode);
             Until("SELECT FileExcelErrorStatus FROM SegmenFeedingHistory WHERE SegmenId = " + id, "Exported");
 
-            Assert.Equal("CIF Name Amount Message|C2 Bob  Amount is mandatory", Cells(Download($"api/Segmen/DownloadExcelErrorValidation?segmenId={id}&{Date}&fileType=3")));
+            Assert.Equal("OperasiData CIF Name Amount Message|C C2 Bob  Amount is mandatory", Cells(Download($"api/Segmen/DownloadExcelErrorValidation?segmenId={id}&{Date}&fileType=3")));
             Assert.Equal(before, Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1"));
         }
 
@@ -145,7 +145,7 @@ namespace Selridex.Tests
             Execute($"INSERT INTO `Report_{Scalar("SELECT CompanyId FROM Segmen WHERE SegmenId = @p0", id)}_{code}_Validation` (Id, Period, CIF, FailedTechnical, FailedConditional, Warning, Type) "
                 + "VALUES (2, @p0, 'C2', 0, 0, 0, 'P')", Period);
 
-            Assert.Equal("Id CIF Name Amount|2 C2 Bob ", Cells(Download($"api/Segmen/GenerateFileExcelFasilitasPending?segmenId={id}&period={Period}&type=1"), true, false));
+            Assert.Equal("Id OperasiData CIF Name Amount|2 C C2 Bob ", Cells(Download($"api/Segmen/GenerateFileExcelFasilitasPending?segmenId={id}&period={Period}&type=1"), true, false));
         }
 
         [Fact]
@@ -170,10 +170,10 @@ namespace Selridex.Tests
         }
 
         /// <summary>
-        /// A segment of the user's company with the columns CIF (primary and partial key), Name and
-        /// Amount, published and fed for Period as feeding leaves it (rows C1 Ann 100 and C2 Bob, the
-        /// period's SegmenFeedingHistory row, data version 1), C2 a partial CIF of it; and the
-        /// company's JobNotification row.
+        /// A segment of the user's company with its default column (OperasiData) and the columns CIF
+        /// (primary and partial key), Name and Amount, published and fed for Period as feeding leaves
+        /// it (rows C C1 Ann 100 and C C2 Bob, the period's SegmenFeedingHistory row, data version 1),
+        /// C2 a partial CIF of it; and the company's JobNotification row.
         /// </summary>
         int Fed(string code)
         {
@@ -181,14 +181,15 @@ namespace Selridex.Tests
             var period = Json(Send(HttpMethod.Post, "odata/ReportablePeriod", token, new JObject { ["Name"] = "Monthly", ["CreatedBy"] = user["UserId"] }.ToString()));
             var segmen = (JObject)Json(Send(HttpMethod.Post, "odata/Segmen", token, new JObject { ["Code"] = code, ["Name"] = code, ["ReportablePeriodId"] = period["ReportablePeriodId"], ["IsActive"] = true }.ToString()));
             var id = (int)segmen["SegmenId"];
-            segmen["SegmenDetail"] = new JArray(new[] { "CIF", "Name", "Amount" }.Select((c, i) => new JObject
+            var defaults = Json(Send(HttpMethod.Get, $"odata/SegmenDetail?$filter=SegmenId eq {id} and IsDefault eq true", token))["value"];
+            segmen["SegmenDetail"] = new JArray(defaults.Concat(new[] { "CIF", "Name", "Amount" }.Select((c, i) => new JObject
             {
-                ["ColumnName"] = c, ["Length"] = 20, ["Sequence"] = i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"], ["SourceTableName"] = "debtor", ["SourceColumnName"] = c,
+                ["ColumnName"] = c, ["Length"] = 20, ["Sequence"] = i + 2, ["Version"] = 0, ["CreatedBy"] = user["UserId"], ["SourceTableName"] = "debtor", ["SourceColumnName"] = c,
                 ["IsReported"] = true, ["IsPrimaryKey"] = i == 0, ["IsPartialKeyColumn"] = i == 0
-            }));
+            })));
             Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={id}", token, segmen.ToString());
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token).StatusCode);
-            Execute($"INSERT INTO `Report_{user["CompanyId"]}_{code}` (Period, CIF, Name, Amount) VALUES (@p0, 'C1', 'Ann', '100'), (@p0, 'C2', 'Bob', NULL);"
+            Execute($"INSERT INTO `Report_{user["CompanyId"]}_{code}` (Period, OperasiData, CIF, Name, Amount) VALUES (@p0, 'C', 'C1', 'Ann', '100'), (@p0, 'C', 'C2', 'Bob', NULL);"
                 + "INSERT INTO SegmenFeedingHistory (SegmenId, Period, FeedingStatus, VersionUsed, TableUsed) VALUES (@p1, @p0, 'Success', 1, @p2);"
                 + "INSERT INTO SegmenDataVersion (SegmenId, Period, Version, ModifiedDate) VALUES (@p1, @p0, 1, NOW());"
                 + "INSERT INTO DataPartial (CIF, CreatedBy) VALUES ('C2', @p3); INSERT INTO DataPartialDetail (DataPartialId, SegmenId) VALUES (LAST_INSERT_ID(), @p1);"

@@ -46,13 +46,20 @@ namespace WindowsService
                             var lines = File.ReadAllText(file.FullName).Split('\n').Select(o => o.Trim()).Where(o => o != "").ToList();
                             file.Delete();
                             foreach (var line in lines)
-                                using (var context = new SelridexEntities())
+                                try
                                 {
-                                    var fields = line.Split('|');
-                                    if (file.Extension == ".import")
-                                        context.CorrectionDataByExcel(int.Parse(fields[0]), int.Parse(fields[1]) * 100 + int.Parse(fields[2]), int.Parse(fields[3]), fields[5]);
-                                    else if (file.Extension == ".export")
-                                        Export(context, fields);
+                                    using (var context = new SelridexEntities())
+                                    {
+                                        var fields = line.Split('|');
+                                        if (file.Extension == ".import")
+                                            context.CorrectionDataByExcel(int.Parse(fields[0]), int.Parse(fields[1]) * 100 + int.Parse(fields[2]), int.Parse(fields[3]), fields[5]);
+                                        else if (file.Extension == ".export")
+                                            Export(context, fields);
+                                    }
+                                }
+                                catch (Exception e)
+                                {
+                                    Console.Error.WriteLine(DateTime.Now + " " + file.Name + ": " + line + ": " + e);
                                 }
                         }
                 }
