@@ -185,6 +185,7 @@ namespace DORDANOR.Selridex.Model.Context
                 segmen = Segmen.AsNoTracking().Single(o => o.SegmenId == segmenId);
                 // The segment's period changes here when it has no SegmenFeedingHistory row of this
                 // period or a later one yet (SetStatus adds the period's row).
+                CopyRepositoryOfPreviousPeriod(segmen.SegmenId, p);
                 SetStatus(segmen, p, Stages["Feeding"], "Running", processBy);
                 var columns = this.PeriodColumns(segmen.SegmenId, 0);
                 var first = columns.First(o => o.DataSourceId != null && !string.IsNullOrEmpty(o.SourceTableName));
