@@ -97,7 +97,13 @@
 // of a period's columns are the rows of their SegmenDetailIds. Validation applies them to each value
 // of the period's columns (FailedTechnical), then the active Conditional rules of the columns
 // (FailedConditional; IsWarning ones give warnings). A rule's query, as TestConditionalQuery tries it,
-// is a condition on the columns of T: SELECT COUNT(*) FROM T WHERE (query).
+// is a condition on the columns of T: SELECT COUNT(*) FROM T WHERE (query). A Conditional keeps no
+// query: validation makes it from the rule's column c and the Operation1.Code of the rule and of
+// its ConditionalDetail rows, joined by AND: `c` IS NULL, `c` IS NOT NULL, or `c` op the column's
+// DefaultValue for a comparison (=, <>, >, <, ...); a row breaks the rule when that is not true. A
+// run writes a SegmenValidationResult (Type 'Full' or 'Partial'; Result 'Passed', 'Warning',
+// 'Failed', 'NONE' without rows; TotalFailed and TotalWarning count rows) with a
+// SegmenValidationResultDetail a finding (ColumnName, DataId, IsWarning, Message).
 //
 // Replacement (module 6033). A column's ReplaceQuery is an SQL expression on its column of T, made
 // by BuildDataReplacementQuery from a template of GetReplaceQueryTemplates ({column}, {find},
