@@ -133,7 +133,7 @@ namespace Selridex.Tests
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/MultipleDownloadFileToFolder", token, Many(1, 2)).StatusCode);
 
             Assert.Equal($"{Period}.D01.txt,{Period}.F01.txt", text);
-            Assert.Equal($"{first}-{Period}-{company}2.xlsx,{second}-{Period}-{company}2.xlsx", excel);
+            Assert.Equal(string.Join(",", new[] { $"{first}-{Period}-{company}2.xlsx", $"{second}-{Period}-{company}2.xlsx" }.OrderBy(o => o)), excel);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(Scalar("SELECT Value FROM AppConfig WHERE Name = 'DownloadPath'"), $"{Period}-{company}1")).Length);
         }
 
