@@ -85,6 +85,18 @@ namespace Selridex.Tests
             return name;
         }
 
+        public static string Scalar(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
+            using (var command = new MySqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                return command.ExecuteScalar()?.ToString();
+            }
+        }
+
         public static int Execute(string sql, params object[] values)
         {
             using (var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))

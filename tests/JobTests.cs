@@ -74,17 +74,6 @@ namespace Selridex.Tests
             return (int)segmen["SegmenId"];
         }
 
-        private static string Scalar(string sql, params object[] values)
-        {
-            using (var connection = new MySqlConnection(Connection))
-            using (var command = new MySqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar()?.ToString();
-            }
-        }
 
         private static string Rows(Company company, string code, string column)
         {

@@ -132,16 +132,5 @@ namespace Selridex.Tests
         /// <summary>The rows of a ListDataReport page without their Id: values by space, rows by comma.</summary>
         string Rows(string url) => string.Join(",", Json(Send(HttpMethod.Get, url, token))["Content"]["Data"].Select(r => string.Join(" ", r.Skip(1))));
 
-        static string Scalar(string sql, params object[] values)
-        {
-            using (var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
-            using (var command = new MySqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar()?.ToString();
-            }
-        }
     }
 }

@@ -122,15 +122,6 @@ namespace Selridex.Tests
                 new JObject { ["SegmenId"] = segmen, ["ParameterSearch"] = search, ["PageNumber"] = 1, ["PageSize"] = 10 }.ToString()))["Content"]["Data"];
         }
 
-        internal static string Scalar(string sql)
-        {
-            using (var connection = new MySqlConnector.MySqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
-            using (var command = new MySqlConnector.MySqlCommand(sql, connection))
-            {
-                connection.Open();
-                return command.ExecuteScalar()?.ToString();
-            }
-        }
     }
 
     /// <summary>
@@ -152,13 +143,13 @@ namespace Selridex.Tests
             RepositoryTests.Submit(token, id, 0, "C3", "Citra");
             Execute("INSERT INTO SegmenFeedingHistory (SegmenId, Period) SELECT s.SegmenId, m.Period FROM Segmen s, (SELECT COALESCE(MAX(Period), 202402) Period FROM SegmenFeedingHistory) m "
                 + "WHERE s.IsActive AND s.IsPublished AND NOT EXISTS (SELECT 1 FROM SegmenFeedingHistory h WHERE h.SegmenId = s.SegmenId AND h.Period = m.Period)");
-            var counter = RepositoryTests.Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1");
+            var counter = Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1");
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/SelridexRepositroy/RollBackRepositoryToPreviousPeriod", token).StatusCode);
 
             Assert.Equal(copy.ToString(), RepositoryTests.Rows(token, id, null).ToString());
-            Assert.Equal(counter, RepositoryTests.Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1"));
-            Assert.Equal("Success", RepositoryTests.Scalar($"SELECT RoolbackRepository FROM SegmenFeedingHistory WHERE SegmenId = {id} ORDER BY Period DESC LIMIT 1"));
+            Assert.Equal(counter, Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1"));
+            Assert.Equal("Success", Scalar($"SELECT RoolbackRepository FROM SegmenFeedingHistory WHERE SegmenId = {id} ORDER BY Period DESC LIMIT 1"));
         }
     }
 }
