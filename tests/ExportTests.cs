@@ -1,12 +1,10 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
 using Ionic.Zip;
-using MySqlConnector;
 using Newtonsoft.Json.Linq;
 using OfficeOpenXml;
 using Xunit;
@@ -260,18 +258,6 @@ namespace Selridex.Tests
             for (var i = 0; i < 60 && Scalar(sql) != expected; i++)
                 Thread.Sleep(500);
             Assert.Equal(expected, Scalar(sql));
-        }
-
-        static string Scalar(string sql, params object[] values)
-        {
-            using (var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString))
-            using (var command = new MySqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar()?.ToString();
-            }
         }
     }
 }
