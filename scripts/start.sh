@@ -13,6 +13,10 @@ mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload
 cp -r "$ROOT/002_DORDANORSelridexModel/Database/Template" "$RUN_DIR/files/export/"
 
 dotnet build "$app/DORDANOR.Selridex.API.csproj" -v quiet -nologo
+# The native stand-in of advapi32's service query (stubs/ServiceController/advapi32.c), which
+# KillProcessExport calls through WindowsServiceUtility; fastcgi-mono-server4 finds it below.
+mkdir -p "$RUN_DIR/lib"
+gcc -shared -fPIC -o "$RUN_DIR/lib/libadvapi32.so" "$ROOT/stubs/ServiceController/advapi32.c"
 
 # Settings that are not shipped: random keys for bearer tokens and stored data-source passwords
 # (kept across starts), the folders of the stand-ins, and the connection strings of this MariaDB.
@@ -40,14 +44,16 @@ bash "$ROOT/scripts/db.sh" start
 
 if ! { [ -f "$RUN_DIR/fastcgi.pid" ] && kill -0 "$(cat "$RUN_DIR/fastcgi.pid")" 2>/dev/null; }; then
     cd "$ROOT"
-    nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \
+    LD_LIBRARY_PATH="$RUN_DIR/lib" nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" \
         /logfile="$RUN_DIR/logs/fastcgi.log" >"$RUN_DIR/logs/fastcgi.out" 2>&1 &
     echo $! > "$RUN_DIR/fastcgi.pid"
 fi
 # The Windows-service stand-in (stubs/WindowsService): works while stubs/ServiceController says that
-# the WindowsServiceName service is Running.
+# the WindowsServiceName service is Running; started again when its process is killed, as the
+# Windows service manager starts a killed service that is restarted.
 if ! { [ -f "$RUN_DIR/windows-service.pid" ] && kill -0 "$(cat "$RUN_DIR/windows-service.pid")" 2>/dev/null; }; then
-    nohup mono "$ROOT/stubs/WindowsService/bin/WindowsService.exe" >"$RUN_DIR/logs/windows-service.log" 2>&1 &
+    nohup bash -c 'while :; do mono "$0"; sleep 1; done' "$ROOT/stubs/WindowsService/bin/WindowsService.exe" \
+        >"$RUN_DIR/logs/windows-service.log" 2>&1 &
     echo $! > "$RUN_DIR/windows-service.pid"
 fi
 sed -e "s|@RUN_DIR@|$RUN_DIR|g" -e "s|@APP_DIR@|$app|g" -e "s|@HTTP_PORT@|$HTTP_PORT|g" \

@@ -147,10 +147,10 @@ namespace Selridex.Tests
         }
 
         [Fact]
-        public void KillProcessExportResetsTheStatusAndCounterOfAnExportTheStoppedServiceLeft()
+        public void KillProcessExportResetsTheStatusAndCounterAndRestartsTheService()
         {
             var id = Fed("D01");
-            Assert.Equal("Stopped", (string)Json(Send(HttpMethod.Get, "api/Configuration/StopWindowsService", token))["Status"]);
+            Assert.Equal("Running", (string)Json(Send(HttpMethod.Get, "api/Configuration/StartWindowsService", token))["Status"]);
             Execute("UPDATE SegmenFeedingHistory SET FileExcelStatus = 'Exporting' WHERE SegmenId = @p0;"
                 + "UPDATE APP.JobNotification SET JobFileExcelCount = 1 WHERE CompanyId = (SELECT CompanyId FROM Segmen WHERE SegmenId = @p0)", id);
 
@@ -158,6 +158,7 @@ namespace Selridex.Tests
 
             Assert.Equal("Export 0", Scalar("SELECT CONCAT_WS(' ', FileExcelStatus, JobFileExcelCount) FROM SegmenFeedingHistory h JOIN Segmen s ON s.SegmenId = h.SegmenId "
                 + "JOIN APP.JobNotification j ON j.CompanyId = s.CompanyId WHERE h.SegmenId = @p0", id));
+            Assert.Equal("Running", (string)Json(Send(HttpMethod.Get, "api/Configuration/StatusWindowsService", token))["Status"]);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 // Stand-in for Windows service control (System.ServiceProcess.ServiceController), which Mono does
 // not implement. Each installed "service" is a file named after the service in the folder given
 // by the ServiceControlStatePath setting (appSettings); the file holds the service's state
-// (Running or Stopped), which Start and Stop rewrite. A name with no file is not installed.
+// (Running or Stopped), which Start and Stop rewrite. A name with no file is not installed. The
+// service's program writes its process id beside it ({name}.pid): that id is the service's handle,
+// which advapi32.c answers QueryServiceStatusEx with.
 using System;
 using System.Configuration;
 using System.IO;
@@ -30,10 +32,10 @@ namespace System.ServiceProcess
 
         public ServiceControllerStatus Status { get { return _status; } }
 
-        /// <summary>Windows services have a handle; here there is none to give.</summary>
+        /// <summary>The process id of the service's program, as its handle.</summary>
         public SafeHandle ServiceHandle
         {
-            get { throw new PlatformNotSupportedException("Service handles exist only on Windows."); }
+            get { return new Microsoft.Win32.SafeHandles.SafeProcessHandle((IntPtr)int.Parse(File.ReadAllText(StateFile + ".pid").Trim()), false); }
         }
 
         private string StateFile

@@ -13,7 +13,8 @@
 //   TransactionLog) and lowers the counter of the first JobNotification row that it raised;
 // - a line of an ".import" file applies the uploaded workbook fileName through
 //   CorrectionDataByExcel, which sets its own status and counter.
-// scripts/start.sh starts it beside the API and scripts/stop.sh stops it.
+// scripts/start.sh starts it beside the API (and again when its process is killed, as
+// KillProcessExport does) and scripts/stop.sh stops it.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -36,6 +37,8 @@ namespace WindowsService
         public static void Main()
         {
             var serviceName = ConfigurationManager.AppSettings["WindowsServiceName"];
+            // The service's process, as the service-control stand-in finds it (ServiceHandle).
+            File.WriteAllText(Path.Combine(ConfigurationManager.AppSettings["ServiceControlStatePath"], serviceName + ".pid"), System.Diagnostics.Process.GetCurrentProcess().Id.ToString());
             while (true)
             {
                 try
