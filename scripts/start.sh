@@ -50,9 +50,10 @@ if ! { [ -f "$RUN_DIR/fastcgi.pid" ] && kill -0 "$(cat "$RUN_DIR/fastcgi.pid")" 
 fi
 # The Windows-service stand-in (stubs/WindowsService): works while stubs/ServiceController says that
 # the WindowsServiceName service is Running; started again when its process is killed, as the
-# Windows service manager starts a killed service that is restarted.
+# Windows service manager starts a killed service that is restarted. The loop leads a process group
+# of its own (setsid), which stop.sh ends whole.
 if ! { [ -f "$RUN_DIR/windows-service.pid" ] && kill -0 "$(cat "$RUN_DIR/windows-service.pid")" 2>/dev/null; }; then
-    nohup bash -c 'while :; do mono "$0"; sleep 1; done' "$ROOT/stubs/WindowsService/bin/WindowsService.exe" \
+    nohup setsid bash -c 'while :; do mono "$0"; sleep 1; done' "$ROOT/stubs/WindowsService/bin/WindowsService.exe" \
         >"$RUN_DIR/logs/windows-service.log" 2>&1 &
     echo $! > "$RUN_DIR/windows-service.pid"
 fi

@@ -12,9 +12,7 @@ if [ -f "$RUN_DIR/fastcgi.pid" ]; then
     rm -f "$RUN_DIR/fastcgi.pid"
 fi
 if [ -f "$RUN_DIR/windows-service.pid" ]; then
-    pid="$(cat "$RUN_DIR/windows-service.pid")"
-    children="$(pgrep -P "$pid")"
-    kill "$pid" $children 2>/dev/null
+    kill -- -"$(cat "$RUN_DIR/windows-service.pid")" 2>/dev/null
     rm -f "$RUN_DIR/windows-service.pid"
 fi
 bash "$ROOT/scripts/db.sh" stop

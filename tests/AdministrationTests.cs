@@ -116,12 +116,12 @@ namespace Selridex.Tests
             var name = NewCompanyUser(Licence);
             var token = Token(name, Password, "LOCAL");
             var code = name.Substring(1, 8);
-            Execute("INSERT INTO Segmen (Code, Name, ReportablePeriodId, IsPublished, Version, CompanyId, CreatedBy) SELECT @p0, 'Debtor', (SELECT MIN(ReportablePeriodId) FROM ReportablePeriod), 1, 1, CompanyId, UserId FROM `User` WHERE UserName = @p1", code, name);
+            Execute("INSERT INTO Segmen (Code, Name, ReportablePeriodId, IsPublished, Version, CompanyId, CreatedBy) SELECT @p0, 'Debtor', (SELECT MIN(ReportablePeriodId) FROM ReportablePeriod), 1, 2, CompanyId, UserId FROM `User` WHERE UserName = @p1", code, name);
             int segmenId;
             using (var context = new SelridexEntities())
                 segmenId = context.Segmen.Single(o => o.Code == code).SegmenId;
             Execute("INSERT INTO SegmenDetail (SegmenId, ColumnName, Version, CreatedBy) VALUES (@p0, 'CIF', 1, 1), (@p0, 'Name', 1, 1), (@p0, 'Draft', 0, 1)", segmenId);
-            Execute("INSERT INTO SegmenFeedingHistory (SegmenId, Period, FeedingStatus, FileTextStatus, TotalRowDestination, ModifiedDate) VALUES (@p0, 202401, 'Success', 'Exported', 7, NOW())", segmenId);
+            Execute("INSERT INTO SegmenFeedingHistory (SegmenId, Period, FeedingStatus, FileTextStatus, TotalRowDestination, VersionUsed, ModifiedDate) VALUES (@p0, 202401, 'Success', 'Exported', 7, 1, NOW())", segmenId);
             Execute("INSERT INTO ReportingPeriodFile (Period, SegmenCode, ImportStatus, CreatedDate) VALUES (202401, @p0, 'Imported', NOW())", code);
             Execute("INSERT INTO SegmenValidationResult (SegmenId, Period, Type, Result, Start, End) VALUES (@p0, 202401, 'N', 'Done', '2024-02-01 10:00:00', '2024-02-01 10:01:15')", segmenId);
 
@@ -147,7 +147,9 @@ namespace Selridex.Tests
             {
                 Assert.Null(context.Company.Find(id).Version);
                 Assert.Equal(2, context.CompanyReportingType.Count(o => o.CompanyId == id));
-                Assert.Equal(new[] { "CIF", "Name", "Currency" }, context.SegmenDetail.Where(o => o.Segmen.CompanyId == id).OrderBy(o => o.Sequence).Select(o => o.ColumnName));
+                Assert.Equal(new[] { "1 OperasiData True", "2 CIF ", "3 Name ", "4 Currency " }, context.SegmenDetail.Where(o => o.Segmen.CompanyId == id).OrderBy(o => o.Sequence).ToList()
+                    .Select(o => o.Sequence + " " + o.ColumnName + " " + o.IsDefault));
+                Assert.Equal("11", Scalar("SELECT COUNT(*) FROM SegmenRuleValidation r JOIN Segmen s USING (SegmenId) WHERE s.CompanyId = @p0", id));
                 Assert.Equal(1, context.ConditionalDetail.Count(o => o.Conditional.SegmenDetail.Segmen.CompanyId == id));
                 Assert.Equal(2, context.Reference.Count(o => o.CompanyId == id));
                 Assert.Equal(2, context.FileNameHeaderDetail.Count(o => o.FileNameHeader.CompanyId == id));
@@ -156,14 +158,14 @@ namespace Selridex.Tests
             }
             var table = "r" + id + "_D01";
             Execute("UPDATE Segmen SET TableName = @p0 WHERE CompanyId = @p1", table, id);
-            Execute($"CREATE TABLE `{table}` (Id INT); CREATE TABLE `{table}_Archive` (Id INT); CREATE TABLE `{table}x` (Id INT)");
+            Execute($"CREATE TABLE `{table}` (Id INT); CREATE TABLE `{table}_Archive` (Id INT); CREATE TABLE `{table}_x` (Id INT)");
 
             Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Delete, $"odata/Company({id})", token).StatusCode);
             using (var context = new SelridexEntities())
             {
                 Assert.False(context.Segmen.Any(o => o.CompanyId == id) || context.Reference.Any(o => o.CompanyId == id)
                     || context.JobNotification.Any(o => o.CompanyId == id) || context.Company.Any(o => o.CompanyId == id));
-                Assert.Equal(new[] { table + "x" }, context.Database.SqlQuery<string>(
+                Assert.Equal(new[] { table + "_x" }, context.Database.SqlQuery<string>(
                     "SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE @p0", table + "%"));
             }
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Delete, $"odata/Company({id})", token).StatusCode);

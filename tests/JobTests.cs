@@ -110,6 +110,11 @@ namespace Selridex.Tests
             Assert.Equal("Success 3 1 Report_" + company.Id + "_CUS", Scalar("SELECT CONCAT_WS(' ', FeedingStatus, TotalRowSource, VersionUsed, TableUsed) FROM SegmenFeedingHistory WHERE SegmenId = @p0", company.Customer));
             Assert.Equal("3", Scalar("SELECT COUNT(*) FROM `Report_" + company.Id + "_CUS_Version` WHERE Version = 1"));
 
+            // The repository copy of a new period fails: the feed fails and leaves another feed's counter.
+            Execute($"DROP TABLE `Report_{company.Id}_CUS_RepositoryPrevious`; UPDATE `APP`.`JobNotification` SET JobFeedingCount = 1 WHERE CompanyId = @p0", company.Id);
+            Send(HttpMethod.Post, $"api/Job/FeedingDataManual?segmenId={company.Customer}&period={Period}", company.Token);
+            Assert.Equal("Failed 1", Scalar("SELECT FeedingStatus FROM SegmenFeedingHistory WHERE SegmenId = @p0 AND Period = @p1", company.Customer, Period) + " " + Counter(company, "JobFeedingCount"));
+
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Job/MultipleFeedingDataManual?segmenIds=999999&period=", company.Token).StatusCode);
             Assert.Equal("Sequence contains no elements", Scalar("SELECT ErrorMessage FROM TransactionLog WHERE Module = 'Feeding' AND Evidence LIKE 'SegmenId 999999,%' AND ProcessBy = (SELECT UserId FROM User WHERE CompanyId = @p0)", company.Id));
         }
@@ -164,10 +169,11 @@ namespace Selridex.Tests
                 + $"{{\"SegmenId\":{company.Account},\"IsFeeding\":true,\"IsValidate\":true,\"IsEnabled\":true}},{{\"SegmenId\":{company.Account},\"IsFeeding\":true,\"IsEnabled\":false}}]}}"));
             var id = (int)job["JobId"];
             var jobGuid = Scalar("SELECT JobGuid FROM Job WHERE JobId = @p0", id);
+            Execute($"DROP TABLE `Report_{company.Id}_ACC_Validation`");
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Job/ExecuteJob?jobId={id}", company.Token).StatusCode);
-            Assert.Equal("1 CUS Feeding Succeeded,2 ACC Feeding Succeeded,2 ACC Validation", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', JobStepSeq, StepName,"
-                + " IF(StepName LIKE '%Validation', NULL, ResultStatus)) ORDER BY JobMonitoringId) FROM JobMonitoring WHERE JobGuid = @p0", jobGuid));
+            Assert.Equal($"1 CUS Feeding Succeeded,2 ACC Feeding Succeeded,2 ACC Validation Failed Table 'dbo.Report_{company.Id}_ACC_Validation' doesn't exist", Scalar("SELECT GROUP_CONCAT("
+                + "CONCAT_WS(' ', JobStepSeq, StepName, ResultStatus, message) ORDER BY JobMonitoringId) FROM JobMonitoring WHERE JobGuid = @p0", jobGuid));
             Assert.Equal("A1|A2", Rows(company, "ACC", "AccountNo"));
 
             job.Remove("@odata.context");

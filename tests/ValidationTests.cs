@@ -102,6 +102,8 @@ namespace Selridex.Tests
             var pending = Get($"api/Segmen/GetListDataInformation?segmenId={f01}&period={Period}&type=P&pageNumber=1&pageSize=5")["Content"]["Data"];
             Assert.Equal("C4", (string)pending.Single()[1]);
             Assert.Equal(3, (int)Get($"api/Segmen/GetListDataInformation?segmenId={f01}&period={Period}&type=N&pageNumber=1&pageSize=5")["Paging"]["TotalCount"]);
+            Execute($"DELETE FROM `Report_{user["CompanyId"]}_D01` WHERE CIF = 'C5'");
+            Assert.Equal("[]", Compact(Get($"api/Validation/GetCIFErrorValidation?{at}&pageIndex=1&pageSize=5&action=2")["Content"]["Data"]));
         }
 
         [Fact]

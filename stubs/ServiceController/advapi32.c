@@ -17,7 +17,6 @@ int QueryServiceStatusEx(intptr_t service, int infoLevel, uint32_t *buffer, uint
         return 0;
     }
     memset(buffer, 0, *needed);
-    buffer[1] = 4;                  /* dwCurrentState: SERVICE_RUNNING */
     buffer[7] = (uint32_t)service;  /* dwProcessId */
     return 1;
 }

@@ -72,7 +72,9 @@ namespace DORDANOR.Selridex.Model.Context
         /// Copies the Initial* template rows to the company with their keys remapped: delimiters,
         /// file-name headers with details, references, segments (a draft, version 0, made by the
         /// first Sys Admin user) with details, their conditionals with details; then adds the
-        /// company's JobNotification row.
+        /// company's JobNotification row. A segment starts as POST odata/Segmen makes one: the
+        /// DefaultSegmenDetail columns first (SegmenRepository.SaveNewSegmen), the template's after
+        /// them, and its rule set (PublishSegmenRuleValidation).
         /// </summary>
         public Task<int> GenerateInitialData(int? companyId)
         {
@@ -90,10 +92,15 @@ namespace DORDANOR.Selridex.Model.Context
                     CopyRow("INSERT INTO Reference (Category, Code, Description, CompanyId, CreatedDate) VALUES (@p0, @p1, @p2, @p3, NOW())", row[0], row[1], row[2], companyId);
                 var segmens = new Dictionary<object, long>();
                 foreach (var row in TemplateRows("SELECT InitialSegmenId, Code, Name, ReportablePeriodId FROM InitialSegmen"))
+                {
                     segmens[row[0]] = CopyRow("INSERT INTO Segmen (Code, Name, ReportablePeriodId, IsPublished, IsActive, Version, CompanyId, CreatedDate, CreatedBy) VALUES (@p0, @p1, @p2, 0, 1, 0, @p3, NOW(), @p4)",
                         row[1], row[2], row[3], companyId, userId);
+                    this.Execute("INSERT INTO SegmenDetail (SegmenId, ColumnFormat, ColumnName, ColumnType, Description, IsDefault, IsPartialKeyColumn, IsPrimaryKey, IsReplaceActive, IsReported, "
+                        + "Length, MCO, ReferenceCategory, Regex, Sequence, Version, CreatedDate, CreatedBy) SELECT @p0, ColumnFormat, ColumnName, ColumnType, Description, 1, 0, 0, 0, 1, "
+                        + "Length, MCO, ReferenceCategory, Regex, ROW_NUMBER() OVER (ORDER BY DefaultSegmenDetailId), 0, NOW(), @p1 FROM DefaultSegmenDetail", segmens[row[0]], userId);
+                }
                 var details = new Dictionary<object, long>();
-                foreach (var row in TemplateRows("SELECT InitialSegmenDetailId, InitialSegmenId, ColumnName, ColumnType, Length, MCO, Sequence FROM InitialSegmenDetail"))
+                foreach (var row in TemplateRows("SELECT InitialSegmenDetailId, InitialSegmenId, ColumnName, ColumnType, Length, MCO, Sequence + (SELECT COUNT(*) FROM DefaultSegmenDetail) FROM InitialSegmenDetail"))
                     details[row[0]] = CopyRow("INSERT INTO SegmenDetail (SegmenId, ColumnName, ColumnType, Length, MCO, Sequence, Version, CreatedDate, CreatedBy) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, 0, NOW(), @p6)",
                         segmens[row[1]], row[2], row[3], row[4], row[5], row[6], userId);
                 var conditionals = new Dictionary<object, long>();
@@ -101,6 +108,8 @@ namespace DORDANOR.Selridex.Model.Context
                     conditionals[row[0]] = CopyRow("INSERT INTO Conditional (SegmenDetailId, OperationId, IsActive) VALUES (@p0, @p1, 1)", details[row[1]], row[2]);
                 foreach (var row in TemplateRows("SELECT InitialConditionalId, OperationId FROM InitialConditionalDetail"))
                     CopyRow("INSERT INTO ConditionalDetail (ConditionalId, OperationId) VALUES (@p0, @p1)", conditionals[row[0]], row[1]);
+                foreach (var segmenId in segmens.Values)
+                    PublishSegmenRuleValidation((int)segmenId);
                 CopyRow("INSERT INTO APP.JobNotification (JobFeedingCount, JobFileExcelCount, JobFileTextCount, JobFileExcelErrorCount, JobValidationCount, JobGenerateCount, JobUploadExcelCount, JobArchiveCount, CompanyId) VALUES (0, 0, 0, 0, 0, 0, 0, 0, @p0)", companyId);
                 transaction.Commit();
             }
@@ -110,8 +119,7 @@ namespace DORDANOR.Selridex.Model.Context
         /// <summary>
         /// Deletes the company and every row scoped to it (its segments with what hangs on them,
         /// jobs, sources, delimiters, headers, groups, references, logs, users; link rows cascade)
-        /// in one transaction, then drops its segments' report tables (Segmen.TableName and its
-        /// companions TableName_*).
+        /// in one transaction, then drops its segments' report tables and their five companions.
         /// </summary>
         public Task<int> DeleteCompany(int? companyId)
         {
@@ -150,7 +158,7 @@ namespace DORDANOR.Selridex.Model.Context
                 "DELETE FROM [User] WHERE CompanyId = @p0",
                 "DELETE FROM Company WHERE CompanyId = @p0"
             };
-            var tableNames = Segmen.Where(o => o.CompanyId == companyId && o.TableName != null && o.TableName != "").Select(o => o.TableName).ToList();
+            var tables = Segmen.AsNoTracking().Where(o => o.CompanyId == companyId && o.TableName != null && o.TableName != "").ToList();
             var deleted = 0;
             using (var transaction = Database.BeginTransaction())
             {
@@ -158,13 +166,9 @@ namespace DORDANOR.Selridex.Model.Context
                     deleted = Database.ExecuteSqlCommand(statement, companyId);
                 transaction.Commit();
             }
-            foreach (var tableName in tableNames)
-            {
-                var like = tableName.Replace("\\", "\\\\").Replace("_", "\\_").Replace("%", "\\%") + "\\_%";
-                var tables = Database.SqlQuery<string>("SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND (TABLE_NAME = @p0 OR TABLE_NAME LIKE @p1)", tableName, like).ToList();
-                foreach (var table in tables)
-                    Database.ExecuteSqlCommand("DROP TABLE IF EXISTS `" + table.Replace("`", "``") + "`");
-            }
+            foreach (var segmen in tables)
+                this.Execute("DROP TABLE IF EXISTS " + string.Join(", ", new[] { "", ReportTable.Version, ReportTable.Archive, ReportTable.Repository, ReportTable.RepositoryPrevious, ReportTable.Validation }
+                    .Select(o => ReportTable.Name(segmen, o))));
             return Task.FromResult(deleted);
         }
 
@@ -243,7 +247,7 @@ namespace DORDANOR.Selridex.Model.Context
             }
             history.ObjectState = ObjectState.Modified;
             SaveChanges();
-            this.Execute("UPDATE `APP`.`JobNotification` SET `JobArchiveCount` = GREATEST(`JobArchiveCount` - 1, 0) ORDER BY `JobId` LIMIT 1");
+            Count(segmen, Stages["Archive"], -1);
         }
 
         public void GenerateFileInformation(int segmenId, int period, bool isPartial)
@@ -275,7 +279,7 @@ namespace DORDANOR.Selridex.Model.Context
             Action<string> setStatus = status => history.ForEach(o => { o.UploadExcelStatus = status; o.ObjectState = ObjectState.Modified; });
             setStatus("Running");
             SaveChanges();
-            this.Execute("UPDATE `APP`.`JobNotification` SET `JobUploadExcelCount` = `JobUploadExcelCount` + 1 WHERE `CompanyId` = @p0", segmen.CompanyId);
+            Count(segmen, Stages["UploadExcel"], 1);
             try
             {
                 var columns = this.PeriodColumns(segmenId, period);
@@ -315,7 +319,7 @@ namespace DORDANOR.Selridex.Model.Context
                 TransactionLog.Add(new Entities.TransactionLog { Module = "Report", Action = "CorrectionDataByExcel", ErrorMessage = e.Message, FailedQuery = fileName, ProcessBy = processBy, ProcessDate = DateTime.Now, ObjectState = ObjectState.Added });
             }
             SaveChanges();
-            this.Execute("UPDATE `APP`.`JobNotification` SET `JobUploadExcelCount` = GREATEST(`JobUploadExcelCount` - 1, 0) WHERE `CompanyId` = @p0", segmen.CompanyId);
+            Count(segmen, Stages["UploadExcel"], -1);
         }
 
         /// <summary>
@@ -358,7 +362,7 @@ namespace DORDANOR.Selridex.Model.Context
         /// <summary>
         /// The timing of the validation runs (SegmenValidationResult) of the segment (0: every
         /// segment) in the period, of the given type (empty: every type), with the period's fed
-        /// rows and the columns of the segment's current version.
+        /// rows and columns.
         /// </summary>
         public IEnumerable<ProcessTime> GetListProcessTime(int segmenId, int period, string type)
         {
@@ -370,7 +374,7 @@ namespace DORDANOR.Selridex.Model.Context
                 Code = o.Segmen.Code,
                 Name = o.Segmen.Name,
                 TotalRows = SegmenFeedingHistory.Where(h => h.SegmenId == o.Segmen.SegmenId && h.Period == period).Select(h => h.TotalRowDestination).FirstOrDefault(),
-                TotalColums = SegmenDetail.Count(d => d.SegmenId == o.Segmen.SegmenId && d.Version == o.Segmen.Version),
+                TotalColums = this.PeriodColumns(o.Segmen.SegmenId, period).Count,
                 StartDateTime = o.Run.Start,
                 EndDateTime = o.Run.End,
                 Duration = (o.Run.End - o.Run.Start)?.ToString(@"hh\:mm\:ss"),
@@ -387,9 +391,8 @@ namespace DORDANOR.Selridex.Model.Context
             var segmen = string.IsNullOrEmpty(tableName) ? null : Segmen.FirstOrDefault(o => o.TableName == tableName);
             if (segmen == null)
                 return;
-            using (var command = this.Command("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0", segmen.TableName + ReportTable.Validation))
-                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
-                    return;
+            if (!this.HasTable(segmen, ReportTable.Validation))
+                return;
             this.Execute("DELETE FROM " + ReportTable.Name(segmen, ReportTable.Validation));
         }
 
@@ -465,18 +468,14 @@ namespace DORDANOR.Selridex.Model.Context
         private List<object[]> TemplateRows(string sql)
         {
             var rows = new List<object[]>();
-            using (var command = Database.Connection.CreateCommand())
-            {
-                command.CommandText = sql;
-                command.Transaction = Database.CurrentTransaction.UnderlyingTransaction;
-                using (var reader = command.ExecuteReader())
-                    while (reader.Read())
-                    {
-                        var row = new object[reader.FieldCount];
-                        reader.GetValues(row);
-                        rows.Add(row);
-                    }
-            }
+            using (var command = this.Command(sql))
+            using (var reader = command.ExecuteReader())
+                while (reader.Read())
+                {
+                    var row = new object[reader.FieldCount];
+                    reader.GetValues(row);
+                    rows.Add(row);
+                }
             return rows;
         }
 
@@ -485,8 +484,8 @@ namespace DORDANOR.Selridex.Model.Context
         /// </summary>
         private long CopyRow(string sql, params object[] values)
         {
-            Database.ExecuteSqlCommand(sql, values);
-            return Database.SqlQuery<long>("SELECT CAST(LAST_INSERT_ID() AS SIGNED)").Single();
+            this.Execute(sql, values);
+            return Convert.ToInt64(Scalar("SELECT LAST_INSERT_ID()"));
         }
     }
 }

@@ -19,24 +19,28 @@ namespace DORDANOR.Selridex.Model.Context
     /// Feeding, generate (cleansing) and the database jobs, on the per-segment storage laid out at
     /// the top of SelridexEntities.Segmen.cs. Each stage of a segment's period has a status column
     /// of its SegmenFeedingHistory row and a counter of the company's APP.JobNotification row
-    /// (Stages); a run sets the busy status and raises the counter, and ends with "Success" or
-    /// "Failed" and the counter lowered (never below 0); an error is recorded in TransactionLog
-    /// with Module "Feeding" or "Generate" and Evidence naming the segment and period.
+    /// (Stages); a run sets the busy status and raises the counter, and ends with "Success" (the
+    /// text export "Exported", the archive "Archived") or "Failed" and the counter lowered (never
+    /// below 0); an error is recorded in TransactionLog with Module "Feeding" or "Generate" and
+    /// Evidence naming the segment and period.
     /// KillProccessJob sets "Killed". The jobs run on the SQL Server Agent stand-in (stubs/).
     /// </summary>
     public partial class SelridexEntities : IJob
     {
         /// <summary>
-        /// By the jobType of KillProccessJob (the columns of JobQueue): the status column, the
-        /// counter and the busy status.
+        /// By the jobType of KillProccessJob (the columns of JobQueue), and the partial validation
+        /// and the Excel correction: the status column, the counter, the busy status and the
+        /// TransactionLog module of its errors.
         /// </summary>
         private static readonly Dictionary<string, string[]> Stages = new Dictionary<string, string[]>
         {
-            ["Feeding"] = new[] { "FeedingStatus", "JobFeedingCount", "Running" },
-            ["Cleansing"] = new[] { "GenerateStatus", "JobGenerateCount", "Running" },
-            ["Validation"] = new[] { "ValidationStatus", "JobValidationCount", "Running" },
-            ["ExportToTxt"] = new[] { "FileTextStatus", "JobFileTextCount", "Exporting" },
-            ["Archive"] = new[] { "ArchiveStatus", "JobArchiveCount", "Archiving" },
+            ["Feeding"] = new[] { "FeedingStatus", "JobFeedingCount", "Running", "Feeding" },
+            ["Cleansing"] = new[] { "GenerateStatus", "JobGenerateCount", "Running", "Generate" },
+            ["Validation"] = new[] { "ValidationStatus", "JobValidationCount", "Running", "Validation" },
+            ["ValidationPartial"] = new[] { "ValidationPartialStatus", "JobValidationCount", "Running", "Validation" },
+            ["ExportToTxt"] = new[] { "FileTextStatus", "JobFileTextCount", "Exporting", "Export" },
+            ["Archive"] = new[] { "ArchiveStatus", "JobArchiveCount", "Archiving", "Archive" },
+            ["UploadExcel"] = new[] { "UploadExcelStatus", "JobUploadExcelCount", "Running", "Report" },
         };
 
         /// <summary>
@@ -184,9 +188,11 @@ namespace DORDANOR.Selridex.Model.Context
             {
                 segmen = Segmen.AsNoTracking().Single(o => o.SegmenId == segmenId);
                 // The segment's period changes here when it has no SegmenFeedingHistory row of this
-                // period or a later one yet (SetStatus adds the period's row).
-                CopyRepositoryOfPreviousPeriod(segmen.SegmenId, p);
+                // period or a later one yet (decided before SetStatus adds the period's row).
+                var changes = !SegmenFeedingHistory.Any(o => o.SegmenId == segmen.SegmenId && o.Period >= p);
                 SetStatus(segmen, p, Stages["Feeding"], "Running", processBy);
+                if (changes)
+                    CopyRepositoryOfPreviousPeriod(segmen.SegmenId, p);
                 var columns = this.PeriodColumns(segmen.SegmenId, 0);
                 var first = columns.First(o => o.DataSourceId != null && !string.IsNullOrEmpty(o.SourceTableName));
                 var mapped = columns.Where(o => o.DataSourceId == first.DataSourceId && o.SourceTableName == first.SourceTableName && !string.IsNullOrEmpty(o.SourceColumnName)).ToList();
@@ -197,31 +203,26 @@ namespace DORDANOR.Selridex.Model.Context
                 var table = ReportTable.Name(segmen);
                 using (var transaction = Database.BeginTransaction())
                 {
-                    var version = DataVersion(segmen.SegmenId, p);
-                    if (version > 0)
+                    WriteDataVersion(segmen, p, processBy, () =>
                     {
-                        var names = string.Concat(this.PeriodColumns(segmen.SegmenId, p).Select(c => ", " + ReportTable.Quote(c.ColumnName)));
-                        this.Execute(query = "INSERT INTO " + ReportTable.Name(segmen, ReportTable.Version) + " (`Id`, `Period`, `Version`" + names + ")"
-                            + " SELECT `Id`, `Period`, @p1" + names + " FROM " + table + " WHERE `Period` = @p0", p, version);
-                    }
-                    this.Execute(query = "DELETE FROM " + table + " WHERE `Period` = @p0", p);
-                    var insert = "INSERT INTO " + table + " (`Period`" + string.Concat(columns.Select(c => ", " + ReportTable.Quote(c.ColumnName))) + ") VALUES ";
-                    for (var i = 0; i < rows.Count; i += 500)
-                    {
-                        var values = new List<object> { p };
-                        var tuples = rows.Skip(i).Take(500).Select(row => "(@p0" + string.Concat(row.Select(v =>
+                        this.Execute(query = "DELETE FROM " + table + " WHERE `Period` = @p0", p);
+                        var insert = "INSERT INTO " + table + " (`Period`" + string.Concat(columns.Select(c => ", " + ReportTable.Quote(c.ColumnName))) + ") VALUES ";
+                        for (var i = 0; i < rows.Count; i += 500)
                         {
-                            values.Add(v);
-                            return ", @p" + (values.Count - 1);
-                        })) + ")").ToList();
-                        this.Execute(query = insert + string.Join(", ", tuples), values.ToArray());
-                    }
-                    foreach (var c in columns.Where(o => o.IsReplaceActive == true && !string.IsNullOrEmpty(o.ReplaceQuery)))
-                        this.Execute(query = "UPDATE " + table + " SET " + ReportTable.Quote(c.ColumnName) + " = (" + c.ReplaceQuery + ") WHERE `Period` = @p0", p);
-                    this.Execute("INSERT INTO `dbo`.`SegmenDataVersion` (`SegmenId`, `Period`, `Version`, `ModifiedDate`, `ModifiedBy`) VALUES (@p0, @p1, @p2, NOW(3), @p3);"
-                        + " UPDATE `dbo`.`SegmenFeedingHistory` SET `FeedingType` = @p4, `TotalRowSource` = @p5, `TotalRowDestination` = @p5, `TableSource` = @p6,"
-                        + " `TableUsed` = @p7, `VersionUsed` = @p8 WHERE `SegmenId` = @p0 AND `Period` = @p1",
-                        segmen.SegmenId, p, version + 1, processBy, feedingType, rows.Count, first.SourceTableName, segmen.TableName, segmen.Version);
+                            var values = new List<object> { p };
+                            var tuples = rows.Skip(i).Take(500).Select(row => "(@p0" + string.Concat(row.Select(v =>
+                            {
+                                values.Add(v);
+                                return ", @p" + (values.Count - 1);
+                            })) + ")").ToList();
+                            this.Execute(query = insert + string.Join(", ", tuples), values.ToArray());
+                        }
+                        foreach (var c in columns.Where(o => o.IsReplaceActive == true && !string.IsNullOrEmpty(o.ReplaceQuery)))
+                            this.Execute(query = "UPDATE " + table + " SET " + ReportTable.Quote(c.ColumnName) + " = (" + c.ReplaceQuery + ") WHERE `Period` = @p0", p);
+                    });
+                    this.Execute("UPDATE `dbo`.`SegmenFeedingHistory` SET `FeedingType` = @p2, `TotalRowSource` = @p3, `TotalRowDestination` = @p3, `TableSource` = @p4,"
+                        + " `TableUsed` = @p5, `VersionUsed` = @p6 WHERE `SegmenId` = @p0 AND `Period` = @p1",
+                        segmen.SegmenId, p, feedingType, rows.Count, first.SourceTableName, segmen.TableName, segmen.Version);
                     transaction.Commit();
                 }
             }
@@ -344,10 +345,10 @@ namespace DORDANOR.Selridex.Model.Context
 
         private static string Evidence(int? segmenId, int? period)
         {
-            return "SegmenId " + segmenId + ", Period " + period;
+            return "SegmenId " + segmenId + (period == null ? "" : ", Period " + period);
         }
 
-        private string LogError(string module, string action, int? segmenId, int period, Exception e, string query, int? processBy)
+        private string LogError(string module, string action, int? segmenId, int? period, Exception e, string query, int? processBy)
         {
             this.Execute("INSERT INTO `dbo`.`TransactionLog` (`Module`, `Action`, `Evidence`, `ErrorMessage`, `FailedQuery`, `ProcessBy`, `ProcessDate`)"
                 + " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, NOW(3))", module, action, Evidence(segmenId, period), e.Message, query, processBy);
@@ -399,7 +400,8 @@ namespace DORDANOR.Selridex.Model.Context
         /// on its segment what its flags say: feeding, cleansing (generate with its column lists),
         /// validation, text export and housekeeping (the archive); for the last three it first does
         /// what their C# callers do (the busy status, the counter up). Each writes a JobMonitoring
-        /// row: "Succeeded", or "Failed" with the error.
+        /// row: "Failed" with the error when it failed (those three catch their own errors: their
+        /// stage's status "Failed" and TransactionLog tell), else "Succeeded".
         /// </summary>
         private void RunJobSteps(Guid jobGuid, int? startedBy)
         {
@@ -448,11 +450,18 @@ namespace DORDANOR.Selridex.Model.Context
             }
         }
 
+        /// <summary>
+        /// Runs the procedure as its C# callers do; returns the newest error that it logged in
+        /// TransactionLog when it left the stage's status "Failed", else null.
+        /// </summary>
         private string Begin(Segmen segmen, int period, string stage, int? processBy, Action procedure)
         {
+            var start = DateTime.Now;
             SetStatus(segmen, period, Stages[stage], Stages[stage][2], processBy);
             procedure();
-            return null;
+            if (this.Scalar("SELECT " + ReportTable.Quote(Stages[stage][0]) + " FROM `dbo`.`SegmenFeedingHistory` WHERE `SegmenId` = @p0 AND `Period` = @p1", segmen.SegmenId, period) as string != "Failed")
+                return null;
+            return this.Scalar("SELECT `ErrorMessage` FROM `dbo`.`TransactionLog` WHERE `Module` = @p0 AND `ProcessDate` >= @p1 ORDER BY `TransactionLog` DESC LIMIT 1", Stages[stage][3], start) as string ?? "Failed";
         }
 
         /// <summary>

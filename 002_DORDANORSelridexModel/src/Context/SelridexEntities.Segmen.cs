@@ -18,8 +18,8 @@
 // earlier periods keep their values. The columns of a period are those of the version it used:
 // ReportTable.PeriodColumns(segmenId, period) = the SegmenDetail rows of the VersionUsed of the
 // period's SegmenFeedingHistory row, else of Segmen.Version (period 0: the current version),
-// ordered by Sequence then SegmenDetailId. Every dynamic result (DynamicDto rows, text lines, the
-// correction strings of CorrectionDataReport) holds Id and then these columns in this order, the
+// ordered by Sequence then SegmenDetailId. Every dynamic result (DynamicDto rows, the correction
+// strings of CorrectionDataReport) holds Id and then these columns in this order, the
 // order of GetListSegmenColumn; a column outside the period's version is not shown. Feeding sets
 // VersionUsed = Segmen.Version and TableUsed = T on the period's SegmenFeedingHistory row. The
 // text export writes the IsReported ones of these columns, in this order. No detail may be named
@@ -74,9 +74,10 @@
 // a failure in a debtor segment (Segmen.IsDebitur) of the same company and period, else 'N'. No
 // data columns. ValidationProcess and ValidationPartialProcess replace the T_Validation rows of
 // what they validate; DeleteTempValidationLog(T) empties the table. A row of T without one here is
-// not validated: type 'N', no failure. GetListDataInformation, GetListExcelDataInformation,
-// GetCIFErrorValidation, GetCalculationCIFDebitur and GetRowInformationCount read it (with
-// SegmenValidationResult/Detail).
+// not validated: type 'N', no failure. GetListDataInformation (and GetListExcelDataInformation),
+// GetListCalculationValidationResult, GetRowInformationCount, GetCIFErrorValidation,
+// GetCalculationCIFDebitur and validation's pending type read it joined to T on Id: a row here
+// whose row of T feeding replaced or a write deleted does not count.
 //
 // The correction log is not per segment: dbo.ValidationCorrectionLog (CorrectionGuid CHAR(36)
 // primary key, read by MySqlConnector as a Guid; SegmenId, Period, Action, Start, `End`,
@@ -115,7 +116,7 @@
 // line, their IsReported columns joined by the Code of Segmen.DelimiterId ("|" without one), NULL as
 // empty; MaxDataPerFile (AppConfig, when set) rows a file. The name parts are the details of the
 // company's first FileNameHeader, in Order: each OtherReference's Formula as written when
-// IsUserInput, else an SQL expression, SELECT (Formula), with @p0 = period, @p1 = Segmen.Code,
+// IsUserInput, else an SQL expression, SELECT Formula, with @p0 = period, @p1 = Segmen.Code,
 // @p2 = the file's rows and @p3 = its number. A file is named by the parts joined by "." (without
 // parts: period.Code), ".number" when there are several, ".txt"; its header line is the parts
 // joined by the delimiter (none without parts). The files are zipped into
@@ -441,7 +442,7 @@ namespace DORDANOR.Selridex.Model.Context
                 history.ObjectState = ObjectState.Modified;
             }
             SaveChanges();
-            this.Execute("UPDATE `APP`.`JobNotification` SET `JobFileTextCount` = GREATEST(`JobFileTextCount` - 1, 0) WHERE `CompanyId` = @p0", segmen.CompanyId);
+            Count(segmen, Stages["ExportToTxt"], -1);
         }
 
         public Task<int> JobExportToExcel(string segmenIds, int year, int month)
@@ -648,7 +649,7 @@ namespace DORDANOR.Selridex.Model.Context
         /// </summary>
         private Data<DynamicDto> ReadRows(Entities.Segmen segmen, int period, string from, string where, List<object> values, int pageNumber, int pageSize)
         {
-            if (segmen.TableName == null || Convert.ToInt32(this.Scalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0", segmen.TableName)) == 0)
+            if (!this.HasTable(segmen))
                 return new Data<DynamicDto> { Paging = Page(pageNumber, pageSize, 0), Content = new DynamicDto { Column = new List<object>(), Data = new List<object>() } };
             var count = Convert.ToInt32(this.Scalar("SELECT COUNT(*) FROM " + from + " WHERE " + where, values.ToArray()));
             var columns = "t.`Id`" + string.Concat(this.PeriodColumns(segmen.SegmenId, period).Select(o => ", t." + ReportTable.Quote(o.ColumnName)));
@@ -666,8 +667,15 @@ namespace DORDANOR.Selridex.Model.Context
         private string PartialRows(Entities.Segmen segmen, int period, int parameter)
         {
             var key = this.PeriodColumns(segmen.SegmenId, period).FirstOrDefault(o => o.IsPartialKeyColumn == true);
-            return key == null ? "0 = 1" : "t." + ReportTable.Quote(key.ColumnName) + " IN (SELECT p.`CIF` FROM `dbo`.`DataPartial` p JOIN `dbo`.`DataPartialDetail` d "
-                + "ON d.`DataPartialId` = p.`DataPartialId` WHERE d.`SegmenId` = @p" + parameter + ")";
+            return key == null ? "0 = 1" : "t." + ReportTable.Quote(key.ColumnName) + " IN " + PartialCifs(parameter);
+        }
+
+        /// <summary>
+        /// The CIFs of the DataPartial rows linked to the segment (@p{parameter} = segmenId), as a subquery.
+        /// </summary>
+        private static string PartialCifs(int parameter)
+        {
+            return "(SELECT p.`CIF` FROM `dbo`.`DataPartial` p JOIN `dbo`.`DataPartialDetail` d ON d.`DataPartialId` = p.`DataPartialId` WHERE d.`SegmenId` = @p" + parameter + ")";
         }
 
         /// <summary>
@@ -676,6 +684,22 @@ namespace DORDANOR.Selridex.Model.Context
         private int DataVersion(int segmenId, int period)
         {
             return Convert.ToInt32(this.Scalar("SELECT COALESCE(MAX(`Version`), 0) FROM `dbo`.`SegmenDataVersion` WHERE `SegmenId` = @p0 AND `Period` = @p1", segmenId, period));
+        }
+
+        /// <summary>
+        /// A write of the period's rows (layout: data versions): the current rows are kept as
+        /// version v when v > 0, write runs, and version v + 1 is recorded.
+        /// </summary>
+        private void WriteDataVersion(Entities.Segmen segmen, int period, int? processBy, Action write)
+        {
+            var version = this.DataVersion(segmen.SegmenId, period);
+            var names = string.Concat(this.PeriodColumns(segmen.SegmenId, period).Select(o => ", " + ReportTable.Quote(o.ColumnName)));
+            if (version > 0)
+                this.Execute("INSERT INTO " + ReportTable.Name(segmen, ReportTable.Version) + " (`Id`, `Period`, `Version`" + names + ") SELECT `Id`, `Period`, @p1" + names
+                    + " FROM " + ReportTable.Name(segmen) + " WHERE `Period` = @p0", period, version);
+            write();
+            this.Execute("INSERT INTO `dbo`.`SegmenDataVersion` (`SegmenId`, `Period`, `Version`, `ModifiedDate`, `ModifiedBy`) VALUES (@p0, @p1, @p2, NOW(3), @p3)",
+                segmen.SegmenId, period, version + 1, processBy);
         }
 
         private object Scalar(string sql, params object[] values)
@@ -723,38 +747,35 @@ namespace DORDANOR.Selridex.Model.Context
             int written = 0, failed = 0;
             using (var transaction = Database.BeginTransaction())
             {
-                var version = this.DataVersion(segmenId, period);
-                if (version > 0)
-                    this.Execute("INSERT INTO " + ReportTable.Name(segmen, ReportTable.Version) + " (`Id`, `Period`, `Version`" + names + ") SELECT `Id`, `Period`, @p1" + names
-                        + " FROM " + table + " WHERE `Period` = @p0", period, version);
-                foreach (var row in rows)
+                WriteDataVersion(segmen, period, processBy, () =>
                 {
-                    var id = row.Item2;
-                    var values = new List<object> { id, period };
-                    values.AddRange(row.Item3.Select(o => o == string.Empty ? null : o));
-                    var count = 0;
-                    var message = row.Item3.Count + " values for " + columns.Count + " columns";
-                    if (row.Item1 == "Delete")
-                        count = this.Execute("DELETE FROM " + table + " WHERE `Id` = @p0 AND `Period` = @p1", id, period);
-                    else if (row.Item3.Count == columns.Count && row.Item1 == "Insert")
+                    foreach (var row in rows)
                     {
-                        count = this.Execute("INSERT INTO " + table + " (`Period`" + names + ") VALUES (@p1" + string.Concat(columns.Select((o, i) => ", @p" + (i + 2))) + ")", values.ToArray());
-                        id = Convert.ToInt64(this.Scalar("SELECT LAST_INSERT_ID()"));
+                        var id = row.Item2;
+                        var values = new List<object> { id, period };
+                        values.AddRange(row.Item3.Select(o => o == string.Empty ? null : o));
+                        var count = 0;
+                        var message = row.Item3.Count + " values for " + columns.Count + " columns";
+                        if (row.Item1 == "Delete")
+                            count = this.Execute("DELETE FROM " + table + " WHERE `Id` = @p0 AND `Period` = @p1", id, period);
+                        else if (row.Item3.Count == columns.Count && row.Item1 == "Insert")
+                        {
+                            count = this.Execute("INSERT INTO " + table + " (`Period`" + names + ") VALUES (@p1" + string.Concat(columns.Select((o, i) => ", @p" + (i + 2))) + ")", values.ToArray());
+                            id = Convert.ToInt64(this.Scalar("SELECT LAST_INSERT_ID()"));
+                        }
+                        else if (row.Item3.Count == columns.Count)
+                            count = this.Execute("UPDATE " + table + " SET " + string.Join(", ", columns.Select((o, i) => ReportTable.Quote(o) + " = @p" + (i + 2)))
+                                + " WHERE `Id` = @p0 AND `Period` = @p1", values.ToArray());
+                        if (row.Item1 == "Delete" || row.Item3.Count == columns.Count)
+                            message = count > 0 ? row.Item1 + " of row " + id : "Row " + id + " is not in period " + period;
+                        written += count;
+                        failed += count > 0 ? 0 : 1;
+                        this.Execute("INSERT INTO `dbo`.`ValidationCorrectionLogDetail` (`CorrectionGuid`, `DataId`, `Type`, `Result`, `Message`) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                            guid, id, row.Item1, count > 0 ? "Success" : "Failed", message);
                     }
-                    else if (row.Item3.Count == columns.Count)
-                        count = this.Execute("UPDATE " + table + " SET " + string.Join(", ", columns.Select((o, i) => ReportTable.Quote(o) + " = @p" + (i + 2)))
-                            + " WHERE `Id` = @p0 AND `Period` = @p1", values.ToArray());
-                    if (row.Item1 == "Delete" || row.Item3.Count == columns.Count)
-                        message = count > 0 ? row.Item1 + " of row " + id : "Row " + id + " is not in period " + period;
-                    written += count;
-                    failed += count > 0 ? 0 : 1;
-                    this.Execute("INSERT INTO `dbo`.`ValidationCorrectionLogDetail` (`CorrectionGuid`, `DataId`, `Type`, `Result`, `Message`) VALUES (@p0, @p1, @p2, @p3, @p4)",
-                        guid, id, row.Item1, count > 0 ? "Success" : "Failed", message);
-                }
+                });
                 this.Execute("INSERT INTO `dbo`.`ValidationCorrectionLog` (`CorrectionGuid`, `SegmenId`, `Period`, `Action`, `Start`, `End`, `TotalFailed`, `TotalWarning`, `ProcessBy`) "
                     + "VALUES (@p0, @p1, @p2, @p3, @p4, NOW(3), @p5, 0, @p6)", guid, segmenId, period, action, start, failed, processBy);
-                this.Execute("INSERT INTO `dbo`.`SegmenDataVersion` (`SegmenId`, `Period`, `Version`, `ModifiedDate`, `ModifiedBy`) VALUES (@p0, @p1, @p2, NOW(3), @p3)",
-                    segmenId, period, version + 1, processBy);
                 transaction.Commit();
             }
             return written;

@@ -152,25 +152,24 @@ namespace DORDANOR.Selridex.Model.Context
             catch (Exception e)
             {
                 status = "Failed";
-                this.Execute("INSERT INTO `dbo`.`TransactionLog` (`Module`, `Action`, `ErrorMessage`, `FailedQuery`, `ProcessBy`, `ProcessDate`) "
-                    + "VALUES ('Selridex Repository', 'Roll Back Repository To Previous Period', @p0, @p1, @p2, NOW(3))", e.Message, sql, processBy);
+                LogError("Selridex Repository", "Roll Back Repository To Previous Period", segmenId, null, e, sql, processBy);
             }
             this.Execute("UPDATE `dbo`.`SegmenFeedingHistory` SET `RoolbackRepository` = @p0 WHERE `SegmenId` = @p1 AND `RoolbackRepository` = 'Running'", status, segmenId);
             this.Execute("UPDATE `APP`.`JobNotification` SET `JobFileExcelErrorCount` = GREATEST(`JobFileExcelErrorCount` - 1, 0) ORDER BY `JobId` LIMIT 1");
         }
 
         /// <summary>
-        /// Where the repository's period changes: feeding calls this before it adds the
-        /// SegmenFeedingHistory row of the period it feeds. When the published segment has no row
-        /// of that period or a later one, the repository as it stands becomes its copy of the
-        /// previous period (Period: the latest period fed, 0 for none).
+        /// Where the repository's period changes: feeding calls this when the segment had no
+        /// SegmenFeedingHistory row of the period it feeds or a later one before it added the
+        /// period's row. The published segment's repository as it stands becomes its copy of the
+        /// previous period (Period: the latest period fed before this one, 0 for none).
         /// </summary>
         internal void CopyRepositoryOfPreviousPeriod(int segmenId, int period)
         {
             var segmen = Segmen.Single(o => o.SegmenId == segmenId);
-            if (segmen.Version == 0 || SegmenFeedingHistory.Any(o => o.SegmenId == segmenId && o.Period >= period))
+            if (segmen.Version == 0)
                 return;
-            var previous = SegmenFeedingHistory.Where(o => o.SegmenId == segmenId).Max(o => o.Period) ?? 0;
+            var previous = SegmenFeedingHistory.Where(o => o.SegmenId == segmenId && o.Period < period).Max(o => o.Period) ?? 0;
             var columns = RepositoryDataColumns(segmen);
             this.Execute("DELETE FROM " + ReportTable.Name(segmen, ReportTable.RepositoryPrevious));
             this.Execute("INSERT INTO " + ReportTable.Name(segmen, ReportTable.RepositoryPrevious) + " (`Id`, `Period`" + columns + ") SELECT `Id`, @p0" + columns

@@ -94,7 +94,7 @@ namespace DORDANOR.Selridex.Model.Context
         public DynamicDto GetListCalculationValidationResult(int segmenId, int period)
         {
             var segmen = Segmen.Single(o => o.SegmenId == segmenId);
-            if (!HasValidationTable(segmen))
+            if (!this.HasTable(segmen, ReportTable.Validation))
                 return new DynamicDto { Column = new List<string>(), Data = new List<object>() };
             var from = " FROM " + ReportTable.Name(segmen) + " t LEFT JOIN " + ReportTable.Name(segmen, ReportTable.Validation) + " v ON v.`Id` = t.`Id` WHERE t.`Period` = @p0";
             using (var command = this.Command("SELECT 'Technical' AS `Type`, COUNT(*) AS `TotalRow`, COUNT(NULLIF(v.`FailedTechnical` = 0, 0)) AS `Passed`, "
@@ -111,13 +111,13 @@ namespace DORDANOR.Selridex.Model.Context
         public Data<DynamicDto> GetCIFErrorValidation(int segmenId, int period, int processBy, int pageIndex, int pageSize, int action)
         {
             var segmen = Segmen.Single(o => o.SegmenId == segmenId);
-            if (!HasValidationTable(segmen))
+            if (!this.HasTable(segmen, ReportTable.Validation))
                 return new Data<DynamicDto> { Paging = Page(pageIndex, pageSize, 0), Content = new DynamicDto { Column = new List<string>(), Data = new List<object>() } };
             var having = action == 1 ? "SUM(v.`FailedTechnical`) > 0" : action == 2 ? "SUM(v.`FailedConditional`) > 0" : "SUM(v.`FailedTechnical` + v.`FailedConditional`) > 0";
             if (action == 3)
-                having += " AND v.`CIF` IN (SELECT p.`CIF` FROM `dbo`.`DataPartial` p JOIN `dbo`.`DataPartialDetail` d ON d.`DataPartialId` = p.`DataPartialId` WHERE d.`SegmenId` = @p1)";
+                having += " AND v.`CIF` IN " + PartialCifs(1);
             var sql = "SELECT v.`CIF`, CAST(SUM(v.`FailedTechnical`) AS SIGNED) AS `FailedTechnical`, CAST(SUM(v.`FailedConditional`) AS SIGNED) AS `FailedConditional`, CAST(SUM(v.`Warning`) AS SIGNED) AS `Warning`, COUNT(*) AS `Rows` FROM "
-                + ReportTable.Name(segmen, ReportTable.Validation) + " v WHERE v.`Period` = @p0 AND v.`CIF` IS NOT NULL GROUP BY v.`CIF` HAVING " + having;
+                + ValidatedRows(segmen) + " WHERE v.`Period` = @p0 AND v.`CIF` IS NOT NULL GROUP BY v.`CIF` HAVING " + having;
             var count = Convert.ToInt32(Scalar("SELECT COUNT(*) FROM (" + sql + ") c", period, segmenId));
             using (var command = this.Command(sql + " ORDER BY v.`CIF` LIMIT @p2 OFFSET @p3", period, segmenId, pageSize, pageSize * (pageIndex - 1)))
                 return new Data<DynamicDto> { Paging = Page(pageIndex, pageSize, count), Content = DynamicObject.Build(command) };
@@ -131,19 +131,17 @@ namespace DORDANOR.Selridex.Model.Context
         public Data<DynamicDto> GetCalculationCIFDebitur(int segmenId, int period)
         {
             var ids = segmenId != 0 ? new List<int?> { segmenId } : SegmenFeedingHistory.Where(o => o.Period == period).Select(o => o.SegmenId).ToList();
-            var segmens = Segmen.AsNoTracking().Where(o => o.TableName != null).OrderBy(o => o.SegmenId).ToList().Where(o => ids.Contains(o.SegmenId) && HasValidationTable(o)).ToList();
+            var segmens = Segmen.AsNoTracking().Where(o => o.TableName != null).OrderBy(o => o.SegmenId).ToList().Where(o => ids.Contains(o.SegmenId) && this.HasTable(o, ReportTable.Validation)).ToList();
             var rows = new List<object>();
             var column = new List<string>();
             foreach (var segmen in segmens)
             {
-                var validation = ReportTable.Name(segmen, ReportTable.Validation);
                 using (var command = this.Command("SELECT @p1 AS `Code`, COUNT(NULLIF(c.`Failed` = 0, 0)) AS `TotalCIFPassed`, COUNT(NULLIF(c.`Technical` > 0, 0)) AS `TotalCIFErrorTechnical`, "
                     + "COUNT(NULLIF(c.`Conditional` > 0, 0)) AS `TotalCIFErrorConditional`, COUNT(NULLIF(c.`Failed` > 0 AND c.`InPartial`, 0)) AS `TotalCIFErrorInPartial`, "
-                    + "COUNT(NULLIF(c.`Failed` > 0, 0)) AS `TotalAllCIFError`, (SELECT COUNT(*) FROM " + ReportTable.Name(segmen) + " t JOIN " + validation
-                    + " p ON p.`Id` = t.`Id` WHERE t.`Period` = @p0 AND p.`Type` = 'P') AS `Pending` FROM (SELECT v.`CIF`, SUM(v.`FailedTechnical`) AS `Technical`, "
-                    + "SUM(v.`FailedConditional`) AS `Conditional`, SUM(v.`FailedTechnical` + v.`FailedConditional`) AS `Failed`, MAX(v.`CIF` IN (SELECT p.`CIF` FROM `dbo`.`DataPartial` p "
-                    + "JOIN `dbo`.`DataPartialDetail` d ON d.`DataPartialId` = p.`DataPartialId` WHERE d.`SegmenId` = @p2)) AS `InPartial` FROM " + validation
-                    + " v WHERE v.`Period` = @p0 AND v.`CIF` IS NOT NULL GROUP BY v.`CIF`) c", period, segmen.Code, segmen.SegmenId))
+                    + "COUNT(NULLIF(c.`Failed` > 0, 0)) AS `TotalAllCIFError`, (SELECT COUNT(*) FROM " + ValidatedRows(segmen)
+                    + " WHERE t.`Period` = @p0 AND v.`Type` = 'P') AS `Pending` FROM (SELECT v.`CIF`, SUM(v.`FailedTechnical`) AS `Technical`, "
+                    + "SUM(v.`FailedConditional`) AS `Conditional`, SUM(v.`FailedTechnical` + v.`FailedConditional`) AS `Failed`, MAX(v.`CIF` IN " + PartialCifs(2) + ") AS `InPartial` FROM "
+                    + ValidatedRows(segmen) + " WHERE v.`Period` = @p0 AND v.`CIF` IS NOT NULL GROUP BY v.`CIF`) c", period, segmen.Code, segmen.SegmenId))
                 {
                     var result = DynamicObject.Build(command);
                     column = (List<string>)result.Column;
@@ -160,7 +158,7 @@ namespace DORDANOR.Selridex.Model.Context
         public Data<DynamicDto> GetRowInformationCount(int segmenId, int period)
         {
             var segmen = Segmen.Single(o => o.SegmenId == segmenId);
-            if (!HasValidationTable(segmen))
+            if (!this.HasTable(segmen, ReportTable.Validation))
                 return new Data<DynamicDto> { Paging = Page(1, 1, 0), Content = new DynamicDto { Column = new List<string>(), Data = new List<object>() } };
             using (var command = this.Command("SELECT COUNT(*) AS `Total`, COUNT(NULLIF(COALESCE(v.`Type`, 'N') = 'N', 0)) AS `Normal`, COUNT(NULLIF(v.`Type` = 'P', 0)) AS `Pending`, "
                 + "COUNT(v.`Id`) AS `Validated`, COUNT(NULLIF(v.`FailedTechnical` + v.`FailedConditional` > 0, 0)) AS `Failed`, COUNT(NULLIF(v.`Warning` > 0, 0)) AS `Warning` FROM "
@@ -189,14 +187,10 @@ namespace DORDANOR.Selridex.Model.Context
                 }
                 catch (Exception e)
                 {
-                    error = e.Message;
+                    error = LogError("Validation", isPartial ? "ValidationPartialProcess" : "ValidationProcess", segmenId, period, e, query[0], processBy);
                     message = "Validation failed";
-                    this.Execute("INSERT INTO `dbo`.`TransactionLog` (`Module`, `Action`, `Evidence`, `ErrorMessage`, `FailedQuery`, `ProcessBy`, `ProcessDate`) VALUES ('Validation', @p0, @p1, @p2, @p3, @p4, NOW(3))",
-                        isPartial ? "ValidationPartialProcess" : "ValidationProcess", "SegmenId " + segmenId + ", Period " + period, e.Message, query[0], processBy);
                 }
-                this.Execute("UPDATE `dbo`.`SegmenFeedingHistory` SET " + (isPartial ? "`ValidationPartialStatus`" : "`ValidationStatus`")
-                    + " = @p2, `ModifiedBy` = @p3, `ModifiedDate` = NOW(3) WHERE `SegmenId` = @p0 AND `Period` = @p1", segmenId, period, error == null ? "Success" : "Failed", processBy);
-                this.Execute("UPDATE `APP`.`JobNotification` SET `JobValidationCount` = GREATEST(`JobValidationCount` - 1, 0) WHERE `CompanyId` = @p0", segmen.CompanyId);
+                Finish(segmen, period, Stages[isPartial ? "ValidationPartial" : "Validation"], error, processBy);
                 this.Execute("INSERT INTO `dbo`.`ValidationLog` (`Date`, `Thread`, `Level`, `Logger`, `SegmenId`, `SegmenCode`, `Period`, `Message`, `Exception`, `Runtime`, `CompanyId`) "
                     + "VALUES (NOW(3), @p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)", Environment.CurrentManagedThreadId.ToString(), error == null ? "INFO" : "ERROR",
                     isPartial ? "ValidationPartialProcess" : "ValidationProcess", segmenId, segmen.Code, period, message, error, (DateTime.Now - start).ToString(@"hh\:mm\:ss"), segmen.CompanyId);
@@ -303,9 +297,9 @@ namespace DORDANOR.Selridex.Model.Context
             }
 
             // A row is pending ('P') while its CIF failed in a debtor segment of the company.
-            var segmens = Segmen.AsNoTracking().Where(o => o.CompanyId == segmen.CompanyId && o.TableName != null).OrderBy(o => o.SegmenId).ToList().Where(HasValidationTable).ToList();
-            var debtors = string.Join(" UNION ", segmens.Where(o => o.IsDebitur == true).Select(o => "SELECT `CIF` FROM " + ReportTable.Name(o, ReportTable.Validation)
-                + " WHERE `Period` = @p0 AND `FailedTechnical` + `FailedConditional` > 0"));
+            var segmens = Segmen.AsNoTracking().Where(o => o.CompanyId == segmen.CompanyId && o.TableName != null).OrderBy(o => o.SegmenId).ToList().Where(o => this.HasTable(o, ReportTable.Validation)).ToList();
+            var debtors = string.Join(" UNION ", segmens.Where(o => o.IsDebitur == true).Select(o => "SELECT v.`CIF` FROM " + ValidatedRows(o)
+                + " WHERE v.`Period` = @p0 AND v.`FailedTechnical` + v.`FailedConditional` > 0"));
             foreach (var other in segmens)
             {
                 query[0] = "UPDATE " + ReportTable.Name(other, ReportTable.Validation) + " SET `Type` = "
@@ -362,10 +356,13 @@ namespace DORDANOR.Selridex.Model.Context
             }
         }
 
-        private bool HasValidationTable(Segmen segmen)
+        /// <summary>
+        /// The segment's T_Validation rows (alias v) of rows still in its report table (alias t):
+        /// those of rows that feeding replaced or that were deleted do not count.
+        /// </summary>
+        private static string ValidatedRows(Segmen segmen)
         {
-            return segmen.TableName != null && Convert.ToInt32(Scalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0",
-                segmen.TableName + ReportTable.Validation)) > 0;
+            return ReportTable.Name(segmen, ReportTable.Validation) + " v JOIN " + ReportTable.Name(segmen) + " t ON t.`Id` = v.`Id`";
         }
     }
 }

@@ -44,6 +44,16 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
         }
 
         /// <summary>
+        /// Whether the segment's report table (no suffix) or one of its companions exists (none
+        /// before GenerateTable makes them).
+        /// </summary>
+        internal static bool HasTable(this SelridexEntities context, Segmen segmen, string suffix = "")
+        {
+            using (var command = context.Command("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = @p0", segmen.TableName + suffix))
+                return segmen.TableName != null && Convert.ToInt32(command.ExecuteScalar()) > 0;
+        }
+
+        /// <summary>
         /// A command on the context's connection (opened here when closed; EF then leaves it open
         /// until the context is disposed), in the context's transaction if one runs. The values are
         /// its parameters @p0, @p1, ... (null as DBNull). Dispose it, and its reader, after use.
