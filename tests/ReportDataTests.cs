@@ -1,8 +1,6 @@
-using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using MySqlConnector;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Selridex.Tests.BackEnd;
