@@ -92,12 +92,13 @@ namespace Selridex.Tests
             var token = Token(name, Password, "LOCAL");
             var companyId = (int)Get("api/Account/Profile", token)["User"]["CompanyId"];
             Send(HttpMethod.Get, "api/Configuration/GetSystemConfiguration", token);
+            Send(HttpMethod.Post, "api/Configuration/RemoveProductKey", token);
             Execute("INSERT INTO ValidationLog (Date, Level, Message, CompanyId) VALUES (NOW(), 'ERROR', 'too long', @p0), (NOW(), 'INFO', 'started', @p0), (NOW(), 'ERROR', 'other', 1)", companyId);
             Execute("INSERT INTO TransactionLog (Module, ErrorMessage, ProcessBy, ProcessDate) VALUES (@p0, 'no source', @p1, NOW()), (@p0, 'other', 1, NOW())", name, UserId(name));
 
-            var activity = Get("api/UserActivityLog/GetUserActivityLog?$filter=Action eq 'GetSystemConfiguration'&$top=1", token)["Items"].Single();
-            Assert.Equal(name.ToUpper(), (string)activity["User"]);
-            Assert.Equal(companyId, (int)activity["CompanyId"]);
+            // The second action awaits: its entry is still the user's and the company's.
+            var activity = Get("api/UserActivityLog/GetUserActivityLog?$filter=Action eq 'GetSystemConfiguration' or Action eq 'RemoveProductKey'&$top=2", token)["Items"];
+            Assert.Equal(new[] { "GetSystemConfiguration", "RemoveProductKey" }.Select(o => $"{o} {name.ToUpper()} {companyId}"), activity.Select(o => $"{o["Action"]} {o["User"]} {o["CompanyId"]}"));
             Assert.Equal("too long", (string)Get("api/UserActivityLog/GetValidationActivityLog?$filter=Level eq 'ERROR'", token)["Items"].Single()["Message"]);
             Assert.Equal(2, Get($"api/UserActivityLog/GetTransactionActivityLog?$filter=Module eq '{name}'&$top=5", token)["Items"].Count());
 
@@ -147,13 +148,14 @@ namespace Selridex.Tests
             {
                 Assert.Null(context.Company.Find(id).Version);
                 Assert.Equal(2, context.CompanyReportingType.Count(o => o.CompanyId == id));
-                Assert.Equal(new[] { "1 OperasiData True", "2 CIF ", "3 Name ", "4 Currency " }, context.SegmenDetail.Where(o => o.Segmen.CompanyId == id).OrderBy(o => o.Sequence).ToList()
-                    .Select(o => o.Sequence + " " + o.ColumnName + " " + o.IsDefault));
+                Assert.Equal(new[] { "D01 Debtor" }, context.Segmen.Where(o => o.CompanyId == id).Select(o => o.Code + " " + o.Name));
+                Assert.Equal(new[] { "1 OperasiData Character 1 True", "2 CIF Character 20 ", "3 Name Character 100 ", "4 Currency Character 3 " }, context.SegmenDetail
+                    .Where(o => o.Segmen.CompanyId == id).OrderBy(o => o.Sequence).ToList().Select(o => $"{o.Sequence} {o.ColumnName} {o.ColumnType} {o.Length} {o.IsDefault}"));
                 Assert.Equal("11", Scalar("SELECT COUNT(*) FROM SegmenRuleValidation r JOIN Segmen s USING (SegmenId) WHERE s.CompanyId = @p0", id));
                 Assert.Equal(1, context.ConditionalDetail.Count(o => o.Conditional.SegmenDetail.Segmen.CompanyId == id));
                 Assert.Equal(2, context.Reference.Count(o => o.CompanyId == id));
                 Assert.Equal(2, context.FileNameHeaderDetail.Count(o => o.FileNameHeader.CompanyId == id));
-                Assert.Equal(1, context.Delimiter.Count(o => o.CompanyId == id));
+                Assert.Equal(new[] { "|" }, context.Delimiter.Where(o => o.CompanyId == id).Select(o => o.Code));
                 Assert.Equal(1, context.JobNotification.Count(o => o.CompanyId == id));
             }
             var table = "r" + id + "_D01";
@@ -189,20 +191,30 @@ namespace Selridex.Tests
             Assert.Equal(1, (int)Get("api/Group/GetGroup?$filter=Name eq 'Makers'", token)["Items"].Single()["TotalMember"]);
             Assert.Equal(1, (int)Get($"odata/Group({groupId})/NavigationDetail", token)["value"].Single()["NavigationDetailId"]);
 
-            Execute("SET SESSION sql_mode = CONCAT(@@sql_mode, ',NO_AUTO_VALUE_ON_ZERO'); INSERT INTO `Group` (GroupId, Name, IsActive, CompanyId) VALUES (0, 'Administrator', 1, @p0); INSERT INTO UserGroup VALUES (@p1, 0)", companyId, userId);
+            // The seeded default administrator group (GroupId 0 of company 1), lent to this company:
+            // a role change puts two new users there; one is taken out, and a non-member stays out.
+            Execute("UPDATE `Group` SET CompanyId = @p0 WHERE GroupId = 0", companyId);
+            var members = new[] { "a", "b" }.Select(o =>
+            {
+                var member = new JObject { ["UserName"] = name + o, ["PasswordHash"] = "Pass#1", ["ProviderKey"] = "LOCAL", ["Email"] = name + o + "@test.local", ["IsActive"] = true, ["IsDeleted"] = false, ["CompanyId"] = companyId };
+                member["UserId"] = Json(Send(HttpMethod.Post, "odata/User", token, member.ToString()))["UserId"];
+                member["Role"] = JArray.Parse("[{\"RoleId\":3}]");
+                Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Put, $"odata/User({member["UserId"]})", token, member.ToString()).StatusCode);
+                return (int)member["UserId"];
+            }).ToList();
             Send(HttpMethod.Post, "api/Group/UpdateGroupUserRole", token, $"{{\"UserId\":{userId},\"Role\":[{{\"RoleId\":2}}]}}");
+            Send(HttpMethod.Post, "api/Group/RemoveUserInGroupAdministrator", token, $"{{\"UserId\":{members[0]},\"CompanyId\":{companyId}}}");
             Send(HttpMethod.Post, "api/Group/RemoveUserInGroupAdministrator", token, $"{{\"UserId\":{userId},\"CompanyId\":{companyId}}}");
             using (var context = new SelridexEntities())
             {
-                var user = context.User.Include("Role").Include("Group2").Single(o => o.UserId == userId);
-                Assert.Equal(new[] { 2 }, user.Role.Select(o => o.RoleId));
-                Assert.DoesNotContain(user.Group2, o => o.GroupId == 0);
+                Assert.Equal(new[] { 2 }, context.User.Include("Role").Single(o => o.UserId == userId).Role.Select(o => o.RoleId));
+                Assert.Equal(new[] { members[1] }, context.Group.Include("User2").Single(o => o.GroupId == 0).User2.Select(o => o.UserId));
             }
+            Execute("DELETE FROM UserGroup WHERE GroupId = 0; UPDATE `Group` SET CompanyId = 1 WHERE GroupId = 0");
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Group/DeleteGroup?groupId=" + groupId, token).StatusCode);
             using (var context = new SelridexEntities())
                 Assert.False(context.Group.Any(o => o.GroupId == groupId) || context.Permission.Any(o => o.Group.Any(g => g.GroupId == groupId)));
-            Execute("DELETE FROM `Group` WHERE GroupId = 0");
         }
 
         [Fact]

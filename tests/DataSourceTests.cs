@@ -132,24 +132,51 @@ namespace Selridex.Tests
         }
 
         [Fact]
+        public void TemplateDelimitersKeepTheirCode()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var id = (int)Json(Send(HttpMethod.Post, "odata/InitialDelimiter", token, "{\"Code\":\";\"}"))["InitialDelimiterId"];
+
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Put, $"odata/InitialDelimiter({id})", token, $"{{\"InitialDelimiterId\":{id},\"Code\":\",\"}}").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Put, $"odata/InitialDelimiter({id})", token, $"{{\"InitialDelimiterId\":{id + 1},\"Code\":\",\"}}").StatusCode);
+            Assert.Equal(",", (string)Get($"odata/InitialDelimiter({id})", token)["Code"]);
+            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/InitialDelimiter({id})", token, "{\"Code\":\"#\"}").StatusCode);
+            Assert.Equal(new[] { "|", "#" }, Get("odata/InitialDelimiter?$orderby=InitialDelimiterId", token)["value"].Select(o => (string)o["Code"]));
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Delete, $"odata/InitialDelimiter({id})", token).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Delete, $"odata/InitialDelimiter({id})", token).StatusCode);
+        }
+
+        [Fact]
         public void HeadersAndTemplatesKeepTheirDetailsInOrder()
         {
             var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
             var header = (int)Json(Send(HttpMethod.Post, "odata/FileNameHeader", token, "{}"))["FileNameHeaderId"];
             var initialHeader = (int)Json(Send(HttpMethod.Post, "odata/InitialFileNameHeader", token, "{}"))["InitialFileNameHeaderId"];
-            var initialSegmen = (int)Json(Send(HttpMethod.Post, "odata/InitialSegmen", token, "{}"))["InitialSegmenId"];
+            var template = "\"Code\":\"T01\",\"Name\":\"Template\",\"ReportablePeriodId\":1";
+            var initialSegmen = (int)Json(Send(HttpMethod.Post, "odata/InitialSegmen", token, "{" + template + "}"))["InitialSegmenId"];
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/SaveHeader?id=0", token,
                 $"{{\"FileNameHeaderId\":{header},\"FileNameHeaderDetail\":[{{\"FileNameHeaderId\":{header},\"Order\":7}},{{\"FileNameHeaderId\":{header}}}]}}").StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/InitialSaveHeader?id=0", token,
                 $"{{\"InitialFileNameHeaderId\":{initialHeader},\"InitialFileNameHeaderDetail\":[{{\"InitialFileNameHeaderId\":{initialHeader}}},{{\"InitialFileNameHeaderId\":{initialHeader}}}]}}").StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/InitialSaveColumns?id=0", token,
-                $"{{\"InitialSegmenId\":{initialSegmen},\"InitialSegmenDetail\":[{{}},{{}},{{}}]}}").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/InitialSaveColumns?id=0", token, $"{{\"InitialSegmenId\":{initialSegmen},{template},\"InitialSegmenDetail\":["
+                + "{\"ColumnName\":\"CIF\",\"ColumnType\":\"Character\",\"Length\":20,\"MCO\":\"M\"},{\"ColumnName\":\"Amount\",\"ColumnType\":\"Numeric\",\"Length\":18,\"MCO\":\"M\"},"
+                + "{\"ColumnName\":\"Start\",\"ColumnType\":\"Date\",\"Length\":8,\"MCO\":\"O\"}]}").StatusCode);
+            // The seeded template saved as it stands: its last column's conditional and detail are replaced.
+            var seeded = (JObject)Get("odata/InitialSegmen(1)", token);
+            seeded.Remove("@odata.context");
+            seeded["InitialSegmenDetail"] = Get("odata/InitialSegmenDetail?$filter=InitialSegmenId eq 1&$orderby=Sequence&$select=ColumnName,ColumnType,Length,MCO", token)["value"];
+            seeded["InitialSegmenDetail"].Last["InitialConditional"] = JArray.Parse("[{\"InitialConditionalDetail\":[{}]}]");
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/InitialSaveColumns?id=1", token, seeded.ToString()).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Post, "api/Segmen/InitialSaveHeader?id=0", token, "null").StatusCode);
 
             Assert.Equal(new[] { 1, 2 }, Get($"odata/FileNameHeader({header})/FileNameHeaderDetail?$orderby=Order", token)["value"].Select(o => (int)o["Order"]));
             Assert.Equal(new[] { 1, 2 }, Get($"odata/InitialFileNameHeader({initialHeader})/InitialFileNameHeaderDetail?$orderby=Order", token)["value"].Select(o => (int)o["Order"]));
-            Assert.Equal(new[] { 1, 2, 3 }, Get($"odata/InitialSegmenDetail?$filter=InitialSegmenId eq {initialSegmen}&$orderby=Sequence", token)["value"].Select(o => (int)o["Sequence"]));
+            Assert.Equal(new[] { "1 CIF Character 20 M", "2 Amount Numeric 18 M", "3 Start Date 8 O" }, Get($"odata/InitialSegmenDetail?$filter=InitialSegmenId eq {initialSegmen}&$orderby=Sequence", token)["value"]
+                .Select(o => $"{o["Sequence"]} {o["ColumnName"]} {o["ColumnType"]} {o["Length"]} {o["MCO"]}"));
+            var saved = Get($"odata/InitialSegmen({initialSegmen})", token);
+            Assert.Equal("T01 Template 1", $"{saved["Code"]} {saved["Name"]} {saved["ReportablePeriodId"]}");
+            Assert.Equal("Currency", Scalar("SELECT GROUP_CONCAT(ColumnName) FROM InitialConditionalDetail JOIN InitialConditional USING (InitialConditionalId) JOIN InitialSegmenDetail USING (InitialSegmenDetailId)"));
             // The templates are every company's: the next new company must not copy these.
             Execute("DELETE FROM InitialSegmenDetail WHERE InitialSegmenId = @p0; DELETE FROM InitialSegmen WHERE InitialSegmenId = @p0;"
                 + " DELETE FROM InitialFileNameHeaderDetail WHERE InitialFileNameHeaderId = @p1; DELETE FROM InitialFileNameHeader WHERE InitialFileNameHeaderId = @p1", initialSegmen, initialHeader);

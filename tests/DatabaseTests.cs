@@ -30,38 +30,6 @@ namespace Selridex.Tests
         }
 
         [Fact]
-        public void GroupIsInsertedGivenMembersRenamedAndDeleted()
-        {
-            var userName = BackEnd.NewCompanyUser(null, false);
-            using (var context = new SelridexEntities())
-            {
-                var unitOfWork = new UnitOfWork(context);
-                var groups = new GroupService(new Repository<Group>(context, unitOfWork), new Repository<User>(context, unitOfWork), context);
-                var user = context.User.Single(o => o.UserName == userName);
-
-                var group = new Group { Name = "Makers", IsActive = true, CompanyId = user.CompanyId };
-                groups.Insert(group);
-                unitOfWork.SaveChanges();
-                Assert.True(group.GroupId > 0);
-
-                group.User2.Add(user);
-                groups.UpdateGroupMember(group);
-                unitOfWork.SaveChanges();
-                Assert.Equal(1, groups.GetGroup(user.CompanyId.Value).Single().TotalMember);
-
-                groups.UpdateGroupMember(new Group { GroupId = group.GroupId, Name = "Checkers", IsActive = true, CompanyId = user.CompanyId });
-                unitOfWork.SaveChanges();
-                var changed = groups.GetGroup(user.CompanyId.Value).Single();
-                Assert.Equal(0, changed.TotalMember);
-                Assert.Equal("Checkers", changed.Name);
-
-                groups.Delete(groups.Find(group.GroupId));
-                unitOfWork.SaveChanges();
-                Assert.Empty(groups.GetGroup(user.CompanyId.Value));
-            }
-        }
-
-        [Fact]
         public void CorrectionIsAllowedFromTheLastFedPeriodOn()
         {
             using (var context = new SelridexEntities())

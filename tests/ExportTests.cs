@@ -68,7 +68,7 @@ namespace Selridex.Tests
 
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, $"api/Segmen/DownloadExcel?segmenId={full}&{Date}", token).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/ExportFile", token, $"[\"{full}|{Period / 100}|{Period % 100}|0|0||2\",\"{partial}|{Period / 100}|{Period % 100}|0|0||4\"]").StatusCode);
-            Until($"SELECT CONCAT(f.FileExcelStatus, p.FileExcelPartialStatus) FROM SegmenFeedingHistory f, SegmenFeedingHistory p WHERE f.SegmenId = {full} AND p.SegmenId = {partial}", "ExportedExported");
+            Until("SELECT CONCAT(f.FileExcelStatus, p.FileExcelPartialStatus) FROM SegmenFeedingHistory f, SegmenFeedingHistory p WHERE f.SegmenId = @p0 AND p.SegmenId = @p1", "ExportedExported", full, partial);
 
             Assert.Equal("Id OperasiData CIF Name Amount|1 C C1 Ann 100|2 C C2 Bob ", Cells(Download($"api/Segmen/DownloadExcel?segmenId={full}&{Date}"), true));
             Assert.Equal("OperasiData CIF Name Amount|C C2 Bob ", Cells(Download($"api/Segmen/DownloadExcelPartial?segmenId={partial}&{Date}")));
@@ -88,7 +88,7 @@ namespace Selridex.Tests
                 $"[\"{id}|{Period / 100}|{Period % 100}|0|0|{Upload(new[] { "CIF", "Name", "Create\\Delete" }, new[] { "C2", "", "D" })}\"]").StatusCode);
 
             Until($"SELECT GROUP_CONCAT(CONCAT_WS(' ', CIF, Name, Amount) ORDER BY Id) FROM `{table}`", "C1 Annie 100,C3 Cid");
-            Until("SELECT UploadExcelStatus FROM SegmenFeedingHistory WHERE SegmenId = " + id, "Success");
+            Until("SELECT UploadExcelStatus FROM SegmenFeedingHistory WHERE SegmenId = @p0", "Success", id);
             Assert.Equal("Correction By Excel,Correction By Excel", Scalar("SELECT GROUP_CONCAT(Action) FROM ValidationCorrectionLog WHERE SegmenId = @p0", id));
         }
 
@@ -102,7 +102,7 @@ namespace Selridex.Tests
             var before = Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1");
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/ExportFile", token, $"[\"{id}|{Period / 100}|{Period % 100}|0|0||3\"]").StatusCode);
-            Until("SELECT FileExcelErrorStatus FROM SegmenFeedingHistory WHERE SegmenId = " + id, "Exported");
+            Until("SELECT FileExcelErrorStatus FROM SegmenFeedingHistory WHERE SegmenId = @p0", "Exported", id);
 
             Assert.Equal("OperasiData CIF Name Amount Message|C C2 Bob  Amount is mandatory", Cells(Download($"api/Segmen/DownloadExcelErrorValidation?segmenId={id}&{Date}&fileType=3")));
             Assert.Equal(before, Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1"));
@@ -123,7 +123,7 @@ namespace Selridex.Tests
             var company = Scalar("SELECT CompanyId FROM Segmen WHERE SegmenId = @p0", first);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Segmen/ExportFileByType?segmenIds={first},{second}&{Date}&typeFile=1", token).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/Segmen/ExportFile", token, $"[\"{first}|{Period / 100}|{Period % 100}|0|0||2\",\"{second}|{Period / 100}|{Period % 100}|0|0||2\"]").StatusCode);
-            Until($"SELECT GROUP_CONCAT(FileExcelStatus) FROM SegmenFeedingHistory WHERE SegmenId IN ({first}, {second})", "Exported,Exported");
+            Until("SELECT GROUP_CONCAT(FileExcelStatus) FROM SegmenFeedingHistory WHERE SegmenId IN (@p0, @p1)", "Exported,Exported", first, second);
             string Many(int type, int fileType) => $"{{\"SegmenIds\":\"{first},{second}\",\"Period\":{Period},\"ExtensionType\":{type},\"FileType\":{fileType}}}";
 
             var text = Zip(Send(HttpMethod.Post, "api/Segmen/MultipleDownloadFileToZip", token, Many(1, 1)));
@@ -254,11 +254,11 @@ namespace Selridex.Tests
         }
 
         /// <summary>Waits (up to 30 s) for the Windows-service stand-in: until the query gives expected.</summary>
-        static void Until(string sql, string expected)
+        static void Until(string sql, string expected, params object[] values)
         {
-            for (var i = 0; i < 60 && Scalar(sql) != expected; i++)
+            for (var i = 0; i < 60 && Scalar(sql, values) != expected; i++)
                 Thread.Sleep(500);
-            Assert.Equal(expected, Scalar(sql));
+            Assert.Equal(expected, Scalar(sql, values));
         }
     }
 }

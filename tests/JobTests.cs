@@ -58,8 +58,7 @@ namespace Selridex.Tests
 
         /// <summary>
         /// A published segment whose columns (the first its primary key) are mapped to the
-        /// source's columns of the same names. SaveColumns fails at its end on the validation rule
-        /// set after saving the columns, so its answer is not checked here.
+        /// source's columns of the same names.
         /// </summary>
         private static int Segment(string token, JToken user, int period, string code, int source, string table, params string[] columns)
         {
@@ -69,7 +68,7 @@ namespace Selridex.Tests
                 ["ColumnName"] = c, ["ColumnType"] = c == "BirthDate" ? "Date" : "Character", ["Length"] = 20, ["IsPrimaryKey"] = i == 0, ["MCO"] = "M",
                 ["Sequence"] = i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"], ["DataSourceId"] = source, ["SourceTableName"] = table, ["SourceColumnName"] = c
             }));
-            Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={segmen["SegmenId"]}", token, segmen.ToString());
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={segmen["SegmenId"]}", token, segmen.ToString()).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Publish?id={segmen["SegmenId"]}", token).StatusCode);
             return (int)segmen["SegmenId"];
         }

@@ -57,10 +57,10 @@ namespace Selridex.Tests
 
             var locked = Send(HttpMethod.Post, $"api/Segmen/CorrectionDataReport?segmenId={id}&period={Period - 100}", token, $"[\"{first}|C1|Al|U\"]");
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/CorrectionDataReport?segmenId={id}&period={Period}", token, $"[\"{first}|C1|O'Hara|U\",\"|C3|Cid|C\"]").StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Validation/CorrectionDataReport?segmenId={id}&period={Period}", token, "[\"0|C4|Dee|C\"]").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Validation/CorrectionDataReport?segmenId={id}&period={Period}", token, "[\"0|C4|Rudi O'Brien|C\",\"0|C5|O'Neil|C\"]").StatusCode);
 
             Assert.Equal(HttpStatusCode.Forbidden, locked.StatusCode);
-            Assert.Equal("C1 O'Hara U,C2 Bob C,C3 Cid C,C4 Dee C", Rows(Report(id) + "&version=0"));
+            Assert.Equal("C1 O'Hara U,C2 Bob C,C3 Cid C,C4 Rudi O'Brien C,C5 O'Neil C", Rows(Report(id) + "&version=0"));
             Assert.Equal(new[] { 3, 2, 1 }, Json(Send(HttpMethod.Get, $"api/Segmen/ListDataVersion?segmenId={id}&year={Period / 100}&month={Period % 100}&pageIndex=1&pageSize=5", token))["Content"].Select(o => (int)o["Version"]));
             Assert.Equal("C1 Ann C,C2 Bob C", Rows(Report(id) + "&version=1"));
             var log = Json(Send(HttpMethod.Get, $"api/Segmen/GetListValidationCorrectionLog?segmenId={id}", token));

@@ -149,7 +149,7 @@ namespace Selridex.Tests
 
             Assert.Equal(copy.ToString(), RepositoryTests.Rows(token, id, null).ToString());
             Assert.Equal(counter, Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1"));
-            Assert.Equal("Success", Scalar($"SELECT RoolbackRepository FROM SegmenFeedingHistory WHERE SegmenId = {id} ORDER BY Period DESC LIMIT 1"));
+            Assert.Equal("Success", Scalar("SELECT RoolbackRepository FROM SegmenFeedingHistory WHERE SegmenId = @p0 ORDER BY Period DESC LIMIT 1", id));
         }
     }
 }

@@ -72,11 +72,33 @@ namespace Selridex.Tests
             SaveColumns(token, segmen, user, "CIF", "Name");
 
             Assert.Equal((int)user["CompanyId"], (int)Get(token, $"odata/Segmen({id})/Company")["CompanyId"]);
+            Assert.Equal("[{\"Code\":\"D01\",\"Name\":\"D01\"}]", Get(token, $"odata/Segmen?$filter=SegmenId eq {id}&$select=Code,Name")["value"].ToString(Newtonsoft.Json.Formatting.None));
+            Assert.Equal("D01", (string)Get(token, $"odata/ReportablePeriod({segmen["ReportablePeriodId"]})/Segmen?$select=Code")["value"].Single()["Code"]);
             var detail = Get(token, $"odata/Segmen({id})/SegmenDetail?$orderby=Sequence")["value"][1]["SegmenDetailId"];
             Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/SegmenDetail({detail})", token, "{\"Description\":\"Debtor name\"}").StatusCode);
             Assert.Equal("Debtor name", (string)Get(token, $"odata/SegmenDetail({detail})")["Description"]);
             Assert.Equal(id, (int)Get(token, $"odata/SegmenDetail({detail})/Segmen")["SegmenId"]);
             Assert.Equal("Doesn't allowed to access !!", (string)Json(Send(HttpMethod.Delete, $"odata/SegmenDetail({detail})", token))["error"]["innererror"]["message"]);
+        }
+
+        [Fact]
+        public void DeletingASegmentTakesItsColumnsTheirRulesAndConditionals()
+        {
+            var (token, user) = LicensedUser();
+            var kept = NewSegmen(token, user, "A01");
+            var deleted = NewSegmen(token, user, "B01");
+            SaveColumns(token, kept, user, "CIF");
+            SaveColumns(token, deleted, user, "CIF", "Name");
+            var id = (int)deleted["SegmenId"];
+            var name = (int)Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0]["SegmenDetailId"];
+            Send(HttpMethod.Post, "api/Validation/SaveConditional", token, new JObject { ["SegmenDetailId"] = name, ["OperationId"] = 6, ["IsDefault"] = false,
+                ["ConditionalDetail"] = new JArray(new JObject { ["OperationId"] = 1 }, new JObject { ["OperationId"] = 2 }) }.ToString());
+
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Delete, $"odata/Segmen({id})", token).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Delete, $"odata/Segmen({id})", token).StatusCode);
+            Assert.Equal("0 0 0", Scalar("SELECT CONCAT_WS(' ', (SELECT COUNT(*) FROM SegmenDetail WHERE SegmenId = @p0), (SELECT COUNT(*) FROM SegmenRuleValidation WHERE SegmenId = @p0),"
+                + " (SELECT COUNT(*) FROM Conditional WHERE SegmenDetailId = @p1))", id, name));
+            Assert.Equal(new[] { "OperasiData", "CIF" }, Get(token, $"odata/Segmen({kept["SegmenId"]})/SegmenDetail?$orderby=Sequence")["value"].Select(o => (string)o["ColumnName"]));
         }
 
         [Fact]
@@ -114,7 +136,10 @@ namespace Selridex.Tests
             mapping["SegmenDetail"] = new JArray(new JObject { ["SegmenDetailId"] = city, ["ColumnName"] = "City", ["SourceTableName"] = "Customer", ["SourceColumnName"] = "City" });
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveMapping?id={id}", token, mapping.ToString()).StatusCode);
             Assert.Equal(new[] { "City" }, Get(token, $"api/Segmen/GetColumnSegmenDetail?segmenId={id}").Select(o => (string)o["Name"]));
+            var name = Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0]["SegmenDetailId"];
+            mapping["SegmenDetail"] = new JArray(new[] { name, city }.Select(o => new JObject { ["SegmenDetailId"] = o, ["SegmenId"] = id }));
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "api/Segmen/DeleteColumns", token, mapping.ToString()).StatusCode);
+            Assert.Equal(new[] { "OperasiData", "CIF" }, Get(token, $"odata/Segmen({id})/SegmenDetail?$orderby=Sequence")["value"].Select(o => (string)o["ColumnName"]));
 
             var header = (int)Json(Send(HttpMethod.Post, "odata/FileNameHeader", token, "{}"))["FileNameHeaderId"];
             var references = new[] { "Period", "LJKCode" }.Select(o => (int)Json(Send(HttpMethod.Post, "odata/OtherReference", token, $"{{\"Code\":\"{o}\",\"IsActive\":true}}"))["OtherReferenceId"]).ToList();

@@ -199,6 +199,9 @@ namespace DORDANOR.Selridex.API
             builder.EntitySet<DataPartialDetail>(typeof(DataPartialDetail).Name); builder.EntitySet<NavigationDetail>(typeof(NavigationDetail).Name);
             builder.EntitySet<ReportingPeriodFile>(typeof(ReportingPeriodFile).Name).EntityType.HasKey(o => o.ReportingFileId);
             builder.EntitySet<TransactionLogRepository>(typeof(TransactionLogRepository).Name);
+            // MasterSegmen (the rows of api/Segmen/ListMasterSegmen) is no entity type: as one derived
+            // from Segmen, $select on the Segmen sets would test for it in a query EF cannot translate.
+            builder.Ignore<DORDANOR.Selridex.Model.StoredProcedures.Model.MasterSegmen>();
 
             var model = builder.GetEdmModel();
 

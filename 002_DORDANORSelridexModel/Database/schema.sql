@@ -157,6 +157,7 @@ CREATE TABLE `dbo`.`InitialConditionalDetail` (
 );
 CREATE TABLE `dbo`.`InitialDelimiter` (
     `InitialDelimiterId` INT NOT NULL AUTO_INCREMENT,
+    `Code` LONGTEXT NULL,
     PRIMARY KEY (`InitialDelimiterId`)
 );
 CREATE TABLE `dbo`.`InitialFileNameHeader` (
@@ -638,8 +639,8 @@ CREATE TABLE `dbo`.`ValidationLog` (
 ALTER TABLE `dbo`.`CompanyRegulator` ADD CONSTRAINT `Company_Regulator_Source` FOREIGN KEY (`CompanyId`) REFERENCES `dbo`.`Company`(`CompanyId`);
 ALTER TABLE `dbo`.`CompanyRegulator` ADD CONSTRAINT `Company_Regulator_Target` FOREIGN KEY (`RegulatorId`) REFERENCES `dbo`.`Regulator`(`RegulatorId`);
 ALTER TABLE `dbo`.`CompanyReportingType` ADD CONSTRAINT `CompanyReportingType_Company` FOREIGN KEY (`CompanyId`) REFERENCES `dbo`.`Company`(`CompanyId`);
-ALTER TABLE `dbo`.`Conditional` ADD CONSTRAINT `Conditional_SegmenDetail` FOREIGN KEY (`SegmenDetailId`) REFERENCES `dbo`.`SegmenDetail`(`SegmenDetailId`);
-ALTER TABLE `dbo`.`ConditionalDetail` ADD CONSTRAINT `ConditionalDetail_Conditional` FOREIGN KEY (`ConditionalId`) REFERENCES `dbo`.`Conditional`(`ConditionalId`);
+ALTER TABLE `dbo`.`Conditional` ADD CONSTRAINT `Conditional_SegmenDetail` FOREIGN KEY (`SegmenDetailId`) REFERENCES `dbo`.`SegmenDetail`(`SegmenDetailId`) ON DELETE CASCADE;
+ALTER TABLE `dbo`.`ConditionalDetail` ADD CONSTRAINT `ConditionalDetail_Conditional` FOREIGN KEY (`ConditionalId`) REFERENCES `dbo`.`Conditional`(`ConditionalId`) ON DELETE CASCADE;
 ALTER TABLE `dbo`.`DataPartial` ADD CONSTRAINT `DataPartial_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`DataPartialDetail` ADD CONSTRAINT `DataPartialDetail_DataPartial` FOREIGN KEY (`DataPartialId`) REFERENCES `dbo`.`DataPartial`(`DataPartialId`);
 ALTER TABLE `dbo`.`DataSource` ADD CONSTRAINT `DataSource_Company` FOREIGN KEY (`CompanyId`) REFERENCES `dbo`.`Company`(`CompanyId`);
@@ -662,12 +663,12 @@ ALTER TABLE `dbo`.`GroupPermission` ADD CONSTRAINT `Group_Permission_Target` FOR
 ALTER TABLE `dbo`.`Group` ADD CONSTRAINT `Group_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`Group` ADD CONSTRAINT `Group_User1` FOREIGN KEY (`LastModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`InitialConditional` ADD CONSTRAINT `InitialConditional_Operation1` FOREIGN KEY (`OperationId`) REFERENCES `dbo`.`Operation1`(`OperationId`);
-ALTER TABLE `dbo`.`InitialConditionalDetail` ADD CONSTRAINT `InitialConditionalDetail_InitialConditional` FOREIGN KEY (`InitialConditionalId`) REFERENCES `dbo`.`InitialConditional`(`InitialConditionalId`);
+ALTER TABLE `dbo`.`InitialConditionalDetail` ADD CONSTRAINT `InitialConditionalDetail_InitialConditional` FOREIGN KEY (`InitialConditionalId`) REFERENCES `dbo`.`InitialConditional`(`InitialConditionalId`) ON DELETE CASCADE;
 ALTER TABLE `dbo`.`InitialConditionalDetail` ADD CONSTRAINT `InitialConditionalDetail_Operation1` FOREIGN KEY (`OperationId`) REFERENCES `dbo`.`Operation1`(`OperationId`);
 ALTER TABLE `dbo`.`InitialFileNameHeaderDetail` ADD CONSTRAINT `InitialFileNameHeader_InitialFileNameHeaderDetail` FOREIGN KEY (`InitialFileNameHeaderId`) REFERENCES `dbo`.`InitialFileNameHeader`(`InitialFileNameHeaderId`);
 ALTER TABLE `dbo`.`InitialFileNameHeaderDetail` ADD CONSTRAINT `InitialFileNameHeaderDetail_OtherReference` FOREIGN KEY (`OtherReferenceId`) REFERENCES `dbo`.`OtherReference`(`OtherReferenceId`);
 ALTER TABLE `dbo`.`InitialSegmenDetail` ADD CONSTRAINT `InitialSegmen_InitialSegmenDetail` FOREIGN KEY (`InitialSegmenId`) REFERENCES `dbo`.`InitialSegmen`(`InitialSegmenId`);
-ALTER TABLE `dbo`.`InitialConditional` ADD CONSTRAINT `InitialSegmenDetail_InitialConditional` FOREIGN KEY (`InitialSegmenDetailId`) REFERENCES `dbo`.`InitialSegmenDetail`(`InitialSegmenDetailId`);
+ALTER TABLE `dbo`.`InitialConditional` ADD CONSTRAINT `InitialSegmenDetail_InitialConditional` FOREIGN KEY (`InitialSegmenDetailId`) REFERENCES `dbo`.`InitialSegmenDetail`(`InitialSegmenDetailId`) ON DELETE CASCADE;
 ALTER TABLE `dbo`.`Segmen` ADD CONSTRAINT `Job_Segmen` FOREIGN KEY (`JobId`) REFERENCES `dbo`.`Job`(`JobId`);
 ALTER TABLE `dbo`.`Job` ADD CONSTRAINT `Job_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`Job` ADD CONSTRAINT `Job_User1` FOREIGN KEY (`ModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
@@ -696,7 +697,7 @@ ALTER TABLE `dbo`.`Segmen` ADD CONSTRAINT `Segmen_Company` FOREIGN KEY (`Company
 ALTER TABLE `dbo`.`DataPartialDetail` ADD CONSTRAINT `Segmen_DataPartialDetail` FOREIGN KEY (`SegmenId`) REFERENCES `dbo`.`Segmen`(`SegmenId`);
 ALTER TABLE `dbo`.`Segmen` ADD CONSTRAINT `Segmen_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`Segmen` ADD CONSTRAINT `Segmen_User1` FOREIGN KEY (`ModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
-ALTER TABLE `dbo`.`SegmenDetail` ADD CONSTRAINT `SegmenDetail_Segmen` FOREIGN KEY (`SegmenId`) REFERENCES `dbo`.`Segmen`(`SegmenId`);
+ALTER TABLE `dbo`.`SegmenDetail` ADD CONSTRAINT `SegmenDetail_Segmen` FOREIGN KEY (`SegmenId`) REFERENCES `dbo`.`Segmen`(`SegmenId`) ON DELETE CASCADE;
 ALTER TABLE `dbo`.`SegmenDetail` ADD CONSTRAINT `SegmenDetail_User` FOREIGN KEY (`CreatedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`SegmenDetail` ADD CONSTRAINT `SegmenDetail_User1` FOREIGN KEY (`ModifiedBy`) REFERENCES `dbo`.`User`(`UserId`);
 ALTER TABLE `dbo`.`SegmenFileHistory` ADD CONSTRAINT `SegmenFileHistory_Segmen` FOREIGN KEY (`SegmenId`) REFERENCES `dbo`.`Segmen`(`SegmenId`);
@@ -771,7 +772,7 @@ CREATE TABLE `dbo`.`SegmenRuleValidation` (
     `Value` LONGTEXT NULL,
     PRIMARY KEY (`SegmenRuleValidationId`),
     KEY (`SegmenId`),
-    KEY (`SegmenDetailId`)
+    CONSTRAINT `SegmenRuleValidation_SegmenDetail` FOREIGN KEY (`SegmenDetailId`) REFERENCES `dbo`.`SegmenDetail`(`SegmenDetailId`) ON DELETE CASCADE
 );
 
 -- Jobs and feeding: the run history of the database jobs (one row per thing a step does).

@@ -143,6 +143,12 @@ INSERT INTO `dbo`.`NavigationDetail` (`NavigationId`, `Name`, `Description`) VAL
 INSERT INTO `dbo`.`Group` (`GroupId`, `Name`, `Description`, `IsActive`, `CompanyId`, `CreatedBy`, `CreatedDate`)
 VALUES (1, 'Sys Admin', 'Every access name', 1, 1, 1, NOW());
 INSERT INTO `dbo`.`UserGroup` (`UserId`, `GroupId`) VALUES (1, 1);
+-- The company's default administrator group, GroupId 0 (UserRepository, RemoveUserInGroup).
+SET @mode = @@sql_mode;
+SET SESSION sql_mode = CONCAT(@mode, ',NO_AUTO_VALUE_ON_ZERO');
+INSERT INTO `dbo`.`Group` (`GroupId`, `Name`, `Description`, `IsActive`, `CompanyId`, `CreatedBy`, `CreatedDate`)
+VALUES (0, 'Administrator', 'Default administrator group', 1, 1, 1, NOW());
+SET SESSION sql_mode = @mode;
 INSERT INTO `dbo`.`GroupNavigationDetail` (`GroupId`, `NavigationDetailId`)
 SELECT 1, `NavigationDetailId` FROM `dbo`.`NavigationDetail`;
 
@@ -160,7 +166,7 @@ INSERT INTO `dbo`.`AppConfig` (`Name`, `Value`, `Category`) VALUES ('SystemDate'
 UPDATE `dbo`.`Navigation` SET `RoleId` = 1 WHERE `NavigationId` IN (4, 5, 6032);
 INSERT INTO `dbo`.`ReportablePeriod` (`Name`, `IsDeleted`, `CreatedDate`, `CreatedBy`)
 SELECT 'Monthly', 0, NOW(), 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `dbo`.`ReportablePeriod`);
-INSERT INTO `dbo`.`InitialDelimiter` (`InitialDelimiterId`) VALUES (1);
+INSERT INTO `dbo`.`InitialDelimiter` (`InitialDelimiterId`, `Code`) VALUES (1, '|');
 INSERT INTO `dbo`.`InitialFileNameHeader` (`InitialFileNameHeaderId`) VALUES (1);
 INSERT INTO `dbo`.`InitialFileNameHeaderDetail` (`InitialFileNameHeaderId`, `Order`) VALUES (1, 1), (1, 2);
 INSERT INTO `dbo`.`InitialReference` (`Category`, `Code`, `Description`) VALUES

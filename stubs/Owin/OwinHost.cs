@@ -3,7 +3,8 @@
 // Configuration once, signs in the user of an "Authorization: Bearer" token (HttpContext.User),
 // and hands each request to what Startup set up: /signalr to the SignalR transport that
 // MapSignalR registered, everything else to the Web API configuration given to UseWebApi,
-// through Web API's own System.Web handler (HttpControllerHandler).
+// through Web API's own System.Web handler (HttpControllerHandler), whose awaits go on with the
+// request's HttpContext.Current, as under IIS.
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -88,7 +89,66 @@ namespace Microsoft.Owin.Host.SystemWeb
             {
                 request.Properties.Remove(HttpPropertyKeys.HttpRouteDataKey);
                 request.GetRequestContext().RouteData = null;
-                return base.SendAsync(request, cancellationToken);
+                Task<HttpResponseMessage> response = null;
+                new RequestSynchronizationContext(HttpContext.Current).Run(() => response = base.SendAsync(request, cancellationToken));
+                return response;
+            }
+        }
+
+        /// <summary>
+        /// Under IIS the continuations of a request's awaits ran with its HttpContext.Current. Mono
+        /// keeps it in the thread's illogical call context, which a continuation loses when it runs
+        /// in the execution context captured at its await. So the request's work runs with that
+        /// flow suppressed (a continuation keeps the context of the thread that runs it) and with
+        /// this synchronization context, which runs each continuation with the request's context.
+        /// </summary>
+        private class RequestSynchronizationContext : SynchronizationContext
+        {
+            private readonly HttpContext _context;
+
+            public RequestSynchronizationContext(HttpContext context)
+            {
+                _context = context;
+            }
+
+            public void Run(Action work)
+            {
+                var previous = Current;
+                var flow = ExecutionContext.IsFlowSuppressed() ? (AsyncFlowControl?)null : ExecutionContext.SuppressFlow();
+                SetSynchronizationContext(this);
+                try
+                {
+                    work();
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                    flow?.Undo();
+                }
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                base.Post(o => Send(callback, o), state);
+            }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                var previous = HttpContext.Current;
+                HttpContext.Current = _context;
+                try
+                {
+                    Run(() => callback(state));
+                }
+                finally
+                {
+                    HttpContext.Current = previous;
+                }
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return new RequestSynchronizationContext(_context);
             }
         }
     }

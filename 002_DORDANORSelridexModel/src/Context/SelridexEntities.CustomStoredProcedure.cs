@@ -81,8 +81,8 @@ namespace DORDANOR.Selridex.Model.Context
             using (var transaction = Database.BeginTransaction())
             {
                 var userId = Database.SqlQuery<int?>("SELECT MIN(UserId) FROM UserRole WHERE RoleId = 1").Single();
-                foreach (var row in TemplateRows("SELECT InitialDelimiterId FROM InitialDelimiter"))
-                    CopyRow("INSERT INTO Delimiter (CompanyId, CreatedDate) VALUES (@p0, NOW())", companyId);
+                foreach (var row in TemplateRows("SELECT InitialDelimiterId, Code FROM InitialDelimiter"))
+                    CopyRow("INSERT INTO Delimiter (Code, CompanyId, CreatedDate) VALUES (@p0, @p1, NOW())", row[1], companyId);
                 var headers = new Dictionary<object, long>();
                 foreach (var row in TemplateRows("SELECT InitialFileNameHeaderId FROM InitialFileNameHeader"))
                     headers[row[0]] = CopyRow("INSERT INTO FileNameHeader (CompanyId, CreatedDate) VALUES (@p0, NOW())", companyId);

@@ -1,4 +1,4 @@
-// Per-segment storage (DESIGN.md section 8), made by GenerateTable when a segment is published and
+// Per-segment storage, made by GenerateTable when a segment is published and
 // followed by every procedure that reads or writes report data.
 //
 // Names. All tables live in the `dbo` database. T = Segmen.TableName, as stored (table names are

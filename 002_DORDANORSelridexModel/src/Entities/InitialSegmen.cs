@@ -11,6 +11,9 @@ namespace DORDANOR.Selridex.Model.Entities
         }
 
         public int InitialSegmenId { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public int? ReportablePeriodId { get; set; }
 
         public virtual ICollection<InitialSegmenDetail> InitialSegmenDetail { get; set; }
     }

@@ -12,6 +12,10 @@ namespace DORDANOR.Selridex.Model.Entities
 
         public int InitialSegmenDetailId { get; set; }
         public int InitialSegmenId { get; set; }
+        public string ColumnName { get; set; }
+        public string ColumnType { get; set; }
+        public int? Length { get; set; }
+        public string MCO { get; set; }
         public int? Sequence { get; set; }
 
         public virtual InitialSegmen InitialSegmen { get; set; }

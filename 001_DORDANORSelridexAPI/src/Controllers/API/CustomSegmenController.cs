@@ -1097,6 +1097,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public IHttpActionResult DeleteColumns(Segmen segmen)
         {
             _service.DeleteColumns(segmen);
+            _unitOfWorkAsync.SaveChanges();
             return Ok();
         }
 

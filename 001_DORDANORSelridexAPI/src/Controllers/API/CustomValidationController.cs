@@ -277,6 +277,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
                 return SelridexResponse.BadRequest(LoggerMessage.VersionStatus);
             }
             var rows = new List<string>();
+            datas = datas.Select(value => value == null ? null : value.Replace("'", "''")).ToList();
 
             string tempCorrection = "";
             if(datas.Count() > 1)
