@@ -65,5 +65,17 @@ namespace Selridex.Tests
             Assert.Equal(2, (int)Json(Send(HttpMethod.Get, "api/Account/ValidateUserName?userName=jdoe"))["UserId"]);
             Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, "api/Account/ValidateUserName?userName=nobody").StatusCode);
         }
+
+        [Fact]
+        public void OnlySignedInUsersReadTheStoredAccount()
+        {
+            var account = Json(Send(HttpMethod.Get, "api/Account/ValidateUserName?userName=admin"));
+            Assert.Equal("LOCAL", (string)account["ProviderKey"]);
+            Assert.Null(account["PasswordHash"]);
+            Assert.Null(account["SecurityKey"]);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, "api/Account/FindByUserName?userName=admin").StatusCode);
+            Assert.Equal("admin@selridex.local", (string)Json(Send(HttpMethod.Get, "api/Account/FindByUserName?userName=admin", Token("admin", "Selridex#1", "LOCAL")))["Email"]);
+        }
     }
 }

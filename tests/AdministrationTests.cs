@@ -240,6 +240,22 @@ namespace Selridex.Tests
         }
 
         [Fact]
+        public void UsersOfTheUserRoleNeitherAddNorChangeUsers()
+        {
+            var admin = NewCompanyUser(Licence);
+            var token = Token(NewCompanyUser(Licence, roleId: 3), Password, "LOCAL");
+            var user = new JObject { ["UserName"] = admin, ["PasswordHash"] = "Pass#1", ["ProviderKey"] = "LOCAL", ["Email"] = admin + "@test.local", ["IsActive"] = true, ["IsDeleted"] = false };
+            var id = UserId(admin);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Post, "odata/User", token, user.ToString()).StatusCode);
+            user["UserId"] = id;
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Put, $"odata/User({id})", token, user.ToString()).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(new HttpMethod("PATCH"), $"odata/User({id})", token, "{\"DisplayName\":\"Changed\"}").StatusCode);
+            Assert.NotEqual("Changed", Scalar("SELECT DisplayName FROM `User` WHERE UserId = @p0", id));
+            Assert.NotNull(Token(admin, Password, "LOCAL"));
+        }
+
+        [Fact]
         public void TitlesAreStampedWithTheCompanyAndUser()
         {
             var name = NewCompanyUser(Licence);

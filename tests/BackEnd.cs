@@ -54,11 +54,12 @@ namespace Selridex.Tests
 
         /// <summary>
         /// A company of the test's own, with the given licence text in Company.Version (null: no
-        /// licence), and a LOCAL "Sys Admin" user of it, added through UserService as the
-        /// program adds users, in an active group of its company holding every access name unless
-        /// privileges is false. Returns the user name; the password is Password.
+        /// licence), and a LOCAL user of it with the given role ("Sys Admin" unless another is
+        /// given), added through UserService as the program adds users, in an active group of its
+        /// company holding every access name unless privileges is false. Returns the user name;
+        /// the password is Password.
         /// </summary>
-        public static string NewCompanyUser(string licence, bool privileges = true)
+        public static string NewCompanyUser(string licence, bool privileges = true, int roleId = 1)
         {
             var name = "t" + Guid.NewGuid().ToString("N").Substring(0, 12);
             using (var context = new SelridexEntities())
@@ -72,7 +73,7 @@ namespace Selridex.Tests
                     UserName = name, PasswordHash = Password, ProviderKey = "LOCAL", Email = name + "@test.local",
                     IsActive = true, IsDeleted = false, CompanyId = company.CompanyId
                 };
-                user.Role.Add(context.Role.Find(1));
+                user.Role.Add(context.Role.Find(roleId));
                 new UserService(new Repository<User>(context, unitOfWork)).Insert(user);
                 unitOfWork.SaveChanges();
                 if (privileges)
@@ -83,6 +84,14 @@ namespace Selridex.Tests
                 }
             }
             return name;
+        }
+
+        /// <summary>Uploads the form (its field "file") as the seeded admin: POST api/UploadFile/FileUpload.</summary>
+        public static HttpResponseMessage PostFile(string name, HttpContent form)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/UploadFile/FileUpload?filepath=" + name) { Content = form };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token("admin", "Selridex#1", "LOCAL"));
+            return Client.SendAsync(request).Result;
         }
 
         public static string Scalar(string sql, params object[] values)

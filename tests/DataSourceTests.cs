@@ -55,6 +55,22 @@ namespace Selridex.Tests
         }
 
         [Fact]
+        public void UsersOfTheUserRoleNeitherReadSourcePasswordsNorChangeDelimiters()
+        {
+            var admin = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var token = Token(NewCompanyUser("0|Simple|20991231", roleId: 3), Password, "LOCAL");
+            var id = InsertSource(admin, SampleSource("SQLSERVER"));
+            var delimiterId = (int)Json(Send(HttpMethod.Post, "odata/Delimiter", admin, "{\"Code\":\"|\"}"))["DelimiterId"];
+
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Get, $"api/DataSource/GetDecryptDataSource?dataSourceId={id}", token).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Post, "odata/Delimiter", token, "{\"Code\":\";\"}").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Put, $"odata/Delimiter({delimiterId})", token, $"{{\"DelimiterId\":{delimiterId},\"Code\":\";\"}}").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(new HttpMethod("PATCH"), $"odata/Delimiter({delimiterId})", token, "{\"Code\":\";\"}").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(HttpMethod.Delete, $"odata/Delimiter({delimiterId})", token).StatusCode);
+            Assert.Equal("|", Scalar("SELECT Code FROM Delimiter WHERE DelimiterId = @p0", delimiterId));
+        }
+
+        [Fact]
         public void DeletingASourceUnmapsItsColumnsAndUnpublishesTheirSegments()
         {
             var user = NewCompanyUser("0|Simple|20991231");

@@ -248,7 +248,7 @@ namespace Selridex.Tests
             {
                 package.Workbook.Worksheets.Add("Sheet1").Cells["A1"].LoadFromArrays(rows.Select(r => r.Cast<object>().ToArray()));
                 var form = new MultipartFormDataContent { { new ByteArrayContent(package.GetAsByteArray()), "file", name } };
-                Assert.Equal(HttpStatusCode.OK, Client.PostAsync("api/UploadFile/FileUpload?filepath=" + name, form).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.OK, PostFile(name, form).StatusCode);
             }
             return name;
         }

@@ -212,6 +212,8 @@ namespace Selridex.Tests
             var queue = Json(Send(HttpMethod.Get, "api/Job/GetListJobQueue", company.Token)).Where(o => (int)o["SegmenId"] == company.Customer);
             Assert.Equal("Success Running", string.Join(",", queue.Select(o => o["Feeding"] + " " + o["Validation"])));
 
+            var outsider = Token(NewCompanyUser("50|Simple|20991231", false), Password, "LOCAL");
+            Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, $"api/Job/KillProccessJob?segmenIds={company.Customer}&jobType=Validation", outsider).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Job/KillProccessJob?segmenIds={company.Customer},999999&jobType=Validation", company.Token).StatusCode);
             Assert.DoesNotContain(Json(Send(HttpMethod.Get, "api/Job/GetListJobQueue", company.Token)), o => (int)o["SegmenId"] == company.Customer);
             Assert.Equal("Killed 0", Scalar("SELECT ValidationStatus FROM SegmenFeedingHistory WHERE SegmenId = @p0", company.Customer) + " " + Counter(company, "JobValidationCount"));

@@ -19,7 +19,7 @@ namespace Selridex.Tests
         {
             var form = new MultipartFormDataContent();
             form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(text)), "file", name);
-            Assert.Equal(HttpStatusCode.OK, Client.PostAsync("api/UploadFile/FileUpload?filepath=" + name, form).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, PostFile(name, form).StatusCode);
         }
 
         [Fact]

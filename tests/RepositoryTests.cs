@@ -145,6 +145,7 @@ namespace Selridex.Tests
                 + "WHERE s.IsActive AND s.IsPublished AND NOT EXISTS (SELECT 1 FROM SegmenFeedingHistory h WHERE h.SegmenId = s.SegmenId AND h.Period = m.Period)");
             var counter = Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1");
 
+            Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Post, "api/SelridexRepositroy/RollBackRepositoryToPreviousPeriod", Token(NewCompanyUser("0|Simple|20991231", false), Password, "LOCAL")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/SelridexRepositroy/RollBackRepositoryToPreviousPeriod", token).StatusCode);
 
             Assert.Equal(copy.ToString(), RepositoryTests.Rows(token, id, null).ToString());

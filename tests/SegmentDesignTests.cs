@@ -168,7 +168,7 @@ namespace Selridex.Tests
                 Assert.Equal("Segmen Code", sheet.Cells[1, 1].Text);
                 sheet.Cells[2, 1].LoadFromText("D01|name|customer|name\nD01|City|Customer|Town\nX01|CIF|Customer|CIF", new ExcelTextFormat { Delimiter = '|', EOL = "\n" });
                 var form = new MultipartFormDataContent { { new ByteArrayContent(package.GetAsByteArray()), "file", name } };
-                Assert.Equal(HttpStatusCode.OK, Client.PostAsync("api/UploadFile/FileUpload?filepath=" + name, form).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.OK, PostFile(name, form).StatusCode);
             }
 
             var results = Json(Send(HttpMethod.Post, $"api/Segmen/ImportTemplateMappingTable?fileName={name}&dataSourceId={sourceId}", token));

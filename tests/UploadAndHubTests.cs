@@ -19,10 +19,10 @@ namespace Selridex.Tests
         public void UploadedFileLandsInTheUploadPath()
         {
             var name = "upload-" + Guid.NewGuid().ToString("N") + ".txt";
-            var form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("segment data")), "file", name);
+            MultipartFormDataContent Form() => new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("segment data")), "file", name } };
 
-            var response = Client.PostAsync("api/UploadFile/FileUpload?filepath=" + name, form).Result;
+            Assert.Equal(HttpStatusCode.Unauthorized, Client.PostAsync("api/UploadFile/FileUpload?filepath=" + name, Form()).Result.StatusCode);
+            var response = PostFile(name, Form());
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             string uploadPath;

@@ -156,7 +156,7 @@ namespace DORDANOR.Selridex.API.Controllers
         public async Task<IHttpActionResult> Delete([FromODataUri] int key)
         {
             var companyReportingType = await _service.Queryable().Where(o => o.CompanyId == key).ToListAsync();
-            if (companyReportingType == null)
+            if (companyReportingType == null || !companyReportingType.Any())
             {
                 return NotFound();
             }

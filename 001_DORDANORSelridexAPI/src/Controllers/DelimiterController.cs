@@ -43,6 +43,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // PUT odata/Delimiter(5)
+        [WebApiAuthorize("Sys Admin", "Admin")]
         public async Task<IHttpActionResult> Put([FromODataUri] int key, Delimiter delimiter)
         {
             if (!ModelState.IsValid)
@@ -53,6 +54,11 @@ namespace DORDANOR.Selridex.API.Controllers
             if (delimiter == null)
             {
                 return NotFound();
+            }
+
+            if (key != delimiter.DelimiterId)
+            {
+                return BadRequest();
             }
 
             _service.Update(delimiter);
@@ -74,6 +80,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // POST odata/Delimiter
+        [WebApiAuthorize("Sys Admin", "Admin")]
         public async Task<IHttpActionResult> Post(Delimiter delimiter)
         {
             if (!ModelState.IsValid)
@@ -89,6 +96,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // PATCH odata/Delimiter(5)
+        [WebApiAuthorize("Sys Admin", "Admin")]
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<Delimiter> patch)
         {
@@ -126,6 +134,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // DELETE odata/Delimiter(5)
+        [WebApiAuthorize("Sys Admin", "Admin")]
         public async Task<IHttpActionResult> Delete([FromODataUri] int key)
         {
             var delimiter = await _service.FindAsync(key);

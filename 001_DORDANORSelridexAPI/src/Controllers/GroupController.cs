@@ -119,6 +119,10 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             patch.Patch(group);
+            if (_service.IsExist(group, CompanyId))
+            {
+                return Ok(true);
+            }
 
             group.ObjectState = ObjectState.Modified;
 

@@ -48,6 +48,11 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound();
             }
 
+            if (key != theme.ThemeId)
+            {
+                return BadRequest();
+            }
+
             _service.Update(theme);
 
             try

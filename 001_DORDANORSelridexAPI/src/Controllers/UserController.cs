@@ -38,6 +38,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // PUT: odata/User(5)
+        [WebApiAuthorize("Sys Admin", "Admin")]
         public async Task<IHttpActionResult> Put(int key, User user)
         {
             if (!ModelState.IsValid)
@@ -78,6 +79,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // POST: odata/User
+        [WebApiAuthorize("Sys Admin", "Admin")]
         public async Task<IHttpActionResult> Post(User user)
         {
             if (!ModelState.IsValid)
@@ -112,6 +114,7 @@ namespace DORDANOR.Selridex.API.Controllers
         }
 
         // PATCH: odata/User(5)
+        [WebApiAuthorize("Sys Admin", "Admin")]
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] int key, Delta<User> patch)
         {

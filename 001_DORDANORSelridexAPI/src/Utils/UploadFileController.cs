@@ -11,7 +11,6 @@ using System.Web.Http;
 
 namespace DORDANOR.Selridex.API.Utils
 {
-    [AllowAnonymous]
     public class UploadFileController : SelridexApiController
     {
         private readonly IAppConfigService _service;

@@ -156,7 +156,6 @@ namespace DORDANOR.Selridex.API.Controllers.API
         }
 
         // GET api/Account/FindByUserName
-        [AllowAnonymous]
         [HttpGet]
         [Route("FindByUserName")]
         public IHttpActionResult FindByUserName(string userName)
@@ -179,10 +178,11 @@ namespace DORDANOR.Selridex.API.Controllers.API
             {
                 return SelridexResponse.NotFound();
             }
+            var account = new { user.UserId, user.UserName, user.DisplayName, user.ProviderKey };
 
             if (user.ProviderKey.ToUpper().Equals("LOCAL"))
             {
-                return Request.CreateResponse(HttpStatusCode.OK, user);
+                return Request.CreateResponse(HttpStatusCode.OK, account);
             }
 
             var adUser = _loginProvider.FindUserAdUser(user.UserName, user.ProviderKey);
@@ -191,7 +191,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
                 return Request.CreateResponse(HttpStatusCode.Forbidden, "Couldn't find your account");
             }
 
-            return Request.CreateResponse(HttpStatusCode.OK, user);
+            return Request.CreateResponse(HttpStatusCode.OK, account);
         }
 
         [Authorize]

@@ -31,6 +31,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpGet]
         [Route("GetDecryptDataSource")]
         [LoggerAttribute("Get Decrypt Data Source")]
+        [WebApiAuthorize("Sys Admin", "Admin")]
         public string GetDecryptDataSource(int dataSourceId)
         {
             return _service.DecryptPasswordDataSource(dataSourceId);

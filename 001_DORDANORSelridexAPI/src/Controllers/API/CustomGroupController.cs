@@ -40,7 +40,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         {
            
             var source = _service.GetGroup(CompanyId).AsQueryable();
-            var result = Options.ApplyTo(source) as IQueryable<CustomGroup>;  
+            var result = Options.ApplyTo(source, AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<CustomGroup>;  
             return new PageResult<CustomGroup>(
                     result,
                     null,

@@ -115,6 +115,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [SelridexWebApiAuthorize("13", "Run Process")]
         public HttpResponseMessage GenerateDataReport([FromBody] IEnumerable<GenerateParam> GenerateParams)
         {
+            if (GenerateParams == null || !GenerateParams.Any())
+                return SelridexResponse.BadRequest();
             if (!SelridexWebApiCorrection.OnAction(GenerateParams.FirstOrDefault().Period))
                 return SelridexResponse.Forbidden("You can only take this action in this period");
 
@@ -135,6 +137,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpGet]
         [Route("KillProccessJob")]
         [Logger("Kill Proccess Job")]
+        [SelridexWebApiAuthorize("13", "Run Feeding,Run Process")]
         public HttpResponseMessage KillProccessJob(string segmenIds, string jobType)
         {
             _service.KillProccessJob(segmenIds, jobType);

@@ -96,7 +96,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public PageResult<TransactionLogRepositoryCustom> GetTransactionLogRepository(ODataQueryOptions Options)
         {
             var item = _serviceTransactionLog.GetTransactionLogRepository().AsQueryable();
-            IQueryable results = Options.ApplyTo(item) as IQueryable<TransactionLogRepositoryCustom>;
+            IQueryable results = Options.ApplyTo(item, AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<TransactionLogRepositoryCustom>;
             var data = new PageResult<TransactionLogRepositoryCustom>(
                      results as IEnumerable<TransactionLogRepositoryCustom>,
                      null,
@@ -107,6 +107,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("RollBackRepositoryToPreviousPeriod")]
         [LoggerAttribute("Roll Back Repository To Previous Period")]
+        [SelridexWebApiAuthorize("7048", "Add,Edit,Delete")]
         public IHttpActionResult RollBackRepositoryToPreviousPeriod()
         {
             _service.NotifyBackupRollBackRepository();

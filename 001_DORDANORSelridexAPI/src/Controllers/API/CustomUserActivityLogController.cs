@@ -46,7 +46,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public PageResult<UserActivityLog> GetUserActivityLog(ODataQueryOptions Options)
         {
             var query = _service.Queryable().Where(o => o.CompanyId == CompanyId).AsQueryable();
-            var results = Options.ApplyTo(query) as IQueryable<UserActivityLog>;
+            var results = Options.ApplyTo(query, AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<UserActivityLog>;
 
             return new PageResult<UserActivityLog>(
                 results,
@@ -64,7 +64,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public PageResult<ValidationLog> GetValidationActivityLog(ODataQueryOptions Options)
         {
             var query = _service.GetValidationActivityLog(CompanyId);
-            var results = Options.ApplyTo(query.AsQueryable()) as IQueryable<ValidationLog>;
+            var results = Options.ApplyTo(query.AsQueryable(), AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<ValidationLog>;
 
             return new PageResult<ValidationLog>(
                 results,
@@ -82,7 +82,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public PageResult<TransactionLog> GetTransactionActivityLog(ODataQueryOptions Options)
         {
             var query = _service.GetTransactionActivityLog();
-            var results = Options.ApplyTo(query.AsQueryable()) as IQueryable<TransactionLog>;
+            var results = Options.ApplyTo(query.AsQueryable(), AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<TransactionLog>;
 
             return new PageResult<TransactionLog>(
                 results,
@@ -100,7 +100,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public PageResult<ViewTransactionLog> GetViewTransactionLog(ODataQueryOptions Options)
         {
             var query = _service.GetViewTransactionLog();
-            var results = Options.ApplyTo(query.AsQueryable()) as IQueryable<ViewTransactionLog>;
+            var results = Options.ApplyTo(query.AsQueryable(), AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<ViewTransactionLog>;
 
             return new PageResult<ViewTransactionLog>(
                 results,
