@@ -20,6 +20,10 @@ namespace Selridex.Tests
             Assert.Equal("admin", (string)profile["User"]["UserName"]);
             Assert.False((bool)profile["IsExtendedVersion"]);
             Assert.NotEmpty(profile["NavigationDetails"]);
+
+            var name = NewCompanyUser(null);
+            Execute("UPDATE `User` SET Email = NULL WHERE UserName = @p0", name);
+            Assert.NotNull(Token(name, Password, "LOCAL"));
         }
 
         [Fact]

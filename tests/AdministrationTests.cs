@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using DORDANOR.Selridex.Model.Context;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -71,6 +72,23 @@ namespace Selridex.Tests
 
             Execute("UPDATE `Group` SET IsActive = 0 WHERE Name = @p0", holder);
             Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, "api/UserActivityLog/ClearActivityLog?typeLog=1", Token(holder, Password, "LOCAL")).StatusCode);
+        }
+
+        [Fact]
+        public void ConcurrentRequestsOfTwoCompaniesAreCheckedAndLoggedEachAsItsOwn()
+        {
+            var names = new[] { NewCompanyUser(Licence), NewCompanyUser(Licence) };
+            var tokens = names.Select(o => Token(o, Password, "LOCAL")).ToArray();
+            var urls = new[] { "api/Segmen/DownloadTemplateMappingTable", "api/Validation/GetOperationValidation" };
+            var statuses = new HttpStatusCode[40];
+
+            Parallel.For(0, statuses.Length, new ParallelOptions { MaxDegreeOfParallelism = 10 },
+                i => statuses[i] = Send(HttpMethod.Get, urls[i % 2], tokens[i % 2]).StatusCode);
+
+            Assert.All(statuses, o => Assert.Equal(HttpStatusCode.OK, o));
+            Assert.Equal(new[] { "CustomSegmen DownloadTemplateMappingTable GET", "CustomValidation GetOperationValidation GET" }.Select((o, i) => $"{o} {Scalar("SELECT CompanyId FROM `User` WHERE UserName = @p0", names[i])}"),
+                names.Select(o => Scalar("SELECT GROUP_CONCAT(DISTINCT CONCAT_WS(' ', Logger, Action, Method, CompanyId)) FROM UserActivityLog WHERE User = @p0"
+                    + " AND Action IN ('DownloadTemplateMappingTable', 'GetOperationValidation')", o)));
         }
 
         [Fact]
@@ -249,8 +267,15 @@ namespace Selridex.Tests
             Assert.Equal((int)Get("api/Account/Profile", token)["User"]["CompanyId"], (int)title["CompanyId"]);
             Assert.Equal(UserId(name), (int)title["CreatedBy"]);
             var id = (int)title["TitleId"];
-            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/Title({id})", token, "{\"Code\":\"Dr\"}").StatusCode);
-            Assert.Equal("Dr", (string)Get($"odata/Title({id})", token)["Code"]);
+            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/Title({id})", token, "{\"Code\":\"Dr\",\"CompanyId\":1}").StatusCode);
+            Assert.Equal("Dr " + title["CompanyId"], Scalar("SELECT CONCAT_WS(' ', Code, CompanyId) FROM Title WHERE TitleId = @p0", id));
+            // A title the administrator made in 2024, changed by this user.
+            Execute("UPDATE Title SET CreatedBy = 1, CreatedDate = '2024-01-31' WHERE TitleId = @p0", id);
+            var changed = (JObject)Get($"odata/Title({id})", token);
+            changed.Remove("@odata.context");
+            changed["Code"] = "Prof";
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Put, $"odata/Title({id})", token, changed.ToString()).StatusCode);
+            Assert.Equal($"Prof 1 2024-01-31 {UserId(name)}", Scalar("SELECT CONCAT_WS(' ', Code, CreatedBy, DATE(CreatedDate), ModifiedBy) FROM Title WHERE TitleId = @p0", id));
             Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Delete, $"odata/Title({id})", token).StatusCode);
         }
     }

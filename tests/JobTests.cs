@@ -190,14 +190,19 @@ namespace Selridex.Tests
         {
             var company = Segments();
             var due = DateTime.Now.AddMinutes(1);
-            var id = (int)Json(Send(HttpMethod.Post, "odata/Job", company.Token, $"{{\"Name\":\"{Guid.NewGuid():N}\",\"Type\":\"OneTime\",\"Status\":true,"
+            Func<int, bool, int> post = (segmen, status) => (int)Json(Send(HttpMethod.Post, "odata/Job", company.Token, $"{{\"Name\":\"{Guid.NewGuid():N}\",\"Type\":\"OneTime\",\"Status\":{status.ToString().ToLower()},"
                 + $"\"OneTimeOccurenceDate\":\"{due:yyyy-MM-dd}T00:00:00Z\",\"OneTimeOccurenceTime\":\"PT{due.Hour}H{due.Minute}M\","
-                + $"\"JobStep\":[{{\"SegmenId\":{company.Account},\"IsFeeding\":true,\"IsEnabled\":true}}]}}"))["JobId"];
+                + $"\"JobStep\":[{{\"SegmenId\":{segmen},\"IsFeeding\":true,\"IsEnabled\":true}}]}}"))["JobId"];
+            var id = post(company.Account, true);
+            // Switched on by a PATCH: the job is stamped and scheduled again.
+            var patched = post(company.Customer, false);
+            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/Job({patched})", company.Token, "{\"Status\":true}").StatusCode);
+            Assert.Equal((string)Json(Send(HttpMethod.Get, "api/Account/Profile", company.Token))["User"]["UserId"], Scalar("SELECT ModifiedBy FROM Job WHERE JobId = @p0", patched));
 
             string run = null;
-            for (var i = 0; i < 90 && run == null; i++, Thread.Sleep(1000))
-                run = Scalar("SELECT CONCAT_WS(' ', m.StepName, m.ResultStatus, m.LastRunBy) FROM JobMonitoring m JOIN Job j ON j.JobGuid = m.JobGuid WHERE j.JobId = @p0", id);
-            Assert.Equal("ACC Feeding Succeeded Schedule", run);
+            for (var i = 0; i < 90 && (run ?? "").Split(',').Length < 2; i++, Thread.Sleep(1000))
+                run = Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', m.StepName, m.ResultStatus, m.LastRunBy) ORDER BY j.JobId) FROM JobMonitoring m JOIN Job j ON j.JobGuid = m.JobGuid WHERE j.JobId IN (@p0, @p1)", id, patched);
+            Assert.Equal("ACC Feeding Succeeded Schedule,CUS Feeding Succeeded Schedule", run);
             Assert.Equal("A1|A2", Rows(company, "ACC", "AccountNo"));
         }
 

@@ -42,6 +42,21 @@ namespace Selridex.Tests
         }
 
         [Fact]
+        public void ChangedReferencesKeepTheirCreationDateAndCompany()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var reference = (JObject)Json(Send(HttpMethod.Post, "odata/Reference", token, "{\"Category\":\"Country\",\"Code\":\"ID\",\"Description\":\"Indonesia\"}"));
+            var id = (int)reference["ReferenceId"];
+            Execute("UPDATE Reference SET CreatedDate = '2024-01-31' WHERE ReferenceId = @p0", id);
+            reference.Remove("@odata.context");
+            reference["Description"] = "Republic of Indonesia";
+
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Put, $"odata/Reference({id})", token, reference.ToString()).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/Reference({id})", token, "{\"CompanyId\":1}").StatusCode);
+            Assert.Equal($"Republic of Indonesia 2024-01-31 {reference["CompanyId"]}", Scalar("SELECT CONCAT_WS(' ', Description, DATE(CreatedDate), CompanyId) FROM Reference WHERE ReferenceId = @p0", id));
+        }
+
+        [Fact]
         public void SavedReferencesAreListedPagedAndSearched()
         {
             var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");

@@ -79,6 +79,14 @@ namespace Selridex.Tests
             Assert.Equal("Debtor name", (string)Get(token, $"odata/SegmenDetail({detail})")["Description"]);
             Assert.Equal(id, (int)Get(token, $"odata/SegmenDetail({detail})/Segmen")["SegmenId"]);
             Assert.Equal("Doesn't allowed to access !!", (string)Json(Send(HttpMethod.Delete, $"odata/SegmenDetail({detail})", token))["error"]["innererror"]["message"]);
+
+            var other = (JObject)Get(token, $"odata/Segmen({NewSegmen(token, user, "E01")["SegmenId"]})");
+            other.Remove("@odata.context");
+            other["Name"] = "Renamed";
+            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Put, $"odata/Segmen({id})", token, other.ToString()).StatusCode);
+            Assert.Equal("E01", (string)Get(token, $"odata/Segmen({other["SegmenId"]})")["Name"]);
+            Assert.Equal(HttpStatusCode.NoContent, Send(new HttpMethod("PATCH"), $"odata/Segmen({id})", token, "{\"CompanyId\":1}").StatusCode);
+            Assert.Equal((string)user["CompanyId"], Scalar("SELECT CompanyId FROM Segmen WHERE SegmenId = @p0", id));
         }
 
         [Fact]
@@ -105,6 +113,7 @@ namespace Selridex.Tests
         public void MasterSegmentsSayWhetherTheyCanBePublished()
         {
             var (token, user) = LicensedUser();
+            Assert.Empty(Get(token, "api/Segmen/ListMasterSegmen")["Items"]);
             var draft = NewSegmen(token, user, "A01");
             SaveColumns(token, draft, user, "CIF", "Name", "City");
             var published = NewSegmen(token, user, "B01");
@@ -138,7 +147,10 @@ namespace Selridex.Tests
             Assert.Equal(new[] { "City" }, Get(token, $"api/Segmen/GetColumnSegmenDetail?segmenId={id}").Select(o => (string)o["Name"]));
             var name = Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0]["SegmenDetailId"];
             mapping["SegmenDetail"] = new JArray(new[] { name, city }.Select(o => new JObject { ["SegmenDetailId"] = o, ["SegmenId"] = id }));
-            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "api/Segmen/DeleteColumns", token, mapping.ToString()).StatusCode);
+            var query = mapping.Properties().Where(o => o.Value.Type != JTokenType.Null && o.Value.Type != JTokenType.Array)
+                .Select(o => o.Name + "=" + Uri.EscapeDataString(o.Value.Type == JTokenType.Date ? ((DateTime)o.Value).ToString("o") : (string)o.Value))
+                .Concat(new[] { name, city }.SelectMany((o, i) => new[] { $"SegmenDetail[{i}].SegmenDetailId={o}", $"SegmenDetail[{i}].SegmenId={id}" }));
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "api/Segmen/DeleteColumns?" + string.Join("&", query), token).StatusCode);
             Assert.Equal(new[] { "OperasiData", "CIF" }, Get(token, $"odata/Segmen({id})/SegmenDetail?$orderby=Sequence")["value"].Select(o => (string)o["ColumnName"]));
 
             var header = (int)Json(Send(HttpMethod.Post, "odata/FileNameHeader", token, "{}"))["FileNameHeaderId"];
@@ -251,6 +263,11 @@ namespace Selridex.Tests
             Assert.Equal(new[] { id }, Get(token, "api/Validation/GetListSegmenConditional").Select(o => (int)o["SegmenId"]));
             Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Get, $"api/Validation/DeleteConditional?Id={rules[1]["ConditionalId"]}", token).StatusCode);
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Validation/DeleteConditional?Id={rules[0]["ConditionalId"]}", token).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Send(HttpMethod.Get, $"api/Validation/DeleteConditional?Id={rules[0]["ConditionalId"]}", token).StatusCode);
+            rule.Remove("IsDefault");
+            Send(HttpMethod.Post, "api/Validation/SaveConditional", token, rule.ToString());
+            var unflagged = Scalar("SELECT MAX(ConditionalId) FROM Conditional WHERE SegmenDetailId = @p0", detail);
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, $"api/Validation/DeleteConditional?Id={unflagged}", token).StatusCode);
 
             Func<string, string> test = query => (string)Json(Send(HttpMethod.Post, "api/Validation/TestConditionalQuery", token,
                 new JObject { ["SegmenDetailId"] = detail, ["ReplaceQuery"] = query }.ToString()))["Result"];

@@ -16,7 +16,8 @@ namespace DORDANOR.Selridex.API
         {
             // SqlDependency query notifications need a listener started for this connection string
             // before any dependency is registered.
-            SqlDependency.Start(new SelridexEntities().Database.Connection.ConnectionString);
+            using (var context = new SelridexEntities())
+                SqlDependency.Start(context.Database.Connection.ConnectionString);
             // The SQL Server Agent stand-in that runs the database jobs.
             SelridexEntities.StartJobAgent();
         }
@@ -24,7 +25,8 @@ namespace DORDANOR.Selridex.API
         protected void Application_End()
         {
             // Stops the listener with the same connection string it was started with.
-            SqlDependency.Stop(new SelridexEntities().Database.Connection.ConnectionString);
+            using (var context = new SelridexEntities())
+                SqlDependency.Stop(context.Database.Connection.ConnectionString);
         }
 
     }

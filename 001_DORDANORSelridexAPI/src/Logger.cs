@@ -16,27 +16,28 @@ using DORDANOR.Selridex.API.Utils;
 namespace DORDANOR.Selridex.API
 {
     /// <summary>
-    /// Static log helpers that set log4net GlobalContext properties (MethodName, Action, CompanyId)
-    /// and then write one entry at the matching level.
+    /// Static log helpers that set log4net ThreadContext properties (MethodName, Action, CompanyId)
+    /// of the calling thread and then write one entry at the matching level.
     /// </summary>
     public static class Logger
     {
+        [ThreadStatic]
         static ILog logger;
 
         public static void Debug(LoggerModel loggerInfo)
         {
-            // The static field is shared by all threads, so concurrent requests can overwrite it
-            // between this assignment and the write below.
+            // Each thread has its own logger field ([ThreadStatic]), so a concurrent request cannot
+            // overwrite it between this assignment and the write below.
             logger = loggerInfo.LoggerController;
 
-            // GlobalContext properties are process-wide, not per request; layouts that print them
-            // read whatever values the last caller stored.
-            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
-            GlobalContext.Properties["Action"] = loggerInfo.Action;
+            // ThreadContext properties belong to the calling thread, so the entry carries this
+            // request's values.
+            ThreadContext.Properties["MethodName"] = loggerInfo.MethodType;
+            ThreadContext.Properties["Action"] = loggerInfo.Action;
             // The company id is read from the current user on every call so each entry carries the
             // company of the acting user.
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Debug(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName));
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Debug(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
         public static void Debug(ILog logManager, LoggerMessage.TypeMessage typeMessage,
@@ -44,9 +45,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
@@ -56,9 +57,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
         }
 
@@ -66,9 +67,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = loggerInfo.LoggerController;
 
-            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
-            GlobalContext.Properties["Action"] = loggerInfo.Action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = loggerInfo.MethodType;
+            ThreadContext.Properties["Action"] = loggerInfo.Action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             // Passes the exception from the model; log4net accepts a null exception and then
             // writes only the message.
             logger.Info(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
@@ -79,9 +80,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
@@ -91,9 +92,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
         }
 
@@ -101,10 +102,10 @@ namespace DORDANOR.Selridex.API
         {
             logger = loggerInfo.LoggerController;
 
-            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
-            GlobalContext.Properties["Action"] = loggerInfo.Action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Warn(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName));
+            ThreadContext.Properties["MethodName"] = loggerInfo.MethodType;
+            ThreadContext.Properties["Action"] = loggerInfo.Action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            logger.Warn(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
 
@@ -113,9 +114,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
@@ -125,9 +126,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
         }
 
@@ -135,9 +136,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = loggerInfo.LoggerController;
 
-            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
-            GlobalContext.Properties["Action"] = loggerInfo.Action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = loggerInfo.MethodType;
+            ThreadContext.Properties["Action"] = loggerInfo.Action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Error(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
@@ -147,9 +148,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Error(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
@@ -160,9 +161,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Error(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
         }
 
@@ -170,9 +171,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = loggerInfo.LoggerController;
 
-            GlobalContext.Properties["MethodName"] = loggerInfo.MethodType;
-            GlobalContext.Properties["Action"] = loggerInfo.Action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = loggerInfo.MethodType;
+            ThreadContext.Properties["Action"] = loggerInfo.Action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Fatal(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
@@ -181,9 +182,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
@@ -193,9 +194,9 @@ namespace DORDANOR.Selridex.API
         {
             logger = logManager;
 
-            GlobalContext.Properties["MethodName"] = methodType;
-            GlobalContext.Properties["Action"] = action;
-            GlobalContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
+            ThreadContext.Properties["MethodName"] = methodType;
+            ThreadContext.Properties["Action"] = action;
+            ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
             logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
         }
     }

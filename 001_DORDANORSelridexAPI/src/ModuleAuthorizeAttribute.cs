@@ -13,7 +13,6 @@ namespace DORDANOR.Selridex.API
 {
     public class SelridexWebApiAuthorizeAttribute : ActionFilterAttribute
     {
-        private readonly ICustomStoredProcedure service;
         /// <summary>
         /// Module (navigation) ids and access names, each a comma list; given by name, or as the
         /// first two constructor arguments.
@@ -22,7 +21,6 @@ namespace DORDANOR.Selridex.API
         public string Action { get; set; }
         public SelridexWebApiAuthorizeAttribute(params string[] _modules)
         {
-            service = new SelridexEntities();
             if (_modules.Length > 1)
             {
                 Menu = _modules[0];
@@ -39,7 +37,11 @@ namespace DORDANOR.Selridex.API
 
             var userId = int.Parse(claimsPrincipal.Claims
                .Single(c => c.Type == "UserId").Value);
-            var isPermitted = service.IsPermitted(userId, Menu, Action);
+            // Web API keeps one instance of this attribute for all requests: each check has a
+            // context of its own.
+            bool isPermitted;
+            using (var service = new SelridexEntities())
+                isPermitted = service.IsPermitted(userId, Menu, Action);
             if (!isPermitted)
             {
                 filterContext.Response = SelridexResponse.Forbidden("You don't have permission for the access");
@@ -50,13 +52,15 @@ namespace DORDANOR.Selridex.API
     {
         public static bool OnAction(int period)
         {
-            var context = new DORDANOR.Selridex.Model.Context.SelridexEntities();
-            var lastPeriod = context.SegmenFeedingHistory.Any() ? context.SegmenFeedingHistory.Max(x => x.Period).Value
-                 : int.Parse(context.EndDayOfPeriodReporting());
-            if (period < lastPeriod)
-                return false;
+            using (var context = new DORDANOR.Selridex.Model.Context.SelridexEntities())
+            {
+                var lastPeriod = context.SegmenFeedingHistory.Any() ? context.SegmenFeedingHistory.Max(x => x.Period).Value
+                     : int.Parse(context.EndDayOfPeriodReporting());
+                if (period < lastPeriod)
+                    return false;
 
-            return true;
+                return true;
+            }
         }
     }
 }

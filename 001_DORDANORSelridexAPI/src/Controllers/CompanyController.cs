@@ -95,7 +95,7 @@ namespace DORDANOR.Selridex.API.Controllers
 
                 await _service.GenerateInitialData(company);
             }
-            catch (Exception)
+            catch (DbUpdateException)
             {
                 if (CompanyExists(company.CompanyId))
                 {

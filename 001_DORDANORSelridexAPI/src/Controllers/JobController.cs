@@ -125,14 +125,17 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound();
             }
 
-            // PATCH does not set ModifiedBy or ModifiedDate and does not call CreateJob, unlike
-            // PUT.
+            // As PUT does, PATCH stamps the modifier and time and recreates the database-side job
+            // from the saved row.
             patch.Patch(job);
+            job.ModifiedBy = UserId;
+            job.ModifiedDate = DateTime.Now;
             job.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try
             {
                 await _unitOfWorkAsync.SaveChangesAsync();
+                await _service.CreateJob(job.JobId);
             }
             catch (DbUpdateConcurrencyException)
             {

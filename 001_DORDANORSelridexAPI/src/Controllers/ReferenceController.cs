@@ -54,7 +54,7 @@ namespace DORDANOR.Selridex.API.Controllers
             
             reference.ObjectState = ObjectState.Modified;            
             reference.CompanyId = CompanyId;
-            reference.CreatedDate = DateTime.Now;
+            reference.CreatedDate = _service.Queryable().Where(o => o.ReferenceId == key).Select(o => o.CreatedDate).FirstOrDefault();
             _service.Update(reference);
 
             try
@@ -113,6 +113,7 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             patch.Patch(reference);
+            reference.CompanyId = CompanyId;
             reference.ObjectState = ObjectState.Modified;
 
             try

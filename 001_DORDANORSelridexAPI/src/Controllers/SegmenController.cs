@@ -46,6 +46,9 @@ namespace DORDANOR.Selridex.API.Controllers
             if (segmen == null)
                 return NotFound();
 
+            if (key != segmen.SegmenId)
+                return BadRequest();
+
             segmen.CompanyId = CompanyId;
             segmen.ModifiedBy = UserId;
             segmen.ModifiedDate = DateTime.Now;
@@ -99,6 +102,9 @@ namespace DORDANOR.Selridex.API.Controllers
                 return NotFound();
 
             patch.Patch(segmen);
+            segmen.CompanyId = CompanyId;
+            segmen.ModifiedBy = UserId;
+            segmen.ModifiedDate = DateTime.Now;
             segmen.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try

@@ -41,7 +41,7 @@ namespace DORDANOR.Selridex.API.Controllers
         public static HttpResponseMessage NotFound<T>(T result) where T : class
         {
             _response = new HttpRequestMessage();
-            return _response.CreateResponse(HttpStatusCode.NotFound, result);
+            return _response.CreateResponse(HttpStatusCode.NotFound, result, new HttpConfiguration());
         }
 
         public static HttpResponseMessage InternalServerError()

@@ -47,7 +47,7 @@ namespace DORDANOR.Selridex.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            if (key != title.TitleId)
+            if (title == null || key != title.TitleId)
             {
                 Logger.Warning(LoggerController.Controller(typeof(Title)), LoggerMessage.TypeMessage.Update, null, "Title", "PUT", "PutTitle");
 
@@ -56,9 +56,9 @@ namespace DORDANOR.Selridex.API.Controllers
 
             title.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
             title.CompanyId = CompanyId;
-            title.CreatedBy = UserId;
+            title.CreatedBy = _service.Queryable().Where(o => o.TitleId == key).Select(o => o.CreatedBy).FirstOrDefault();
             title.ModifiedBy = UserId;
-            title.CreatedDate = DateTime.Now;
+            title.CreatedDate = _service.Queryable().Where(o => o.TitleId == key).Select(o => o.CreatedDate).FirstOrDefault();
             title.ModifiedDate = DateTime.Now;
             _service.Update(title);
 
@@ -140,6 +140,9 @@ namespace DORDANOR.Selridex.API.Controllers
             }
 
             patch.Patch(title);
+            title.CompanyId = CompanyId;
+            title.ModifiedBy = UserId;
+            title.ModifiedDate = DateTime.Now;
             title.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
             try

@@ -31,7 +31,7 @@ namespace DORDANOR.Selridex.API.Identity
                 {
                     identity = new ClaimsIdentity(Startup.OAuthOptions.AuthenticationType);
                     identity.AddClaim(new Claim(ClaimTypes.Name, userName));
-                    identity.AddClaim(new Claim(ClaimTypes.Email, user.Email));
+                    identity.AddClaim(new Claim(ClaimTypes.Email, user.Email ?? string.Empty));
                     identity.AddClaim(new Claim("UserId", user.UserId.ToString()));
                     identity.AddClaim(new Claim("CompanyId", user.CompanyId.ToString()));
                     foreach (var role in user.Role)

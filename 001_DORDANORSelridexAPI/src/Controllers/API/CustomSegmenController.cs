@@ -630,7 +630,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             if (countData == 0)
             {
                 Logger.Warning(LoggerController.Controller(typeof(MasterSegmen)), LoggerMessage.TypeMessage.Request, "Data not found", "Segmen", "GET", "GetListMasterSegmen");
-                return new PageResult<MasterSegmen>(null, null, this.Request.ODataProperties().TotalCount);
+                return new PageResult<MasterSegmen>(result, null, this.Request.ODataProperties().TotalCount);
             }
 
             var resultQueryable = result.AsQueryable();
@@ -1094,7 +1094,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpGet]
         [Route("DeleteColumns")]
         [LoggerAttribute("Delete Columns")]
-        public IHttpActionResult DeleteColumns(Segmen segmen)
+        public IHttpActionResult DeleteColumns([FromUri] Segmen segmen)
         {
             _service.DeleteColumns(segmen);
             _unitOfWorkAsync.SaveChanges();

@@ -165,7 +165,9 @@ namespace DORDANOR.Selridex.API.Controllers.API
         {
             var conditional =
                 _serviceConditionalValidation.Queryable().FirstOrDefault(o => o.ConditionalId == Id);
-            if (conditional.IsDefault.Value)
+            if (conditional == null)
+                return NotFound();
+            if (conditional.IsDefault == true)
                 return BadRequest("Cannot delete this data, this is the default setting");
             _serviceConditionalValidation.DeleteConditional(Id);
             await _unitOfWorkAsync.SaveChangesAsync();
