@@ -80,9 +80,9 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
             adapter.Fill(ds);
 
 
-            if (ds.Tables.Count > 0)
+            if (ds.Tables.Count > tableNumber)
             {
-                if (ds.Tables[1] != null)
+                if (ds.Tables[tableNumber] != null)
                 {
                     var listRaw = new List<object>();
                     {
