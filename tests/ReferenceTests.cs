@@ -48,11 +48,12 @@ namespace Selridex.Tests
             var saved = Send(HttpMethod.Post, "api/Reference/SaveReference", token, "[{\"Period\":\"2024-01-31\",\"Category\":\"Country\",\"Code\":\"ID\",\"Description\":\"Indonesia\",\"CompanyId\":1},"
                 + "{\"Period\":\"2024-01-31\",\"Category\":\"Country\",\"Code\":\"SG\",\"Description\":\"Singapore\"},"
                 + "{\"Period\":\"2024-01-31\",\"Category\":\"City\",\"Code\":\"JKT\",\"Description\":\"Jakarta\"},"
-                + "{\"Period\":\"2024-02-29\",\"Category\":\"City\",\"Code\":\"SBY\",\"Description\":\"Surabaya\"}]");
+                + "{\"Period\":\"2024-02-29\",\"Category\":\"City\",\"Code\":\"SBY\",\"Description\":\"Surabaya\"},"
+                + "{\"Category\":\"City\",\"Code\":\"BDG\",\"Description\":\"Bandung\"}]");
             Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
             JToken Get(string url) => Json(Send(HttpMethod.Get, "api/Reference/" + url, token));
 
-            Assert.Equal(new[] { new DateTime(2024, 2, 29), new DateTime(2024, 1, 31) }, Get("ListPeriod").Select(o => (DateTime)o));
+            Assert.Equal(new DateTime?[] { new DateTime(2024, 2, 29), new DateTime(2024, 1, 31), null }, Get("ListPeriod").Select(o => (DateTime?)o));
             Assert.Equal(new DateTime(2024, 2, 29), (DateTime)Get("GetLastPeriod"));
             var categories = Get("ListCategory?period=2024-01-31&pageNumber=2&pageSize=1");
             Assert.Equal(2, (int)categories["Paging"]["TotalPages"]);
@@ -60,10 +61,15 @@ namespace Selridex.Tests
             var items = Get("ListCategoryItem?period=2024-01-31&category=Country&pageNumber=1&pageSize=5")["Content"];
             Assert.Equal(2, items.Count());
             Assert.True(items.All(o => (int)o["CompanyId"] == (int)items[1]["CompanyId"] && (int)o["CompanyId"] != 1));
-            Assert.Equal(2, Get("GetListReferenceByCategory?period=2024-01-31&category=City").Count());
+            Assert.Equal("JKT", (string)Get("GetListReferenceByCategory?period=2024-01-31&category=City").Single()["Code"]);
+            Assert.Equal("SBY", (string)Get("SearchReference?period=2024-02-29&categorySearch=Code&categoryReference=city&searchValue=b&pageNumber=1&pageSize=5")["data"]["Content"].Single()["Code"]);
             Assert.Equal(2, Get("GetListAllCategory").Count());
             Assert.Equal("Singapore", (string)Get("SearchReference?period=2024-01-31&categorySearch=Label&categoryReference=country&searchValue=SING&pageNumber=1&pageSize=5")["data"]["Content"].Single()["Description"]);
             Assert.Equal("Country", (string)Get("SearchReference?period=2024-01-31&categorySearch=Category&categoryReference=&searchValue=tr&pageNumber=1&pageSize=5")["category"]);
+            var second = Get("SearchReference?period=2024-01-31&categorySearch=Label&categoryReference=country&searchValue=n&pageNumber=2&pageSize=1")["data"];
+            Assert.Equal("2 Singapore", $"{second["Paging"]["CurrentPage"]} {second["Content"].Single()["Description"]}");
+            second = Get("SearchReference?period=2024-01-31&categorySearch=Category&categoryReference=&searchValue=c&pageNumber=2&pageSize=1")["data"];
+            Assert.Equal("2 City", $"{second["Paging"]["CurrentPage"]} {second["Content"].Single()}");
         }
 
         [Theory]

@@ -125,8 +125,8 @@ namespace Selridex.Tests
     }
 
     /// <summary>
-    /// The roll-back touches every active published segment (and needs each to have a feeding
-    /// history row of the latest period).
+    /// The roll-back touches every active published segment, marking those with a feeding history
+    /// row of the latest period.
     /// </summary>
     public class RepositoryRollbackTests
     {
@@ -143,6 +143,7 @@ namespace Selridex.Tests
             RepositoryTests.Submit(token, id, 0, "C3", "Citra");
             Execute("INSERT INTO SegmenFeedingHistory (SegmenId, Period) SELECT s.SegmenId, m.Period FROM Segmen s, (SELECT COALESCE(MAX(Period), 202402) Period FROM SegmenFeedingHistory) m "
                 + "WHERE s.IsActive AND s.IsPublished AND NOT EXISTS (SELECT 1 FROM SegmenFeedingHistory h WHERE h.SegmenId = s.SegmenId AND h.Period = m.Period)");
+            RepositoryTests.PublishedSegment();
             var counter = Scalar("SELECT JobFileExcelErrorCount FROM APP.JobNotification ORDER BY JobId LIMIT 1");
 
             Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, "api/SelridexRepositroy/RollBackRepositoryToPreviousPeriod", token).StatusCode);

@@ -117,6 +117,18 @@ namespace Selridex.Tests
             Assert.Equal("ERROR", Scalar("SELECT Level FROM ValidationLog WHERE SegmenId = @p0", f01));
         }
 
+        [Fact]
+        public void ASegmentWithoutAFeedingHistoryRowOfThePeriodIsValidatedToo()
+        {
+            Execute("DELETE FROM SegmenFeedingHistory WHERE SegmenId = @p0", d01);
+
+            Assert.Equal(HttpStatusCode.OK, Validate("ValidationProcess", Period));
+
+            Assert.Equal("Success,Success 0", Scalar("SELECT CONCAT_WS(' ', GROUP_CONCAT(h.ValidationStatus), j.JobValidationCount) FROM SegmenFeedingHistory h, APP.JobNotification j "
+                + "WHERE h.SegmenId IN (@p0, @p1) AND j.CompanyId = @p2", d01, f01, (int)user["CompanyId"]));
+            Assert.Equal("5 rows validated: 4 failed, 0 with warnings", Scalar("SELECT Message FROM ValidationLog WHERE SegmenId = @p0", d01));
+        }
+
         HttpStatusCode Validate(string route, int period)
         {
             return Send(HttpMethod.Post, $"api/Validation/{route}?year={period / 100}&month={period % 100}", token, $"\"{d01},{f01}\"").StatusCode;

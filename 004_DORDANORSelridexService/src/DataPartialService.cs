@@ -49,7 +49,7 @@ namespace DORDANOR.Selridex.Service
             var totalCount = totalRow.Count();           
             var pagination = new Paging()
             {
-                CurrentPage = toSkip,
+                CurrentPage = pageIndex,
                 TotalCount = totalCount,
                 TotalPages = (int)Math.Ceiling(totalCount / (double)pageSize)
             };

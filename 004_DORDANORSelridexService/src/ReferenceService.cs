@@ -36,9 +36,8 @@ namespace DORDANOR.Selridex.Service {
         public IEnumerable<DateTime?> GetListReferencePeriod(int companyId) {
 
             var datetime = _repository.Queryable().Where(w => w.CompanyId == companyId).Select(o => o.Period).Distinct().ToList();
-            // Materialised first, so the descending sort runs in memory. A null period in the list
-            // would make .Value throw here.
-            return datetime.OrderByDescending(o => o.Value);
+            // Materialised first, so the descending sort runs in memory; a null period sorts last.
+            return datetime.OrderByDescending(o => o);
         }
 
         public Data<string> GetListCategory(DateTime period, int companyId, int pageNumber, int pageSize) {
@@ -108,11 +107,10 @@ namespace DORDANOR.Selridex.Service {
         }
 
         /// <summary>
-        /// The period argument is not applied, so rows from every period of the category are
-        /// returned.
+        /// The rows of the category in the given period; without a period, those of every period.
         /// </summary>
         public IEnumerable<Reference> GetListReferencebyCategory(DateTime? period, string category, int companyId) {
-            var referenceContent = _repository.GetRepository<Reference>().Queryable().Where(w => w.Category == category && w.CompanyId == companyId).ToList();
+            var referenceContent = _repository.GetRepository<Reference>().Queryable().Where(w => w.Category == category && w.CompanyId == companyId && (period == null || w.Period == period)).ToList();
             // Rows are copied into new Reference instances holding only the listed fields. Other
             // properties, such as CreatedDate, stay at their defaults.
             var datacategory = referenceContent.Select(o => new Reference {
@@ -165,20 +163,20 @@ namespace DORDANOR.Selridex.Service {
             var referenceContent = _repository.GetRepository<Reference>().Queryable();
             var dataContentPerpage = new Data<string>();
 
-            // Both sides are lowercased for a case-insensitive substring match. Period, pageNumber
-            // and pageSize paging offsets are not applied: the result is always page 1.
-            var data2 = referenceContent.Where(w => w.CompanyId == companyId && w.Category.ToLower().Contains(value.ToLower())).ToList();
+            // Both sides are lowercased for a case-insensitive substring match, in the given period
+            // (without one, in every period); the page is pageNumber (1-based) of pageSize.
+            var data2 = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period) && w.Category.ToLower().Contains(value.ToLower())).ToList();
             var refernce = data2.Select(o => o.Category).ToList();
 
             var categoryContent = refernce.Distinct();
 
             // Null when nothing matches.
             var categoryfirst = categoryContent.FirstOrDefault();
-            var findDataPerpage = categoryContent.Skip(pageSize * (1 - 1)).Take(pageSize);
+            var findDataPerpage = categoryContent.Skip(pageSize * (pageNumber - 1)).Take(pageSize);
 
             int count = categoryContent.Count();
             var paging = new Paging {
-                CurrentPage = 1,
+                CurrentPage = pageNumber,
                 TotalCount = count,
                 TotalPages = (int)Math.Ceiling((double)count / pageSize)
             };
@@ -199,13 +197,13 @@ namespace DORDANOR.Selridex.Service {
 
             // A category value other than "Code" or "Label" leaves the list empty.
             if (category == "Code") {
-                datas = referenceContent.Where(w => w.CompanyId == companyId
+                datas = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period)
                && w.Category.ToLower() == categoryReference.ToLower()
                && w.Code.ToLower().Contains(value.ToLower())).ToList();
             }
             else if (category == "Label") {
 
-                datas = referenceContent.Where(w => w.CompanyId == companyId
+                datas = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period)
               && w.Category.ToLower() == categoryReference.ToLower()
               && w.Description.ToLower().Contains(value.ToLower())).ToList();
 
@@ -223,10 +221,10 @@ namespace DORDANOR.Selridex.Service {
                 // this returns the stored spelling of that category.
                 categoryfirst = refunion.FirstOrDefault().Category;
 
-                var findDataPerpage = datas.Skip(pageSize * (1 - 1)).Take(pageSize);
+                var findDataPerpage = datas.Skip(pageSize * (pageNumber - 1)).Take(pageSize);
                 int counts = datas.Count();
                 var pagings = new Paging {
-                    CurrentPage = 1,
+                    CurrentPage = pageNumber,
                     TotalCount = counts,
                     TotalPages = (int)Math.Ceiling((double)counts / pageSize)
                 };

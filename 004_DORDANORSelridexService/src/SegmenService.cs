@@ -40,9 +40,9 @@ namespace DORDANOR.Selridex.Service
 
         public override void Insert(Segmen entity)
         {
-            // A new segment is rejected only when company, code and name all match an existing
-            // one, so the same name under a different code is accepted here.
-            if (_repository.Queryable().Any(o => o.CompanyId == entity.CompanyId && o.Code == entity.Code && o.Name == entity.Name))
+            // A new segment is rejected when its company already has a segment of the same name,
+            // as on update.
+            if (_repository.Queryable().Any(o => o.CompanyId == entity.CompanyId && o.Name == entity.Name))
                 throw new Exception("Segmen Name must be unique !!");
 
             SegmenRepository.SaveNewSegmen(_repository, entity);
@@ -50,8 +50,7 @@ namespace DORDANOR.Selridex.Service
 
         public override void Update(Segmen entity)
         {
-            // On update the check is on company and name alone, excluding this segment itself,
-            // which is stricter than the rule applied on insert.
+            // On update the check is on company and name alone, excluding this segment itself.
             if (_repository.Queryable().Any(o => o.CompanyId == entity.CompanyId && o.SegmenId != entity.SegmenId && o.Name == entity.Name))
                 throw new Exception("Segmen Name must be unique !!");
 

@@ -53,14 +53,14 @@ namespace DORDANOR.Selridex.Service
                     if (!string.IsNullOrEmpty(item.AndOr))
                     {
                         var andOr = RequireAllowedToken(item.AndOr, SqlLogicalOperators, "AndOr");
-                        if(item.Operator == "LIKE")
+                        if(sqlOperator.ToUpper() == "LIKE")
                             searchs.Add(string.Format("[{0}] {1} '%{2}%' {3} ", columnName, sqlOperator, columnValue, andOr));                            
                         else
                             searchs.Add(string.Format("[{0}] {1} '{2}' {3} ", columnName, sqlOperator, columnValue, andOr));                            
                     }
                     else
                     {
-                        if (item.Operator == "LIKE")
+                        if (sqlOperator.ToUpper() == "LIKE")
                             searchs.Add(string.Format("[{0}] {1} '%{2}%'", columnName, sqlOperator, columnValue));
                         else
                             searchs.Add(string.Format("[{0}] {1} '{2}'", columnName, sqlOperator, columnValue));
@@ -203,9 +203,11 @@ namespace DORDANOR.Selridex.Service
             foreach (var segmen in segmens)
             {
                 var segmenFeedingHistory = _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == segmen.SegmenId && o.Period == period);
-                // One shared notification row is counted up once per marked segment and saved once
-                // after the loop.
+                // One shared notification row is counted up once per segment that the roll-back
+                // runs for, and saved once after the loop; a segment without a history row of the
+                // period has no status to mark.
                 notification.JobFileExcelErrorCount += 1;
+                if (segmenFeedingHistory == null) continue;
                 segmenFeedingHistory.RoolbackRepository = "Running";
                 _repositorySegmenFeedingHistory.Update(segmenFeedingHistory);
             }

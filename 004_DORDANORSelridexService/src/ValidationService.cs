@@ -75,10 +75,11 @@ namespace DORDANOR.Selridex.Service
             {
                 int idNum = Int32.Parse(id);
                 jobNotif.JobValidationCount = jobNotif.JobValidationCount + 1;
-                // The feeding history row is matched on both segment and period, so a segment with
-                // no history for this period yields null here.
+                // The feeding history row is matched on both segment and period; a segment with no
+                // history for this period has no status to mark, and is still validated and counted.
                 var data =
                      _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == idNum && o.Period == period);
+                if (data == null) continue;
 
                 // Partial and full validation keep separate status columns, so a partial run
                 // leaves the full status untouched and the reverse.
