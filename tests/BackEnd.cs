@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -38,6 +39,21 @@ namespace Selridex.Tests
             if (json != null)
                 request.Content = new StringContent(json, Encoding.UTF8, "application/json");
             return Client.SendAsync(request).Result;
+        }
+
+        /// <summary>
+        /// The same request with each of these bodies, all sent at once as several users would;
+        /// the answers in the order of the bodies.
+        /// </summary>
+        public static HttpResponseMessage[] SendAtOnce(HttpMethod method, string url, string token, params string[] jsons)
+        {
+            ServicePointManager.FindServicePoint(Client.BaseAddress).ConnectionLimit = jsons.Length;
+            return System.Threading.Tasks.Task.WhenAll(jsons.Select(json =>
+            {
+                var request = new HttpRequestMessage(method, url) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                return Client.SendAsync(request);
+            })).Result;
         }
 
         public static JToken Json(HttpResponseMessage response)

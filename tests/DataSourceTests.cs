@@ -81,6 +81,18 @@ namespace Selridex.Tests
         }
 
         [Fact]
+        public void SourcesDeletedAtOnceAreEachDeleted()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var ids = Enumerable.Range(0, 12).Select(i => InsertSource(token, new JObject { ["Type"] = "SQLSERVER" })).ToList();
+
+            var answers = SendAtOnce(HttpMethod.Post, "api/DataSource/UpdateDataSource", token, ids.Select(id => new JObject { ["DataSourceId"] = id, ["Type"] = "SQLSERVER", ["IsDeleted"] = true }.ToString()).ToArray());
+
+            Assert.All(answers, o => Assert.Equal(HttpStatusCode.OK, o.StatusCode));
+            Assert.All(ids, id => Assert.True((bool)Get($"odata/DataSource({id})", token)["IsDeleted"]));
+        }
+
+        [Fact]
         public void SourceDatabasesAreExplored()
         {
             var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
@@ -180,6 +192,27 @@ namespace Selridex.Tests
             // The templates are every company's: the next new company must not copy these.
             Execute("DELETE FROM InitialSegmenDetail WHERE InitialSegmenId = @p0; DELETE FROM InitialSegmen WHERE InitialSegmenId = @p0;"
                 + " DELETE FROM InitialFileNameHeaderDetail WHERE InitialFileNameHeaderId = @p1; DELETE FROM InitialFileNameHeader WHERE InitialFileNameHeaderId = @p1", initialSegmen, initialHeader);
+        }
+
+        [Fact]
+        public void TemplatesSavedAtOnceKeepTheirOwnColumns()
+        {
+            var token = Token(NewCompanyUser("0|Simple|20991231"), Password, "LOCAL");
+            var ids = Enumerable.Range(0, 12).Select(i => (int)Json(Send(HttpMethod.Post, "odata/InitialSegmen", token, "{\"Code\":\"T01\",\"Name\":\"Template\",\"ReportablePeriodId\":1}"))["InitialSegmenId"]).ToList();
+            try
+            {
+                var answers = SendAtOnce(HttpMethod.Post, "api/Segmen/InitialSaveColumns?id=0", token, ids.Select(id =>
+                    $"{{\"InitialSegmenId\":{id},\"Code\":\"T01\",\"Name\":\"Template\",\"ReportablePeriodId\":1,\"InitialSegmenDetail\":[{{\"ColumnName\":\"A{id}\"}},{{\"ColumnName\":\"B{id}\"}}]}}").ToArray());
+
+                Assert.All(answers, o => Assert.Equal(HttpStatusCode.OK, o.StatusCode));
+                Assert.All(ids, id => Assert.Equal($"A{id},B{id}", Scalar("SELECT GROUP_CONCAT(ColumnName ORDER BY Sequence) FROM InitialSegmenDetail WHERE InitialSegmenId = @p0", id)));
+            }
+            finally
+            {
+                // The templates are every company's: the next new company must not copy these.
+                foreach (var id in ids)
+                    Execute("DELETE FROM InitialSegmenDetail WHERE InitialSegmenId = @p0; DELETE FROM InitialSegmen WHERE InitialSegmenId = @p0", id);
+            }
         }
     }
 }

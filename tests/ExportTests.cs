@@ -117,6 +117,26 @@ namespace Selridex.Tests
         }
 
         [Fact]
+        public void ExcelInputTemplateListsTheReferencesUnderTheirColumn()
+        {
+            var id = Fed("D01");
+            var company = Scalar("SELECT CompanyId FROM Segmen WHERE SegmenId = @p0", id);
+            Execute("INSERT INTO Reference (Period, Category, Code, Description, CompanyId) VALUES ('2099-12-31', @p1, 'F', 'Female', @p0), ('2099-12-31', @p1, 'M', 'Male', @p0);"
+                + "UPDATE SegmenDetail SET Sequence = Sequence - 1, ReferenceCategory = IF(ColumnName = 'Name', @p1, NULL) WHERE SegmenId = @p2 AND IsDefault IS NOT TRUE", company, "G" + company, id);
+            try
+            {
+                var response = Send(HttpMethod.Get, $"api/Segmen/DownloadExcelTemplate?segmenId={id}&{Date}&typeFile=2", token);
+                using (var package = new ExcelPackage(new MemoryStream(response.Content.ReadAsByteArrayAsync().Result)))
+                    Assert.Equal($"B2:B1000010 ='G{company}'!$A$1:$A$2,D2:D1000000 ='FlagDeleted'!$A$1:$A$2", string.Join(",", package.Workbook.Worksheets.First().DataValidations
+                        .Select(o => $"{o.Address} {((OfficeOpenXml.DataValidation.Contracts.IExcelDataValidationList)o).Formula.ExcelFormula}").OrderBy(o => o)));
+            }
+            finally
+            {
+                Execute("DELETE FROM Reference WHERE Category = @p0", "G" + company);
+            }
+        }
+
+        [Fact]
         public void SeveralSegmentsAreDownloadedToOneZipOrAFolderForTextAndExcel()
         {
             int first = Fed("D01"), second = Fed("F01");

@@ -258,6 +258,84 @@ namespace Selridex.Tests
             Assert.StartsWith("Unknown column 'Town'", test("Town = 'x'"));
         }
 
+        [Fact]
+        public void DraftColumnsSwappedOrEditedWhileOneIsAddedAreSaved()
+        {
+            var (token, user) = LicensedUser();
+            var id = (int)NewSegmen(token, user, "D01")["SegmenId"];
+            SaveColumns(token, Get(token, $"odata/Segmen({id})"), user, "CIF", "Name");
+            Func<JToken> columns = () => Get(token, $"odata/Segmen({id})/SegmenDetail?$orderby=Sequence")["value"];
+            Func<JToken, string, HttpStatusCode> save = (kept, added) =>
+            {
+                var body = (JObject)Get(token, $"odata/Segmen({id})");
+                body["SegmenDetail"] = new JArray(kept.Concat(new[] { new JObject { ["ColumnName"] = added, ["Length"] = 20, ["Sequence"] = kept.Count() + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"] } }));
+                return Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={id}", token, body.ToString()).StatusCode;
+            };
+
+            Assert.Equal(HttpStatusCode.OK, save(new JArray(columns().Where(o => (string)o["ColumnName"] != "Name")), "City"));
+            Assert.Equal(new[] { "OperasiData", "CIF", "City" }, columns().Select(o => (string)o["ColumnName"]));
+            var edited = columns();
+            edited[1]["Length"] = 30;
+            Assert.Equal(HttpStatusCode.OK, save(edited, "Gender"));
+            Assert.Equal(new[] { "OperasiData 1", "CIF 30", "City 20", "Gender 20" }, columns().Select(o => $"{o["ColumnName"]} {o["Length"]}"));
+        }
+
+        [Fact]
+        public void NewDraftOfAPublishedSegmentKeepsTheConditionalsOfItsColumns()
+        {
+            var (token, user) = LicensedUser();
+            var id = (int)NewSegmen(token, user, "D01")["SegmenId"];
+            SaveColumns(token, Get(token, $"odata/Segmen({id})"), user, "CIF", "Name");
+            Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token);
+            var name = Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq 'Name'")["value"][0]["SegmenDetailId"];
+            Send(HttpMethod.Post, "api/Validation/SaveConditional", token, new JObject { ["SegmenDetailId"] = name, ["OperationId"] = 6, ["Type"] = "Conditional", ["IsDefault"] = false,
+                ["ConditionalDetail"] = new JArray(new JObject { ["OperationId"] = 1 }, new JObject { ["OperationId"] = 2 }) }.ToString());
+
+            var body = (JObject)Get(token, $"odata/Segmen({id})");
+            body["SegmenDetail"] = new JArray(Get(token, $"odata/Segmen({id})/SegmenDetail?$orderby=Sequence&$expand=Conditional($expand=ConditionalDetail)")["value"]
+                .Concat(new[] { new JObject { ["ColumnName"] = "City", ["Length"] = 20, ["Version"] = 0 } }));
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={id}", token, body.ToString()).StatusCode);
+
+            Assert.Equal("Name 6 1,2", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', d.ColumnName, c.OperationId, (SELECT GROUP_CONCAT(x.OperationId ORDER BY x.OperationId) FROM ConditionalDetail x"
+                + " WHERE x.ConditionalId = c.ConditionalId))) FROM SegmenDetail d JOIN Conditional c ON c.SegmenDetailId = d.SegmenDetailId WHERE d.SegmenId = @p0 AND d.Version = 0", id));
+        }
+
+        [Fact]
+        public void MappingIsSavedWithoutTheDefaultColumnInDraftAndWhenPublished()
+        {
+            var (token, user) = LicensedUser();
+            var segmen = NewSegmen(token, user, "D01");
+            var id = (int)segmen["SegmenId"];
+            segmen["SegmenDetail"] = new JArray(new[] { "CIF", "Name" }.Select((c, i) => new JObject { ["ColumnName"] = c, ["Length"] = 20, ["Sequence"] = i + 1, ["Version"] = 0, ["CreatedBy"] = user["UserId"] }));
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/SaveColumns?id={id}", token, segmen.ToString()).StatusCode);
+            Func<string, HttpStatusCode> map = column =>
+            {
+                var mapping = (JObject)Get(token, $"odata/Segmen({id})");
+                mapping["SegmenDetail"] = new JArray(new JObject { ["SegmenDetailId"] = Get(token, $"odata/Segmen({id})/SegmenDetail?$filter=ColumnName eq '{column}'")["value"][0]["SegmenDetailId"],
+                    ["ColumnName"] = column, ["SourceTableName"] = "Customer", ["SourceColumnName"] = column });
+                return Send(HttpMethod.Post, $"api/Segmen/SaveMapping?id={id}", token, mapping.ToString()).StatusCode;
+            };
+
+            Assert.Equal(HttpStatusCode.OK, map("CIF"));
+            Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Post, $"api/Segmen/Publish?id={id}", token).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, map("Name"));
+            Assert.Equal("Name Customer", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', ColumnName, SourceTableName)) FROM SegmenDetail WHERE SegmenId = @p0 AND Version = 1 AND SourceTableName IS NOT NULL", id));
+        }
+
+        [Fact]
+        public void SegmentsMadeAtOnceEachGetTheirDefaultColumn()
+        {
+            var (token, user) = LicensedUser();
+            var period = Json(Send(HttpMethod.Post, "odata/ReportablePeriod", token, new JObject { ["Name"] = "Monthly", ["CreatedBy"] = user["UserId"] }.ToString()))["ReportablePeriodId"];
+
+            var answers = SendAtOnce(HttpMethod.Post, "odata/Segmen", token, Enumerable.Range(1, 12).Select(i => new JObject
+                { ["Code"] = $"S{i:00}", ["Name"] = $"S{i:00}", ["ReportablePeriodId"] = period, ["IsActive"] = true }.ToString()).ToArray());
+
+            Assert.All(answers, o => Assert.Equal(HttpStatusCode.Created, o.StatusCode));
+            Assert.Equal("12 12", Scalar("SELECT CONCAT_WS(' ', COUNT(DISTINCT s.SegmenId), COUNT(d.SegmenDetailId)) FROM Segmen s"
+                + " LEFT JOIN SegmenDetail d ON d.SegmenId = s.SegmenId AND d.ColumnName = 'OperasiData' WHERE s.CompanyId = @p0", (int)user["CompanyId"]));
+        }
+
         static (string, JToken) LicensedUser()
         {
             var token = Token(NewCompanyUser("50|Simple|20991231"), Password, "LOCAL");

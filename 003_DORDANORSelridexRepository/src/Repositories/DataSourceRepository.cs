@@ -17,12 +17,12 @@ namespace DORDANOR.Selridex.Repository.Repositories
     public static class DataSourceRepository
     {
         /// <summary>
-        /// These static fields are shared by every caller and overwritten on each call.
+        /// These static fields are kept per thread and overwritten on each call.
         /// </summary>
-        private static IDataContextAsync _context;
-        private static DbSet<DataSource> _dbSetDataSource;
-        private static DbSet<SegmenDetail> _dbSet;
-        private static DbSet<Segmen> _dbSetSegmen;
+        [ThreadStatic] private static IDataContextAsync _context;
+        [ThreadStatic] private static DbSet<DataSource> _dbSetDataSource;
+        [ThreadStatic] private static DbSet<SegmenDetail> _dbSet;
+        [ThreadStatic] private static DbSet<Segmen> _dbSetSegmen;
 
         public static void DeleteDataSource(this IRepository<DataSource> repository, DataSourceCustomModel dataSource)
         {

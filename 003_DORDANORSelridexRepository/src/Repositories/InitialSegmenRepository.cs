@@ -1,5 +1,6 @@
 using DORDANOR.Selridex.Model.Entities;
 using Repository.Pattern.DataContext;
+using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
@@ -8,15 +9,15 @@ using System.Linq;
 namespace DORDANOR.Selridex.Repository.Repositories
 {
     /// <summary>
-    /// The context and sets are kept in static fields shared by every caller, set again on each
+    /// The context and sets are kept in static fields of each thread, set again on each
     /// SaveColumns call.
     /// </summary>
     public static class InitialSegmenRepository
     {
-        static IDataContextAsync _context;
-        static DbSet<InitialSegmenDetail> _dbSet;
-        static DbSet<InitialConditional> _dbSetConditional;
-        static DbSet<InitialConditionalDetail> _dbSetConditionalDetail;
+        [ThreadStatic] static IDataContextAsync _context;
+        [ThreadStatic] static DbSet<InitialSegmenDetail> _dbSet;
+        [ThreadStatic] static DbSet<InitialConditional> _dbSetConditional;
+        [ThreadStatic] static DbSet<InitialConditionalDetail> _dbSetConditionalDetail;
 
         /// <summary>
         /// Queues every conditional of one column, and its details, as new rows under the given
@@ -39,7 +40,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
                 foreach (var detail in validation.InitialConditionalDetail)
                 {
-                    detail.InitialConditionalId = detail.InitialConditionalId;
+                    detail.InitialConditionalId = validation.InitialConditionalId;
                     detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                     if (((DbContext)_context).Entry(validation).State == System.Data.Entity.EntityState.Detached)
                         _dbSetConditionalDetail.Attach(detail);

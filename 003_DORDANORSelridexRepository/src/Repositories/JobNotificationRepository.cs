@@ -17,9 +17,9 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var context = repository.GetContext();
 
             if (context == null) return;
-            // The first row with this company is taken; if none exists, the counter lines below
-            // throw a null reference.
+            // The first row with this company is taken; if none exists, nothing changes.
             var dbEntity = repository.GetRepository<JobNotification>().Queryable().FirstOrDefault(o => o.CompanyId == companyId);
+            if (dbEntity == null) return;
 
             // A negative count lowers the counter, the same as DoneJobNotification with a positive
             // one.
@@ -51,6 +51,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (context == null) return;
             var dbEntity = repository.GetRepository<JobNotification>().Queryable().FirstOrDefault(o => o.CompanyId == companyId);
+            if (dbEntity == null) return;
 
             var entity = dbEntity;
             if (typeJobNotification == 1)

@@ -17,18 +17,18 @@ using DORDANOR.Selridex.Model.StoredProcedures.Model;
 namespace DORDANOR.Selridex.Repository.Repositories
 {
     /// <summary>
-    /// Extension methods for segment repositories. Every method stores its context in a shared
-    /// static field, and later methods read that field. InsertConditionalValidation uses _context
-    /// without setting it, so it depends on an earlier call on the same thread having set it.
+    /// Extension methods for segment repositories. Every method stores its context in a static
+    /// field of its own thread, and later methods read that field. InsertConditionalValidation uses
+    /// _context without setting it, so it depends on an earlier call on the same thread having set it.
     /// </summary>
     public static class SegmenRepository
     {
-        private static IDataContextAsync _context;
-        static DbSet<Segmen> _dbSetSegmen = null;
-        static DbSet<SegmenDetail> _dbSet = null;
-        static DbSet<Conditional> _dbSetConditional = null;
-        static DbSet<ConditionalDetail> _dbSetConditionalDetail = null;
-        static DbSet<Reference> _dbSetReference = null;
+        [ThreadStatic] private static IDataContextAsync _context;
+        [ThreadStatic] static DbSet<Segmen> _dbSetSegmen = null;
+        [ThreadStatic] static DbSet<SegmenDetail> _dbSet = null;
+        [ThreadStatic] static DbSet<Conditional> _dbSetConditional = null;
+        [ThreadStatic] static DbSet<ConditionalDetail> _dbSetConditionalDetail = null;
+        [ThreadStatic] static DbSet<Reference> _dbSetReference = null;
 
         #region CRUD
 
@@ -97,11 +97,10 @@ namespace DORDANOR.Selridex.Repository.Repositories
             if (entity.IsPublished) versionSegmen = entity.Version;
             var countingDB = repository.GetRepository<SegmenDetail>().Queryable().Count(o => o.SegmenId == entity.SegmenId && o.Version == versionSegmen);
 
-            // When the posted column count equals the stored count for that version, rows are
-            // updated in place. Otherwise the columns are rebuilt: as a new draft set when
-            // published, or as an add/delete diff when in draft. If the count is the same but a
-            // column was swapped, the change still goes through the in-place path.
-            if (countingDB == entity.SegmenDetail.Count())
+            // When the posted column count equals the stored count for that version and no posted
+            // column is new (id 0), rows are updated in place. Otherwise the columns are rebuilt: as
+            // a new draft set when published, or as an add/delete diff when in draft.
+            if (countingDB == entity.SegmenDetail.Count() && entity.SegmenDetail.All(o => o.SegmenDetailId != 0))
             {
                 UpdateColumnWithoutChangeStatus(repository, entity);
             }
@@ -140,19 +139,19 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 // below.
                 if (entity.SegmenDetail.Any(o => o.ColumnName.ToLower() == dsd.ColumnName.ToLower())) return;
 
-                // The lookup ignores Version and takes the first matching row. If none exists, a
-                // null is added to the list.
+                // The lookup ignores Version and takes the first matching row. If none exists, nothing
+                // is added.
                 var existingDefaultColumn = repository.GetRepository<SegmenDetail>().Queryable().FirstOrDefault(o => o.SegmenId == entity.SegmenId && o.ColumnName.ToLower() == dsd.ColumnName.ToLower());
-                entity.SegmenDetail.Add(existingDefaultColumn);
+                if (existingDefaultColumn != null) entity.SegmenDetail.Add(existingDefaultColumn);
             });
 
             if (entity.IsPublished)
             {
                 var some = repository.GetRepository<SegmenDetail>().Queryable().Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == entity.SegmenId && o.Version == entity.Version).ToList();
 
-                // This computes the non-default rows that were removed from the posted set. The
-                // result is not used afterwards.
-                var result = some.Where(o => o.IsDefault.Value == false).ToList().Except(entity.SegmenDetail.Where(o => o.IsDefault.Value == false), add => add.SegmenDetailId).ToList();
+                // This computes the non-default rows (a null IsDefault counts as non-default) that
+                // were removed from the posted set. The result is not used afterwards.
+                var result = some.Where(o => o.IsDefault != true).ToList().Except(entity.SegmenDetail.Where(o => o.IsDefault != true), add => add.SegmenDetailId).ToList();
 
                 some.ForEach(o =>
                 {
@@ -394,9 +393,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (entities.Any()) entities.ToList().ForEach(entity =>
             {
-                // Only relations that carry an id are processed. The stored row is deleted and the
-                // incoming one is added as a new row, so a new id is generated and rows with id 0
-                // are ignored.
+                // A relation that carries an id has its stored row deleted. The incoming one is
+                // added as a new row, so a new id is generated.
                 if (entity.SegmentRelationId != 0)
                 {
                     var data = repository.Queryable().FirstOrDefault(o => o.SegmentRelationId == entity.SegmentRelationId);
@@ -408,13 +406,13 @@ namespace DORDANOR.Selridex.Repository.Repositories
                         _dbSetSegmentRelation.Attach(data);
                         _context.SyncObjectState(data);
                     }
-
-                    _context.Entry(entity).State = System.Data.Entity.EntityState.Added;
-                    entity.ObjectState = ObjectState.Added;
-                    if (_context.Entry(entity).State == EntityState.Detached)
-                        _dbSetSegmentRelation.Attach(entity);
-                    _context.SyncObjectState(entity);
                 }
+
+                _context.Entry(entity).State = System.Data.Entity.EntityState.Added;
+                entity.ObjectState = ObjectState.Added;
+                if (_context.Entry(entity).State == EntityState.Detached)
+                    _dbSetSegmentRelation.Attach(entity);
+                _context.SyncObjectState(entity);
             });
         }
 
@@ -569,7 +567,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             result1.CurrentValues.SetValues(entity);
         }
 
-        private static void InsertConditionalValidation(this IRepository<Segmen> repository, int segmenDetailId, IEnumerable<Conditional> conditionals)
+        private static void InsertConditionalValidation(this IRepository<Segmen> repository, SegmenDetail segmenDetail, IEnumerable<Conditional> conditionals)
         {
             var temoConditionalDetails = new List<ConditionalDetail>();
             foreach (var conditional in conditionals)
@@ -581,7 +579,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 conditional.ConditionalDetail = null;
                 conditional.Operation1 = null;
 
-                conditional.SegmenDetailId = segmenDetailId;
+                // The new column has no key before saving, so the conditional refers to it.
+                conditional.SegmenDetail = segmenDetail;
 
                 conditional.ObjectState = ObjectState.Added;
                 _context.Set<Conditional>().Attach(conditional);
@@ -621,15 +620,14 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 var existingDetail = entityDB.SegmenDetail.FirstOrDefault(o => o.SegmenDetailId == currentDetail.SegmenDetailId);
                 if (existingDetail != null)
                 {
-                    // IsDefault is recomputed from the default-column table by an exact ColumnName
-                    // match, whatever the client sent. SetValues below then copies the posted
-                    // values over it.
-                    existingDetail.IsDefault = db.Any(o=>o.ColumnName == existingDetail.ColumnName);
-
                     _context.Entry(existingDetail).State = System.Data.Entity.EntityState.Modified;
                     existingDetail.ObjectState = ObjectState.Modified;
                     var result = _context.Entry(existingDetail);
                     result.CurrentValues.SetValues(currentDetail);
+
+                    // IsDefault is recomputed from the default-column table by an exact ColumnName
+                    // match after the posted values are copied, whatever the client sent.
+                    existingDetail.IsDefault = db.Any(o=>o.ColumnName == existingDetail.ColumnName);
                 }
             };
         }
@@ -658,10 +656,10 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var no = 1;
             foreach (var item in entity.SegmenDetail)
             {
-                // Conditional is cleared before it is read, so conditionals is always null here
-                // and InsertConditionalValidation is never reached from this loop.
-                item.Conditional = null;
+                // The posted conditionals are read, then cleared so that attaching the column does
+                // not attach them; InsertConditionalValidation adds them to the new column.
                 var conditionals = item.Conditional;
+                item.Conditional = null;
                 item.Segmen = null;
                 item.DataSource = null;
                 item.User = null;
@@ -687,7 +685,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 _dbSet.Attach(item);
                 _context.SyncObjectState(item);
 
-                if (conditionals != null) InsertConditionalValidation(repository, item.SegmenDetailId, conditionals);
+                if (conditionals != null) InsertConditionalValidation(repository, item, conditionals);
                 no++;
             }
 
@@ -724,8 +722,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             foreach (var item in entity.SegmenDetail)
             {
-                // An id of 0 marks a column added on the client. Rows with an existing id only
-                // re-mark the segment as modified with its own values.
+                // An id of 0 marks a column added on the client. A row with an existing id takes
+                // its posted values, and the segment takes the posted segment's values.
                 if (item.SegmenDetailId == 0)
                 {
                     item.SegmenId = entity.SegmenId;
@@ -735,9 +733,16 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 }
                 else
                 {
+                    var existingDetail = entityDB.SegmenDetail.FirstOrDefault(o => o.SegmenDetailId == item.SegmenDetailId);
+                    if (existingDetail != null)
+                    {
+                        existingDetail.ObjectState = ObjectState.Modified;
+                        _context.Entry(existingDetail).CurrentValues.SetValues(item);
+                    }
+
                     entityDB.ObjectState = ObjectState.Modified;
                     var result = _context.Entry(entityDB);
-                    result.CurrentValues.SetValues(entityDB);
+                    result.CurrentValues.SetValues(entity);
                 }
             }
         }

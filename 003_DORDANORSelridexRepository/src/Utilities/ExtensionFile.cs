@@ -58,7 +58,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
                         sheet.Cells[1, _i].Value = c.ColumnName;
 
                         if (!string.IsNullOrEmpty(c.ReferenceCategory))
-                            referenceCategoryList.Add(new CustomReferenceModel { Category = c.ReferenceCategory, Id = c.Sequence.Value });
+                            referenceCategoryList.Add(new CustomReferenceModel { Category = c.ReferenceCategory, Id = _i });
                         else
                             sheet.Cells[1, _i].Style.Numberformat.Format = "@"; //Set to text
 
@@ -160,7 +160,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
                             var refs = sheetName.Split(':');
 
                             //start column number ex: A=1 / B=2 / C=3
-                            int startCol = refDetail.Id - 1;
+                            int startCol = refDetail.Id;
 
                             var cf = sheet.Cells[2, startCol, dataCount + 10, startCol].DataValidation.AddListDataValidation();
                             // Reference lists do not reject typed values; only the Create\Delete
