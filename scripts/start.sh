@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
 # Starts the back end the way IIS served it, with nginx + fastcgi-mono-server4 in its place:
-# MariaDB (scripts/db.sh), fastcgi-mono-server4 serving 001_DORDANORSelridexAPI on a loopback
+# MariaDB (scripts/db.sh), fastcgi-mono-server4 serving DORDANOR.Selridex.API on a loopback
 # port, the Windows-service stand-in (stubs/WindowsService) and nginx on 127.0.0.1:$HTTP_PORT.
 # Ports and folders are in scripts/settings.sh.
 set -euo pipefail
 source "$(dirname "$0")/settings.sh"
-app="$ROOT/001_DORDANORSelridexAPI"
+app="$ROOT/DORDANOR.Selridex.API"
 mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload,export,download,version,ecsreport/Watcher}
 [ -d "$RUN_DIR/services" ] || cp -r "$ROOT/stubs/ServiceController/sample-services" "$RUN_DIR/services"
 [ -d "$RUN_DIR/files/source" ] || cp -r "$ROOT/002_DORDANORSelridexModel/Database/sample-source" "$RUN_DIR/files/source"
