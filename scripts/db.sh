@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts or stops the private MariaDB that stands in for SQL Server (MSSQL sql_mode, loopback
 # only). A new data folder gets the databases dbo and APP, the database user and the schema and
-# seed of 002_DORDANORSelridexModel/Database, and the sample source database `sample` (read-only
+# seed of DORDANOR.Selridex.Model/Database, and the sample source database `sample` (read-only
 # for the database user).
 #   scripts/db.sh start|stop      DB_DIR (default $RUN_DIR/db) and DB_PORT choose the instance;
 #                                 FRESH=1 starts from an empty data folder.
@@ -42,9 +42,9 @@ GRANT ALL ON APP.* TO '$DB_USER'@'127.0.0.1';
 CREATE DATABASE sample;
 GRANT SELECT ON sample.* TO '$DB_USER'@'127.0.0.1';
 SQL
-        "${client[@]}" < "$ROOT/002_DORDANORSelridexModel/Database/schema.sql"
-        sed "s|@RUN_DIR@|$RUN_DIR|g" "$ROOT/002_DORDANORSelridexModel/Database/seed.sql" | "${client[@]}"
-        "${client[@]}" < "$ROOT/002_DORDANORSelridexModel/Database/sample-source.sql"
+        "${client[@]}" < "$ROOT/DORDANOR.Selridex.Model/Database/schema.sql"
+        sed "s|@RUN_DIR@|$RUN_DIR|g" "$ROOT/DORDANOR.Selridex.Model/Database/seed.sql" | "${client[@]}"
+        "${client[@]}" < "$ROOT/DORDANOR.Selridex.Model/Database/sample-source.sql"
     fi
     echo "MariaDB runs on 127.0.0.1:$DB_PORT (data in $DB_DIR)"
     ;;

@@ -8,9 +8,9 @@ source "$(dirname "$0")/settings.sh"
 app="$ROOT/DORDANOR.Selridex.API"
 mkdir -p "$CONFIG_DIR" "$RUN_DIR"/logs "$RUN_DIR"/nginx "$RUN_DIR"/files/{upload,export,download,version,ecsreport/Watcher}
 [ -d "$RUN_DIR/services" ] || cp -r "$ROOT/stubs/ServiceController/sample-services" "$RUN_DIR/services"
-[ -d "$RUN_DIR/files/source" ] || cp -r "$ROOT/002_DORDANORSelridexModel/Database/sample-source" "$RUN_DIR/files/source"
+[ -d "$RUN_DIR/files/source" ] || cp -r "$ROOT/DORDANOR.Selridex.Model/Database/sample-source" "$RUN_DIR/files/source"
 # The mapping template that GET api/Segmen/DownloadTemplateMappingTable serves (PATHFOLDER_FILE_EXPORT).
-cp -r "$ROOT/002_DORDANORSelridexModel/Database/Template" "$RUN_DIR/files/export/"
+cp -r "$ROOT/DORDANOR.Selridex.Model/Database/Template" "$RUN_DIR/files/export/"
 
 dotnet build "$app/DORDANOR.Selridex.API.csproj" -v quiet -nologo
 # The native stand-in of advapi32's service query (stubs/ServiceController/advapi32.c), which

@@ -721,7 +721,7 @@ ALTER TABLE `dbo`.`UserRole` ADD CONSTRAINT `User_Role_Target` FOREIGN KEY (`Rol
 ALTER TABLE `dbo`.`Delimiter` ADD `Code` LONGTEXT NULL;
 
 -- Segment design: the tables of the report storage that are not per segment (the whole layout is
--- at the top of src/Context/SelridexEntities.Segmen.cs; GenerateTable makes the per-segment ones).
+-- at the top of Context/SelridexEntities.Segmen.cs; GenerateTable makes the per-segment ones).
 CREATE TABLE `dbo`.`SegmenDataVersion` (
     `SegmenDataVersionId` INT NOT NULL AUTO_INCREMENT,
     `SegmenId` INT NOT NULL,
