@@ -19,14 +19,14 @@ namespace DORDANOR.Selridex.API
         {
             // Replace removes every occurrence, not just the suffix, e.g. "ControllerXController"
             // becomes "X".
-            var statusService = controller.Name.Replace("Controller", "");
-            return LogManager.GetLogger(statusService);
+            var loggerName = controller.Name.Replace("Controller", "");
+            return LogManager.GetLogger(loggerName);
         }
 
         public static ILog ControllerName(string controller)
         {
-            var statusService = controller.Replace("Controller", "");
-            return LogManager.GetLogger(statusService);
+            var loggerName = controller.Replace("Controller", "");
+            return LogManager.GetLogger(loggerName);
         }
     }
 }
