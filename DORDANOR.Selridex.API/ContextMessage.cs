@@ -24,8 +24,8 @@ namespace DORDANOR.Selridex.API
                 {
                     if (x.Key.Contains("action"))
                     {
-                        var enumMessage = string.Format("[ {0} ] : [ {1} ]", x.Key.ToUpper(), x.Value);
-                        actions.Add(enumMessage);
+                        var actionText = string.Format("[ {0} ] : [ {1} ]", x.Key.ToUpper(), x.Value);
+                        actions.Add(actionText);
                     }
                 }
             }

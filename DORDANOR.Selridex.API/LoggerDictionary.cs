@@ -11,14 +11,14 @@ namespace DORDANOR.Selridex.API
         /// </summary>
         public static Dictionary<string, object> Add(string[] keys, object[] values)
         {
-            var paramersLogger = new Dictionary<string, object>();
+            var parameters = new Dictionary<string, object>();
 
             for (int i = 0; i < keys.Length; i++)
             {
-                paramersLogger.Add(keys[i], values[i]);
+                parameters.Add(keys[i], values[i]);
             }
 
-            return paramersLogger;
+            return parameters;
         }
     }
 }

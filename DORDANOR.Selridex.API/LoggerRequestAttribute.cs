@@ -46,9 +46,9 @@ namespace DORDANOR.Selridex.API
             {
                 if (!string.IsNullOrEmpty(context.Request.RequestUri.Query))
                 {
-                    var querys = context.Request.RequestUri.Query.Substring(1).Split('&');
+                    var pairs = context.Request.RequestUri.Query.Substring(1).Split('&');
 
-                    foreach (var q in querys)
+                    foreach (var q in pairs)
                     {
                         var field = q.Split('=');
 
@@ -78,15 +78,15 @@ namespace DORDANOR.Selridex.API
 
         public string GetBodyFromRequest(HttpActionExecutedContext context)
         {
-            using (var MemoryStream = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                var context2 = (HttpContextBase)context.Request.Properties["MS_HttpContext"];
+                var httpContext = (HttpContextBase)context.Request.Properties["MS_HttpContext"];
 
-                context2.Request.InputStream.Seek(0, SeekOrigin.Begin);
+                httpContext.Request.InputStream.Seek(0, SeekOrigin.Begin);
 
-                context2.Request.InputStream.CopyTo(MemoryStream);
+                httpContext.Request.InputStream.CopyTo(memoryStream);
 
-                return Encoding.UTF8.GetString(MemoryStream.ToArray());
+                return Encoding.UTF8.GetString(memoryStream.ToArray());
             }
         }
     }
