@@ -35,9 +35,7 @@ namespace DORDANOR.Selridex.API
 
             // This timestamp is never placed in the message; log4net layouts add their own time.
             var date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            var log = string.Format("{0} - {1}", typeMessageString, className);
-
-            return log;
+            return string.Format("{0} - {1}", typeMessageString, className);
 
         }
 
@@ -67,9 +65,7 @@ namespace DORDANOR.Selridex.API
 
             // Example: Update, "id 5", "CompanyController" gives "Perform Change Value [ Company ]
             // - id 5".
-            var log = string.Format("{0} [ {1} ] - {2}", typeMessageString, className, message);
-
-            return log;
+            return string.Format("{0} [ {1} ] - {2}", typeMessageString, className, message);
 
         }
 

@@ -23,24 +23,21 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Route("GetDashBoardTiles")]
         public object GetDashBoardTiles()
         {
-            var dashboardTiles = _service.GetDashBoardTiles(UserId);
-            return dashboardTiles;
+            return _service.GetDashBoardTiles(UserId);
         }
         
         [HttpGet]
         [Route("GetCountDashboard")]
         public object GetCountDashboard()
         {
-            var countDashboard = _service.GetCountDashboard(CompanyId);
-            return countDashboard;
+            return _service.GetCountDashboard(CompanyId);
         }
 
         [HttpGet]
         [Route("GetVersionInfo")]
         public object GetVersionInfo()
         {
-            var dashboard = _service.GetVersionInfo(CompanyId, ConfigurationManager.AppSettings["VersionInfo"]);
-            return dashboard;
+            return _service.GetVersionInfo(CompanyId, ConfigurationManager.AppSettings["VersionInfo"]);
         }
 
         protected override void Dispose(bool disposing)

@@ -126,8 +126,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [LoggerAttribute("Get List Data Sample From CSV File Source")]
         public DynamicDto ViewDataCsv(string filePath, int? delimiterId, int? firstRow)
         {
-            var result = _service.GetSampleDataCsv(filePath, delimiterId,firstRow);
-            return result;
+            return _service.GetSampleDataCsv(filePath, delimiterId,firstRow);
         }
 
         protected override void Dispose(bool disposing)

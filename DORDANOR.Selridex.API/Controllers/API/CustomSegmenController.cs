@@ -377,8 +377,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public Data<DataVersionReport> GetListDataVersionReport(int segmenId, int year, int month, int pageIndex, int pageSize)
         {
-            Data<DataVersionReport> result = _service.GetListDataVersionReport(segmenId, year, month, pageIndex, pageSize);
-            return result;
+            return _service.GetListDataVersionReport(segmenId, year, month, pageIndex, pageSize);
         }
 
         /// <summary>

@@ -45,8 +45,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [LoggerAttribute("Get List Data Selridex Repository")]
         public Data<DynamicDto> GetListDataRepository(SelridexRepositoryParamModel param)
         {
-            var data = _service.GetListDataRepository(param.SegmenId, param.ParameterSearch, param.PageNumber.Value, param.PageSize.Value);
-            return data;
+            return _service.GetListDataRepository(param.SegmenId, param.ParameterSearch, param.PageNumber.Value, param.PageSize.Value);
         }
 
         [HttpPost]
@@ -54,8 +53,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [LoggerAttribute("Get Data Selridex Repositor Item")]
         public DynamicDto GetDataRepositorItem(SelridexRepositoryParamModel param)
         {
-            var data = _service.GetDataRepositorItem(param.SegmenId, param.DataId.Value);
-            return data;
+            return _service.GetDataRepositorItem(param.SegmenId, param.DataId.Value);
         }
 
         [HttpPost]
@@ -75,8 +73,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [SelridexWebApiAuthorize("7048", "Add")]
         public Data<DynamicDto> AddNewRepository(int segmenId)
         {
-            var data = _service.AddNewRepository(segmenId);
-            return data;
+            return _service.AddNewRepository(segmenId);
         }
         
         [HttpPost]
@@ -97,11 +94,10 @@ namespace DORDANOR.Selridex.API.Controllers.API
         {
             var item = _serviceTransactionLog.GetTransactionLogRepository().AsQueryable();
             IQueryable results = Options.ApplyTo(item, AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<TransactionLogRepositoryCustom>;
-            var data = new PageResult<TransactionLogRepositoryCustom>(
+            return new PageResult<TransactionLogRepositoryCustom>(
                      results as IEnumerable<TransactionLogRepositoryCustom>,
                      null,
                      Request.ODataProperties().TotalCount);
-            return data;
         }
 
         [HttpPost]

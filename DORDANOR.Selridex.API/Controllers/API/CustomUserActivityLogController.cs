@@ -117,9 +117,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Route("GetListProcessTime")]
         public IEnumerable<ProcessTime> GetListProcessTime(int segmenId, int period, string type)
         {
-            var results = _service.GetListProcessTime(segmenId, period, type);
-
-            return results;
+            return _service.GetListProcessTime(segmenId, period, type);
         }
 
         [HttpGet]

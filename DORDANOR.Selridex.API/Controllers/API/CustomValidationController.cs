@@ -240,9 +240,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Get CIF Debitur Error Validation Result")]
         public Data<DynamicDto> GetCIFErrorValidation(int segmenId, int period, int pageIndex, int pageSize, int action)
         {
-            var data = _service.GetCIFErrorValidation(segmenId, period, UserId, pageIndex, pageSize, action);
-
-            return data;
+            return _service.GetCIFErrorValidation(segmenId, period, UserId, pageIndex, pageSize, action);
         }
 
         [HttpGet]
@@ -250,9 +248,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Get Calculation CIF Debitur")]
         public Data<DynamicDto> GetCalculationCIFDebitur(int segmenId, int period)
         {
-            var data = _service.GetCalculationCIFDebitur(segmenId, period);
-
-            return data;
+            return _service.GetCalculationCIFDebitur(segmenId, period);
         }
 
         [HttpPost]
@@ -335,9 +331,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Get Row Information Count")]
         public Data<DynamicDto> GetRowInformationCount(int segmenId, int period)
         {
-            var data = _service.GetRowInformationCount(segmenId, period);
-
-            return data;
+            return _service.GetRowInformationCount(segmenId, period);
 
         }
     }
