@@ -93,9 +93,9 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public PageResult<TransactionLogRepositoryCustom> GetTransactionLogRepository(ODataQueryOptions Options)
         {
             var item = _serviceTransactionLog.GetTransactionLogRepository().AsQueryable();
-            IQueryable results = Options.ApplyTo(item, AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<TransactionLogRepositoryCustom>;
+            var results = Options.ApplyTo(item, AllowedQueryOptions.Select | AllowedQueryOptions.Expand) as IQueryable<TransactionLogRepositoryCustom>;
             return new PageResult<TransactionLogRepositoryCustom>(
-                     results as IEnumerable<TransactionLogRepositoryCustom>,
+                     results,
                      null,
                      Request.ODataProperties().TotalCount);
         }
