@@ -19,12 +19,12 @@ namespace DORDANOR.Selridex.API
         /// </summary>
         public string Menu { get; set; }
         public string Action { get; set; }
-        public SelridexWebApiAuthorizeAttribute(params string[] _modules)
+        public SelridexWebApiAuthorizeAttribute(params string[] modules)
         {
-            if (_modules.Length > 1)
+            if (modules.Length > 1)
             {
-                Menu = _modules[0];
-                Action = _modules[1];
+                Menu = modules[0];
+                Action = modules[1];
             }
         }
         public override void OnActionExecuting(HttpActionContext filterContext)
