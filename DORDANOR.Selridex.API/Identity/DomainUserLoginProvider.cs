@@ -83,9 +83,9 @@ namespace DORDANOR.Selridex.API.Identity
         }
         public User FindUserLocalMachine(string userName)
         {
-            using (var principal = new PrincipalContext(ContextType.Machine))
+            using (var context = new PrincipalContext(ContextType.Machine))
             {
-                var userPrincipal = UserPrincipal.FindByIdentity(principal, IdentityType.SamAccountName, userName);
+                var userPrincipal = UserPrincipal.FindByIdentity(context, IdentityType.SamAccountName, userName);
                 if (userPrincipal == null) return null;
                 return new User()
                 {
@@ -100,9 +100,9 @@ namespace DORDANOR.Selridex.API.Identity
         }
         public User FindUserDomain(string userName)
         {
-            using (var principal = new PrincipalContext(ContextType.Domain, _domain))
+            using (var context = new PrincipalContext(ContextType.Domain, _domain))
             {
-                var userPrincipal = UserPrincipal.FindByIdentity(principal, userName);
+                var userPrincipal = UserPrincipal.FindByIdentity(context, userName);
                 if (userPrincipal == null) return null;
                 return new User()
                 {

@@ -150,8 +150,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
             }
             catch (Exception ex)
             {
-                var expetion = ex.Message ?? ex.InnerException.Message;
-                return Request.CreateResponse(HttpStatusCode.BadRequest, "Server couldn't Be contacted -> " + expetion);
+                var message = ex.Message ?? ex.InnerException.Message;
+                return Request.CreateResponse(HttpStatusCode.BadRequest, "Server couldn't Be contacted -> " + message);
             }
         }
 
