@@ -394,7 +394,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadTxt(int segmenId, int year, int month, int typeFile)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -407,7 +407,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             string tempTypeFile = (typeFile != 4) ? typeFile.ToString() : "5-Partial";
 
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", segmenId, period, CompanyId, tempTypeFile, ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
@@ -429,7 +429,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcel(int segmenId, int year, int month)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -439,7 +439,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", segmenId, period, CompanyId, 2, ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
@@ -464,7 +464,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcelErrorValidation(int segmenId, int year, int month, int fileType)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -474,14 +474,14 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
             string fileName = FileWatcher.GetFileName(segmen, fileType, period, "zip", null);
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             if (!File.Exists(filePath))
             {
                 if (fileType == 15)
                 {
                     fileName = FileWatcher.GetFileName(segmen, 16, period, "zip", null);
-                    filePath = System.IO.Path.Combine(Path, fileName);
+                    filePath = System.IO.Path.Combine(path, fileName);
                     if (!File.Exists(filePath))
                     {
                         Logger.Warning(LoggerController.Controller(typeof(Segmen)), LoggerMessage.TypeMessage.Request, "File not found : " + fileName, "Segmen", "GET", "DownloadExcelErrorValidation");
@@ -515,8 +515,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcelTemplate(int segmenId, int year, int month, int typeFile)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
-            string Code = _configService.FindCompanyIdentify(CompanyId);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string companyCode = _configService.FindCompanyIdentify(CompanyId);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -527,8 +527,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
             _service.ExportTemplateFile(segmenId, year, month, typeFile);
                 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
-            string fileName = string.Format("{0}.{1}.{2}.{3}.xlsx", Code, year, month, segmen.Code);
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string fileName = string.Format("{0}.{1}.{2}.{3}.xlsx", companyCode, year, month, segmen.Code);
+            string filePath = System.IO.Path.Combine(path, fileName);
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"),
                 () =>
                 {
@@ -551,10 +551,10 @@ namespace DORDANOR.Selridex.API.Controllers.API
             fileDownload.UserId = UserId;
             _service.MultipleDownload(fileDownload);
 
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             string tempTypeFile = (fileDownload.ExtensionType > 3) ? fileDownload.ExtensionType.ToString() + "-Partial" : fileDownload.ExtensionType.ToString();
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", fileDownload.Period, CompanyId, tempTypeFile, fileDownload.FileType, ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"), () => {
                 _service.ExportFromMultipleDownload(fileDownload);
@@ -591,7 +591,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcelPartial(int segmenId, int year, int month)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -601,7 +601,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", segmenId, period, CompanyId, "4-Partial", ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
@@ -987,8 +987,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [SelridexWebApiAuthorize(Menu = "7", Action = "Maaping Data Source By Excel")]
         public HttpResponseMessage DownloadTemplateMappingTable()
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
-            string filePath = System.IO.Path.Combine(Path, "Template", "MappingTable-Template.xls");
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string filePath = System.IO.Path.Combine(path, "Template", "MappingTable-Template.xls");
             
             if (!File.Exists(filePath))
             {
