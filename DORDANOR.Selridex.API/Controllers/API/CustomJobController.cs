@@ -70,7 +70,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("FeedingDataManual")]
         [Logger("Running Feeding Manually")]
-        [SelridexWebApiAuthorize("13", "Run Feeding")]
+        [SelridexWebApiAuthorize(DataFeedingModule.ModuleId, "Run Feeding")]
         public HttpResponseMessage FeedingDataManual(int segmenId, int? period)
         {
             if(_serviceSegmen.Find(segmenId) == null)
@@ -88,7 +88,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("MultipleFeedingDataManual")]
         [Logger("Running Multiple Feeding Manually")]
-        [SelridexWebApiAuthorize("13", "Run Feeding")]
+        [SelridexWebApiAuthorize(DataFeedingModule.ModuleId, "Run Feeding")]
         public HttpResponseMessage MultipleFeedingDataManual(string segmenIds, int? period)
         {
             _service.MultipleFeedingDataManual(segmenIds, UserId, period);
@@ -112,7 +112,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("GenerateDataReport")]
         [Logger("Proccesing Generate Data Report")]
-        [SelridexWebApiAuthorize("13", "Run Process")]
+        [SelridexWebApiAuthorize(DataFeedingModule.ModuleId, "Run Process")]
         public HttpResponseMessage GenerateDataReport([FromBody] IEnumerable<GenerateParam> GenerateParams)
         {
             if (GenerateParams == null || !GenerateParams.Any())
@@ -137,7 +137,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpGet]
         [Route("KillProccessJob")]
         [Logger("Kill Proccess Job")]
-        [SelridexWebApiAuthorize("13", "Run Feeding,Run Process")]
+        [SelridexWebApiAuthorize(DataFeedingModule.ModuleId, "Run Feeding,Run Process")]
         public HttpResponseMessage KillProccessJob(string segmenIds, string jobType)
         {
             _service.KillProccessJob(segmenIds, jobType);

@@ -53,7 +53,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("SaveReportTablePeriodFile")]
         [Logger("Save Report Table Period File")]
-        [SelridexWebApiAuthorize("7047", "Upload File")]
+        [SelridexWebApiAuthorize(ReportablePeriodFileModule.ModuleId, "Upload File")]
         public async Task<IHttpActionResult> SaveReportTablePeriodFile(string fileName, int processBy, bool isFile)
         {
             await _service.ImportReportTablePeriodFile(fileName, this.UserId, isFile);

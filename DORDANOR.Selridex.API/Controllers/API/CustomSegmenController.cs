@@ -59,7 +59,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("Publish")]
         [LoggerAttribute("Publish Segmen")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Publish")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Publish")]
         public async Task<IHttpActionResult> Publish(int id)
         {
             var segmen = await _service.FindAsync(id);
@@ -95,7 +95,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("SaveMapping")]
         [LoggerAttribute("Save Mapping Segmen")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Map To Source")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Map To Source")]
         public IHttpActionResult SaveMapping(int id, [FromBody] Segmen segmen)
         {
             if (segmen == null)
@@ -127,7 +127,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("SaveHeader")]
         [LoggerAttribute("Save Header Segmen")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Set Header,Set File Name")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Set Header,Set File Name")]
         public async Task<IHttpActionResult> SaveHeader(int id, [FromBody] FileNameHeader fileNameHeader)
         {
             if (fileNameHeader == null)
@@ -313,7 +313,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("CorrectionDataReport")]
         [LoggerAttribute("Save Correction Data Report")]
-        [SelridexWebApiAuthorize(Menu = "15,6027,7034,7035", Action = "Correction By Form")]
+        [SelridexWebApiAuthorize(Menu = CorrectionModule.ModuleId, Action = "Correction By Form")]
         public async Task<HttpResponseMessage> CorrectionDataReport(int segmenId, int period, [FromBody]IEnumerable<string> datas)
         {
             bool isExtended = _configService.IsExtendedVersion(CompanyId);
@@ -763,7 +763,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("Archive")]
         [LoggerAttribute("Archiving Data Report")]
-        [SelridexWebApiAuthorize(Menu = "14", Action = "Archive")]
+        [SelridexWebApiAuthorize(Menu = SegmentRoutineModule.ModuleId, Action = "Archive")]
         public async Task<HttpResponseMessage> Archive([FromBody]string[] parameters)
         {
             string[] parameter = parameters.FirstOrDefault().Split('|');
@@ -789,7 +789,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("CorrectionDataReportByExcel")]
         [LoggerAttribute("Save Correction Data Report By Excel")]
-        [SelridexWebApiAuthorize(Menu = "15,6027,7034,7035", Action = "Correction By Excel")]
+        [SelridexWebApiAuthorize(Menu = CorrectionModule.ModuleId, Action = "Correction By Excel")]
         public HttpResponseMessage CorrectionDataReportByExcel([FromBody]string[] parameters)
         {
             bool isExtended = _configService.IsExtendedVersion(CompanyId);
@@ -921,7 +921,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("DeleteDataReportItem")]
         [LoggerAttribute("Delete Data Report Item")]
-        [SelridexWebApiAuthorize(Menu = "15", Action = "Delete")]
+        [SelridexWebApiAuthorize(Menu = ReportManagementModule.ModuleId, Action = "Delete")]
         public async Task<HttpResponseMessage> DeleteDataReportItem(int segmenId, int dataId, int period)
         {
             if (!SelridexWebApiCorrection.OnAction(period))
@@ -984,7 +984,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpGet]
         [Route("DownloadTemplateMappingTable")]
         [LoggerAttribute("Download Mapping Table Template")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Maaping Data Source By Excel")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Maaping Data Source By Excel")]
         public HttpResponseMessage DownloadTemplateMappingTable()
         {
             string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
@@ -1009,7 +1009,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("ImportTemplateMappingTable")]
         [LoggerAttribute("Import Template Mapping Table")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Maaping Data Source By Excel")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Maaping Data Source By Excel")]
         public IHttpActionResult ImportTemplateMappingTable(string fileName, int dataSourceId)
         {
             var validation = _service.ImportTemplateMappingTable(fileName, dataSourceId, UserId);

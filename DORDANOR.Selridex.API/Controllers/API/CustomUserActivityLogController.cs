@@ -122,7 +122,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
         [HttpGet]
         [Route("ClearActivityLog")]
-        [SelridexWebApiAuthorize("6032", "Clear")]
+        [SelridexWebApiAuthorize(UserActivityLogModule.ModuleId, "Clear")]
         public IHttpActionResult ClearActivityLog(int typeLog)
         {
             _service.ClearActivityLog(typeLog, CompanyId);

@@ -58,7 +58,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("ValidationProcess")]
         [Logger("Get Validation Process")]
-        [SelridexWebApiAuthorize("14", "Validation")]
+        [SelridexWebApiAuthorize(SegmentRoutineModule.ModuleId, "Validation")]
         public async Task<HttpResponseMessage> ValidationProcess([FromBody]string segmenIds, int year, int month)
         {
             var startRunning = DateTime.Now;
@@ -86,7 +86,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("ValidationPartialProcess")]
         [Logger("Get Validation Partial Process")]
-        [SelridexWebApiAuthorize("7035", "Validation")]
+        [SelridexWebApiAuthorize(PartialReportModule.ModuleId, "Validation")]
         public async Task<HttpResponseMessage> ValidationPartialProcess([FromBody]string segmenIds, int year, int month)
         {
 
@@ -267,7 +267,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("CorrectionDataReport")]
         [Logger("Save Correction Data Report")]
-        [SelridexWebApiAuthorize("15,6027,7034,7035", "Correction By Form")]
+        [SelridexWebApiAuthorize(CorrectionModule.ModuleId, "Correction By Form")]
         public async Task<HttpResponseMessage> CorrectionDataReport(int segmenId, int period, [FromBody]IEnumerable<string> datas)
         {
             if (!_configService.IsExtendedVersion(CompanyId))
@@ -295,7 +295,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("CorrectionDataReportByExcel")]
         [Logger("Save Correction Data Report By Excel")]
-        [SelridexWebApiAuthorize("15,6027,7034,7035", "Correction By Excel")]
+        [SelridexWebApiAuthorize(CorrectionModule.ModuleId, "Correction By Excel")]
         public HttpResponseMessage CorrectionDataReportByExcel([FromBody]string[] parameters)
         {
             if (!_configService.IsExtendedVersion(CompanyId))
@@ -317,7 +317,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("DeleteDataReportItem")]
         [Logger("Delete Data Report Item")]
-        [SelridexWebApiAuthorize("15", "Delete")]
+        [SelridexWebApiAuthorize(ReportManagementModule.ModuleId, "Delete")]
         public async Task<HttpResponseMessage> DeleteDataReportItem(int segmenId, int dataId, int period)
         {
             await _serviceSegmen.DeleteDataReportItem(segmenId, dataId, period, UserId);
