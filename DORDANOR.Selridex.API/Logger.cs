@@ -40,10 +40,10 @@ namespace DORDANOR.Selridex.API
             logger.Debug(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
-        public static void Debug(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Debug(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
@@ -51,16 +51,16 @@ namespace DORDANOR.Selridex.API
             logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
-        public static void Debug(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Debug(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action,
-             Exception _exception)
+             Exception exception)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
             ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+            logger.Debug(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), exception);
         }
 
         public static void Info(LoggerModel loggerInfo)
@@ -75,10 +75,10 @@ namespace DORDANOR.Selridex.API
             logger.Info(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
-        public static void Info(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Info(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
@@ -86,16 +86,16 @@ namespace DORDANOR.Selridex.API
             logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
-        public static void Info(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Info(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action,
-            Exception _exception)
+            Exception exception)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
             ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+            logger.Info(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), exception);
         }
 
         public static void Warning(LoggerModel loggerInfo)
@@ -109,10 +109,10 @@ namespace DORDANOR.Selridex.API
         }
 
 
-        public static void Warning(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Warning(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
@@ -120,16 +120,16 @@ namespace DORDANOR.Selridex.API
             logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
-        public static void Warning(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Warning(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action,
-            Exception _exception)
+            Exception exception)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
             ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+            logger.Warn(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), exception);
         }
 
         public static void Error(LoggerModel loggerInfo)
@@ -143,10 +143,10 @@ namespace DORDANOR.Selridex.API
         }
 
 
-        public static void Error(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Error(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
@@ -155,16 +155,16 @@ namespace DORDANOR.Selridex.API
         }
 
 
-        public static void Error(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Error(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action,
-            Exception _exception)
+            Exception exception)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
             ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Error(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+            logger.Error(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), exception);
         }
 
         public static void Fatal(LoggerModel loggerInfo)
@@ -177,10 +177,10 @@ namespace DORDANOR.Selridex.API
             logger.Fatal(LoggerMessage.GetLogTypeString(loggerInfo.MessageType, loggerInfo.ControllerName), loggerInfo.Exception);
         }
 
-        public static void Fatal(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Fatal(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
@@ -188,16 +188,16 @@ namespace DORDANOR.Selridex.API
             logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName));
         }
 
-        public static void Fatal(ILog logManager, LoggerMessage.TypeMessage typeMessage,
+        public static void Fatal(ILog log, LoggerMessage.TypeMessage typeMessage,
             string message, string controllerName, string methodType, string action,
-            Exception _exception)
+            Exception exception)
         {
-            logger = logManager;
+            logger = log;
 
             ThreadContext.Properties["MethodName"] = methodType;
             ThreadContext.Properties["Action"] = action;
             ThreadContext.Properties["CompanyId"] = LoggerUserProperties.GetCompanyByUser;
-            logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), _exception);
+            logger.Fatal(LoggerMessage.GetLogTypeString(typeMessage, message, controllerName), exception);
         }
     }
 }
