@@ -155,13 +155,13 @@ namespace DORDANOR.Selridex.API.Controllers
         [WebApiAuthorize(new[] { "Sys Admin", "Admin" })]
         public async Task<IHttpActionResult> Delete([FromODataUri] int key)
         {
-            var companyReportingType = await _service.Queryable().Where(o => o.CompanyId == key).ToListAsync();
-            if (companyReportingType == null || !companyReportingType.Any())
+            var companyReportingTypes = await _service.Queryable().Where(o => o.CompanyId == key).ToListAsync();
+            if (companyReportingTypes == null || !companyReportingTypes.Any())
             {
                 return NotFound();
             }
 
-            foreach (var crt in companyReportingType)
+            foreach (var crt in companyReportingTypes)
             {
                 _service.Delete(crt);
             }
