@@ -59,7 +59,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("Publish")]
         [LoggerAttribute("Publish Segmen")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Publish")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Publish")]
         public async Task<IHttpActionResult> Publish(int id)
         {
             var segmen = await _service.FindAsync(id);
@@ -95,7 +95,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("SaveMapping")]
         [LoggerAttribute("Save Mapping Segmen")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Map To Source")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Map To Source")]
         public IHttpActionResult SaveMapping(int id, [FromBody] Segmen segmen)
         {
             if (segmen == null)
@@ -127,7 +127,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("SaveHeader")]
         [LoggerAttribute("Save Header Segmen")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Set Header,Set File Name")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Set Header,Set File Name")]
         public async Task<IHttpActionResult> SaveHeader(int id, [FromBody] FileNameHeader fileNameHeader)
         {
             if (fileNameHeader == null)
@@ -313,7 +313,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("CorrectionDataReport")]
         [LoggerAttribute("Save Correction Data Report")]
-        [SelridexWebApiAuthorize(Menu = "15,6027,7034,7035", Action = "Correction By Form")]
+        [SelridexWebApiAuthorize(Menu = CorrectionModule.ModuleId, Action = "Correction By Form")]
         public async Task<HttpResponseMessage> CorrectionDataReport(int segmenId, int period, [FromBody]IEnumerable<string> datas)
         {
             bool isExtended = _configService.IsExtendedVersion(CompanyId);
@@ -377,8 +377,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public Data<DataVersionReport> GetListDataVersionReport(int segmenId, int year, int month, int pageIndex, int pageSize)
         {
-            Data<DataVersionReport> result = _service.GetListDataVersionReport(segmenId, year, month, pageIndex, pageSize);
-            return result;
+            return _service.GetListDataVersionReport(segmenId, year, month, pageIndex, pageSize);
         }
 
         /// <summary>
@@ -395,7 +394,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadTxt(int segmenId, int year, int month, int typeFile)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -408,7 +407,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
             string tempTypeFile = (typeFile != 4) ? typeFile.ToString() : "5-Partial";
 
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", segmenId, period, CompanyId, tempTypeFile, ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
@@ -430,7 +429,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcel(int segmenId, int year, int month)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -440,7 +439,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", segmenId, period, CompanyId, 2, ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
@@ -465,7 +464,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcelErrorValidation(int segmenId, int year, int month, int fileType)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -475,14 +474,14 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
             string fileName = FileWatcher.GetFileName(segmen, fileType, period, "zip", null);
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             if (!File.Exists(filePath))
             {
                 if (fileType == 15)
                 {
                     fileName = FileWatcher.GetFileName(segmen, 16, period, "zip", null);
-                    filePath = System.IO.Path.Combine(Path, fileName);
+                    filePath = System.IO.Path.Combine(path, fileName);
                     if (!File.Exists(filePath))
                     {
                         Logger.Warning(LoggerController.Controller(typeof(Segmen)), LoggerMessage.TypeMessage.Request, "File not found : " + fileName, "Segmen", "GET", "DownloadExcelErrorValidation");
@@ -516,8 +515,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcelTemplate(int segmenId, int year, int month, int typeFile)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
-            string Code = _configService.FindCompanyIdentify(CompanyId);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string companyCode = _configService.FindCompanyIdentify(CompanyId);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -528,8 +527,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
             _service.ExportTemplateFile(segmenId, year, month, typeFile);
                 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
-            string fileName = string.Format("{0}.{1}.{2}.{3}.xlsx", Code, year, month, segmen.Code);
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string fileName = string.Format("{0}.{1}.{2}.{3}.xlsx", companyCode, year, month, segmen.Code);
+            string filePath = System.IO.Path.Combine(path, fileName);
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"),
                 () =>
                 {
@@ -552,10 +551,10 @@ namespace DORDANOR.Selridex.API.Controllers.API
             fileDownload.UserId = UserId;
             _service.MultipleDownload(fileDownload);
 
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             string tempTypeFile = (fileDownload.ExtensionType > 3) ? fileDownload.ExtensionType.ToString() + "-Partial" : fileDownload.ExtensionType.ToString();
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", fileDownload.Period, CompanyId, tempTypeFile, fileDownload.FileType, ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"), () => {
                 _service.ExportFromMultipleDownload(fileDownload);
@@ -592,7 +591,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [WebApiAuthorize(Roles = "Sys Admin,Admin,User")]
         public HttpResponseMessage DownloadExcelPartial(int segmenId, int year, int month)
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
@@ -602,7 +601,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
 
             int period = int.Parse(year + "" + month.ToString().PadLeft(2, '0'));
             string fileName = string.Format("{0}-{1}-{2}{3}{4}", segmenId, period, CompanyId, "4-Partial", ".zip");
-            string filePath = System.IO.Path.Combine(Path, fileName);
+            string filePath = System.IO.Path.Combine(path, fileName);
 
             return MediaTypeResponse(fileName, filePath, new MediaTypeHeaderValue("application/x-zip-compressed"),
                 () =>
@@ -764,7 +763,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("Archive")]
         [LoggerAttribute("Archiving Data Report")]
-        [SelridexWebApiAuthorize(Menu = "14", Action = "Archive")]
+        [SelridexWebApiAuthorize(Menu = SegmentRoutineModule.ModuleId, Action = "Archive")]
         public async Task<HttpResponseMessage> Archive([FromBody]string[] parameters)
         {
             string[] parameter = parameters.FirstOrDefault().Split('|');
@@ -790,7 +789,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("CorrectionDataReportByExcel")]
         [LoggerAttribute("Save Correction Data Report By Excel")]
-        [SelridexWebApiAuthorize(Menu = "15,6027,7034,7035", Action = "Correction By Excel")]
+        [SelridexWebApiAuthorize(Menu = CorrectionModule.ModuleId, Action = "Correction By Excel")]
         public HttpResponseMessage CorrectionDataReportByExcel([FromBody]string[] parameters)
         {
             bool isExtended = _configService.IsExtendedVersion(CompanyId);
@@ -922,7 +921,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("DeleteDataReportItem")]
         [LoggerAttribute("Delete Data Report Item")]
-        [SelridexWebApiAuthorize(Menu = "15", Action = "Delete")]
+        [SelridexWebApiAuthorize(Menu = ReportManagementModule.ModuleId, Action = "Delete")]
         public async Task<HttpResponseMessage> DeleteDataReportItem(int segmenId, int dataId, int period)
         {
             if (!SelridexWebApiCorrection.OnAction(period))
@@ -985,11 +984,11 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpGet]
         [Route("DownloadTemplateMappingTable")]
         [LoggerAttribute("Download Mapping Table Template")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Maaping Data Source By Excel")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Maaping Data Source By Excel")]
         public HttpResponseMessage DownloadTemplateMappingTable()
         {
-            string Path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
-            string filePath = System.IO.Path.Combine(Path, "Template", "MappingTable-Template.xls");
+            string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
+            string filePath = System.IO.Path.Combine(path, "Template", "MappingTable-Template.xls");
             
             if (!File.Exists(filePath))
             {
@@ -1010,7 +1009,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [HttpPost]
         [Route("ImportTemplateMappingTable")]
         [LoggerAttribute("Import Template Mapping Table")]
-        [SelridexWebApiAuthorize(Menu = "7", Action = "Maaping Data Source By Excel")]
+        [SelridexWebApiAuthorize(Menu = MasterSegmentModule.ModuleId, Action = "Maaping Data Source By Excel")]
         public IHttpActionResult ImportTemplateMappingTable(string fileName, int dataSourceId)
         {
             var validation = _service.ImportTemplateMappingTable(fileName, dataSourceId, UserId);

@@ -117,14 +117,12 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Route("GetListProcessTime")]
         public IEnumerable<ProcessTime> GetListProcessTime(int segmenId, int period, string type)
         {
-            var results = _service.GetListProcessTime(segmenId, period, type);
-
-            return results;
+            return _service.GetListProcessTime(segmenId, period, type);
         }
 
         [HttpGet]
         [Route("ClearActivityLog")]
-        [SelridexWebApiAuthorize("6032", "Clear")]
+        [SelridexWebApiAuthorize(UserActivityLogModule.ModuleId, "Clear")]
         public IHttpActionResult ClearActivityLog(int typeLog)
         {
             _service.ClearActivityLog(typeLog, CompanyId);
