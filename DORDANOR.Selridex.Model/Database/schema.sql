@@ -752,7 +752,7 @@ CREATE TABLE `dbo`.`ValidationCorrectionLogDetail` (
     `Message` LONGTEXT NULL,
     PRIMARY KEY (`ValidationCorrectionLogDetailId`)
 );
--- Administration (issue 7): the link tables of users, groups, roles, permissions and navigation
+-- Administration: the link tables of users, groups, roles, permissions and navigation
 -- details (above) cascade on delete, so that deleting either end takes its links; and the
 -- template fields of the Initial* rows that GenerateInitialData copies to each new company.
 ALTER TABLE `dbo`.`InitialSegmen` ADD COLUMN IF NOT EXISTS `Code` LONGTEXT NULL,

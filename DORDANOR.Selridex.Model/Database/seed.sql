@@ -159,7 +159,7 @@ VALUES (1, 0, 0, 0, 0, 0, 0, 0, 0, 1);
 -- The month of the reporting period relative to the database server's (EndDayOfPeriodReporting):
 -- -1 last, 0 current, 1 next, the choices of GET api/Segmen/GetListSystemDate.
 INSERT INTO `dbo`.`AppConfig` (`Name`, `Value`, `Category`) VALUES ('SystemDate', '-1', 'System');
--- Administration (issue 7): the Sys Admin pages of the menus (api/Navigation/SysAdmin), and a
+-- Administration: the Sys Admin pages of the menus (api/Navigation/SysAdmin), and a
 -- small template that GenerateInitialData copies to each new company: a delimiter, a file-name
 -- header with two details, two references, and a segment with three columns, a conditional on
 -- the last one and its detail (on a "Monthly" reportable period when there is none yet).
