@@ -13,11 +13,11 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Model
         private IEnumerable<NavigationDetail> _navigationDetails;
         private User _user;
 
-        public CustomUser(User _user)
+        public CustomUser(User user)
         {
             // Assigns through the virtual User property, so a subclass override of its setter runs
             // before the subclass constructor body.
-            User = _user;
+            User = user;
         }
 
         public bool IsExtendedVersion { get => _isExtendedVersion; set => _isExtendedVersion = value; }
