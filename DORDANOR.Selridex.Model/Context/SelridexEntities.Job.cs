@@ -136,9 +136,9 @@ namespace DORDANOR.Selridex.Model.Context
             };
         }
 
-        public void GenerateDataReport(GenerateParam GenerateParam)
+        public void GenerateDataReport(GenerateParam generateParam)
         {
-            Generate(GenerateParam);
+            Generate(generateParam);
         }
 
         /// <summary>

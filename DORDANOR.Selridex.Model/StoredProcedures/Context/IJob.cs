@@ -15,7 +15,7 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Context
         void FeedingDataManual(int? segmenId, int? processBy, int? period);
         void MultipleFeedingData(int? segmenId, int? processBy, int? period);
         Data<DataFeeding> GetListDataFeeding(int? companyId, int pageNumber, int pageSize);
-        void GenerateDataReport(GenerateParam GenerateParam);
+        void GenerateDataReport(GenerateParam generateParam);
         IEnumerable<JobQueue> GetListJobQueue();
         /// <summary>
         /// Several segments travel as one string, together with the job type to stop.
