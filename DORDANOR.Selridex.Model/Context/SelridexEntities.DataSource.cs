@@ -91,9 +91,9 @@ namespace DORDANOR.Selridex.Model.Context
         /// Records the link of an Oracle source, named after the data source; the procedures
         /// reach the source from the row itself.
         /// </summary>
-        public void AddOracleServerLink(int datasourceId)
+        public void AddOracleServerLink(int dataSourceId)
         {
-            Database.ExecuteSqlCommand("UPDATE DataSource SET LinkServer = @p0 WHERE DataSourceId = @p1", "ORACLE_" + datasourceId, datasourceId);
+            Database.ExecuteSqlCommand("UPDATE DataSource SET LinkServer = @p0 WHERE DataSourceId = @p1", "ORACLE_" + dataSourceId, dataSourceId);
         }
 
         public void EncryptPasswordDataSource(int dataSourceId, string passwordText)
@@ -112,7 +112,7 @@ namespace DORDANOR.Selridex.Model.Context
         /// The soft delete of UpdateDataSource: the segments mapped to the source are unpublished,
         /// their columns unmapped, and the source marked deleted.
         /// </summary>
-        public Task<int> DeleteDataSource(int datasourceId, int processBy)
+        public Task<int> DeleteDataSource(int dataSourceId, int processBy)
         {
             return Database.ExecuteSqlCommandAsync(
                 "UPDATE Segmen SET IsPublished = 0, ModifiedBy = @p1, ModifiedDate = NOW(3)"
@@ -120,7 +120,7 @@ namespace DORDANOR.Selridex.Model.Context
                 + " UPDATE SegmenDetail SET DataSourceId = NULL, SourceTableName = NULL, SourceColumnName = NULL,"
                 + " IsReplaceActive = 0, Version = 0, ModifiedBy = @p1, ModifiedDate = NOW(3) WHERE DataSourceId = @p0;"
                 + " UPDATE DataSource SET IsDeleted = 1, ModifiedBy = @p1, ModifiedDate = NOW(3) WHERE DataSourceId = @p0",
-                datasourceId, processBy);
+                dataSourceId, processBy);
         }
 
         private static string PasswordKey => ConfigurationManager.AppSettings["DataSourcePasswordKey"];

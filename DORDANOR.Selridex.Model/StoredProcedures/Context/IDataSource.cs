@@ -24,13 +24,13 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Context
         int? TestConnectionOracle(string hostName, int? port, string userName, string password, string serviceName);
         int? TestConnectionSqlServer(string serverName, int? port, string userName, string password);
         DynamicDto GetSampleDataCsv(string filePath, int? delimiterId, int? firstRow);
-        void AddOracleServerLink(int datasourceId);
+        void AddOracleServerLink(int dataSourceId);
         /// <summary>
         /// Plain password text goes in, but only the data source id comes back out.
         /// </summary>
         void EncryptPasswordDataSource(int dataSourceId, string passwordText);
         string DecryptPasswordDataSource(int dataSourceId);
-        Task<int> DeleteDataSource(int datasourceId, int processBy);
+        Task<int> DeleteDataSource(int dataSourceId, int processBy);
 
     }
 }
