@@ -136,9 +136,9 @@ namespace DORDANOR.Selridex.Service
             list.Content.Column = columns;
             return list;
         }
-        public DynamicDto GetDataRepositorItem(int segmenId, int dataId)
+        public DynamicDto GetDataRepositoryItem(int segmenId, int dataId)
         {
-          return  _customStoredProcedures.GetDataRepositorItem(segmenId, dataId);
+          return  _customStoredProcedures.GetDataRepositoryItem(segmenId, dataId);
         }
 
         public void SubmitRepository(SelridexRepositoryCorrection entity, int processBy)

@@ -53,7 +53,7 @@ namespace DORDANOR.Selridex.Model.Context
         /// The repository row dataId (none when there is no such row): Id, then the columns of the
         /// current version.
         /// </summary>
-        public DynamicDto GetDataRepositorItem(int segmenId, int dataId)
+        public DynamicDto GetDataRepositoryItem(int segmenId, int dataId)
         {
             var segmen = Segmen.FirstOrDefault(o => o.SegmenId == segmenId);
             if (segmen == null || segmen.Version == 0)

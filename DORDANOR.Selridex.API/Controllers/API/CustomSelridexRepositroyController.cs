@@ -54,7 +54,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [LoggerAttribute("Get Data Selridex Repositor Item")]
         public DynamicDto GetDataRepositorItem(SelridexRepositoryParamModel param)
         {
-            var data = _service.GetDataRepositorItem(param.SegmenId, param.DataId.Value);
+            var data = _service.GetDataRepositoryItem(param.SegmenId, param.DataId.Value);
             return data;
         }
 

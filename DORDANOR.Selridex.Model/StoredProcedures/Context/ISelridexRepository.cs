@@ -8,7 +8,7 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Context
     public interface ISelridexRepository
     {
         Data<DynamicDto> GetListDataRepository(int segmenId, string parameterSearch, int pageNumber, int pageSize);
-        DynamicDto GetDataRepositorItem(int segmenId, int dataId);
+        DynamicDto GetDataRepositoryItem(int segmenId, int dataId);
         /// <summary>
         /// Names and values are two parallel strings, so their order has to match item by item.
         /// </summary>
