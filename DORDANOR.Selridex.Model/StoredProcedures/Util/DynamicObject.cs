@@ -87,10 +87,10 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
                     var listRaw = new List<object>();
                     {
                         var columns = new List<string>();
-                        DataTable schemaTable = ds.Tables[tableNumber];
-                        if (schemaTable != null)
-                            columns.AddRange(schemaTable?.Columns.Cast<DataColumn>().Select(col => col.ColumnName));
-                        var colCount = schemaTable?.Columns.Count;
+                        DataTable table = ds.Tables[tableNumber];
+                        if (table != null)
+                            columns.AddRange(table?.Columns.Cast<DataColumn>().Select(col => col.ColumnName));
+                        var colCount = table?.Columns.Count;
 
                         var rows = ds.Tables[tableNumber]?.Rows;
 
