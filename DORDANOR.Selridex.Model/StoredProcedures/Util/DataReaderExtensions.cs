@@ -51,11 +51,9 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
         {
             IList<PropertyInfo> properties = typeof(T).GetProperties().ToList();
             var result = new List<T>();
-            T item;
-            foreach (var row in table.Rows)
+            foreach (DataRow row in table.Rows)
             {
-                item = CreateItemFromRow<T>((DataRow)row, properties);
-                result.Add(item);
+                result.Add(CreateItemFromRow<T>(row, properties));
             }
 
             return result;

@@ -18,9 +18,8 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
             DynamicDto result = new DynamicDto();
 
             var listRaw = new List<object>();
-            IDataReader reader;
             // Disposing the reader ends the read before the command's connection is reused.
-            using (reader = cmd.ExecuteReader())
+            using (var reader = cmd.ExecuteReader())
             {
                 var columns = new List<string>();
                 DataTable schemaTable = reader.GetSchemaTable();
