@@ -53,7 +53,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [LoggerAttribute("Get Data Selridex Repositor Item")]
         public DynamicDto GetDataRepositorItem(SelridexRepositoryParamModel param)
         {
-            return _service.GetDataRepositorItem(param.SegmenId, param.DataId.Value);
+            return _service.GetDataRepositoryItem(param.SegmenId, param.DataId.Value);
         }
 
         [HttpPost]

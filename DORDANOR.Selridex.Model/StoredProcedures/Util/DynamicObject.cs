@@ -18,9 +18,8 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
             DynamicDto result = new DynamicDto();
 
             var listRaw = new List<object>();
-            IDataReader reader;
             // Disposing the reader ends the read before the command's connection is reused.
-            using (reader = cmd.ExecuteReader())
+            using (var reader = cmd.ExecuteReader())
             {
                 var columns = new List<string>();
                 DataTable schemaTable = reader.GetSchemaTable();
@@ -87,10 +86,10 @@ namespace DORDANOR.Selridex.Model.StoredProcedures.Util
                     var listRaw = new List<object>();
                     {
                         var columns = new List<string>();
-                        DataTable schemaTable = ds.Tables[tableNumber];
-                        if (schemaTable != null)
-                            columns.AddRange(schemaTable?.Columns.Cast<DataColumn>().Select(col => col.ColumnName));
-                        var colCount = schemaTable?.Columns.Count;
+                        DataTable table = ds.Tables[tableNumber];
+                        if (table != null)
+                            columns.AddRange(table?.Columns.Cast<DataColumn>().Select(col => col.ColumnName));
+                        var colCount = table?.Columns.Count;
 
                         var rows = ds.Tables[tableNumber]?.Rows;
 
