@@ -147,13 +147,13 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (entity.IsPublished)
             {
-                var some = repository.GetRepository<SegmenDetail>().Queryable().Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == entity.SegmenId && o.Version == entity.Version).ToList();
+                var storedDetails = repository.GetRepository<SegmenDetail>().Queryable().Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == entity.SegmenId && o.Version == entity.Version).ToList();
 
                 // This computes the non-default rows (a null IsDefault counts as non-default) that
                 // were removed from the posted set. The result is not used afterwards.
-                var result = some.Where(o => o.IsDefault != true).ToList().Except(entity.SegmenDetail.Where(o => o.IsDefault != true), add => add.SegmenDetailId).ToList();
+                var result = storedDetails.Where(o => o.IsDefault != true).ToList().Except(entity.SegmenDetail.Where(o => o.IsDefault != true), add => add.SegmenDetailId).ToList();
 
-                some.ForEach(o =>
+                storedDetails.ForEach(o =>
                 {
                     var data = entity.SegmenDetail.FirstOrDefault(o1 => o1.SegmenDetailId == o.SegmenDetailId);
                     // A stored row that is absent from the posted set has its source mapping
@@ -183,9 +183,9 @@ namespace DORDANOR.Selridex.Repository.Repositories
             }
             else
             {
-                var some = repository.GetRepository<SegmenDetail>().Queryable().Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == entity.SegmenId && o.Version == 0).ToList();
+                var storedDetails = repository.GetRepository<SegmenDetail>().Queryable().Include("Conditional.ConditionalDetail").Where(o => o.SegmenId == entity.SegmenId && o.Version == 0).ToList();
 
-                foreach (var o in some)
+                foreach (var o in storedDetails)
                 {
                     var data = entity.SegmenDetail.FirstOrDefault(o1 => o1.SegmenDetailId == o.SegmenDetailId);
                     if (data != null)
@@ -212,10 +212,10 @@ namespace DORDANOR.Selridex.Repository.Repositories
             _context.Entry(entityDB).State = EntityState.Modified;
             entityDB.ObjectState = ObjectState.Modified;
 
-            var result1 = _context.Entry(entityDB);
+            var entry = _context.Entry(entityDB);
             // Copies the posted scalar values, including Version and IsPublished, onto the tracked
             // segment row.
-            result1.CurrentValues.SetValues(entity);
+            entry.CurrentValues.SetValues(entity);
         }
 
         public static void SaveDataMapper(this IRepository<SegmenDetail> repository, SegmenDetail entity)
@@ -387,7 +387,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
         public static void InsertSegmentRelation(this IRepository<SegmentRelation> repository, IEnumerable<SegmentRelation> entities)
         {
             _context = repository.GetContext();
-            DbSet<SegmentRelation> _dbSetSegmentRelation = _context.Set<SegmentRelation>();
+            DbSet<SegmentRelation> dbSetSegmentRelation = _context.Set<SegmentRelation>();
 
             if (_context == null) return;
 
@@ -403,7 +403,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     {
                         _context.Entry(data).State = System.Data.Entity.EntityState.Deleted;
                         data.ObjectState = ObjectState.Deleted;
-                        _dbSetSegmentRelation.Attach(data);
+                        dbSetSegmentRelation.Attach(data);
                         _context.SyncObjectState(data);
                     }
                 }
@@ -411,7 +411,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 _context.Entry(entity).State = System.Data.Entity.EntityState.Added;
                 entity.ObjectState = ObjectState.Added;
                 if (_context.Entry(entity).State == EntityState.Detached)
-                    _dbSetSegmentRelation.Attach(entity);
+                    dbSetSegmentRelation.Attach(entity);
                 _context.SyncObjectState(entity);
             });
         }
@@ -425,17 +425,17 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             // This yields one entry per SourceSegmenCode. The first row of each group supplies the
             // primary key column name, so other source columns under the same code are dropped.
-            IEnumerable<SegmentRelation> queryDetailss = from x in segmenRelations
+            IEnumerable<SegmentRelation> queryDetails = from x in segmenRelations
                                                          group x by x.SourceSegmenCode into g
                                                          select g.First();
-            queryDetailss.ToList().ForEach(item =>
+            queryDetails.ToList().ForEach(item =>
             {
                 var result = new CustomSegmenRelation();
                 result.PrimaryTableName = item.SourceSegmenCode;
                 result.primaryKey = item.SourceColumnName;
                 result.Relations = new List<CustomSegmenRelationDetail>();
 
-                var resultDetailss = new List<CustomSegmenRelationDetail>();
+                var resultDetails = new List<CustomSegmenRelationDetail>();
 
                 var lstDetails = segmenRelations.Where(o => o.SourceSegmenCode == item.SourceSegmenCode).ToList();
 
@@ -446,10 +446,10 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     // fills ForignTableName. Consumers read the fields in that crossed order.
                     detail.ForignKey = itemDest.DestSegmenCode;
                     detail.ForignTableName = itemDest.DestColumnName;
-                    resultDetailss.Add(detail);
+                    resultDetails.Add(detail);
                 });
 
-                result.Relations = resultDetailss;
+                result.Relations = resultDetails;
                 results.Add(result);
             });
 
@@ -510,8 +510,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
                         destinationPathFile = Path.Combine(selridexFilePath, "DirTxtFiles", $"Temp{fileDownload.Period}-{fileDownload.CompanyId}{ext}-{fileDownload.UserId}");
                         break;
                     case 2:
-                        var downloadFlderName = $"{fileDownload.Period}-{fileDownload.CompanyId}{ext}";
-                        destinationPathFile = Path.Combine(AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.DownloadPath), downloadFlderName);
+                        var downloadFolderName = $"{fileDownload.Period}-{fileDownload.CompanyId}{ext}";
+                        destinationPathFile = Path.Combine(AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.DownloadPath), downloadFolderName);
                         break;
                 }
 
@@ -563,18 +563,18 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             _context.Entry(entity).State = EntityState.Modified;
             entity.ObjectState = ObjectState.Modified;
-            var result1 = _context.Entry(entity);
-            result1.CurrentValues.SetValues(entity);
+            var entry = _context.Entry(entity);
+            entry.CurrentValues.SetValues(entity);
         }
 
         private static void InsertConditionalValidation(this IRepository<Segmen> repository, SegmenDetail segmenDetail, IEnumerable<Conditional> conditionals)
         {
-            var temoConditionalDetails = new List<ConditionalDetail>();
+            var conditionalDetails = new List<ConditionalDetail>();
             foreach (var conditional in conditionals)
             {
                 // Details are copied out and the navigations are cleared so that attaching the
                 // conditional does not also attach its children and reference objects.
-                temoConditionalDetails = conditional.ConditionalDetail.ToList();
+                conditionalDetails = conditional.ConditionalDetail.ToList();
 
                 conditional.ConditionalDetail = null;
                 conditional.Operation1 = null;
@@ -586,17 +586,17 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 _context.Set<Conditional>().Attach(conditional);
                 _context.SyncObjectState(conditional);
 
-                foreach (var temoConditionalDetail in temoConditionalDetails)
+                foreach (var conditionalDetail in conditionalDetails)
                 {
-                    temoConditionalDetail.Conditional = null;
-                    temoConditionalDetail.Operation1 = null;
+                    conditionalDetail.Conditional = null;
+                    conditionalDetail.Operation1 = null;
 
                     // ConditionalId is read before SaveChanges, so for new conditionals it still
                     // holds the pre-save value.
-                    temoConditionalDetail.ConditionalId = conditional.ConditionalId;
-                    temoConditionalDetail.ObjectState = ObjectState.Added;
-                    _context.Set<ConditionalDetail>().Attach(temoConditionalDetail);
-                    _context.SyncObjectState(temoConditionalDetail);
+                    conditionalDetail.ConditionalId = conditional.ConditionalId;
+                    conditionalDetail.ObjectState = ObjectState.Added;
+                    _context.Set<ConditionalDetail>().Attach(conditionalDetail);
+                    _context.SyncObjectState(conditionalDetail);
                 }
             }
         }
@@ -613,7 +613,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                                      .Include("SegmenDetail")
                                      .FirstOrDefault(o => o.SegmenId == entity.SegmenId);
 
-            var db = repository.GetRepository<DefaultSegmenDetail>().Queryable();
+            var defaultColumns = repository.GetRepository<DefaultSegmenDetail>().Queryable();
 
             foreach (var currentDetail in entity.SegmenDetail)
             {
@@ -627,7 +627,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
                     // IsDefault is recomputed from the default-column table by an exact ColumnName
                     // match after the posted values are copied, whatever the client sent.
-                    existingDetail.IsDefault = db.Any(o=>o.ColumnName == existingDetail.ColumnName);
+                    existingDetail.IsDefault = defaultColumns.Any(o=>o.ColumnName == existingDetail.ColumnName);
                 }
             };
         }
