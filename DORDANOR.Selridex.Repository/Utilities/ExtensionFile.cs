@@ -50,22 +50,22 @@ namespace DORDANOR.Selridex.Repository.Utilities
                     int columnCount = segmenDetailData.Count;
                     // The Create\Delete flag goes one column past the last segment column, so 5
                     // details put it in column 6.
-                    int i = columnCount + 1;
+                    int flagColumn = columnCount + 1;
                     var referenceCategoryList = new List<CustomReferenceModel>();
-                    int _i = 1;
+                    int column = 1;
                     segmenDetailData.ForEach(c =>
                     {
-                        sheet.Cells[1, _i].Value = c.ColumnName;
+                        sheet.Cells[1, column].Value = c.ColumnName;
 
                         if (!string.IsNullOrEmpty(c.ReferenceCategory))
-                            referenceCategoryList.Add(new CustomReferenceModel { Category = c.ReferenceCategory, Id = _i });
+                            referenceCategoryList.Add(new CustomReferenceModel { Category = c.ReferenceCategory, Id = column });
                         else
-                            sheet.Cells[1, _i].Style.Numberformat.Format = "@"; //Set to text
+                            sheet.Cells[1, column].Style.Numberformat.Format = "@"; //Set to text
 
-                        _i++;
+                        column++;
                     });
 
-                    sheet.Cells[1, i].Value = "Create\\Delete";
+                    sheet.Cells[1, flagColumn].Value = "Create\\Delete";
 
                     // Validations cover this many rows so the template can be filled far below the
                     // header.
@@ -75,7 +75,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
                         sheet.AddSheetReference(excelPackage, columnCount, dataCount, referenceCategoryList, repository);
                     }
 
-                    sheet.AddFlag(excelPackage, i, dataCount);
+                    sheet.AddFlag(excelPackage, flagColumn, dataCount);
 
                     var excelFile = new FileInfo(sourceName);
                     excelPackage.SaveAs(excelFile);
@@ -152,20 +152,20 @@ namespace DORDANOR.Selridex.Repository.Utilities
                             // A one-row reference gives a single-cell address such as "A1"; it is
                             // widened to "A1:A2" so the split below always yields a start and an
                             // end.
-                            string sheetName = currentSheet.Cells[1, 1, dataReference.Count, 1].Address.ToString();
-                            if (sheetName.Split(':').Length <= 1)
+                            string address = currentSheet.Cells[1, 1, dataReference.Count, 1].Address.ToString();
+                            if (address.Split(':').Length <= 1)
                             {
-                                sheetName = $"{sheetName.Split(':')[0]}:A2";
+                                address = $"{address.Split(':')[0]}:A2";
                             }
-                            var refs = sheetName.Split(':');
+                            var refs = address.Split(':');
 
                             //start column number ex: A=1 / B=2 / C=3
                             int startCol = refDetail.Id;
 
-                            var cf = sheet.Cells[2, startCol, dataCount + 10, startCol].DataValidation.AddListDataValidation();
+                            var validation = sheet.Cells[2, startCol, dataCount + 10, startCol].DataValidation.AddListDataValidation();
                             // Reference lists do not reject typed values; only the Create\Delete
                             // column below stops invalid entries.
-                            cf.ShowErrorMessage = false;
+                            validation.ShowErrorMessage = false;
 
                             // The address is split into its column letter and row number so the
                             // formula can be rebuilt with absolute references, e.g. "A1:A5"
@@ -174,7 +174,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
                             string startRowReference = refs[0].Trim(startColumnReference);
                             char endColumnReference = refs.Length > 1 ? refs[1][0] : refs[0][0];
                             string endRowReference = refs.Length > 1 ? refs[1].Trim(endColumnReference) : refs[0].Trim(endColumnReference);
-                            cf.Formula.ExcelFormula = $"='{refDetail.Category}'!${startColumnReference}${startRowReference}:${endColumnReference}${endRowReference}";
+                            validation.Formula.ExcelFormula = $"='{refDetail.Category}'!${startColumnReference}${startRowReference}:${endColumnReference}${endRowReference}";
                         }
                     }
                 }
@@ -201,29 +201,29 @@ namespace DORDANOR.Selridex.Repository.Utilities
         /// Adds a hidden sheet holding C/D codes and restricts the given column to those codes,
         /// rejecting anything else.
         /// </summary>
-        private static void AddFlag(this ExcelWorksheet sheet, ExcelPackage excelPackage, int columnCount, int dataCount)
+        private static void AddFlag(this ExcelWorksheet sheet, ExcelPackage excelPackage, int flagColumn, int dataCount)
         {
             try
             {
-                var deletedColumn = excelPackage.Workbook.Worksheets.Add("FlagDeleted");
-                deletedColumn.Hidden = eWorkSheetHidden.VeryHidden;
-                deletedColumn.Protection.SetPassword("pass@word1");
-                deletedColumn.Cells[1, 1].Value = "C";
-                deletedColumn.Cells[1, 2].Value = "Create";
-                deletedColumn.Cells[2, 1].Value = "D";
-                deletedColumn.Cells[2, 2].Value = "Delete";
+                var flagSheet = excelPackage.Workbook.Worksheets.Add("FlagDeleted");
+                flagSheet.Hidden = eWorkSheetHidden.VeryHidden;
+                flagSheet.Protection.SetPassword("pass@word1");
+                flagSheet.Cells[1, 1].Value = "C";
+                flagSheet.Cells[1, 2].Value = "Create";
+                flagSheet.Cells[2, 1].Value = "D";
+                flagSheet.Cells[2, 2].Value = "Delete";
 
-                var refDeleted = deletedColumn.Cells[1, 1, 2, 1].Address.ToString().Split(':');
-                var cf = sheet.Cells[2, columnCount, dataCount, columnCount].DataValidation.AddListDataValidation();
-                cf.ShowErrorMessage = true;
-                cf.ErrorStyle = ExcelDataValidationWarningStyle.stop;
-                cf.ErrorTitle = "An invalid value was entered";
-                cf.Error = "Select a value from the list";
+                var refDeleted = flagSheet.Cells[1, 1, 2, 1].Address.ToString().Split(':');
+                var validation = sheet.Cells[2, flagColumn, dataCount, flagColumn].DataValidation.AddListDataValidation();
+                validation.ShowErrorMessage = true;
+                validation.ErrorStyle = ExcelDataValidationWarningStyle.stop;
+                validation.ErrorTitle = "An invalid value was entered";
+                validation.Error = "Select a value from the list";
                 char startColumnReference = refDeleted[0][0];
                 string startRowReference = refDeleted[0].Trim(startColumnReference);
                 char endColumnReference = refDeleted.Length > 1 ? refDeleted[1][0] : refDeleted[0][0];
                 string endRowReference = refDeleted.Length > 1 ? refDeleted[1].Trim(endColumnReference) : refDeleted[0].Trim(endColumnReference);
-                cf.Formula.ExcelFormula = $"='FlagDeleted'!${startColumnReference}${startRowReference}:${endColumnReference}${endRowReference}";
+                validation.Formula.ExcelFormula = $"='FlagDeleted'!${startColumnReference}${startRowReference}:${endColumnReference}${endRowReference}";
             }
             catch
             {
@@ -364,12 +364,12 @@ namespace DORDANOR.Selridex.Repository.Utilities
             exceptNavigation.ForEach(o => liteVersionNavigation.Remove(o));
 
             //Remove only child detail
-            string[] navigationLiteVersions = { "Validation", "Export Excel", "Download Excel", "Correction By Excel", "Add By Excel", "Correction By Excel','Validation','Export Excel", "Download Excel", "Correction By Excel", "Add By Excel", "Export Excel", "Download Excel", "Correction By Excel", "Add By Excel", "Add By Inline", "Correction By Form" };
+            string[] excludeForLiteVersions = { "Validation", "Export Excel", "Download Excel", "Correction By Excel", "Add By Excel", "Correction By Excel','Validation','Export Excel", "Download Excel", "Correction By Excel", "Add By Excel", "Export Excel", "Download Excel", "Correction By Excel", "Add By Excel", "Add By Inline", "Correction By Form" };
             liteVersionNavigation.ForEach(nav =>
             {
                 // Join by Name picks every detail whose name is in the list; repeated names in the
                 // list yield duplicates, which Remove ignores after the first.
-                var exceptNavigationDetail = nav.NavigationDetail.Join(navigationLiteVersions, a => a.Name, b => b, (a, b) => a).ToList();
+                var exceptNavigationDetail = nav.NavigationDetail.Join(excludeForLiteVersions, a => a.Name, b => b, (a, b) => a).ToList();
 
                 exceptNavigationDetail.ForEach(o => nav.NavigationDetail.Remove(o));
             });
