@@ -515,7 +515,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                         break;
                 }
 
-                ExtensionFile.DirectoryExist(destinationPathFile);
+                ExtensionFile.CreateEmptyDirectory(destinationPathFile);
                 // SegmenIds is a comma-separated list. Each id expects a zip named
                 // id-period-companyext.zip in the configured file path.
                 var arraySegmenIds = fileDownload.SegmenIds.Split(',');
@@ -533,7 +533,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     // example, period 202307, company 5, ext 1 and type 1 give 202307-5-11.zip.
                     var fileNameTxtZip = $"{fileDownload.Period}-{fileDownload.CompanyId}-{ext}{fileDownload.FileType}.zip";
                     var destinationFileNameTxtZip = Path.Combine(selridexFilePath, fileNameTxtZip);
-                    ExtensionFile.CompressFromZip(destinationPathFile, destinationFileNameTxtZip);
+                    ExtensionFile.CompressToZip(destinationPathFile, destinationFileNameTxtZip);
                     ExtensionFile.DeleteFolderAndFile(destinationPathFile);
                 }
             }

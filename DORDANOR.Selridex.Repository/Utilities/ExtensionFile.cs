@@ -263,7 +263,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
         /// Folder structure is kept by storing each file under its directory relative to
         /// sourcePath; an empty folder writes no zip.
         /// </summary>
-        public static void CompressFromZip(this string sourcePath, string destinationZip)
+        public static void CompressToZip(this string sourcePath, string destinationZip)
         {
             using (var zip = new ZipFile())
             {
@@ -282,7 +282,7 @@ namespace DORDANOR.Selridex.Repository.Utilities
         /// <summary>
         /// Leaves an empty directory at target_dir, removing whatever it held before.
         /// </summary>
-        public static void DirectoryExist(this string target_dir)
+        public static void CreateEmptyDirectory(this string target_dir)
         {
             if (Directory.Exists(target_dir))
             {
