@@ -311,7 +311,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             // Month is padded to two digits, but a month above 99 would not fit the pattern.
             var period = int.Parse($"{year}{month.ToString().PadLeft(2, '0')}");
 
-            var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), ExtendEnum.ParseEnum<AppConfigs>("PathFile"));
+            var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.PathFile);
             var segmen = repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
             var identityCompany = AppConfigRepository.FindCompanyIdentify(repository.GetRepository<AppConfig>(), segmen.CompanyId);
 
@@ -340,7 +340,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
         public static string GenerateFileExcelDataPartialFeedbackMessage(this IRepository<Segmen> repository, int segmenId, DataTable data)
         {
-            var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), ExtendEnum.ParseEnum<AppConfigs>("PathFile"));
+            var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.PathFile);
 
             var segmen = repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
             var identityCompany = AppConfigRepository.FindCompanyIdentify(repository.GetRepository<AppConfig>(), segmen.CompanyId);
@@ -364,7 +364,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
         public static string GenerateFileExcelExcelDataInformation(this IRepository<Segmen> repository, int segmenId, DataTable data)
         {
-            var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), ExtendEnum.ParseEnum<AppConfigs>("PathFile"));
+            var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.PathFile);
 
             var segmen = repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
             var identityCompany = AppConfigRepository.FindCompanyIdentify(repository.GetRepository<AppConfig>(), segmen.CompanyId);
