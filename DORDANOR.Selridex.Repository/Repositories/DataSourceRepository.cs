@@ -49,7 +49,6 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             foreach (var detail in details)
             {
-                var segmenDetail = detail;
                 // Each mapping keeps its row but loses its source table and column, and its
                 // replace flag and version are reset.
                 detail.DataSourceId = null;
@@ -60,10 +59,10 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 detail.ModifiedBy = entity.ModifiedBy;
                 detail.Version = 0;
 
-                ((DbContext)_context).Entry(segmenDetail).State = EntityState.Modified;
-                segmenDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
+                ((DbContext)_context).Entry(detail).State = EntityState.Modified;
+                detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
-                var dbEntityEntry = ((DbContext)_context).Entry(segmenDetail);
+                var dbEntityEntry = ((DbContext)_context).Entry(detail);
                 dbEntityEntry.CurrentValues.SetValues(detail);
             }
 

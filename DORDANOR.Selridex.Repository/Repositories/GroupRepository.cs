@@ -53,8 +53,7 @@ namespace DORDANOR.Selridex.Repository.Repositories {
                 lstData.Add(group);
             }
 
-            IEnumerable<CustomGroup> result = lstData;
-            return result;
+            return lstData;
         }
 
         /// <summary>

@@ -71,9 +71,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
             if (dbEntity == null) return;
 
             // REMOVE ALL
-            foreach (var detail in dbEntity.InitialSegmenDetail.ToList())
+            foreach (var dbDetail in dbEntity.InitialSegmenDetail.ToList())
             {
-                var dbDetail = detail;
                 ((DbContext)_context).Entry(dbDetail).State = System.Data.Entity.EntityState.Deleted;
                 dbDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
                 _dbSet.Attach(dbDetail);
@@ -82,9 +81,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             // INSERT ALL
             int sequence = 1;
-            foreach (var detail in details)
+            foreach (var dbDetail in details)
             {
-                var dbDetail = detail;
                 dbDetail.Sequence = sequence;
                 dbDetail.InitialSegmenId = entity.InitialSegmenId;
                 ((DbContext)_context).Entry(dbDetail).State = System.Data.Entity.EntityState.Added;

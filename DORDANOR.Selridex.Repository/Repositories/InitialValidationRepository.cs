@@ -61,9 +61,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             // The list is copied because marking an entry Deleted can change the tracked
             // collection while it is being walked.
-            foreach (var detail in dbEntity.InitialConditionalDetail.ToList())
+            foreach (var dbDetail in dbEntity.InitialConditionalDetail.ToList())
             {
-                var dbDetail = detail;
                 ((DbContext)context).Entry(dbDetail).State = System.Data.Entity.EntityState.Deleted;
                 dbDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
                 _dbSetDetail.Attach(dbDetail);
@@ -72,9 +71,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             // Every incoming condition is queued as new, even one that matches a row just deleted,
             // so the old set is fully replaced.
-            foreach (var detail in entity.InitialConditionalDetail.ToList())
+            foreach (var dbDetail in entity.InitialConditionalDetail.ToList())
             {
-                var dbDetail = detail;
                 dbDetail.InitialConditionalId = entity.InitialConditionalId;
                 ((DbContext)context).Entry(dbDetail).State = System.Data.Entity.EntityState.Added;
                 dbDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;

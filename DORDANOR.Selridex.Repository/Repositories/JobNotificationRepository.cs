@@ -53,7 +53,6 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var dbEntity = repository.GetRepository<JobNotification>().Queryable().FirstOrDefault(o => o.CompanyId == companyId);
             if (dbEntity == null) return;
 
-            var entity = dbEntity;
             if (typeJobNotification == 1)
                 dbEntity.JobFeedingCount = dbEntity.JobFeedingCount - count;
             else if (typeJobNotification == 2)
@@ -69,12 +68,12 @@ namespace DORDANOR.Selridex.Repository.Repositories
             else if (typeJobNotification == 7)
                 dbEntity.JobUploadExcelCount = dbEntity.JobUploadExcelCount - count;
             
-            ((DbContext)context).Entry(entity).State = System.Data.Entity.EntityState.Modified;
+            ((DbContext)context).Entry(dbEntity).State = System.Data.Entity.EntityState.Modified;
             // The row is only marked Modified here; the change reaches the database when the
             // caller saves.
-            entity.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
+            dbEntity.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
 
-            var dbEntry = ((DbContext)context).Entry(entity);
+            var dbEntry = ((DbContext)context).Entry(dbEntity);
         }
     }
 }

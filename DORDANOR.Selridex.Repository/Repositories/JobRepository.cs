@@ -86,9 +86,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
                     // Every stored step is marked Deleted and the incoming list is added in full,
                     // so steps are replaced rather than matched.
-                    foreach (var item in jobDetailExist.JobStep.ToList())
+                    foreach (var detail in jobDetailExist.JobStep.ToList())
                     {
-                        var detail = item;
                         dbContext.Entry(detail).State = System.Data.Entity.EntityState.Deleted;
                         detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
                         setDetail.Attach(detail);
@@ -96,9 +95,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     }
 
                     int seq = 1;
-                    foreach (var item in entity.JobStep.ToList())
+                    foreach (var detail in entity.JobStep.ToList())
                     {
-                        var detail = item;
                         detail.Seq = seq;
                         detail.JobId = entity.JobId;
                         dbContext.Entry(detail).State = System.Data.Entity.EntityState.Added;

@@ -16,9 +16,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
         public static IEnumerable<Navigation> GetAllNavigation(this IRepository<Navigation> repository, int userId, int companyId)
         {
             // The userId is not used, and the role is fixed at 0.
-            var entities = ExtendedVersionFeature(repository, 0, companyId);
-
-            return entities;
+            return ExtendedVersionFeature(repository, 0, companyId);
         }
 
         public static IEnumerable<Navigation> GetNavigationPermission(this IRepository<Navigation> repository, int roleId, int companyId)

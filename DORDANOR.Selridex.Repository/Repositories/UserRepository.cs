@@ -30,7 +30,6 @@ namespace DORDANOR.Selridex.Repository.Repositories
             if (context == null) return;
 
             var sRole = context.Set<Role>();
-            var existingRole = context.Set<Role>();
 
             // Role must be loaded so the diff below compares against the stored roles rather than
             // an empty collection.
@@ -145,8 +144,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var queryableUser = repository.GetRepository<User>().Queryable();
             // userName is compared against the upper-cased stored name, so callers must pass it
             // already in upper case or nothing matches.
-            var user = queryableUser.Include("Role").Include("Company").Include("Group2").Include("Group2.NavigationDetail").FirstOrDefault(o => o.UserName.ToUpper().Equals(userName) && o.IsActive == true && o.IsDeleted == false);
-            return user;
+            return queryableUser.Include("Role").Include("Company").Include("Group2").Include("Group2.NavigationDetail").FirstOrDefault(o => o.UserName.ToUpper().Equals(userName) && o.IsActive == true && o.IsDeleted == false);
         }
 
         public static User FindByEmail(this IRepository<User> repository, string email)
@@ -154,8 +152,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var queryableUser = repository.GetRepository<User>().Queryable();
             // Matches the argument against UserName, not an e-mail column, again upper-cased, so a
             // stored e-mail user name is expected.
-            var user = queryableUser.Include("Role").Include("Company").FirstOrDefault(o => o.UserName.ToUpper().Equals(email) && o.IsActive == true && o.IsDeleted == false);
-            return user;
+            return queryableUser.Include("Role").Include("Company").FirstOrDefault(o => o.UserName.ToUpper().Equals(email) && o.IsActive == true && o.IsDeleted == false);
         }
 
         /// <summary>
