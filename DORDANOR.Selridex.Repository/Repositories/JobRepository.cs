@@ -103,7 +103,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                         detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                         // Setting the entry state above attaches the step already, so Attach runs
                         // only if it is still detached.
-                        if (dbContext.Entry((object)detail).State == System.Data.Entity.EntityState.Detached)
+                        if (dbContext.Entry(detail).State == System.Data.Entity.EntityState.Detached)
                             setDetail.Attach(detail);
                         context.SyncObjectState(detail);
                         seq++;
