@@ -31,24 +31,24 @@ namespace DORDANOR.Selridex.Repository.Repositories {
 
             // Enumerating the query runs it once with the creator, modifier and member users
             // included, so the per-group lookups below do not hit the database again.
-            foreach (var i in groups) {
+            foreach (var entity in groups) {
                 var group = new CustomGroup();
 
-                group.CompanyId = i.CompanyId;
-                group.Name = i.Name;
-                group.Description = i.Description;
-                group.GroupId = i.GroupId;
-                group.IsActive = i.IsActive;
+                group.CompanyId = entity.CompanyId;
+                group.Name = entity.Name;
+                group.Description = entity.Description;
+                group.GroupId = entity.GroupId;
+                group.IsActive = entity.IsActive;
                 // Only members that are not deleted and have a non-zero UserId count; a group
                 // whose members are all deleted reports 0.
-                group.TotalMember = i.User2.Where(o => o.UserId != 0 && o.IsDeleted == false).Count();
-                group.CreatedBy = i.CreatedBy;
-                group.CreatedDate = i.CreatedDate;
+                group.TotalMember = entity.User2.Where(o => o.UserId != 0 && o.IsDeleted == false).Count();
+                group.CreatedBy = entity.CreatedBy;
+                group.CreatedDate = entity.CreatedDate;
                 // Creator and modifier may be missing, in which case the display name stays null.
-                group.CreatedByName = i.User == null ? null : i.User.DisplayName;
-                group.LastModifiedBy = i.LastModifiedBy;
-                group.LastModifiedDate = i.LastModifiedDate;
-                group.LastModifiedByName = i.User1 == null ? null : i.User1.DisplayName;
+                group.CreatedByName = entity.User == null ? null : entity.User.DisplayName;
+                group.LastModifiedBy = entity.LastModifiedBy;
+                group.LastModifiedDate = entity.LastModifiedDate;
+                group.LastModifiedByName = entity.User1 == null ? null : entity.User1.DisplayName;
 
                 lstData.Add(group);
             }

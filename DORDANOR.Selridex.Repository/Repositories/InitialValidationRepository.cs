@@ -21,15 +21,15 @@ namespace DORDANOR.Selridex.Repository.Repositories
             // With no context the call does nothing at all, so neither the rule nor its conditions
             // are queued.
             if (context == null) return;
-            var _dbSet = ((DbContext)context).Set<InitialConditional>();
+            var dbSet = ((DbContext)context).Set<InitialConditional>();
             // Clearing the collection keeps Attach from pulling the conditions into the graph
             // alongside the rule; each one is added on its own in the loop.
             entity.InitialConditionalDetail = null;
             entity.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
-            _dbSet.Attach(entity);
+            dbSet.Attach(entity);
             context.SyncObjectState<InitialConditional>(entity);
 
-            var _dbSetDetail = ((DbContext)context).Set<InitialConditionalDetail>();
+            var dbSetDetail = ((DbContext)context).Set<InitialConditionalDetail>();
 
             foreach (var detail in details)
             {
@@ -37,7 +37,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 // store-generated key is only what the context sets up at save time.
                 detail.InitialConditionalId = entity.InitialConditionalId;
                 detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
-                _dbSetDetail.Attach(detail);
+                dbSetDetail.Attach(detail);
                 context.SyncObjectState<InitialConditionalDetail>(detail);
             }
         }
@@ -57,7 +57,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                           .FirstOrDefault(o=>o.InitialConditionalId == entity.InitialConditionalId);
             if(dbEntity == null) return;
 
-            var _dbSetDetail = ((DbContext)context).Set<InitialConditionalDetail>();
+            var dbSetDetail = ((DbContext)context).Set<InitialConditionalDetail>();
 
             // The list is copied because marking an entry Deleted can change the tracked
             // collection while it is being walked.
@@ -65,7 +65,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             {
                 ((DbContext)context).Entry(dbDetail).State = System.Data.Entity.EntityState.Deleted;
                 dbDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
-                _dbSetDetail.Attach(dbDetail);
+                dbSetDetail.Attach(dbDetail);
                 context.SyncObjectState<InitialConditionalDetail>(dbDetail);
             }
 
@@ -77,7 +77,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 ((DbContext)context).Entry(dbDetail).State = System.Data.Entity.EntityState.Added;
                 dbDetail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                 if (((DbContext)context).Entry(dbDetail).State == System.Data.Entity.EntityState.Detached)
-                    _dbSetDetail.Attach(dbDetail);
+                    dbSetDetail.Attach(dbDetail);
                 context.SyncObjectState<InitialConditionalDetail>(dbDetail);
             }
 

@@ -111,8 +111,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
                     dbContext.Entry(jobDetailExist).State = System.Data.Entity.EntityState.Modified;
                     jobDetailExist.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
-                    var user = dbContext.Entry(jobDetailExist);
-                    user.CurrentValues.SetValues(entity);
+                    var dbEntityEntry = dbContext.Entry(jobDetailExist);
+                    dbEntityEntry.CurrentValues.SetValues(entity);
                 }
             }
         }

@@ -28,14 +28,14 @@ namespace DORDANOR.Selridex.Repository.Repositories
         #region GLOBAL
         private static IEnumerable<Navigation> ExtendedVersionFeature(this IRepository<Navigation> repository, int roleId, int companyId)
         {
-            bool IsExtended = new SelridexEntities().IsExtendedVersion(companyId);
+            bool isExtended = new SelridexEntities().IsExtendedVersion(companyId);
             IEnumerable<Navigation> allEntities = new List<Navigation>();
             var entities = repository.Queryable()
                 .Include("NavigationDetail")
                 .ToList();
 
             // Without the extended version, the list is first cut down to the basic edition set.
-            if (!IsExtended)
+            if (!isExtended)
                 allEntities = entities.GetNavigationLiteVersion().ToList();
             else
                 allEntities = entities;

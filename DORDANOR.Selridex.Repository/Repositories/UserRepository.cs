@@ -29,7 +29,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (context == null) return;
 
-            var sRole = context.Set<Role>();
+            var dbSetRole = context.Set<Role>();
 
             // Role must be loaded so the diff below compares against the stored roles rather than
             // an empty collection.
@@ -39,17 +39,17 @@ namespace DORDANOR.Selridex.Repository.Repositories
             {
                 // Roles are matched by RoleId, not reference, so a detached Role with the same id
                 // as a stored one counts as unchanged.
-                var deletRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
+                var deleteRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
                 var addRoles = user.Role.Except(existing.Role, add => add.RoleId).ToList();
 
-                deletRoles.ForEach(c => existing.Role.Remove(c));
+                deleteRoles.ForEach(c => existing.Role.Remove(c));
 
                 foreach (var addRole in addRoles)
                 {
                     // A role built outside this context must be attached before it is added, or
                     // the context may treat it as new and insert a Role row.
                     if (context.Entry(addRole).State == EntityState.Detached)
-                        sRole.Attach(addRole);
+                        dbSetRole.Attach(addRole);
                     existing.Role.Add(addRole);
                 }
                 
@@ -62,17 +62,17 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 dbEntityEntry.CurrentValues.SetValues(user);
 
                 var userInGroup = repository.Queryable().FirstOrDefault(o => o.UserId == user.UserId);
-                var group = repository.GetRepository<Group>().Queryable().Include("User2");
+                var groups = repository.GetRepository<Group>().Queryable().Include("User2");
                 // Deferred query: it runs when enumerated below, so it is never null, and an empty
                 // result simply skips the loop.
-                var otherGroups = group.Where(s => s.CompanyId == user.CompanyId && s.User2.Any(o => o.UserId == user.UserId));
+                var otherGroups = groups.Where(s => s.CompanyId == user.CompanyId && s.User2.Any(o => o.UserId == user.UserId));
 
                 if (otherGroups != null)
                 {
-                    foreach (var del in otherGroups)
+                    foreach (var otherGroup in otherGroups)
                     {
-                        del.User2.Remove(userInGroup);
-                        GroupRepository.UpdateGroupUser(repository.GetRepository<Group>(), del);
+                        otherGroup.User2.Remove(userInGroup);
+                        GroupRepository.UpdateGroupUser(repository.GetRepository<Group>(), otherGroup);
                     }
                 }
 
@@ -115,7 +115,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (context == null) return;
 
-            var sRole = context.Set<Role>();
+            var dbSetRole = context.Set<Role>();
 
             // Returns without saving when the user does not exist or the context is not a
             // DbContext.
@@ -123,15 +123,15 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (existing != null)
             {
-                var deletRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
+                var deleteRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
                 var addRoles = user.Role.Except(existing.Role, add => add.RoleId).ToList();
 
-                deletRoles.ForEach(c => existing.Role.Remove(c));
+                deleteRoles.ForEach(c => existing.Role.Remove(c));
 
                 foreach (var addRole in addRoles)
                 {
                     if (context.Entry(addRole).State == EntityState.Detached)
-                        sRole.Attach(addRole);
+                        dbSetRole.Attach(addRole);
                     existing.Role.Add(addRole);
                 }
 
