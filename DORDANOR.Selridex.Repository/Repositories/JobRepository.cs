@@ -86,9 +86,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
                     // Every stored step is marked Deleted and the incoming list is added in full,
                     // so steps are replaced rather than matched.
-                    foreach (var item in jobDetailExist.JobStep.ToList())
+                    foreach (var detail in jobDetailExist.JobStep.ToList())
                     {
-                        var detail = item;
                         dbContext.Entry(detail).State = System.Data.Entity.EntityState.Deleted;
                         detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Deleted;
                         setDetail.Attach(detail);
@@ -96,16 +95,15 @@ namespace DORDANOR.Selridex.Repository.Repositories
                     }
 
                     int seq = 1;
-                    foreach (var item in entity.JobStep.ToList())
+                    foreach (var detail in entity.JobStep.ToList())
                     {
-                        var detail = item;
                         detail.Seq = seq;
                         detail.JobId = entity.JobId;
                         dbContext.Entry(detail).State = System.Data.Entity.EntityState.Added;
                         detail.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Added;
                         // Setting the entry state above attaches the step already, so Attach runs
                         // only if it is still detached.
-                        if (dbContext.Entry((object)detail).State == System.Data.Entity.EntityState.Detached)
+                        if (dbContext.Entry(detail).State == System.Data.Entity.EntityState.Detached)
                             setDetail.Attach(detail);
                         context.SyncObjectState(detail);
                         seq++;
@@ -113,8 +111,8 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
                     dbContext.Entry(jobDetailExist).State = System.Data.Entity.EntityState.Modified;
                     jobDetailExist.ObjectState = global::Repository.Pattern.Infrastructure.ObjectState.Modified;
-                    var user = dbContext.Entry(jobDetailExist);
-                    user.CurrentValues.SetValues(entity);
+                    var dbEntityEntry = dbContext.Entry(jobDetailExist);
+                    dbEntityEntry.CurrentValues.SetValues(entity);
                 }
             }
         }

@@ -16,9 +16,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
         public static IEnumerable<Navigation> GetAllNavigation(this IRepository<Navigation> repository, int userId, int companyId)
         {
             // The userId is not used, and the role is fixed at 0.
-            var entities = ExtendedVersionFeature(repository, 0, companyId);
-
-            return entities;
+            return ExtendedVersionFeature(repository, 0, companyId);
         }
 
         public static IEnumerable<Navigation> GetNavigationPermission(this IRepository<Navigation> repository, int roleId, int companyId)
@@ -30,14 +28,14 @@ namespace DORDANOR.Selridex.Repository.Repositories
         #region GLOBAL
         private static IEnumerable<Navigation> ExtendedVersionFeature(this IRepository<Navigation> repository, int roleId, int companyId)
         {
-            bool IsExtended = new SelridexEntities().IsExtendedVersion(companyId);
+            bool isExtended = new SelridexEntities().IsExtendedVersion(companyId);
             IEnumerable<Navigation> allEntities = new List<Navigation>();
             var entities = repository.Queryable()
                 .Include("NavigationDetail")
                 .ToList();
 
             // Without the extended version, the list is first cut down to the basic edition set.
-            if (!IsExtended)
+            if (!isExtended)
                 allEntities = entities.GetNavigationLiteVersion().ToList();
             else
                 allEntities = entities;

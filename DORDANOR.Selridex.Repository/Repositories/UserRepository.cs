@@ -29,8 +29,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (context == null) return;
 
-            var sRole = context.Set<Role>();
-            var existingRole = context.Set<Role>();
+            var dbSetRole = context.Set<Role>();
 
             // Role must be loaded so the diff below compares against the stored roles rather than
             // an empty collection.
@@ -40,17 +39,17 @@ namespace DORDANOR.Selridex.Repository.Repositories
             {
                 // Roles are matched by RoleId, not reference, so a detached Role with the same id
                 // as a stored one counts as unchanged.
-                var deletRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
+                var deleteRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
                 var addRoles = user.Role.Except(existing.Role, add => add.RoleId).ToList();
 
-                deletRoles.ForEach(c => existing.Role.Remove(c));
+                deleteRoles.ForEach(c => existing.Role.Remove(c));
 
                 foreach (var addRole in addRoles)
                 {
                     // A role built outside this context must be attached before it is added, or
                     // the context may treat it as new and insert a Role row.
                     if (context.Entry(addRole).State == EntityState.Detached)
-                        sRole.Attach(addRole);
+                        dbSetRole.Attach(addRole);
                     existing.Role.Add(addRole);
                 }
                 
@@ -63,17 +62,17 @@ namespace DORDANOR.Selridex.Repository.Repositories
                 dbEntityEntry.CurrentValues.SetValues(user);
 
                 var userInGroup = repository.Queryable().FirstOrDefault(o => o.UserId == user.UserId);
-                var group = repository.GetRepository<Group>().Queryable().Include("User2");
+                var groups = repository.GetRepository<Group>().Queryable().Include("User2");
                 // Deferred query: it runs when enumerated below, so it is never null, and an empty
                 // result simply skips the loop.
-                var otherGroups = group.Where(s => s.CompanyId == user.CompanyId && s.User2.Any(o => o.UserId == user.UserId));
+                var otherGroups = groups.Where(s => s.CompanyId == user.CompanyId && s.User2.Any(o => o.UserId == user.UserId));
 
                 if (otherGroups != null)
                 {
-                    foreach (var del in otherGroups)
+                    foreach (var otherGroup in otherGroups)
                     {
-                        del.User2.Remove(userInGroup);
-                        GroupRepository.UpdateGroupUser(repository.GetRepository<Group>(), del);
+                        otherGroup.User2.Remove(userInGroup);
+                        GroupRepository.UpdateGroupUser(repository.GetRepository<Group>(), otherGroup);
                     }
                 }
 
@@ -116,7 +115,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (context == null) return;
 
-            var sRole = context.Set<Role>();
+            var dbSetRole = context.Set<Role>();
 
             // Returns without saving when the user does not exist or the context is not a
             // DbContext.
@@ -124,15 +123,15 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             if (existing != null)
             {
-                var deletRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
+                var deleteRoles = existing.Role.Except(user.Role, del => del.RoleId).ToList();
                 var addRoles = user.Role.Except(existing.Role, add => add.RoleId).ToList();
 
-                deletRoles.ForEach(c => existing.Role.Remove(c));
+                deleteRoles.ForEach(c => existing.Role.Remove(c));
 
                 foreach (var addRole in addRoles)
                 {
                     if (context.Entry(addRole).State == EntityState.Detached)
-                        sRole.Attach(addRole);
+                        dbSetRole.Attach(addRole);
                     existing.Role.Add(addRole);
                 }
 
@@ -145,8 +144,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var queryableUser = repository.GetRepository<User>().Queryable();
             // userName is compared against the upper-cased stored name, so callers must pass it
             // already in upper case or nothing matches.
-            var user = queryableUser.Include("Role").Include("Company").Include("Group2").Include("Group2.NavigationDetail").FirstOrDefault(o => o.UserName.ToUpper().Equals(userName) && o.IsActive == true && o.IsDeleted == false);
-            return user;
+            return queryableUser.Include("Role").Include("Company").Include("Group2").Include("Group2.NavigationDetail").FirstOrDefault(o => o.UserName.ToUpper().Equals(userName) && o.IsActive == true && o.IsDeleted == false);
         }
 
         public static User FindByEmail(this IRepository<User> repository, string email)
@@ -154,8 +152,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var queryableUser = repository.GetRepository<User>().Queryable();
             // Matches the argument against UserName, not an e-mail column, again upper-cased, so a
             // stored e-mail user name is expected.
-            var user = queryableUser.Include("Role").Include("Company").FirstOrDefault(o => o.UserName.ToUpper().Equals(email) && o.IsActive == true && o.IsDeleted == false);
-            return user;
+            return queryableUser.Include("Role").Include("Company").FirstOrDefault(o => o.UserName.ToUpper().Equals(email) && o.IsActive == true && o.IsDeleted == false);
         }
 
         /// <summary>
