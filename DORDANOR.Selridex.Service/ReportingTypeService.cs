@@ -8,11 +8,11 @@ namespace DORDANOR.Selridex.Service
     /// <summary>
     /// Uses only the generic service operations for reporting types; no extra rules are added here.
     /// </summary>
-    public class ReportingTypeServiceService : Service<ReportingType>, IReportingTypeService
+    public class ReportingTypeService : Service<ReportingType>, IReportingTypeService
     {
         private readonly IRepositoryAsync<ReportingType> _repository;
 
-        public ReportingTypeServiceService(IRepositoryAsync<ReportingType> repository) : base(repository)
+        public ReportingTypeService(IRepositoryAsync<ReportingType> repository) : base(repository)
         {
             _repository = repository;
         }
