@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace DORDANOR.Selridex.Service
 {
-    public class SegmenFeedingHistoryService : Service<SegmenFeedingHistory>, ISegmenFeedingHistory
+    public class SegmenFeedingHistoryService : Service<SegmenFeedingHistory>, ISegmenFeedingHistoryService
     {
         private readonly IRepositoryAsync<SegmenFeedingHistory> _repository;
 

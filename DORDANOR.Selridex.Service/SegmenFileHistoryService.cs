@@ -9,7 +9,7 @@ namespace DORDANOR.Selridex.Service
     /// Uses only the generic service operations for segment file histories; no extra rules are
     /// added here.
     /// </summary>
-    public class SegmenFileHistoryService : Service<SegmenFileHistory>, ISegmenFileHistory
+    public class SegmenFileHistoryService : Service<SegmenFileHistory>, ISegmenFileHistoryService
     {
         private readonly IRepositoryAsync<SegmenFileHistory> _repository;
 

@@ -27,8 +27,8 @@ namespace DORDANOR.Selridex.API.Controllers.API
         private readonly IWindowsServicesService _serviceWINService;
         private readonly ISegmenService _service;
         private readonly IInitialSegmenService _initialService;
-        private readonly ISegmenFileHistory _segmenFileHistoryService;
-        private readonly ISegmenFeedingHistory _segmenFeedingHistoryService;
+        private readonly ISegmenFileHistoryService _segmenFileHistoryService;
+        private readonly ISegmenFeedingHistoryService _segmenFeedingHistoryService;
         private readonly IUnitOfWorkAsync _unitOfWorkAsync;
         private readonly IAppConfigService _configService;
         private readonly ISegmenDetailService _serviceSegmentDetail;
@@ -36,7 +36,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         private readonly IJobNotificationService _serviceNotification;
 
         public CustomSegmenController(IUnitOfWorkAsync unitOfWorkAsync, ISegmenService service, IAppConfigService configService, 
-            ISegmenFileHistory segmenFileHistoryService, ISegmenFeedingHistory segmenFeedingHistoryService, IInitialSegmenService initialService,
+            ISegmenFileHistoryService segmenFileHistoryService, ISegmenFeedingHistoryService segmenFeedingHistoryService, IInitialSegmenService initialService,
             ISegmenDetailService serviceSegmentDetail, IValidationService serviceValidation, IJobNotificationService serviceNotification, IWindowsServicesService serviceWINService)
         {
             _unitOfWorkAsync = unitOfWorkAsync;

@@ -9,7 +9,7 @@ namespace DORDANOR.Selridex.Service
     /// <summary>
     /// Class SegmenFeedingHistory Service Interface
     /// </summary>
-    public interface ISegmenFeedingHistory : IService<SegmenFeedingHistory>
+    public interface ISegmenFeedingHistoryService : IService<SegmenFeedingHistory>
     {
         /// <summary>
         /// Gets the list system date.

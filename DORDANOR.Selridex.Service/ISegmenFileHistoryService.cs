@@ -3,7 +3,7 @@ using Service.Pattern;
 
 namespace DORDANOR.Selridex.Service
 {
-    public interface ISegmenFileHistory : IService<SegmenFileHistory>
+    public interface ISegmenFileHistoryService : IService<SegmenFileHistory>
     {
     }
 }
