@@ -450,18 +450,18 @@ namespace DORDANOR.Selridex.Service
 
                 var dfh = _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == segmenId && o.Period == period);
 
-                if (exportType == (int)SegmenTmpEnums.EXPORTEXCEL)
+                if (exportType == (int)ExportFileTypes.EXPORTEXCEL)
                 {
                     logNotif.JobFileExcelCount = logNotif.JobFileExcelCount + 1;
                     if (isPartial)
                         dfh.FileExcelPartialStatus = "Exporting";
                     else
                         dfh.FileExcelStatus = "Exporting";
-                } else if (exportType == (int)SegmenTmpEnums.EXPORTEXCELERROR)
+                } else if (exportType == (int)ExportFileTypes.EXPORTEXCELERROR)
                 {
                     logNotif.JobFileExcelErrorCount = logNotif.JobFileExcelErrorCount + 1;
                     dfh.FileExcelErrorStatus = "Exporting";
-                } else if (exportType == (int)SegmenTmpEnums.EXPORTEXCELPARTIALFEEDBACK)
+                } else if (exportType == (int)ExportFileTypes.EXPORTEXCELPARTIALFEEDBACK)
                 {
                     logNotif.JobFileExcelErrorCount = logNotif.JobFileExcelErrorCount + 1;
                     dfh.FileExcelErrorStatus = "Exporting";
@@ -531,7 +531,7 @@ namespace DORDANOR.Selridex.Service
 
             var segmenArr = segmenIds.Split(',');
 
-            if(fileType == (int)SegmenTmpEnums.EXPORTTEXT) //export text
+            if(fileType == (int)ExportFileTypes.EXPORTTEXT) //export text
             {
                 
                 for (var i = 0; i < segmenArr.Length; i++)
@@ -541,7 +541,7 @@ namespace DORDANOR.Selridex.Service
                 }
 
             }
-            else if (fileType == (int)SegmenTmpEnums.EXPORTTEXTPARTIAL) //export text partial
+            else if (fileType == (int)ExportFileTypes.EXPORTTEXTPARTIAL) //export text partial
             {
                 for (var i = 0; i < segmenArr.Length; i++)
                 {
@@ -660,7 +660,7 @@ namespace DORDANOR.Selridex.Service
             for (var i = 0; i < segmens.Length; i++)
             {
                 var segmenId = segmens[i];
-                if (fileDownload.ExtensionType == (int)SegmenTmpEnums.EXPORTTEXT)
+                if (fileDownload.ExtensionType == (int)ExportFileTypes.EXPORTTEXT)
                 {
                     _customStoredProcedures.JobExportToTxt(int.Parse(segmenId), fileDownload.Period,false); //call sp
                 }
@@ -677,7 +677,7 @@ namespace DORDANOR.Selridex.Service
                 }
             }
 
-            if (fileDownload.ExtensionType == (int)SegmenTmpEnums.EXPORTEXCEL)
+            if (fileDownload.ExtensionType == (int)ExportFileTypes.EXPORTEXCEL)
             {
                 FileWatcher.Create(new FileWatcherModel(lstParams.ToArray(), pathApp), WatcherTypeEnum.Export);
             }
