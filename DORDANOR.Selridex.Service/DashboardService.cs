@@ -122,7 +122,7 @@ namespace DORDANOR.Selridex.Service
         /// Returns the index of the first of the first three lists at or under the limit, else 3;
         /// each element must expose Count.
         /// </summary>
-        private int SaveDashboarTileTemp(double maxCountDataInArray, List<dynamic> tempList)
+        private int SaveDashboardTileTemp(double maxCountDataInArray, List<dynamic> tempList)
         {
             if (tempList[0].Count <= maxCountDataInArray)
                 return 0;

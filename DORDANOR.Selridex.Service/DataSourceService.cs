@@ -25,7 +25,7 @@ namespace DORDANOR.Selridex.Service
         /// The password is cleared before mapping, so this mapping never carries it; passwords are
         /// stored through EncryptPasswordDataSource.
         /// </summary>
-        public DataSource PupulateData(DataSourceCustomModel entity)
+        public DataSource PopulateData(DataSourceCustomModel entity)
         {
             entity.Password = null;
             return DataSourceRepository.CastModel(entity);

@@ -31,7 +31,7 @@ namespace DORDANOR.Selridex.Service
         /// <summary>
         /// The navigation collections are nulled so the base update writes only the group's own
         /// fields; membership and privileges change through UpdateGroupMember and
-        /// UpdateGroupPrivilage.
+        /// UpdateGroupPrivilege.
         /// </summary>
         public override void Update(Group entity)
         {
@@ -71,7 +71,7 @@ namespace DORDANOR.Selridex.Service
         /// <summary>
         /// Permissions are updated before navigation entries, and both come from the same entity.
         /// </summary>
-        public void UpdateGroupPrivilage(Group entity)
+        public void UpdateGroupPrivilege(Group entity)
         {
             GroupRepository.UpdateGroupPermission(_repository, entity);
 

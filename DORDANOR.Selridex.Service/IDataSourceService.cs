@@ -14,7 +14,7 @@ namespace DORDANOR.Selridex.Service
         /// <summary>
         /// Builds a DataSource entity from the custom model.
         /// </summary>
-        DataSource PupulateData(DataSourceCustomModel entity);
+        DataSource PopulateData(DataSourceCustomModel entity);
         /// <summary>
         /// Applies the custom model's values to an existing data source.
         /// </summary>

@@ -20,7 +20,7 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         bool IsExist(Group entity, int companyId);
         void UpdateGroupMember(Group entity);
-        void UpdateGroupPrivilage(Group entity);
+        void UpdateGroupPrivilege(Group entity);
         /// <summary>
         /// Deletes by id rather than by entity.
         /// </summary>

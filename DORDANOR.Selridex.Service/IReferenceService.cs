@@ -24,14 +24,14 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         Data<string> GetListCategory(DateTime period, int companyId, int pageNumber, int pageSize);
 
-        Data<Reference> GetListCateGoryItem(string category, DateTime period, int companyId, int pageNumber, int pageSize);
+        Data<Reference> GetListCategoryItem(string category, DateTime period, int companyId, int pageNumber, int pageSize);
 
         IEnumerable<Reference> GetListAllCategory(int companyId);
 
         /// <summary>
         /// Period may be null here, unlike in the paged lookups.
         /// </summary>
-        IEnumerable<Reference> GetListReferencebyCategory(DateTime? period, string category, int companyId);
+        IEnumerable<Reference> GetListReferenceByCategory(DateTime? period, string category, int companyId);
 
         DateTime? GetLastPeriod(int companyId);
 

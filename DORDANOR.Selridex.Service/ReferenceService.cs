@@ -89,7 +89,7 @@ namespace DORDANOR.Selridex.Service {
 
         }
 
-        public Data<Reference> GetListCateGoryItem(string category, DateTime period, int companyId, int pageNumber, int pageSize) {
+        public Data<Reference> GetListCategoryItem(string category, DateTime period, int companyId, int pageNumber, int pageSize) {
             var data = new Data<Reference>();
             var findCategoryItem = _repository.Queryable().Where(o => o.Period == period && o.Category == category && o.CompanyId == companyId).ToList();
             var findDataPerpage = findCategoryItem.Skip(pageSize * (pageNumber - 1)).Take(pageSize);
@@ -109,7 +109,7 @@ namespace DORDANOR.Selridex.Service {
         /// <summary>
         /// The rows of the category in the given period; without a period, those of every period.
         /// </summary>
-        public IEnumerable<Reference> GetListReferencebyCategory(DateTime? period, string category, int companyId) {
+        public IEnumerable<Reference> GetListReferenceByCategory(DateTime? period, string category, int companyId) {
             var referenceContent = _repository.GetRepository<Reference>().Queryable().Where(w => w.Category == category && w.CompanyId == companyId && (period == null || w.Period == period)).ToList();
             // Rows are copied into new Reference instances holding only the listed fields. Other
             // properties, such as CreatedDate, stay at their defaults.

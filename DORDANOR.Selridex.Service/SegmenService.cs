@@ -765,7 +765,7 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         public Task<int> SetOperationD(int segmenId, int period, int dataId, int processBy)
         {
-            var strDataString = PopuletDataForSetOperationD(segmenId, period, dataId);
+            var strDataString = PopulateDataForSetOperationD(segmenId, period, dataId);
             return CorrectionDataReport(segmenId, strDataString, processBy, period);
         }
 
@@ -774,7 +774,7 @@ namespace DORDANOR.Selridex.Service
         /// DefaultSegmenDetail is matched by name, ignoring case. Example: values A, B and X become
         /// 'A'|'B'|'X'.
         /// </summary>
-        public string PopuletDataForSetOperationD(int segmenId, int period, int dataId)
+        public string PopulateDataForSetOperationD(int segmenId, int period, int dataId)
         {
             var arrDate = period.ToString().ToCharArray();
             var year = int.Parse(period.ToString().Substring(0, 4));

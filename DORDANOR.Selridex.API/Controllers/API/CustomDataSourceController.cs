@@ -42,7 +42,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [LoggerAttribute("Insert Data Source")]
         public IHttpActionResult InsertDataSource(DataSourceCustomModel dataSource)
         {
-            var result = _service.PupulateData(dataSource);
+            var result = _service.PopulateData(dataSource);
             result.ObjectState = ObjectState.Added;
             result.ModifiedBy = UserId;
             result.ModifiedDate = DateTime.Now;

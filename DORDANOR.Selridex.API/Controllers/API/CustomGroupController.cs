@@ -71,7 +71,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Route("UpdateGroupPrivilage")]
         public async Task<IHttpActionResult> UpdateGroupPrivilage(Group entity)
         {
-            _service.UpdateGroupPrivilage(entity);
+            _service.UpdateGroupPrivilege(entity);
             await _unitOfWorkAsync.SaveChangesAsync();
             return Ok();
         }

@@ -65,7 +65,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Get List Category Item Reference")]
         public Data<Reference> GetListReferenceCategoryItem(DateTime period, string category, int pageNumber, int pageSize)
         {
-            return _serviceReference.GetListCateGoryItem(category, period, CompanyId, pageNumber, pageSize);
+            return _serviceReference.GetListCategoryItem(category, period, CompanyId, pageNumber, pageSize);
         }
 
 
@@ -74,7 +74,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Logger("Get List Reference By Category")]
         public HttpResponseMessage GetListReferenceByCategory(DateTime? period, string category)
         {
-            var result = _serviceReference.GetListReferencebyCategory(period, category, CompanyId);
+            var result = _serviceReference.GetListReferenceByCategory(period, category, CompanyId);
             return Request.CreateResponse(HttpStatusCode.OK, result);
         }
 
