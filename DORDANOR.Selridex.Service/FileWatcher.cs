@@ -14,7 +14,7 @@ namespace DORDANOR.Selridex.Service
             File.WriteAllText(fileWatcher, watcher.FileWatcher);
         }
 
-        public static string GetFileName(Segmen segmen, int fileType, int period, string extension, string companyIdentfy = null)
+        public static string GetFileName(Segmen segmen, int fileType, int period, string extension, string companyIdentify = null)
         {
             var filename = "";
 

@@ -17,7 +17,7 @@ namespace DORDANOR.Selridex.Service
         /// <summary>
         /// Every parameter set in the list is processed under the same user.
         /// </summary>
-        void ProcessGenerateData(IEnumerable<GenerateParam> GenerateParams, int processBy);
+        void ProcessGenerateData(IEnumerable<GenerateParam> generateParams, int processBy);
 
     }
 }

@@ -76,9 +76,9 @@ namespace DORDANOR.Selridex.Service
             return _customStoredProcedures.CreateJob(jobId);
         }
 
-        public void GenerateDataReport(GenerateParam GenerateParam)
+        public void GenerateDataReport(GenerateParam generateParam)
         {
-            _customStoredProcedures.GenerateDataReport(GenerateParam);
+            _customStoredProcedures.GenerateDataReport(generateParam);
         }
 
         /// <summary>
@@ -107,9 +107,9 @@ namespace DORDANOR.Selridex.Service
         /// processBy stamped on it before its report is generated. Items are handled one by one in
         /// list order.
         /// </summary>
-        public void ProcessGenerateData(IEnumerable<GenerateParam> GenerateParams, int processBy)
+        public void ProcessGenerateData(IEnumerable<GenerateParam> generateParams, int processBy)
         {
-            GenerateParams.ToList().ForEach(item =>
+            generateParams.ToList().ForEach(item =>
             {
                 if (item.IsEnableDataType || item.IsEnableRegex || item.IsEnableTitle)
                 {

@@ -165,10 +165,10 @@ namespace DORDANOR.Selridex.Service {
 
             // Both sides are lowercased for a case-insensitive substring match, in the given period
             // (without one, in every period); the page is pageNumber (1-based) of pageSize.
-            var data2 = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period) && w.Category.ToLower().Contains(value.ToLower())).ToList();
-            var refernce = data2.Select(o => o.Category).ToList();
+            var matchingReferences = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period) && w.Category.ToLower().Contains(value.ToLower())).ToList();
+            var categories = matchingReferences.Select(o => o.Category).ToList();
 
-            var categoryContent = refernce.Distinct();
+            var categoryContent = categories.Distinct();
 
             // Null when nothing matches.
             var categoryfirst = categoryContent.FirstOrDefault();

@@ -99,10 +99,10 @@ namespace DORDANOR.Selridex.Service
             entity.IsPublished = true;
 
             //Insert & Update Version to 0 BY New version
-            var Details = _repository.GetRepository<SegmenDetail>().Query(o => o.SegmenId == entity.SegmenId && o.Version == 0).Select().ToList();
+            var details = _repository.GetRepository<SegmenDetail>().Query(o => o.SegmenId == entity.SegmenId && o.Version == 0).Select().ToList();
             // The draft rows are relabelled with the new version number rather than copied. After
             // publishing, no version-0 rows remain until a new draft is made.
-            Details.ForEach(o =>
+            details.ForEach(o =>
             {
                 o.Version = entity.Version;
                 o.ModifiedDate = DateTime.Now;
@@ -146,14 +146,14 @@ namespace DORDANOR.Selridex.Service
         public Data<DynamicDto> GetListDataReport(int segmenId, int year, int month, int pageNumber, int pageSize, int version, int searchSegmenDetailId = 0, string searchContain = null)
         {
             var entity = _customStoredProcedures.GetDataReport(segmenId, year, month, false, pageNumber, pageSize, version, searchSegmenDetailId, searchContain);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
             // One Reference query runs per column. Each column gets the code and description pairs
             // whose Category equals its ReferenceCategory, for use in dropdowns.
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -162,11 +162,11 @@ namespace DORDANOR.Selridex.Service
 
                 o.Category = new Category
                 {
-                    Name = o.ReferenceCategory, References = getReference
+                    Name = o.ReferenceCategory, References = references
                 };
             });
 
-            entity.Content.Column = Column;
+            entity.Content.Column = columns;
 
             return entity;
         }
@@ -174,11 +174,11 @@ namespace DORDANOR.Selridex.Service
         public Data<DynamicDto> GetListDataPartialReport(int segmenId, int year, int month, int pageNumber, int pageSize, int version, int searchSegmenDetailId = 0, string searchContain = null)
         {
             var entity = _customStoredProcedures.GetDataReport(segmenId, year, month, true, pageNumber, pageSize, version, searchSegmenDetailId, searchContain);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -189,11 +189,11 @@ namespace DORDANOR.Selridex.Service
                 o.Category = new Category
                 {
                     Name = o.ReferenceCategory,
-                    References = getReference
+                    References = references
                 };
             });
 
-            entity.Content.Column = Column;
+            entity.Content.Column = columns;
 
             return entity;
         }
@@ -256,12 +256,12 @@ namespace DORDANOR.Selridex.Service
         public DynamicDto GetDataReportItem(int segmenId, int year, int month, int dataId)
         {
             var entity = _customStoredProcedures.GetDataReportItem(segmenId, year, month, dataId);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -272,11 +272,11 @@ namespace DORDANOR.Selridex.Service
                 o.Category = new Category
                 {
                     Name = o.ReferenceCategory,
-                    References = getReference
+                    References = references
                 };
             });
 
-            entity.Column = Column;
+            entity.Column = columns;
 
 
             return entity;
@@ -367,7 +367,7 @@ namespace DORDANOR.Selridex.Service
             var year = int.Parse(yearStr);
             var month = int.Parse(monthStr);
             // Example: year 2024 and month 3 give "2024" + "03", which is 202403.
-            var period1 = int.Parse(year + month.ToString().PadLeft(2,'0'));
+            var period = int.Parse(year + month.ToString().PadLeft(2,'0'));
 
             var type = parameters.FirstOrDefault().Split('|')[6];
 
@@ -568,7 +568,7 @@ namespace DORDANOR.Selridex.Service
             column.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -579,7 +579,7 @@ namespace DORDANOR.Selridex.Service
                 o.Category = new Category
                 {
                     Name = o.ReferenceCategory,
-                    References = getReference
+                    References = references
                 };
             });
 
@@ -810,12 +810,12 @@ namespace DORDANOR.Selridex.Service
             var month = period % 100;
 
             var entity = _customStoredProcedures.GetListDataInformation(segmenId, period, type, pageNumber, pageSize);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -824,11 +824,11 @@ namespace DORDANOR.Selridex.Service
 
                 o.Category = new Category
                 {
-                    Name = o.ReferenceCategory, References = getReference
+                    Name = o.ReferenceCategory, References = references
                 };
             });
 
-            entity.Content.Column = Column;
+            entity.Content.Column = columns;
 
             return entity;
         }

@@ -36,7 +36,7 @@ namespace DORDANOR.Selridex.Service
         public string SearchData(SelridexRepository entity)
         {
             var parameterSearch = string.Empty;
-            var searchs = new List<string>();
+            var searches = new List<string>();
             if (entity.SelridexRepositorySearch.Any())
             {
                 foreach (var item in entity.SelridexRepositorySearch)
@@ -54,21 +54,21 @@ namespace DORDANOR.Selridex.Service
                     {
                         var andOr = RequireAllowedToken(item.AndOr, SqlLogicalOperators, "AndOr");
                         if(sqlOperator.ToUpper() == "LIKE")
-                            searchs.Add(string.Format("[{0}] {1} '%{2}%' {3} ", columnName, sqlOperator, columnValue, andOr));                            
+                            searches.Add(string.Format("[{0}] {1} '%{2}%' {3} ", columnName, sqlOperator, columnValue, andOr));                            
                         else
-                            searchs.Add(string.Format("[{0}] {1} '{2}' {3} ", columnName, sqlOperator, columnValue, andOr));                            
+                            searches.Add(string.Format("[{0}] {1} '{2}' {3} ", columnName, sqlOperator, columnValue, andOr));                            
                     }
                     else
                     {
                         if (sqlOperator.ToUpper() == "LIKE")
-                            searchs.Add(string.Format("[{0}] {1} '%{2}%'", columnName, sqlOperator, columnValue));
+                            searches.Add(string.Format("[{0}] {1} '%{2}%'", columnName, sqlOperator, columnValue));
                         else
-                            searchs.Add(string.Format("[{0}] {1} '{2}'", columnName, sqlOperator, columnValue));
+                            searches.Add(string.Format("[{0}] {1} '{2}'", columnName, sqlOperator, columnValue));
 
                     }
                 }
             }
-            parameterSearch = string.Join("", searchs);
+            parameterSearch = string.Join("", searches);
             return parameterSearch;
         }
         private static readonly string[] SqlComparisonOperators = { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>", "LIKE", "NOT LIKE" };
@@ -101,12 +101,12 @@ namespace DORDANOR.Selridex.Service
             // allowed values; this costs one query per column.
             columns.ForEach(o =>
                     {
-                        var referneces = _repository.GetRepository<Reference>().Queryable().Where(r => r.Category.Equals(o.ReferenceCategory)).Select(rc => new ColumnReference
+                        var references = _repository.GetRepository<Reference>().Queryable().Where(r => r.Category.Equals(o.ReferenceCategory)).Select(rc => new ColumnReference
                             {
                                 Code = rc.Code,
                                 Description = rc.Description
                             }).ToList();
-                        o.Category = new Category(){Name = o.ReferenceCategory, References = referneces};
+                        o.Category = new Category(){Name = o.ReferenceCategory, References = references};
 
                     });
             list.Content.Column = columns;
@@ -125,12 +125,12 @@ namespace DORDANOR.Selridex.Service
             list.Content.Column = new List<dynamic>();
             columns.ForEach(o =>
             {
-                var referneces = _repository.GetRepository<Reference>().Queryable().Where(r => r.Category.Equals(o.ReferenceCategory)).Select(rc => new ColumnReference
+                var references = _repository.GetRepository<Reference>().Queryable().Where(r => r.Category.Equals(o.ReferenceCategory)).Select(rc => new ColumnReference
                 {
                     Code = rc.Code,
                     Description = rc.Description
                 }).ToList();
-                o.Category = new Category() { Name = o.ReferenceCategory, References = referneces };
+                o.Category = new Category() { Name = o.ReferenceCategory, References = references };
 
             });
             list.Content.Column = columns;
@@ -148,7 +148,7 @@ namespace DORDANOR.Selridex.Service
             // The segment's current version selects which detail rows count as default columns, so
             // the lookup must come before the detail query.
             var segmen = _repository.GetRepository<Segmen>().Queryable().FirstOrDefault(o => o.SegmenId == entity.SegmenId);
-            var segmens =
+            var defaultSegmenDetails =
                 _repository.GetRepository<SegmenDetail>()
                     .Queryable()
                     .Where(o => o.SegmenId == entity.SegmenId && o.Version == segmen.Version && o.IsDefault.Value);
@@ -164,7 +164,7 @@ namespace DORDANOR.Selridex.Service
                     // Columns in the default set of the current version pass false to CompareValue
                     // and all others pass true; the same pair of values can therefore resolve
                     // differently depending on the column.
-                    if (segmens.Any(o => o.ColumnName == item.ColumnName))
+                    if (defaultSegmenDetails.Any(o => o.ColumnName == item.ColumnName))
                     {
                         var value = StringUtility.CompareValue(item.CurrentValue, item.NewValue, false);
                         values.Add(value);

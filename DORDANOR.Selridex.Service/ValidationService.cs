@@ -194,7 +194,7 @@ namespace DORDANOR.Selridex.Service
 
             // This query is not run yet; it is filtered and run once for each row that has a
             // ProcessBy value.
-            var _user = _repository.GetRepository<User>().Queryable();
+            var users = _repository.GetRepository<User>().Queryable();
             // The projection is lazy, so the stored procedure rows are mapped only when the caller
             // enumerates the result.
             var segmen_validation_result = _customStoredProcedures.GetListValidationInformationProcess(segmenId.ToString(), period, companyId)
@@ -209,7 +209,7 @@ namespace DORDANOR.Selridex.Service
                     End = o.End,
                     ProcessBy = o.ProcessBy,
                     User = o.ProcessBy != null
-                        ? _user.Where(p => p.UserId == o.ProcessBy.Value).FirstOrDefault()
+                        ? users.Where(p => p.UserId == o.ProcessBy.Value).FirstOrDefault()
                         : null
                 });
             return segmen_validation_result;
@@ -225,10 +225,10 @@ namespace DORDANOR.Selridex.Service
         {
             // Results with a null Result or the value "NONE" are left out, so only rows carrying a
             // validation outcome are returned.
-            var _SegmentValidationResult = _repositorySegmenValidationResult.Queryable().Where(o => o.SegmenId == segmenId && o.Period == period && o.Result != null && o.Result != "NONE");
+            var validationResults = _repositorySegmenValidationResult.Queryable().Where(o => o.SegmenId == segmenId && o.Period == period && o.Result != null && o.Result != "NONE");
             return new ColumnErrorValidation()
             {
-                SegmenValidationResult = _SegmentValidationResult,
+                SegmenValidationResult = validationResults,
                 ColumnLogValidation =  GetListColumnErrorValidation(segmenId)
             };
         }
