@@ -63,22 +63,14 @@ namespace DORDANOR.Selridex.Service
             CompanyRepository.InsertAll(_repository, entity);
         }
 
-        public async Task<int> DeleteCompany(int id)
+        public async Task<int> DeleteCompany(int companyId)
         {
-            var companyId = id;
-
-            int returnValue = await _customStoredProcedures.DeleteCompany(companyId);
-
-            return returnValue;
+            return await _customStoredProcedures.DeleteCompany(companyId);
         }
 
         public async Task<int> GenerateInitialData(Company entity)
         {
-            var companyId = entity.CompanyId;
-
-            int returnValue = await _customStoredProcedures.GenerateInitialData(companyId);
-
-            return returnValue;
+            return await _customStoredProcedures.GenerateInitialData(entity.CompanyId);
         }
 
         /// <summary>
@@ -98,8 +90,7 @@ namespace DORDANOR.Selridex.Service
         public string GetUploadPath()
         {
             // Single throws when there is no "UploadPath" setting or there is more than one.
-            string value = _repository.GetRepository<AppConfig>().Queryable().Single(o => o.Name.Equals("UploadPath")).Value;
-            return value;
+            return _repository.GetRepository<AppConfig>().Queryable().Single(o => o.Name.Equals("UploadPath")).Value;
         }
 
         /// <summary>

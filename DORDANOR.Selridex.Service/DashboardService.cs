@@ -96,9 +96,8 @@ namespace DORDANOR.Selridex.Service
             manager.Add(data2);
             manager.Add(data3);
             manager.Add(data4);
-            dynamic output = manager;
             #endregion
-            return output;
+            return manager;
         }
         /// <summary>
         /// Counts of the company's reporting types, segments, columns of the segments' current

@@ -113,7 +113,7 @@ namespace DORDANOR.Selridex.Service {
             var referenceContent = _repository.GetRepository<Reference>().Queryable().Where(w => w.Category == category && w.CompanyId == companyId && (period == null || w.Period == period)).ToList();
             // Rows are copied into new Reference instances holding only the listed fields. Other
             // properties, such as CreatedDate, stay at their defaults.
-            var datacategory = referenceContent.Select(o => new Reference {
+            return referenceContent.Select(o => new Reference {
                 ReferenceId = o.ReferenceId,
                 Period = o.Period,
                 Category = o.Category,
@@ -123,15 +123,13 @@ namespace DORDANOR.Selridex.Service {
                 LJKCode = o.LJKCode,
                 CompanyId = o.CompanyId
             }).ToList();
-            return datacategory;
         }
 
         public DateTime? GetLastPeriod(int companyId) {
 
             // Ordering by Period and taking the first gives the latest period, or null when the
             // company has no rows.
-            var period = _repository.Queryable().Where(w => w.CompanyId == companyId).OrderByDescending(o => o.Period).Select(o => o.Period).FirstOrDefault();
-            return period;
+            return _repository.Queryable().Where(w => w.CompanyId == companyId).OrderByDescending(o => o.Period).Select(o => o.Period).FirstOrDefault();
 
         }
 
@@ -151,11 +149,9 @@ namespace DORDANOR.Selridex.Service {
             // The selector is compared exactly and case-sensitively. "Category" searches category
             // names; anything else goes to the code/label search.
             if (category == "Category") {
-                var result = SearchReferenceByCategory(period, category, categoryReference, companyId, value, pageNumber, pageSize);
-                return result;
+                return SearchReferenceByCategory(period, category, categoryReference, companyId, value, pageNumber, pageSize);
             } else {
-                var result = SearchReferenceByCodeAndValue(period, category, categoryReference, companyId, value, pageNumber, pageSize);
-                return result;
+                return SearchReferenceByCodeAndValue(period, category, categoryReference, companyId, value, pageNumber, pageSize);
             }
         }
 

@@ -31,13 +31,11 @@ namespace DORDANOR.Selridex.Service
         {
             // One row per distinct Period, taking the first file of each group, so ReportingFileId
             // is just one file of that period, not all of them.
-            var result = _repository.Queryable().GroupBy(g => g.Period).Select(s => s.FirstOrDefault()).Select(x => new PeriodModel()
+            return _repository.Queryable().GroupBy(g => g.Period).Select(s => s.FirstOrDefault()).Select(x => new PeriodModel()
             {
                 ReportingFileId = x.ReportingFileId,
                 Period = x.Period
             }).AsQueryable();
-
-            return result;
         }
 
         public IEnumerable<ReportingPeriodFile> GetListDataReportingPeriodFiles(int? period)

@@ -479,7 +479,7 @@ namespace DORDANOR.Selridex.Service
         public object GetListColumnSegmenDetail(int segmenId)
         {
             var segmen = _repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
-            var result = _repositorySegmenDetail.Queryable().Where(o => o.SegmenId == segmenId && o.Version == segmen.Version && o.SourceColumnName != null)
+            return _repositorySegmenDetail.Queryable().Where(o => o.SegmenId == segmenId && o.Version == segmen.Version && o.SourceColumnName != null)
                 .OrderBy(p => p.Sequence)
                 .Select(x => new
                 {
@@ -487,8 +487,6 @@ namespace DORDANOR.Selridex.Service
                     Name = x.ColumnName,
                     IsSelected = false
                 });
-
-            return result;
         }
 
         public Task<int> JobExportToExcel(string segmenIds, int year, int month)
@@ -794,9 +792,7 @@ namespace DORDANOR.Selridex.Service
                 strData.Add(data[i].ToString());
             }
 
-            var strDataString = $"'{string.Join("'|'", strData)}'";
-
-            return strDataString;
+            return $"'{string.Join("'|'", strData)}'";
         }
 
         public void DeleteColumns(Segmen segmen)

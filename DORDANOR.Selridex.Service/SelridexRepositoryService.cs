@@ -35,7 +35,6 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         public string SearchData(SelridexRepository entity)
         {
-            var parameterSearch = string.Empty;
             var searches = new List<string>();
             if (entity.SelridexRepositorySearch.Any())
             {
@@ -68,8 +67,7 @@ namespace DORDANOR.Selridex.Service
                     }
                 }
             }
-            parameterSearch = string.Join("", searches);
-            return parameterSearch;
+            return string.Join("", searches);
         }
         private static readonly string[] SqlComparisonOperators = { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>", "LIKE", "NOT LIKE" };
         private static readonly string[] SqlLogicalOperators = { "AND", "OR", "AND NOT", "OR NOT" };
@@ -228,13 +226,11 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         private string CompareValue(string currentValue, string newValue)
         {
-            var displayValue = currentValue;
-            displayValue = string.IsNullOrEmpty(currentValue)
+            return string.IsNullOrEmpty(currentValue)
                 ? string.IsNullOrEmpty(newValue) ? "[NULL]" : newValue
                 : (string.IsNullOrEmpty(newValue)
                     ? currentValue
                     : (currentValue.ToLower() == newValue.ToLower() ? currentValue : newValue));
-            return displayValue;
         }
     }
     

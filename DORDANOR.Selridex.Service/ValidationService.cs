@@ -160,7 +160,7 @@ namespace DORDANOR.Selridex.Service
         {
             // ToList runs the query before the projection, so the new objects are built in memory
             // rather than translated to SQL.
-            var segmen_validation_result = _repository.GetRepository<SegmenValidationResult>().Queryable()
+            return _repository.GetRepository<SegmenValidationResult>().Queryable()
                 .Where(o => o.SegmenId == segmenId).Include(o => o.User).ToList()
                 .Select(o => new SegmenValidationResult()
                 {
@@ -181,7 +181,6 @@ namespace DORDANOR.Selridex.Service
                         }
                         : null
                 });
-            return segmen_validation_result;
         }
 
 
@@ -197,7 +196,7 @@ namespace DORDANOR.Selridex.Service
             var users = _repository.GetRepository<User>().Queryable();
             // The projection is lazy, so the stored procedure rows are mapped only when the caller
             // enumerates the result.
-            var segmen_validation_result = _customStoredProcedures.GetListValidationInformationProcess(segmenId.ToString(), period, companyId)
+            return _customStoredProcedures.GetListValidationInformationProcess(segmenId.ToString(), period, companyId)
                 .Select(o => new SegmenValidationResult()
                 {
                     SegmenValidationResultId = o.SegmenValidationResultId,
@@ -212,7 +211,6 @@ namespace DORDANOR.Selridex.Service
                         ? users.Where(p => p.UserId == o.ProcessBy.Value).FirstOrDefault()
                         : null
                 });
-            return segmen_validation_result;
         }
         #endregion
 

@@ -21,26 +21,22 @@ namespace DORDANOR.Selridex.Service
         #region Operations
         public WindowsService GetWindowsService(string winServiceName)
         {
-            WindowsService result = WindowsServiceUtility.ServiceStatus(new ServiceController(winServiceName));
-            return result;
+            return WindowsServiceUtility.ServiceStatus(new ServiceController(winServiceName));
         }
 
         public WindowsService Start(string winServiceName)
         {
-            WindowsService result = WindowsServiceUtility.Start(new ServiceController(winServiceName), timeout);
-            return result;
+            return WindowsServiceUtility.Start(new ServiceController(winServiceName), timeout);
         }
 
         public WindowsService Stop(string winServiceName)
         {
-            WindowsService result = WindowsServiceUtility.Stop(new ServiceController(winServiceName), timeout);
-            return result;
+            return WindowsServiceUtility.Stop(new ServiceController(winServiceName), timeout);
         }
 
         public WindowsService Restart(string winServiceName)
         {
-            WindowsService result = WindowsServiceUtility.Restart(new ServiceController(winServiceName), timeout);
-            return result;
+            return WindowsServiceUtility.Restart(new ServiceController(winServiceName), timeout);
         }
 
         /// <summary>
