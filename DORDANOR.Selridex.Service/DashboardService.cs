@@ -51,7 +51,7 @@ namespace DORDANOR.Selridex.Service
         {
             // Only child menu entries (ParentId set) with IsEnable equal to 1 become tiles;
             // top-level entries are dropped.
-            var navigation = _customStoredProcedure.GetNavigationByUserAndType(userId, (int)NavigationTypes.Menu).Where(o=>o.ParentId != null && o.IsEnable == 1).ToList();
+            var navigation = _customStoredProcedure.GetNavigationByUserAndType(userId, (int)NavigationTypes.Menu).Where(o=>o.ParentId != null && o.IsEnable == (int)IsEnablePrivilege.Aktif).ToList();
             #region SEPERATE DATA TO VIEW
             List<List<dynamic>> manager = new List<List<dynamic>>();
             int totalValue = navigation.Count();
