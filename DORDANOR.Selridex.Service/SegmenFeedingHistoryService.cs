@@ -33,12 +33,12 @@ namespace DORDANOR.Selridex.Service
         public IEnumerable<SystemDateModel> GetListSystemDate()
         {
             // Loads every distinct history row just to test for emptiness.
-            var x = this._repository.Queryable().Distinct().ToList();
+            var histories = this._repository.Queryable().Distinct().ToList();
             List<SystemDateModel> result = new List<SystemDateModel>();
 
             // "Last Month" (-1) is offered only when at least one feeding history row exists;
             // Current (0) and Next (1) are always offered.
-            if (x.Any())
+            if (histories.Any())
             {
                 result.Add(new SystemDateModel()
                 {

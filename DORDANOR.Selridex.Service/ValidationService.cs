@@ -73,28 +73,28 @@ namespace DORDANOR.Selridex.Service
             var idSegmenIds = segmenIds.Split(',');
             foreach (var id in idSegmenIds)
             {
-                int idNum = Int32.Parse(id);
+                int segmenId = Int32.Parse(id);
                 jobNotif.JobValidationCount = jobNotif.JobValidationCount + 1;
                 // The feeding history row is matched on both segment and period; a segment with no
                 // history for this period has no status to mark, and is still validated and counted.
-                var data =
-                     _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == idNum && o.Period == period);
-                if (data == null) continue;
+                var segmenFeedingHistory =
+                     _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == segmenId && o.Period == period);
+                if (segmenFeedingHistory == null) continue;
 
                 // Partial and full validation keep separate status columns, so a partial run
                 // leaves the full status untouched and the reverse.
                 if(isPartial)
                 {
-                    data.ValidationPartialStatus = "Running";
+                    segmenFeedingHistory.ValidationPartialStatus = "Running";
                 }
                 else
                 {
-                    data.ValidationStatus = "Running";
+                    segmenFeedingHistory.ValidationStatus = "Running";
                 }
 
                 // Only the status is changed here; the stored procedure validation itself runs
                 // through ValidationProcess or ValidationPartialProcess.
-                _repositorySegmenFeedingHistory.Update(data);
+                _repositorySegmenFeedingHistory.Update(segmenFeedingHistory);
             }
             // The notification row is updated once after the loop, so its count reflects every
             // segment in the list.
