@@ -51,7 +51,7 @@ namespace DORDANOR.Selridex.Service
         {
             // Only child menu entries (ParentId set) with IsEnable equal to 1 become tiles;
             // top-level entries are dropped.
-            var navigation = _customStoredProcedure.GetNavigationByUserAndType(userId, (int)NavigationTypes.Menu).Where(o=>o.ParentId != null && o.IsEnable == 1).ToList();
+            var navigation = _customStoredProcedure.GetNavigationByUserAndType(userId, (int)NavigationTypes.Menu).Where(o=>o.ParentId != null && o.IsEnable == (int)IsEnablePrivilege.Aktif).ToList();
             #region SEPERATE DATA TO VIEW
             List<List<dynamic>> manager = new List<List<dynamic>>();
             int totalValue = navigation.Count();
@@ -96,9 +96,8 @@ namespace DORDANOR.Selridex.Service
             manager.Add(data2);
             manager.Add(data3);
             manager.Add(data4);
-            dynamic output = manager;
             #endregion
-            return output;
+            return manager;
         }
         /// <summary>
         /// Counts of the company's reporting types, segments, columns of the segments' current
@@ -122,7 +121,7 @@ namespace DORDANOR.Selridex.Service
         /// Returns the index of the first of the first three lists at or under the limit, else 3;
         /// each element must expose Count.
         /// </summary>
-        private int SaveDashboarTileTemp(double maxCountDataInArray, List<dynamic> tempList)
+        private int SaveDashboardTileTemp(double maxCountDataInArray, List<dynamic> tempList)
         {
             if (tempList[0].Count <= maxCountDataInArray)
                 return 0;

@@ -89,7 +89,7 @@ namespace DORDANOR.Selridex.Service {
 
         }
 
-        public Data<Reference> GetListCateGoryItem(string category, DateTime period, int companyId, int pageNumber, int pageSize) {
+        public Data<Reference> GetListCategoryItem(string category, DateTime period, int companyId, int pageNumber, int pageSize) {
             var data = new Data<Reference>();
             var findCategoryItem = _repository.Queryable().Where(o => o.Period == period && o.Category == category && o.CompanyId == companyId).ToList();
             var findDataPerpage = findCategoryItem.Skip(pageSize * (pageNumber - 1)).Take(pageSize);
@@ -109,11 +109,11 @@ namespace DORDANOR.Selridex.Service {
         /// <summary>
         /// The rows of the category in the given period; without a period, those of every period.
         /// </summary>
-        public IEnumerable<Reference> GetListReferencebyCategory(DateTime? period, string category, int companyId) {
+        public IEnumerable<Reference> GetListReferenceByCategory(DateTime? period, string category, int companyId) {
             var referenceContent = _repository.GetRepository<Reference>().Queryable().Where(w => w.Category == category && w.CompanyId == companyId && (period == null || w.Period == period)).ToList();
             // Rows are copied into new Reference instances holding only the listed fields. Other
             // properties, such as CreatedDate, stay at their defaults.
-            var datacategory = referenceContent.Select(o => new Reference {
+            return referenceContent.Select(o => new Reference {
                 ReferenceId = o.ReferenceId,
                 Period = o.Period,
                 Category = o.Category,
@@ -123,15 +123,13 @@ namespace DORDANOR.Selridex.Service {
                 LJKCode = o.LJKCode,
                 CompanyId = o.CompanyId
             }).ToList();
-            return datacategory;
         }
 
         public DateTime? GetLastPeriod(int companyId) {
 
             // Ordering by Period and taking the first gives the latest period, or null when the
             // company has no rows.
-            var period = _repository.Queryable().Where(w => w.CompanyId == companyId).OrderByDescending(o => o.Period).Select(o => o.Period).FirstOrDefault();
-            return period;
+            return _repository.Queryable().Where(w => w.CompanyId == companyId).OrderByDescending(o => o.Period).Select(o => o.Period).FirstOrDefault();
 
         }
 
@@ -151,11 +149,9 @@ namespace DORDANOR.Selridex.Service {
             // The selector is compared exactly and case-sensitively. "Category" searches category
             // names; anything else goes to the code/label search.
             if (category == "Category") {
-                var result = SearchReferenceByCategory(period, category, categoryReference, companyId, value, pageNumber, pageSize);
-                return result;
+                return SearchReferenceByCategory(period, category, categoryReference, companyId, value, pageNumber, pageSize);
             } else {
-                var result = SearchReferenceByCodeAndValue(period, category, categoryReference, companyId, value, pageNumber, pageSize);
-                return result;
+                return SearchReferenceByCodeAndValue(period, category, categoryReference, companyId, value, pageNumber, pageSize);
             }
         }
 
@@ -165,10 +161,10 @@ namespace DORDANOR.Selridex.Service {
 
             // Both sides are lowercased for a case-insensitive substring match, in the given period
             // (without one, in every period); the page is pageNumber (1-based) of pageSize.
-            var data2 = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period) && w.Category.ToLower().Contains(value.ToLower())).ToList();
-            var refernce = data2.Select(o => o.Category).ToList();
+            var matchingReferences = referenceContent.Where(w => w.CompanyId == companyId && (period == null || w.Period == period) && w.Category.ToLower().Contains(value.ToLower())).ToList();
+            var categories = matchingReferences.Select(o => o.Category).ToList();
 
-            var categoryContent = refernce.Distinct();
+            var categoryContent = categories.Distinct();
 
             // Null when nothing matches.
             var categoryfirst = categoryContent.FirstOrDefault();

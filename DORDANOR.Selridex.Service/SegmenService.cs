@@ -99,10 +99,10 @@ namespace DORDANOR.Selridex.Service
             entity.IsPublished = true;
 
             //Insert & Update Version to 0 BY New version
-            var Details = _repository.GetRepository<SegmenDetail>().Query(o => o.SegmenId == entity.SegmenId && o.Version == 0).Select().ToList();
+            var details = _repository.GetRepository<SegmenDetail>().Query(o => o.SegmenId == entity.SegmenId && o.Version == 0).Select().ToList();
             // The draft rows are relabelled with the new version number rather than copied. After
             // publishing, no version-0 rows remain until a new draft is made.
-            Details.ForEach(o =>
+            details.ForEach(o =>
             {
                 o.Version = entity.Version;
                 o.ModifiedDate = DateTime.Now;
@@ -146,14 +146,14 @@ namespace DORDANOR.Selridex.Service
         public Data<DynamicDto> GetListDataReport(int segmenId, int year, int month, int pageNumber, int pageSize, int version, int searchSegmenDetailId = 0, string searchContain = null)
         {
             var entity = _customStoredProcedures.GetDataReport(segmenId, year, month, false, pageNumber, pageSize, version, searchSegmenDetailId, searchContain);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
             // One Reference query runs per column. Each column gets the code and description pairs
             // whose Category equals its ReferenceCategory, for use in dropdowns.
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -162,11 +162,11 @@ namespace DORDANOR.Selridex.Service
 
                 o.Category = new Category
                 {
-                    Name = o.ReferenceCategory, References = getReference
+                    Name = o.ReferenceCategory, References = references
                 };
             });
 
-            entity.Content.Column = Column;
+            entity.Content.Column = columns;
 
             return entity;
         }
@@ -174,11 +174,11 @@ namespace DORDANOR.Selridex.Service
         public Data<DynamicDto> GetListDataPartialReport(int segmenId, int year, int month, int pageNumber, int pageSize, int version, int searchSegmenDetailId = 0, string searchContain = null)
         {
             var entity = _customStoredProcedures.GetDataReport(segmenId, year, month, true, pageNumber, pageSize, version, searchSegmenDetailId, searchContain);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -189,11 +189,11 @@ namespace DORDANOR.Selridex.Service
                 o.Category = new Category
                 {
                     Name = o.ReferenceCategory,
-                    References = getReference
+                    References = references
                 };
             });
 
-            entity.Content.Column = Column;
+            entity.Content.Column = columns;
 
             return entity;
         }
@@ -256,12 +256,12 @@ namespace DORDANOR.Selridex.Service
         public DynamicDto GetDataReportItem(int segmenId, int year, int month, int dataId)
         {
             var entity = _customStoredProcedures.GetDataReportItem(segmenId, year, month, dataId);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -272,11 +272,11 @@ namespace DORDANOR.Selridex.Service
                 o.Category = new Category
                 {
                     Name = o.ReferenceCategory,
-                    References = getReference
+                    References = references
                 };
             });
 
-            entity.Column = Column;
+            entity.Column = columns;
 
 
             return entity;
@@ -367,7 +367,7 @@ namespace DORDANOR.Selridex.Service
             var year = int.Parse(yearStr);
             var month = int.Parse(monthStr);
             // Example: year 2024 and month 3 give "2024" + "03", which is 202403.
-            var period1 = int.Parse(year + month.ToString().PadLeft(2,'0'));
+            var period = int.Parse(year + month.ToString().PadLeft(2,'0'));
 
             var type = parameters.FirstOrDefault().Split('|')[6];
 
@@ -450,18 +450,18 @@ namespace DORDANOR.Selridex.Service
 
                 var dfh = _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == segmenId && o.Period == period);
 
-                if (exportType == (int)SegmenTmpEnums.EXPORTEXCEL)
+                if (exportType == (int)ExportFileTypes.EXPORTEXCEL)
                 {
                     logNotif.JobFileExcelCount = logNotif.JobFileExcelCount + 1;
                     if (isPartial)
                         dfh.FileExcelPartialStatus = "Exporting";
                     else
                         dfh.FileExcelStatus = "Exporting";
-                } else if (exportType == (int)SegmenTmpEnums.EXPORTEXCELERROR)
+                } else if (exportType == (int)ExportFileTypes.EXPORTEXCELERROR)
                 {
                     logNotif.JobFileExcelErrorCount = logNotif.JobFileExcelErrorCount + 1;
                     dfh.FileExcelErrorStatus = "Exporting";
-                } else if (exportType == (int)SegmenTmpEnums.EXPORTEXCELPARTIALFEEDBACK)
+                } else if (exportType == (int)ExportFileTypes.EXPORTEXCELPARTIALFEEDBACK)
                 {
                     logNotif.JobFileExcelErrorCount = logNotif.JobFileExcelErrorCount + 1;
                     dfh.FileExcelErrorStatus = "Exporting";
@@ -479,7 +479,7 @@ namespace DORDANOR.Selridex.Service
         public object GetListColumnSegmenDetail(int segmenId)
         {
             var segmen = _repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
-            var result = _repositorySegmenDetail.Queryable().Where(o => o.SegmenId == segmenId && o.Version == segmen.Version && o.SourceColumnName != null)
+            return _repositorySegmenDetail.Queryable().Where(o => o.SegmenId == segmenId && o.Version == segmen.Version && o.SourceColumnName != null)
                 .OrderBy(p => p.Sequence)
                 .Select(x => new
                 {
@@ -487,8 +487,6 @@ namespace DORDANOR.Selridex.Service
                     Name = x.ColumnName,
                     IsSelected = false
                 });
-
-            return result;
         }
 
         public Task<int> JobExportToExcel(string segmenIds, int year, int month)
@@ -531,7 +529,7 @@ namespace DORDANOR.Selridex.Service
 
             var segmenArr = segmenIds.Split(',');
 
-            if(fileType == (int)SegmenTmpEnums.EXPORTTEXT) //export text
+            if(fileType == (int)ExportFileTypes.EXPORTTEXT) //export text
             {
                 
                 for (var i = 0; i < segmenArr.Length; i++)
@@ -541,7 +539,7 @@ namespace DORDANOR.Selridex.Service
                 }
 
             }
-            else if (fileType == (int)SegmenTmpEnums.EXPORTTEXTPARTIAL) //export text partial
+            else if (fileType == (int)ExportFileTypes.EXPORTTEXTPARTIAL) //export text partial
             {
                 for (var i = 0; i < segmenArr.Length; i++)
                 {
@@ -568,7 +566,7 @@ namespace DORDANOR.Selridex.Service
             column.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -579,7 +577,7 @@ namespace DORDANOR.Selridex.Service
                 o.Category = new Category
                 {
                     Name = o.ReferenceCategory,
-                    References = getReference
+                    References = references
                 };
             });
 
@@ -660,7 +658,7 @@ namespace DORDANOR.Selridex.Service
             for (var i = 0; i < segmens.Length; i++)
             {
                 var segmenId = segmens[i];
-                if (fileDownload.ExtensionType == (int)SegmenTmpEnums.EXPORTTEXT)
+                if (fileDownload.ExtensionType == (int)ExportFileTypes.EXPORTTEXT)
                 {
                     _customStoredProcedures.JobExportToTxt(int.Parse(segmenId), fileDownload.Period,false); //call sp
                 }
@@ -677,7 +675,7 @@ namespace DORDANOR.Selridex.Service
                 }
             }
 
-            if (fileDownload.ExtensionType == (int)SegmenTmpEnums.EXPORTEXCEL)
+            if (fileDownload.ExtensionType == (int)ExportFileTypes.EXPORTEXCEL)
             {
                 FileWatcher.Create(new FileWatcherModel(lstParams.ToArray(), pathApp), WatcherTypeEnum.Export);
             }
@@ -765,7 +763,7 @@ namespace DORDANOR.Selridex.Service
         /// </summary>
         public Task<int> SetOperationD(int segmenId, int period, int dataId, int processBy)
         {
-            var strDataString = PopuletDataForSetOperationD(segmenId, period, dataId);
+            var strDataString = PopulateDataForSetOperationD(segmenId, period, dataId);
             return CorrectionDataReport(segmenId, strDataString, processBy, period);
         }
 
@@ -774,7 +772,7 @@ namespace DORDANOR.Selridex.Service
         /// DefaultSegmenDetail is matched by name, ignoring case. Example: values A, B and X become
         /// 'A'|'B'|'X'.
         /// </summary>
-        public string PopuletDataForSetOperationD(int segmenId, int period, int dataId)
+        public string PopulateDataForSetOperationD(int segmenId, int period, int dataId)
         {
             var arrDate = period.ToString().ToCharArray();
             var year = int.Parse(period.ToString().Substring(0, 4));
@@ -794,9 +792,7 @@ namespace DORDANOR.Selridex.Service
                 strData.Add(data[i].ToString());
             }
 
-            var strDataString = $"'{string.Join("'|'", strData)}'";
-
-            return strDataString;
+            return $"'{string.Join("'|'", strData)}'";
         }
 
         public void DeleteColumns(Segmen segmen)
@@ -810,12 +806,12 @@ namespace DORDANOR.Selridex.Service
             var month = period % 100;
 
             var entity = _customStoredProcedures.GetListDataInformation(segmenId, period, type, pageNumber, pageSize);
-            var Column = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
+            var columns = _customStoredProcedures.GetListSegmenColumn(segmenId, year, month).ToList();
 
-            Column.ForEach(o =>
+            columns.ForEach(o =>
             {
                 //GET Reference By Category
-                List<ColumnReference> getReference = _repository.GetRepository<Reference>().Queryable()
+                List<ColumnReference> references = _repository.GetRepository<Reference>().Queryable()
                     .Where(r => r.Category.Equals(o.ReferenceCategory))
                     .Select(rc => new ColumnReference
                     {
@@ -824,11 +820,11 @@ namespace DORDANOR.Selridex.Service
 
                 o.Category = new Category
                 {
-                    Name = o.ReferenceCategory, References = getReference
+                    Name = o.ReferenceCategory, References = references
                 };
             });
 
-            entity.Content.Column = Column;
+            entity.Content.Column = columns;
 
             return entity;
         }

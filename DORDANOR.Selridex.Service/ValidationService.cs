@@ -73,28 +73,28 @@ namespace DORDANOR.Selridex.Service
             var idSegmenIds = segmenIds.Split(',');
             foreach (var id in idSegmenIds)
             {
-                int idNum = Int32.Parse(id);
+                int segmenId = Int32.Parse(id);
                 jobNotif.JobValidationCount = jobNotif.JobValidationCount + 1;
                 // The feeding history row is matched on both segment and period; a segment with no
                 // history for this period has no status to mark, and is still validated and counted.
-                var data =
-                     _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == idNum && o.Period == period);
-                if (data == null) continue;
+                var segmenFeedingHistory =
+                     _repositorySegmenFeedingHistory.Queryable().FirstOrDefault(o => o.SegmenId == segmenId && o.Period == period);
+                if (segmenFeedingHistory == null) continue;
 
                 // Partial and full validation keep separate status columns, so a partial run
                 // leaves the full status untouched and the reverse.
                 if(isPartial)
                 {
-                    data.ValidationPartialStatus = "Running";
+                    segmenFeedingHistory.ValidationPartialStatus = "Running";
                 }
                 else
                 {
-                    data.ValidationStatus = "Running";
+                    segmenFeedingHistory.ValidationStatus = "Running";
                 }
 
                 // Only the status is changed here; the stored procedure validation itself runs
                 // through ValidationProcess or ValidationPartialProcess.
-                _repositorySegmenFeedingHistory.Update(data);
+                _repositorySegmenFeedingHistory.Update(segmenFeedingHistory);
             }
             // The notification row is updated once after the loop, so its count reflects every
             // segment in the list.
@@ -160,7 +160,7 @@ namespace DORDANOR.Selridex.Service
         {
             // ToList runs the query before the projection, so the new objects are built in memory
             // rather than translated to SQL.
-            var segmen_validation_result = _repository.GetRepository<SegmenValidationResult>().Queryable()
+            return _repository.GetRepository<SegmenValidationResult>().Queryable()
                 .Where(o => o.SegmenId == segmenId).Include(o => o.User).ToList()
                 .Select(o => new SegmenValidationResult()
                 {
@@ -181,7 +181,6 @@ namespace DORDANOR.Selridex.Service
                         }
                         : null
                 });
-            return segmen_validation_result;
         }
 
 
@@ -194,10 +193,10 @@ namespace DORDANOR.Selridex.Service
 
             // This query is not run yet; it is filtered and run once for each row that has a
             // ProcessBy value.
-            var _user = _repository.GetRepository<User>().Queryable();
+            var users = _repository.GetRepository<User>().Queryable();
             // The projection is lazy, so the stored procedure rows are mapped only when the caller
             // enumerates the result.
-            var segmen_validation_result = _customStoredProcedures.GetListValidationInformationProcess(segmenId.ToString(), period, companyId)
+            return _customStoredProcedures.GetListValidationInformationProcess(segmenId.ToString(), period, companyId)
                 .Select(o => new SegmenValidationResult()
                 {
                     SegmenValidationResultId = o.SegmenValidationResultId,
@@ -209,10 +208,9 @@ namespace DORDANOR.Selridex.Service
                     End = o.End,
                     ProcessBy = o.ProcessBy,
                     User = o.ProcessBy != null
-                        ? _user.Where(p => p.UserId == o.ProcessBy.Value).FirstOrDefault()
+                        ? users.Where(p => p.UserId == o.ProcessBy.Value).FirstOrDefault()
                         : null
                 });
-            return segmen_validation_result;
         }
         #endregion
 
@@ -225,10 +223,10 @@ namespace DORDANOR.Selridex.Service
         {
             // Results with a null Result or the value "NONE" are left out, so only rows carrying a
             // validation outcome are returned.
-            var _SegmentValidationResult = _repositorySegmenValidationResult.Queryable().Where(o => o.SegmenId == segmenId && o.Period == period && o.Result != null && o.Result != "NONE");
+            var validationResults = _repositorySegmenValidationResult.Queryable().Where(o => o.SegmenId == segmenId && o.Period == period && o.Result != null && o.Result != "NONE");
             return new ColumnErrorValidation()
             {
-                SegmenValidationResult = _SegmentValidationResult,
+                SegmenValidationResult = validationResults,
                 ColumnLogValidation =  GetListColumnErrorValidation(segmenId)
             };
         }
