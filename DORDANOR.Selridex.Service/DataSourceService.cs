@@ -106,9 +106,9 @@ namespace DORDANOR.Selridex.Service
         {
             return _customStoredProcedures.GetSampleDataCsv(filePath, delimiterId, firstRow);
         }
-        public void AddOracleServerLink(int datasourceId)
+        public void AddOracleServerLink(int dataSourceId)
         {
-            _customStoredProcedures.AddOracleServerLink(datasourceId);
+            _customStoredProcedures.AddOracleServerLink(dataSourceId);
         }
 
         #endregion
@@ -124,9 +124,9 @@ namespace DORDANOR.Selridex.Service
             return _customStoredProcedures.DecryptPasswordDataSource(dataSourceId);
         }
 
-        public Task<int> DeleteDataSource(int datasourceId, int processBy)
+        public Task<int> DeleteDataSource(int dataSourceId, int processBy)
         {
-            return _customStoredProcedures.DeleteDataSource(datasourceId, processBy);
+            return _customStoredProcedures.DeleteDataSource(dataSourceId, processBy);
         }
         #endregion
     }
