@@ -113,14 +113,14 @@ namespace DORDANOR.Selridex.API.Controllers.API
         [Route("GenerateDataReport")]
         [Logger("Proccesing Generate Data Report")]
         [SelridexWebApiAuthorize(DataFeedingModule.ModuleId, "Run Process")]
-        public HttpResponseMessage GenerateDataReport([FromBody] IEnumerable<GenerateParam> GenerateParams)
+        public HttpResponseMessage GenerateDataReport([FromBody] IEnumerable<GenerateParam> generateParams)
         {
-            if (GenerateParams == null || !GenerateParams.Any())
+            if (generateParams == null || !generateParams.Any())
                 return SelridexResponse.BadRequest();
-            if (!SelridexWebApiCorrection.OnAction(GenerateParams.FirstOrDefault().Period))
+            if (!SelridexWebApiCorrection.OnAction(generateParams.FirstOrDefault().Period))
                 return SelridexResponse.Forbidden("You can only take this action in this period");
 
-            _service.ProcessGenerateData(GenerateParams, UserId);
+            _service.ProcessGenerateData(generateParams, UserId);
 
             return SelridexResponse.Ok();
         }
