@@ -35,9 +35,9 @@ namespace DORDANOR.Selridex.Service
             return AppConfigRepository.GetReplaceQueryTemplates(_repository);
         }
 
-        public string FindCompanyIdentify(int companyId)
+        public string FindCompanyIdentifier(int companyId)
         {
-            return AppConfigRepository.FindCompanyIdentify(_repository, companyId);
+            return AppConfigRepository.FindCompanyIdentifier(_repository, companyId);
         }
 
         public bool IsExtendedVersion(int companyId)

@@ -14,7 +14,7 @@ namespace DORDANOR.Selridex.Service
             File.WriteAllText(fileWatcher, watcher.FileWatcher);
         }
 
-        public static string GetFileName(Segmen segmen, int fileType, int period, string extension, string companyIdentify = null)
+        public static string GetFileName(Segmen segmen, int fileType, int period, string extension, string companyIdentifier = null)
         {
             var filename = "";
 

@@ -19,7 +19,7 @@ namespace DORDANOR.Selridex.Service
 
         IEnumerable<AppConfig> GetReplaceQueryTemplates();
 
-        string FindCompanyIdentify(int companyId);
+        string FindCompanyIdentifier(int companyId);
 
         /// <summary>
         /// On success the licence's expiry date comes back through _dateUntil.

@@ -36,7 +36,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             return repository.Queryable().Where(o => o.Category == "ReplaceQueryTemplate");
         }
 
-        public static string FindCompanyIdentify(this IRepository<AppConfig> repository, int companyId)
+        public static string FindCompanyIdentifier(this IRepository<AppConfig> repository, int companyId)
         {
             // Only the active reporting type with RegulatorReportingTypeId 2 is used; if there are
             // several, whichever row comes first wins.

@@ -313,7 +313,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
 
             var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.PathFile);
             var segmen = repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
-            var identityCompany = AppConfigRepository.FindCompanyIdentify(repository.GetRepository<AppConfig>(), segmen.CompanyId);
+            var identityCompany = AppConfigRepository.FindCompanyIdentifier(repository.GetRepository<AppConfig>(), segmen.CompanyId);
 
             // Only non-default columns of the segment's current version go into the Excel file. A
             // null IsDefault counts as non-default.
@@ -343,7 +343,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.PathFile);
 
             var segmen = repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
-            var identityCompany = AppConfigRepository.FindCompanyIdentify(repository.GetRepository<AppConfig>(), segmen.CompanyId);
+            var identityCompany = AppConfigRepository.FindCompanyIdentifier(repository.GetRepository<AppConfig>(), segmen.CompanyId);
 
             var fileHeader = string.Format("{0}.{1}.DataPartial_Feedback_Message", identityCompany, segmen.Code);
             var fileName = Path.Combine(selridexFilePath, $"{fileHeader}.xlsx");
@@ -367,7 +367,7 @@ namespace DORDANOR.Selridex.Repository.Repositories
             var selridexFilePath = AppConfigRepository.FindByName(repository.GetRepository<AppConfig>(), AppConfigs.PathFile);
 
             var segmen = repository.Queryable().FirstOrDefault(o => o.SegmenId == segmenId);
-            var identityCompany = AppConfigRepository.FindCompanyIdentify(repository.GetRepository<AppConfig>(), segmen.CompanyId);
+            var identityCompany = AppConfigRepository.FindCompanyIdentifier(repository.GetRepository<AppConfig>(), segmen.CompanyId);
 
             var fileHeader = string.Format("{0}.{1}.Fasilitas_Pending", identityCompany, segmen.Code);
             var fileName = Path.Combine(selridexFilePath, $"{fileHeader}.xlsx");

@@ -516,7 +516,7 @@ namespace DORDANOR.Selridex.API.Controllers.API
         public HttpResponseMessage DownloadExcelTemplate(int segmenId, int year, int month, int typeFile)
         {
             string path = _configService.GetConfig(AppConfigs.PATHFOLDER_FILE_EXPORT);
-            string companyCode = _configService.FindCompanyIdentify(CompanyId);
+            string companyCode = _configService.FindCompanyIdentifier(CompanyId);
             Segmen segmen = _service.Find(segmenId);
             if (segmen == null)
             {
